@@ -1,0 +1,10 @@
+public class AnimationInfo
+{
+    public string name;
+
+    public int[] frames;
+
+    public float fps;
+
+    public bool loop;
+}

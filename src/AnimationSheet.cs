@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class AnimationSheet
+{
+    public string path;
+
+    public int width;
+
+    public int height;
+
+    public Image image;
+
+    public AnimationSheet(string path, int width, int height, string shader = "Custom/HueShader")
+    {
+        this.path = path;
+        this.width = width;
+        this.height = height;
+        this.image = new Image(path, shader);
+    }
+}

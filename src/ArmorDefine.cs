@@ -1,0 +1,7 @@
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+[SingletonSet("ItemDefines", "ArmorDefine")]
+public class ArmorDefine : ItemDefine
+{
+}

@@ -1,0 +1,8 @@
+public enum BaseAlertType
+{
+	None,
+	Damage,
+	Sensor,
+	Repair,
+	Evac
+}

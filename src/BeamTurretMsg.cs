@@ -1,0 +1,7 @@
+public enum BeamTurretMsg : byte
+{
+	SYNCTARGET,
+	FINDTARGET,
+	PRIMEBEAM,
+	FIREBEAM
+}

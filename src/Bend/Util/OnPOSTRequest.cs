@@ -1,0 +1,6 @@
+using System.Net.Sockets;
+
+namespace Bend.Util
+{
+	public delegate void OnPOSTRequest(HttpProcessor p, string inputData);
+}

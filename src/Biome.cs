@@ -1,0 +1,11 @@
+public enum Biome : byte
+{
+	ProtoLife,
+	Comet,
+	Dirtball,
+	Infested,
+	Irradated,
+	None,
+	Primal,
+	Count
+}

@@ -1,0 +1,12 @@
+public enum BodyPart : byte
+{
+	Arm,
+	Back,
+	Head,
+	Hair,
+	Accessory,
+	Legs,
+	Helmet,
+	Chest,
+	Count
+}

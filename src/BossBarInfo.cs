@@ -1,0 +1,8 @@
+public struct BossBarInfo
+{
+	public string name;
+
+	public int currentHealth;
+
+	public int maxHealth;
+}

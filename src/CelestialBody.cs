@@ -1,0 +1,14 @@
+public enum CelestialBody
+{
+	NONE,
+	DWARF,
+	Haumia,
+	HINENUI,
+	Lonely,
+	PUNGA,
+	Rongo,
+	Ruaukoko,
+	SUN,
+	TANGAROA,
+	Count
+}

@@ -1,0 +1,5 @@
+public enum ChatPacket
+{
+	Broadcast,
+	Speak
+}

@@ -1,0 +1,7 @@
+public enum CheckType
+{
+	Greater,
+	Less,
+	Equal,
+	NotEqual
+}

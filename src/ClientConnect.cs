@@ -1,0 +1,4 @@
+ public class ClientConnect {
+    public ushort worldID;
+    public ClientInfo info;
+}

@@ -1,0 +1,8 @@
+public enum Collides
+{
+	Never,
+	Lite,
+	Passive,
+	Active = 4,
+	Fixed = 8
+}

@@ -1,0 +1,6 @@
+public interface CollisionData
+{
+	int GetCollisionData();
+
+	bool IsPlatform();
+}

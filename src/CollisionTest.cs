@@ -1,0 +1,1 @@
+public delegate bool CollisionTest(bool foreground, int x, int y);

@@ -1,0 +1,7 @@
+public enum CollisionType
+{
+	None,
+	A,
+	B,
+	Both
+}

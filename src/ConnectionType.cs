@@ -1,0 +1,7 @@
+public enum ConnectionType
+{
+	None,
+	SinglePlayer,
+	Client,
+	Server
+}

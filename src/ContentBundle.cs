@@ -1,0 +1,7 @@
+public enum ContentBundle
+{
+	Resources,
+	Sound,
+	Sprite,
+	Count
+}

@@ -1,0 +1,27 @@
+public enum ControllerButtons
+{
+	A = 0,
+	B = 1,
+	X = 2,
+	Y = 3,
+	LeftDPad = 4,
+	RightDPad = 5,
+	UpDPad = 6,
+	DownDPad = 7,
+	LeftLThumb = 8,
+	RightLThumb = 9,
+	UpLThumb = 10,
+	DownLThumb = 11,
+	LeftRThumb = 12,
+	RightRThumb = 13,
+	UpRThumb = 14,
+	DownRThumb = 15,
+	LeftBumper = 16,
+	RightBumper = 17,
+	LeftTrigger = 18,
+	RightTrigger = 19,
+	Start = 20,
+	Back = 21,
+	LeftThumbButton = 22,
+	RightThumbButton = 23
+}

@@ -1,0 +1,6 @@
+public struct CoreFieldRequirement
+{
+	public string statID;
+
+	public int statValue;
+}

@@ -1,0 +1,5 @@
+using System.Collections;
+
+
+public delegate void onCallback();
+public delegate IEnumerator coroutineWrapper();

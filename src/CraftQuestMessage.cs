@@ -1,0 +1,6 @@
+public enum CraftQuestMessage
+{
+	State,
+	Marked,
+	FX
+}

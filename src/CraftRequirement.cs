@@ -1,0 +1,8 @@
+public struct CraftRequirement
+{
+	public int amount;
+
+	public string type;
+
+	public string flavor;
+}

@@ -1,0 +1,8 @@
+using System;
+
+public enum CreatureWaveTime
+{
+	First,
+	Half,
+	Finale
+}

@@ -1,0 +1,8 @@
+public struct CustomWorldCheck
+{
+	public string checkName;
+
+	public CheckType checkType;
+
+	public float checkValue;
+}

@@ -1,0 +1,10 @@
+public enum DJPenEvent
+{
+	BuildUpFX,
+	AttackFX,
+	StartGlowTimer,
+	BlueShield,
+	OrangeShield,
+	RedShield,
+	Dead
+}

@@ -1,0 +1,7 @@
+public enum DJPenStates
+{
+	Silent,
+	BuildUp,
+	Attack,
+	Dead
+}

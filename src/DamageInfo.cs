@@ -1,0 +1,6 @@
+public enum DamageInfo
+{
+	None,
+	Crit,
+	Miss
+}

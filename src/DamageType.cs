@@ -1,0 +1,9 @@
+public enum DamageType : byte
+{
+	True,
+	Kinetic,
+	Thermal,
+	Toxic,
+	Explosive,
+	Count
+}

@@ -1,0 +1,6 @@
+public enum DisplayModes
+{
+	Window,
+	FullScreen,
+	Borderless
+}

@@ -1,0 +1,7 @@
+public enum DrawLayer : byte
+{
+	Dirtball,
+	Structure,
+	Artificle,
+	Count
+}

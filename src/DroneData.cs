@@ -1,0 +1,14 @@
+using LitJson;
+
+[Factory("Tangibles", "drone")]
+public class DroneData : SpritedData
+{
+    public DroneType droneType;
+
+    public DroneData(JsonData data)
+        : base(data)
+    {
+       TangibleData.getEnum<DroneType>(data, "droneType", out this.droneType);
+    }
+
+}

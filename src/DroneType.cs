@@ -1,0 +1,6 @@
+public enum DroneType
+{
+	None,
+	Repair,
+	Combat
+}

@@ -1,0 +1,6 @@
+using Lidgren.Network;
+
+[Factory("Placebles", "DungeonHoldoutGate")]
+public class DungeonHoldoutGate : PlaceableScript
+{
+}

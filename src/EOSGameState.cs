@@ -1,0 +1,7 @@
+public enum EOSGameState : byte
+{
+	Disconnected,
+	Hail,
+	Setup,
+	Ready
+}

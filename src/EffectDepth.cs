@@ -1,0 +1,10 @@
+public enum EffectDepth
+{
+	First,
+	Background,
+	Entity,
+	Foreground,
+	Last,
+	NoLight,
+	Count
+}

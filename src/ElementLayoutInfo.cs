@@ -1,0 +1,4 @@
+public struct ElementLayoutInfo
+{
+	public ElementEntry[] elements;
+}

@@ -1,0 +1,15 @@
+public enum EntityEvent
+{
+	init,
+	update,
+	draw,
+	kill,
+	receiveDamage,
+	receiveHeal,
+	drainEnergy,
+	chargeEnergy,
+	collideTerrain,
+	check,
+	collideWith,
+	murdered
+}

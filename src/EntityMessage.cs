@@ -1,0 +1,9 @@
+public enum EntityMessage : byte
+{
+	Check,
+	EntityMessage,
+	ReceiveDamage,
+	ReceiveHeal,
+	DrainEnergy,
+	ChargeEnergy
+}

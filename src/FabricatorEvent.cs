@@ -1,0 +1,6 @@
+public enum FabricatorEvent
+{
+	Open,
+	AddOutputItem,
+	TakeItems
+}

@@ -1,0 +1,4 @@
+public enum FireSphereEvent
+{
+	Murdered = 0
+}

@@ -1,0 +1,5 @@
+public enum FormationPacket
+{
+	Damage,
+	Update
+}

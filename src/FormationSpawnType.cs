@@ -1,0 +1,8 @@
+public enum FormationSpawnType
+{
+	Inside,
+	Outside,
+	InsideAndOutside,
+	Undefined,
+	Count
+}

@@ -1,0 +1,5 @@
+public class FormationTile
+{
+	public Point placeablePoint;
+	public int index;
+}

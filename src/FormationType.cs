@@ -1,0 +1,9 @@
+public enum FormationType : byte
+{
+	Undefined,
+	Trees,
+	Vines,
+	StaticPlants,
+	StaticCeiling,
+	Count
+}

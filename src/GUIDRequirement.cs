@@ -1,0 +1,6 @@
+public struct GUIDRequirement
+{
+	public string guid;
+
+	public int count;
+}

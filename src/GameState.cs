@@ -1,0 +1,8 @@
+public enum GameState : byte
+{
+	Waiting,
+	Setup,
+	ServerReady,
+	LoadingWorld,
+	WorldReady
+}

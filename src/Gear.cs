@@ -1,0 +1,4 @@
+public class Gear : Sack
+{
+    public Gear() : base(14) { }
+}

@@ -1,0 +1,8 @@
+public enum GearSlot
+{
+	Back,
+	Helmet,
+	Chest,
+	Legs,
+	Count
+}

@@ -1,0 +1,6 @@
+public enum GenderRequirement
+{
+	None,
+	Male,
+	Female
+}

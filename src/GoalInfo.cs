@@ -1,0 +1,6 @@
+public struct GoalInfo
+{
+	public string text;
+
+	public bool complete;
+}

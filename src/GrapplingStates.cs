@@ -1,0 +1,7 @@
+public enum GrapplingStates
+{
+	Off,
+	Extending,
+	Pulling,
+	Retracting
+}

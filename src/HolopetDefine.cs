@@ -1,0 +1,4 @@
+[SingletonSetAttribute( "ItemDefines", "HolopetDefine" )]
+public class HolopetDefine: ItemDefine
+{
+}

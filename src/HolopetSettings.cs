@@ -1,0 +1,3 @@
+public class HolopetSettings : ScriptedEntitySettings { 
+	public Humanoid owner;
+}

@@ -1,0 +1,4 @@
+public interface IAgent<agent_type>
+{
+	FSM<agent_type> FSM { get; }
+}

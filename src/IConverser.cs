@@ -1,0 +1,6 @@
+public interface IConverser
+{
+	int getPlaceableUID();
+
+	ushort getEntityNetID();
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface IEventMarker
+{
+	Vector2 GetPosition();
+
+	float GetRenderSize();
+}

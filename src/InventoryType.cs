@@ -1,0 +1,13 @@
+public enum InventoryType
+{
+	Normal,
+	Sack,
+	Toolbar,
+	NoSwapNoMerge,
+	Craft,
+	RefineInput,
+	RefineOutput,
+	Gear,
+	Chest,
+	LocalInventory
+}

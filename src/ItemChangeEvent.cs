@@ -1,0 +1,5 @@
+public enum ItemChangeEvent
+{
+	Set,
+	Charges
+}

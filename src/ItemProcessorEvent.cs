@@ -1,0 +1,7 @@
+public enum ItemProcessorEvent
+{
+	Open,
+	Close,
+	AddOutputItem,
+	NewOutput
+}

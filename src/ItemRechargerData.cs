@@ -1,0 +1,19 @@
+using UnityEngine;
+using LitJson;
+using Ext;
+
+[Factory("Tangibles", "itemrecharger")]
+public class ItemRechargerData : PlaceableData {
+
+	public int rechargeAmount;
+	public float rechargeTime;
+	public float rechargeRange;
+	public string itemGUID;
+	
+	public ItemRechargerData(JsonData json) : base(json) {
+		getInt(json, "rechargeAmount", out rechargeAmount);
+		getFloat(json, "rechargeTime", out rechargeTime);
+		getFloat(json, "rechargeRange", out rechargeRange);
+		getString(json, "itemGuid", out itemGUID);
+	}
+}

@@ -1,0 +1,6 @@
+public struct ItemSlotInfo
+{
+	public ItemIconInfo icon;
+
+	public ElementLayoutInfo tooltip;
+}

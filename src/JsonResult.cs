@@ -1,0 +1,3 @@
+using LitJson;
+
+public delegate void JsonResult(JsonData json);

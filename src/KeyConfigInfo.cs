@@ -1,0 +1,8 @@
+public struct KeyConfigInfo
+{
+	public string keyName;
+
+	public string mainKey;
+
+	public string otherKey;
+}

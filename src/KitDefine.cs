@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[SingletonSet("ItemDefines", "KitDefine")]
+public class KitDefine : ItemDefine
+{
+	
+}

@@ -1,0 +1,7 @@
+public enum KnowledgeMarkType
+{
+	Unmarked,
+	MarkedNoDesc,
+	MarkWithDesc,
+	RankUp
+}

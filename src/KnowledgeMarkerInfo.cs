@@ -1,0 +1,6 @@
+public struct KnowledgeMarkerInfo
+{
+	public float percentage;
+
+	public ElementLayoutInfo tooltip;
+}

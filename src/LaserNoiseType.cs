@@ -1,0 +1,10 @@
+public enum LaserNoiseType
+{
+	None,
+	RollingPerlin,
+	SlidingPerlin,
+	GrowingPerlin,
+	Coswave,
+	Sinwave,
+	Bellwave
+}

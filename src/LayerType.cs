@@ -1,0 +1,6 @@
+public enum LayerType
+{
+	State,
+	Foreground,
+	Background
+}

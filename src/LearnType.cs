@@ -1,0 +1,6 @@
+public enum LearnType
+{
+	SchematicItem,
+	Upgrade,
+	Research
+}

@@ -1,0 +1,7 @@
+public enum LinkStateChange
+{
+	Linked,
+	Unlinked,
+	Powered,
+	Unpowered
+}

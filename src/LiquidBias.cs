@@ -1,0 +1,6 @@
+public enum LiquidBias : byte
+{
+	None,
+	Left,
+	Right
+}

@@ -1,0 +1,6 @@
+public enum LiquidType : byte
+{
+	Water,
+	Acid,
+	Lava
+}

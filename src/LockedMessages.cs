@@ -1,0 +1,5 @@
+public enum LockedMessages : byte
+{
+	Chest,
+	Vehicle
+}

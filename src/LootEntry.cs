@@ -1,0 +1,8 @@
+public struct LootEntry
+{
+	public string lootGUID;
+
+	public int cost;
+
+	public bool allowDuplicates;
+}

@@ -1,0 +1,6 @@
+public class Madlib {
+
+	public Madlib(){
+		
+	}
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+
+public class MassiveJellyWander : FState<BaseCreature>
+{
+	public static MassiveJellyWander i = new MassiveJellyWander();
+	public MassiveJellyWander() { }
+	
+	public void doEnter (FSM<BaseCreature> fsm, MassiveJelly entity)
+	{
+
+		fsm.agent.scriptedEntity.nav.SetConfiguration(new SteeringConfiguration{wanderRadius = 10, wanderDistance = 1, wanderJitter = 0.25f, wanderPower = 1});
+		fsm.agent.scriptedEntity.nav.maxSpeed = 5f;
+		entity.SetAnimation("IdleFly");
+	}
+	
+	public void OnHateChange(FSM<BaseCreature> fsm, MassiveJelly entity, IAggroTarget oldTarget, IAggroTarget newTarget)
+	{
+		if (newTarget != null)
+		{
+			fsm.ChangeState(MassiveJellyAttack.i);
+		}
+	}
+}

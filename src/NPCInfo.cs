@@ -1,0 +1,8 @@
+public struct NPCInfo
+{
+	public NPCData data;
+
+	public int state;
+
+	public CustomData customData;
+}

@@ -1,0 +1,6 @@
+public struct NestedLootTable
+{
+	public string tableGUID;
+
+	public int quantity;
+}

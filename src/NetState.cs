@@ -1,0 +1,7 @@
+public enum NetState
+{
+	Disconnected,
+	Initialzing,
+	Client,
+	Server
+}

@@ -1,0 +1,6 @@
+public struct NetWorldSystem
+{
+	public ushort worldID;
+
+	public WorldNet worldNet;
+}

@@ -1,0 +1,7 @@
+public enum NetworkScope : byte
+{
+	All,
+	Sector,
+	World,
+	Observer
+}

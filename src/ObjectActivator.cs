@@ -1,0 +1,1 @@
+public delegate object ObjectActivator<T>(params object[] args);

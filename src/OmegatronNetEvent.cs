@@ -1,0 +1,5 @@
+public enum OmegatronNetEvent
+{
+	ScreenShake,
+	SlamDamage
+}

@@ -1,0 +1,1 @@
+public delegate void OnAmmoChange(AmmoType type, int newAmount, int newMax);

@@ -1,0 +1,1 @@
+public delegate void OnAttributeChange(PlayerAttribute changedAttribute, float oldValue, float newValue);

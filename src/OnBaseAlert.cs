@@ -1,0 +1,1 @@
+public delegate void OnBaseAlert(BaseAlertType alertType, int x, int y);

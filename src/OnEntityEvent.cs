@@ -1,0 +1,1 @@
+public delegate bool OnEntityEvent(Entity entity, EntityEvent evt, object parameter);

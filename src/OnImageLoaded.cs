@@ -1,0 +1,1 @@
+public delegate void OnImageLoaded(string path, bool successful);

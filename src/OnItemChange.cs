@@ -1,0 +1,1 @@
+public delegate void OnItemChange(ItemChangeEvent evt, Item beforeCopy, Item after);

@@ -1,0 +1,1 @@
+public delegate void OnLinkChange(PIOSNode node, PIOSLink link, LinkStateChange change);

@@ -1,0 +1,1 @@
+public delegate void OnNodeChanged(PIOSNode node, bool powered);

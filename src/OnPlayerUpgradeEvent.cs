@@ -1,0 +1,1 @@
+public delegate void OnPlayerUpgradeEvent(UpgradeSet upgrades, PlayerUpgrade changed);

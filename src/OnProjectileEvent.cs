@@ -1,0 +1,1 @@
+public delegate bool OnProjectileEvent(nProjectile proj, ProjectileEvent evt);

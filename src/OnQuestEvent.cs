@@ -1,0 +1,1 @@
+public delegate void OnQuestEvent(QuestEventType type, Quest quest);

@@ -1,0 +1,1 @@
+public delegate void OnResearchKnowledgeXPChange(KnowledgeCategory category, uint newXPAmount, bool rankChange);

@@ -1,0 +1,1 @@
+public delegate void OnStatusEffectUpdated(StatusEffectUpdateEvent evt, StatusEffect effect);

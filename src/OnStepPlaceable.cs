@@ -1,0 +1,1 @@
+public delegate void OnStepPlaceable(Placeable placeable);

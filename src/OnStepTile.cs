@@ -1,0 +1,1 @@
+public delegate void OnStepTile(int tileX, int tileY);

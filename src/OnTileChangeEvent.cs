@@ -1,0 +1,1 @@
+public delegate void OnTileChangeEvent(TileChangeEvent evt, bool foreground, ushort x, ushort y);

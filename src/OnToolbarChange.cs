@@ -1,0 +1,1 @@
+public delegate void OnToolbarChange(Toolbar toolbar, int slot);

@@ -1,0 +1,1 @@
+public delegate void OnUnlocked(UnlockType type, string text);

@@ -1,0 +1,1 @@
+public delegate bool OnValidatePoint(int tileX, int tileY);

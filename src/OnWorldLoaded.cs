@@ -1,0 +1,1 @@
+public delegate void OnWorldLoaded(World world, bool successful);

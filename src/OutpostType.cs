@@ -1,0 +1,6 @@
+public enum OutpostType
+{
+	Fortress,
+	Island,
+	Bunker
+}

@@ -1,0 +1,11 @@
+public enum PIOSMessage
+{
+	AddNode,
+	RemoveNode,
+	Link,
+	Unlink,
+	NodePowered,
+	NodeUnpowered,
+	LinkPowered,
+	LinkUnpowered
+}

@@ -1,0 +1,5 @@
+public enum ParticleAnimationType
+{
+	Animate,
+	RandomFrame
+}

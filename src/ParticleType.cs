@@ -1,0 +1,10 @@
+public enum ParticleType : byte
+{
+	None,
+	O2,
+	Fire,
+	Water,
+
+	// ---------------------------
+	Count
+}

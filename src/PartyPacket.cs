@@ -1,0 +1,6 @@
+public enum PartyPacket
+{
+	Add,
+	Remove,
+	Leader
+}

@@ -1,0 +1,6 @@
+public struct PathRequest
+{
+	public ushort x;
+	public ushort y;
+	public World world;
+}

@@ -1,0 +1,3 @@
+public class PawnSettings : EntitySettings {
+    public PawnData pawnData;
+}

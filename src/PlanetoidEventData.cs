@@ -1,0 +1,10 @@
+using LitJson;
+
+[Factory( "Tangibles", "planetoid_event" )]
+public class PlanetoidEventData : EventData
+{
+    public PlanetoidEventData(JsonData data)
+        :base(data)
+    {
+    }
+}

@@ -1,0 +1,28 @@
+using UnityEngine;
+using Lidgren.Network;
+
+public class PlasmaBallOnHitGlobal : FState<BaseCreature>
+{
+    #region Singleton
+
+    public static PlasmaBallOnHitGlobal i = new PlasmaBallOnHitGlobal();
+
+    #endregion
+
+
+    public void check(FSM<BaseCreature> fsm, PlasmaTreeBall entity, Entity other)
+    {
+        if (other.entityTypeID == 2)
+        {
+            entity.KillMe();
+        }
+    }
+
+    public void doExecute(FSM<BaseCreature> fsm, PlasmaTreeBall entity)
+    {
+        if (entity.lifeTimer.expired())
+        {
+            entity.KillMe();
+        }
+    }
+}

@@ -1,0 +1,5 @@
+public class PlayerEntitySettings : HumanoidSettings
+{
+    // for loaded
+    public AvatarSave save;
+}

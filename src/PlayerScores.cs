@@ -1,0 +1,5 @@
+class PlayerScores
+{
+    public PlayerEntity player;
+    public int score;
+}

@@ -1,0 +1,10 @@
+public enum PlayerUpgrade
+{
+	Weapon,
+	Armor,
+	Engineering,
+	Science,
+	Hazard,
+	Energy,
+	Count
+}

@@ -1,0 +1,6 @@
+public struct PredefinedEventDefinition
+{
+	public PredefinedEventData data;
+	public Point position;
+	public Point size;
+}

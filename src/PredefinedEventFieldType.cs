@@ -1,0 +1,7 @@
+public enum PredefinedEventFieldType
+{
+	StringField,
+	IntField,
+	FloatField,
+	BoolField
+}

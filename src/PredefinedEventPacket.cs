@@ -1,0 +1,11 @@
+public enum PredefinedEventPacket
+{
+	StageMessage,
+
+	Stage,
+	UpdateState,
+	Completed,
+
+	GameEvent,
+	Conditional
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+	public enum PressureState
+	{
+		None,
+		Low,
+		Full
+	}

@@ -1,0 +1,6 @@
+public struct ProductData<T>
+{
+	public int cost;
+	public T product;
+	public bool duplcatable;
+}

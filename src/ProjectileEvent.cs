@@ -1,0 +1,6 @@
+public enum ProjectileEvent
+{
+	update,
+	deallocate,
+	collideTerrain
+}

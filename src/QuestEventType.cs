@@ -1,0 +1,9 @@
+// -------------------------------------------
+// quest events
+public enum QuestEventType
+{
+	Added,
+	Abort,
+	Complete,
+	Update,
+}

@@ -1,0 +1,10 @@
+// -------------------------------------------
+// quest packets
+public enum QuestPacketType
+{
+	Goal,
+	ReplicatedGameEvent,
+	ChangeState,
+	StateAction,
+	ScriptMessage,
+}

@@ -1,0 +1,8 @@
+// -------------------------------------------
+// quest state
+public enum QuestState
+{
+	Active,
+	Failed,
+	Complete,
+};

@@ -1,0 +1,5 @@
+public struct RefineAttribute
+{
+	public string attributeName;
+	public int attributeValue;
+}

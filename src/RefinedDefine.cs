@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[SingletonSet("ItemDefines", "RefinedDefine")]
+public class RefinedDefine : ItemDefine
+{
+}

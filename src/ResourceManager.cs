@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class ResourceManager : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+    }
+}

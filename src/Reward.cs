@@ -1,0 +1,5 @@
+public struct Reward
+{
+	public string guid;
+	public int count;
+}

@@ -1,0 +1,8 @@
+public enum RiftMessage : byte
+{
+	TimeUpdate,
+	PhaseUpdate,
+	ShowCircle,
+	HideCircle,
+	SecondaryGoal
+}

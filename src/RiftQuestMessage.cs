@@ -1,0 +1,6 @@
+public enum RiftQuestMessage
+{
+	State,
+	Marked,
+	FX
+}

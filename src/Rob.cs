@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+#pragma warning disable
+
+[Factory("NPCs", "Rob")]
+public class Rob : NPCScript
+{
+	private NPC npc;
+
+	private Timer repairTimer = new Timer(300.0);
+
+	private Timer talkTimer = new Timer(10.0);
+
+	public override void init()
+	{
+		base.init();
+		npc = (NPC)scriptedEntity;
+		npc.ignoreTerrain = false;
+		npc.gravityFactor = 1f;
+	}
+
+	public override void OnAnchored(Placeable placeable)
+	{
+		npc.pos = npc.GetAnchor().Middle + new Vector2(0f, -1.5f);
+	}
+
+	public override void update()
+	{
+		if (gc.net.IsClient)
+		{
+			return;
+		}
+		if (repairTimer.expired())
+		{
+			repairTimer.reset();
+			repairTimer.randomize();
+			bool output = false;
+			if (npc.customData.get("doRepair", out output) && output)
+			{
+				DoRepair();
+			}
+		}
+		string key = "idle";
+		if (!talkTimer.expired())
+		{
+			key = "talk";
+		}
+		if (npc.currentAnim != npc.anims[key])
+		{
+			npc.currentAnim = npc.anims[key];
+			npc.currentAnim.rewind();
+		}
+	}
+
+	private void DoRepair()
+	{
+		int num = 50;
+		int num2 = Mathf.Clamp((int)npc.pos.x - num, 1, npc.currentWorld.width - 1);
+		int num3 = Mathf.Clamp((int)npc.pos.y - num, 1, npc.currentWorld.height - 1);
+		int num4 = Mathf.Clamp((int)npc.pos.x + num, 1, npc.currentWorld.width - 1);
+		int num5 = Mathf.Clamp((int)npc.pos.y + num, 1, npc.currentWorld.height - 1);
+		List<Placeable> list = new List<Placeable>();
+		for (int i = num2; i < num4; i++)
+		{
+			for (int j = num3; j < num5; j++)
+			{
+				Placeable placeable = npc.EOSWorld.GetPlaceable(i, j);
+				if (placeable != null && !list.Contains(placeable))
+				{
+					list.Add(placeable);
+				}
+				if (npc.EOSWorld.IsTileDamaged(i, j))
+				{
+					npc.EOSWorld.DoRepairTile(i, j, 100, useRepairKit: true);
+				}
+			}
+		}
+		for (int k = 0; k < list.Count; k++)
+		{
+			if (list[k].IsDamaged())
+			{
+				list[k].receiveRepair(500, npc, useRepairKit: true);
+			}
+		}
+	}
+
+	public override void OnActivated(PlayerEntity player)
+	{
+		if (!gc.net.IsClient)
+		{
+			talkTimer.reset();
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public enum RoomType
+{
+	Entry,
+	Room,
+	Gate,
+	Lever,
+	End,
+	Exit
+}

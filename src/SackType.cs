@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum SackType : byte
+{
+	InventoryItem,
+	GearItem,
+	ToolbarItem,
+	ChestItem
+}

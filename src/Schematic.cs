@@ -1,0 +1,8 @@
+using System.IO.Compression;
+
+public class Schematic
+{
+	public string guid;
+	public SchematicData data;
+	public bool saved;
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+[SingletonSetAttribute("ItemDefines", "SchematicDefine")]
+public class SchematicDefine : ItemDefine
+{
+
+    public SchematicDefine()
+    {
+
+
+
+    }
+
+}

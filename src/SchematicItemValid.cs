@@ -1,0 +1,8 @@
+public struct SchematicItemValid
+{
+	public string info;
+
+	public int slot;
+
+	public int count;
+}

@@ -1,0 +1,7 @@
+public class ScriptedEntitySettings : EntitySettings
+{
+
+    public TangibleData data;
+    public ScriptedEntityBehaviour script;
+
+}

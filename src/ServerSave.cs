@@ -1,0 +1,7 @@
+public class ServerSave
+{
+
+    public string nickname;
+    public string address;
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace SettlersEngine
+{
+	public interface IIndexedObject
+	{
+		int Index { get; set; }
+	}
+}

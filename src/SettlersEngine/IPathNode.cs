@@ -1,0 +1,9 @@
+using System;
+
+namespace SettlersEngine
+{
+	public interface IPathNode<TUserContext>
+	{
+		Boolean IsWalkable(TUserContext inContext);
+	}
+}

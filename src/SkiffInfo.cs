@@ -1,0 +1,6 @@
+public struct SkiffInfo
+{
+	public float lifeTime;
+	public string name;
+	public string desc;
+}

@@ -1,0 +1,7 @@
+public enum SkiffPadMessage {
+	DungeonID,
+	DungeonUUID,
+	LifeTime,
+	Apply,
+	Activate
+}

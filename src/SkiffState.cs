@@ -1,0 +1,6 @@
+public enum SkiffState {
+	Spawn,
+	HoverDown,
+	Idle,
+	Exit
+}

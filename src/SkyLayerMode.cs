@@ -1,0 +1,8 @@
+public enum SkyLayerMode
+{
+	FullScreen,
+	Repeating,
+	Static,
+	HorizontalParallaxing,
+	VerticalParallaxing
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public struct Slope
+{
+	public float x, y, nx, ny;
+}

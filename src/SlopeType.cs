@@ -1,0 +1,8 @@
+public enum SlopeType
+{
+	EMPTY,
+	NONE,
+	LEFT,
+	RIGHT,
+	MIDDLE
+}

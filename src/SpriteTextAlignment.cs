@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+public enum SpriteTextAlignment
+{
+	Left,
+	Middle,
+	Right
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+public enum SpriteTextFont
+{
+	Big,
+	BigBold,
+	BigItalic,
+	Small,
+	Medium
+}

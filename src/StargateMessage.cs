@@ -1,0 +1,6 @@
+public enum StargateMessage
+{
+	SetHash,
+	Activate,
+	Ready
+}

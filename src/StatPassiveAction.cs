@@ -1,0 +1,6 @@
+using System;
+
+[Factory("Actions", "StatPassiveAction")]
+public class StatPassiveAction : Action
+{
+}

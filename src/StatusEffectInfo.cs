@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public struct StatusEffectInfo
+{
+	public string guid;
+	public string icon;
+	public int stacks;
+	public float lifeTime;
+
+	public ElementLayoutInfo tooltip;
+}

@@ -1,0 +1,6 @@
+public enum StatusEffectUpdateEvent
+{
+	Added,
+	Removed,
+	Update,
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+	public enum SteeringBehaviorState
+	{
+		Pursuit,
+		Evade,
+		Alignment,
+		Cohesion,
+		Wonder,
+		Path
+	}

@@ -1,0 +1,10 @@
+//============================================
+// subject event
+//============================================
+public enum SubjectEvent : byte
+{
+	Add,
+	Remove,
+	Update,
+	Message
+}

@@ -1,0 +1,9 @@
+//============================================
+// subject events
+//============================================
+public enum SubjectEventType : byte
+{
+	State,
+	Remove,
+	Update
+}

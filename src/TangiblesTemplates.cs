@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class TangiblesTemplates : GUITabHandler
+{
+    protected override void OnView()
+    {
+    }
+}

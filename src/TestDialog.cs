@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[FactoryAttribute("Dialog", "TestDialog")]
+public class TestDialog : Conversation
+{
+
+}

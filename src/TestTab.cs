@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class TestTab : GUITabHandler {
+
+    public string text;
+
+    protected override void OnView()
+    {
+        GUILayout.Label(text);
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+public enum TileDamageType
+{
+    None,
+    Heat,
+    Blast,
+    PermaBlast,
+	Repairing,
+
+    Count
+}

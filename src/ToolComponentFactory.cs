@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class ToolComponentFactory : SingletonSet<string, ToolComponent> {
+    public ToolComponentFactory() : base("ToolComponent") { }
+}

@@ -1,0 +1,11 @@
+public enum ToolPart : byte
+{
+	Frame,
+	Barrel,
+	Butt,
+	Clip,
+	Handle,
+	Scope,
+	Undergrip,
+	Count
+}

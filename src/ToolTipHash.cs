@@ -1,0 +1,5 @@
+public struct ToolTipHash
+{
+	public int ID;
+	public ElementLayoutInfo tooltip;
+}

@@ -1,0 +1,8 @@
+public enum TowerPacket
+{
+	Build,
+	Destroy,
+	Upgrade,
+
+	TowerMessage
+}

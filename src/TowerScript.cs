@@ -1,0 +1,53 @@
+using UnityEngine;
+using Lidgren.Network;
+
+public class TowerScript
+{
+    protected Animation sprite;
+
+    public virtual void OnCreated(TowerHardpoint hardpoint)
+    {
+        Debug.Log(this + " created");
+    }
+
+    public virtual void OnDestroy(TowerHardpoint hardpoint)
+    {
+        Debug.Log(this + " destroyed");
+    }
+
+    public virtual void OnUpgraded(TowerHardpoint hardpoint, int newUpgradeValue )
+    {
+       
+    }
+
+    public virtual void OnUpdate(TowerHardpoint hardpoint)
+    {
+
+    }
+
+    public virtual void OnVisualUpdate(TowerHardpoint hardPoint)
+    {
+        if (sprite != null)
+            sprite.update();
+    }
+
+    public virtual void Draw(TowerHardpoint hardpoint)
+    {
+        Vector2 position = hardpoint.placeable.GetPosition();
+
+        if (sprite != null)
+            sprite.draw(position.x, position.y + 0.1f, Color.white);
+
+        OnDraw(hardpoint);
+    }
+
+    public virtual void OnDraw(TowerHardpoint hardpoint)
+    {
+
+    }
+
+    public virtual void OnMessage(TowerHardpoint hardpoint, NetIncomingMessage msg)
+    {
+
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+public enum TowerType
+{
+	None,
+	Projectile,
+	Beam,
+	AOE,
+	Slow
+}

@@ -1,0 +1,4 @@
+[Factory("Placeables", "TrainingMatterRecombiner")]
+public class TrainingMatterRecombiner : MatterRecombiner
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+[Factory("Placeables", "TrainingRefinery")]
+public class TrainingRefinery : Refinery
+
+{
+	public TrainingRefinery() {
+	}
+}

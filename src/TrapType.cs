@@ -1,0 +1,10 @@
+using UnityEngine;
+
+
+public enum TrapType
+{
+	BearTrap,
+	Spawner,
+	TurretSingle,
+    EnergyDrain
+}

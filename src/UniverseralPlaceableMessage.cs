@@ -1,0 +1,9 @@
+//============================================
+// UniverseralPlaceableMessage
+//============================================
+public enum UniverseralPlaceableMessage
+{
+	AddPlaceable,
+	RemovePlaceable,
+	MessagePlaceable
+}

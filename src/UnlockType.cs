@@ -1,0 +1,10 @@
+using UnityEngine;
+
+
+public enum UnlockType
+{
+	TechUpgrade,
+	Research,
+	Schematic,
+	Item,
+}

@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public delegate void UpdatePosition( Vector2 position, Vector2 velocity );

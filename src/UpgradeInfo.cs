@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public struct UpgradeInfo
+{
+	public string upgrade;
+	public int current;
+	public int max;
+	public ElementLayoutInfo[] tooltips;
+}

@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public delegate bool ValidTransfer(ItemSlot source, ItemSlot dest);

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+
+//============================================
+// weather types
+//============================================
+public enum WeatherType
+{
+	None,
+	Rain,
+	Snow
+}

@@ -1,0 +1,7 @@
+using LitJson;
+
+public class WebUpgradeInfo
+{
+    public string upgrade;
+    public int index;
+}

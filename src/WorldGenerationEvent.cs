@@ -1,0 +1,4 @@
+//============================================
+// world gen
+//============================================
+public delegate void newOnWorldGenerationComplete(EdgeDynamicWorldSettings edgeSettings);

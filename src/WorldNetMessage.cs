@@ -1,0 +1,12 @@
+/*
+ * message types
+ */
+public enum WorldNetMessage : byte
+{
+	Day,
+	Night,
+	PlaySound,
+	SetCustomSky,
+	SetSkyMove,
+	ResetPlaceables
+}
