@@ -267,8 +267,8 @@ namespace f.S
 					bool compressed = (header & 392366502 - seed + seed2) != 0;
 					bool narrow = (header & seed + 1218246234 - seed2) != 0;
 					header &= (seed ^ -2041575099) + seed2;
-					byte[] decrypted = f.S.B.ll1111l11ll111ll1.A(blockKey, reader.ReadBytes(header));
-					if ((publicKeyToken != null) != (state == -1779920960 - seed - seed2))
+					byte[] decrypted = f.S.B.StringDecoder.Decode(blockKey, reader.ReadBytes(header));
+					if ((publicKeyToken != null) == (state == -1779920960 - seed - seed2))
 					{
 						for (int index = 0; index < header; index++)
 						{
@@ -396,7 +396,7 @@ namespace f.S
 			int offset = 1341523563 - seed;
 			strings = new StringTable(seed + -1341519240 + offset);
 			int skip = 1;
-			StackTrace trace = new StackTrace(skip, false);
+			StackTrace trace = new StackTrace(skip + 2, false); // .NET 10 runs a class constructor through two helper frames
 			skip--;
 			StackFrame frame = trace.GetFrame(skip);
 			int check = (-((seed ^ -711727965) - offset) - 3) ^
