@@ -1,5 +1,4 @@
 using UnityEngine;
-using Factories;
 
 [Factory("Creatures", "ANCDrone")]
 public class ANCDrone : BaseCreature {

@@ -316,7 +316,7 @@ public class Clinchworm : BaseCreature
     {
         switch (evt)
         {
-            case ProjectileEvent.OnWorldUpdate:
+            case ProjectileEvent.update:
                 if (projectile.customEntity != null)
                 {
                     Vector2 vector = projectile.customEntity.pos - projectile.pos;

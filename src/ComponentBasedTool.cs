@@ -8,7 +8,6 @@ using LitJson;
 using JSTools = Jurassic;
 using JSLibrary = Jurassic.Library;
 using JSValue = Jurassic.Library.JSValue;
-using QDS = QDSDedicatedServer.Lib;
 
 [FactoryAttribute("Tools", "ComponentBasedTool")]
 public class ComponentBasedTool : Tool

@@ -1,6 +1,5 @@
 using Lidgren.Network;
 
-using f = FastString;
 
 [FactoryAttribute("Quests", "CubbsUpgradeQuest")]
 /// <summary>

@@ -5,7 +5,6 @@ using System.IO;
 using UnityEngine;
 using Jurassic.Library;
 
-using f = FastString;
 
 using Lidgren.Network;
 

@@ -1,10 +1,7 @@
 using System;
 using System.Linq;
-using EO.EOSComponents;
-using EO;
-using EO.EOSComponents.Adventure;
-using EO.EOSComponents.Action;
 using Lidgren.Network;
+using Frontiers;
 
 
 [Factory("Creatures", "DJPenguin")]

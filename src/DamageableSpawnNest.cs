@@ -2,7 +2,6 @@ using System.Linq;
 using System.IO;
 using Lidgren.Network;
 using UnityEngine;
-using f = FastString;
 using Jurassic.Library;
 [FactoryAttribute("Placeables", "DamageableSpawnNest")]
 /// <summary>

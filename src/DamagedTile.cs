@@ -2,7 +2,6 @@ using Lidgren.Network;
 using UnityEngine;
 using Jurassic.Library;
 
-using f = FastString;
 
 public class DamagedTile
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Lidgren.Network;
+using Frontiers;
 
 public class DocileJellyGlobalShock : FState<BaseCreature>
 {

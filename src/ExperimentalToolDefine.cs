@@ -1,4 +1,3 @@
-using FT.GameData;
 using UnityEngine;
 using System;
 using System.Collections.Generic;

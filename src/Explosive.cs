@@ -1,5 +1,4 @@
 using UnityEngine;
-using FT.GameData;
 
 [SingletonSet("ToolComponents","Explosive")]
 public class Explosive : ToolComponent {

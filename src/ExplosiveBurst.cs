@@ -1,5 +1,4 @@
 using UnityEngine;
-using FT.GameData;
 [SingletonSet("ToolComponents","ExplosiveBurst")]
 public class ExplosiveBurst : ToolComponent
 {
@@ -56,7 +55,7 @@ public class ExplosiveBurst : ToolComponent
 				}
 
 				if (entity.entityTypeID == 2 || entity.entityTypeID == 5) {
-				((EoSEntity)entity).receiveDamage(FT.GameData.DamageType.Explosive, (int)(Mydata.rank*1.35f), (Entity)Mydata.owner, FT.GameData.DamageInfo.None, true);
+				((EoSEntity)entity).receiveDamage(DamageType.Explosive, (int)(Mydata.rank*1.35f), (Entity)Mydata.owner, DamageInfo.None, true);
 			} else {
 				continue;
 			}

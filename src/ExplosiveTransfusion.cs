@@ -1,5 +1,4 @@
 using UnityEngine;
-using FT.GameData;
 
 [SingletonSet("ToolComponents","ExplosiveTransfusion")]
 public class ExplosiveTransfusion : ToolComponent
@@ -29,7 +28,7 @@ public class ExplosiveTransfusion : ToolComponent
 
     public override void OnDamageTarget(ToolComponentData data, nProjectile projectile, Entity target)
     {
-        ((EoSEntity)target).receiveDamage(FT.GameData.DamageType.Explosive, (int)(data.rank*1.35f), (Entity)data.owner, FT.GameData.DamageInfo.None, true);
+        ((EoSEntity)target).receiveDamage(DamageType.Explosive, (int)(data.rank*1.35f), (Entity)data.owner, DamageInfo.None, true);
         int healBack = target.ResistDamage(DamageType.Explosive,(int)(data.rank*1.35f));
         data.owner.receiveHeal(healBack,(Entity)data.owner);
     }

@@ -7,7 +7,8 @@ public enum GameState
     Initializing = 0,
     Running,
     ServerRestart,
-    Paused
+    Paused,
+    WorldReady
 }
 
 public enum GameStateMessage

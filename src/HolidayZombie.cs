@@ -1,3 +1,4 @@
+using UnityEngine;
 [FactoryAttribute( "Creatures", "HolidayZombie" )]
 public class HolidayZombie : BaseCreature
 {

@@ -1,3 +1,4 @@
+using UnityEngine;
 public class Holopet : ScriptedEntity
 {
 	public HolopetData holopetData;

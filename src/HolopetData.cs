@@ -1,3 +1,5 @@
+using UnityEngine;
+using LitJson;
 [FactoryAttribute( "Tangibles", "holopet" )]
 public class HolopetData : TangibleData
 {

@@ -1,3 +1,4 @@
+using UnityEngine;
 [FactoryAttribute( "Holopets", "GatherItems" )]
 public class HolopetGatherItems : ScriptedEntityBehaviour
 {

@@ -1,3 +1,4 @@
+using UnityEngine;
 [FactoryAttribute( "Holopets", "Knockback" )]
 public class HolopetKnockback : ScriptedEntityBehaviour
 {

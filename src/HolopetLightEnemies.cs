@@ -1,3 +1,4 @@
+using UnityEngine;
 [FactoryAttribute( "Holopets", "LightEnemies" )]
 public class HolopetLightEnemies : ScriptedEntityBehaviour
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ProgressBar;
 
 public class Image{
 	public Material material = null;

@@ -1,3 +1,4 @@
+using Factories;
 public class Inventory : Sack {
 	
 	public Inventory(int count) : base(count) {}

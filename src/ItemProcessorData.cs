@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using LitJson;
-using Ext;
 
 [Factory("Tangibles", "itemProcessor")]
 public class ItemProcessorData : PlaceableData {

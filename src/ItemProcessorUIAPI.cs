@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Coherent.UI.Binding;
-using gc;
 
 public class ItemProcessorUIAPI {
 	private static int lastPlaceableId;

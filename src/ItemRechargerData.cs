@@ -1,6 +1,5 @@
 using UnityEngine;
 using LitJson;
-using Ext;
 
 [Factory("Tangibles", "itemrecharger")]
 public class ItemRechargerData : PlaceableData {

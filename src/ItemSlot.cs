@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using gc;
 
 public enum ITEM_SLOT_STATE : byte {
 	NONE = 0,

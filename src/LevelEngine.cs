@@ -5,7 +5,6 @@ using UnityEngine;
 using System.Xml.Serialization;
 using Jurassic;
 using Lidgren.Network;
-using Networking;
 
 #region LevelEngines
 

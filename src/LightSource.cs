@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Jurassic;
 using Jurassic.Library;
-using AI;
 
 [Factory("Placeables","LightSource")]
 public class LightSource : PlaceableScript {

@@ -1,3 +1,4 @@
+using UnityEngine;
 [FactoryAttribute("Creatures", "MorterPenguin")]
 public class MorterPenguin : BaseCreature
 {

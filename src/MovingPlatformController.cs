@@ -1,3 +1,4 @@
+using UnityEngine;
 [FactoryAttribute("Placeables", "MovingPlatformController")]
 public class MovingPlatformController : PlaceableScript
 {

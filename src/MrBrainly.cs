@@ -1,3 +1,4 @@
+using UnityEngine;
 [FactoryAttribute("NPCs", "MrBrainly")]
 public class MrBrainly : NPCScript {
     PlayerEntity followTarget;

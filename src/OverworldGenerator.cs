@@ -7,7 +7,6 @@ using System.Threading;
 using LitJson;
 
 using Random = System.Random;
-using Generics;
 
 using PlanetoidData = MagnetosphereData.AlignedPlanetoidData;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Generics;
 
 public class Pack
 {

@@ -1,7 +1,4 @@
 using UnityEngine;
-using nPlayerProperties;
-using nStatusEntity;
-using nObservingState;
 
 [Factory("StatusEffects", "PercentageBuff")]
 public class PercentageBuff : StatusEffect {

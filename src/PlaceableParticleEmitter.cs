@@ -1,5 +1,4 @@
 using System;
-using DynamicPatcher;
 using UnityEngine;
 
 [Factory("Placeables", "PlaceableParticleEmitter")]

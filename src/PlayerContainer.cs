@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Factories;
 
 /// <summary>
 /// Contains all things related to a player that need to be serialized via save/joined lobby/exit lobby.

@@ -1,4 +1,3 @@
-using SV.Managers;
 using UnityEngine;
 
 public class PlayerExposurer

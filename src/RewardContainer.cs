@@ -7,6 +7,7 @@ using Coherent.UI.Binding;
 
 using UnityEngine;
 using System.IO;
+using Factories;
 
 /// <summary>
 /// For containing unclaimed rewards

@@ -1,15 +1,5 @@
 using UnityEngine;
 
-public enum SpawnFrequency : byte
-{
-    Sparse,
-    Common,
-    Abundant,
-
-    //Used for guis, not to be used in the editor
-    Mandatory
-}
-
 /// <summary>
 /// Determines when this creature will spawn by checking the percentage of the time a set of rules will be fulfilled
 /// </summary>

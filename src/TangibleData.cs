@@ -1,7 +1,6 @@
 using System;
 using LitJson;
 using UnityEngine;
-using f;
 
 public class TangibleData
 {

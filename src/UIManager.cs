@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Coherent.UI;
 using Coherent.UI.Binding;
-using CellConstants;
 using System.Linq;
 
 public class UIManager : MonoBehaviour

@@ -1,5 +1,4 @@
 using System;
-using EoS.Scripting.Interface;
 using UnityEngine;
 
 
@@ -64,7 +63,7 @@ public class VectorTeleporterAction : Action {
     bool IsAreaClear(int checkX, int checkY) {
         for (int x = 0; x < 3; x++) {
             for (int y = 0; y < 4; y++) {
-                if (owner.EOSWorld.GetForeground(checkX + x, checkY + y) != ForegroundTile.Empty)
+                if (owner.EOSWorld.GetForeground(checkX + x, checkY + y) != TerrainType.Empty)
                     return false;
             }
         }

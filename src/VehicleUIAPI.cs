@@ -1,5 +1,4 @@
 using UnityEngine;
-using UIBindings;
 using Coherent.UI;
 using Coherent.UI.Binding;
 

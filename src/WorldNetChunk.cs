@@ -6,8 +6,6 @@ using UnityEngine;
 using Jurassic;
 using Jurassic.Library;
 using Lidgren.Network;
-using gs;
-using f = Fabric;
 
 /// <summary>
 /// Network subject that is responsible for transmitting world changes to clients

@@ -2,12 +2,13 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-public delegate void OnProjectileEvent(nProjectile proj, ProjectileEvent evtType);
 public enum ProjectileEvent
 {
     update,
     collideTerrain,
     deallocate,
+    Created,
+    collide,
 }
 
 public class nProjectile : Entity
