@@ -96,11 +96,11 @@ public class AOETower : TowerScript
                         int Damage = AOETower.DamageAmount * (1 + hardpoint.UpgradeValue);
                         if (gc.net.IsServer)
                         {
-                            creature.receiveDamage(DamageType.EXPLOSIVE, Damage, null, DamageInfo.None, true);
+                            creature.receiveDamage(DamageType.Explosive, Damage, null, DamageInfo.None, true);
                         }
                         else if (!gc.net.IsClient)
                         {
-                            creature.receiveDamage(DamageType.EXPLOSIVE, Damage, null, DamageInfo.None, false);
+                            creature.receiveDamage(DamageType.Explosive, Damage, null, DamageInfo.None, false);
                         }
                         AnimationEffect effect2 = new AnimationEffect(1f, 1f, "effects/smallboom", 160, 160, 0.11f, new int[]
 						{

@@ -228,7 +228,7 @@ public class AlternateWorldManager {
                 onWorldReady();
         } else {
             // Client reads in data and finalizes the allocated world
-            ThreadEvents.AddThreadMessage(Threads.Behaviour, delegate (ThreadMessage msg) {
+            ThreadEvents.AddThreadMessage(Threads.Main, delegate (ThreadMessage msg) {
                 world.foregroundData = foreground;
                 world.backgroundData = background;
                 world.stateData = states;
@@ -316,7 +316,7 @@ public class AlternateWorldManager {
             EdgeAlternateWorld world = (EdgeAlternateWorld)game.getWorldByID(worldID);
 
             // Client will load the save on main thread since its behaviour thread
-            ThreadEvents.AddThreadMessage(Threads.Behaviour, delegate(ThreadMessage m) {
+            ThreadEvents.AddThreadMessage(Threads.Main, delegate(ThreadMessage m) {
                 lock(saveWorlds) {
                     if(worldName != null && !saveWorlds.ContainsKey(worldName)) {
                         WorldSave save;

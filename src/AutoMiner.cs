@@ -106,10 +106,10 @@ public class AutoMiner : ScriptedEntityBehaviour
 				case 0:
 				{
 					tile = new Point( (int)(deployable.pos.x +0.5), (int)(deployable.pos.y +0.5) );
-					if( deployable.EOSWorld.GetForeground( tile.x, tile.y ) == TerrainType.None )
+					if( deployable.EOSWorld.GetForeground( tile.x, tile.y ) == TerrainType.Empty )
 					{
 						tile.y++;
-						if( deployable.EOSWorld.GetForeground( tile.x, tile.y ) == TerrainType.None )
+						if( deployable.EOSWorld.GetForeground( tile.x, tile.y ) == TerrainType.Empty )
 							tile.y++;
 					}
 					GetDigSpeed( tile );
@@ -281,10 +281,10 @@ public class AutoMiner : ScriptedEntityBehaviour
 		}
 
 		TerrainType blockType = deployable.EOSWorld.GetForeground( tile.x, tile.y );
-		if( blockType == TerrainType.None )
+		if( blockType == TerrainType.Empty )
 		{
 			blockType = deployable.EOSWorld.GetForeground( tile.x, tile.y+1 );
-			if( blockType == TerrainType.None )
+			if( blockType == TerrainType.Empty )
 			{
 				digSpeed = 10;
 				return;
@@ -372,7 +372,7 @@ public class AutoMiner : ScriptedEntityBehaviour
 		else
 		{
 			blockType = deployable.EOSWorld.GetBackground( tile.x, tile.y );
-			if( blockType == TerrainType.None )
+			if( blockType == TerrainType.Empty )
 			{
 				digSpeed = 1;
 				return;

@@ -1068,7 +1068,7 @@ public class BaseCreature : ScriptedEntityBehaviour, IAgent<BaseCreature>, IPawn
     public virtual void BaseCreature_onKill() { }
 
     public void Suicide() {
-        scriptedEntity.receiveDamage(DamageType.Fire, 9999, scriptedEntity, DamageInfo.None, false);
+        scriptedEntity.receiveDamage(DamageType.Thermal, 9999, scriptedEntity, DamageInfo.None, false);
     }
     #endregion
     public override void onKill() {

@@ -49,7 +49,7 @@ public class BillboardBaseQuest : QuestScript
 
 	public override void OnGameEvent(Quest quest, QuestGameEvent evt, object parameter)
 	{
-		if(quest.State != QuestState.Proposed)
+		if(quest.State != QuestState.Active)
 		{
 			return;
 		}

@@ -109,7 +109,7 @@ public class BillboardBuffBotQuest : QuestScript
 	
 	public override bool OnCheckMarked(Quest quest, IEventMarker marker)
 	{
-		if(quest.State != QuestState.Proposed)
+		if(quest.State != QuestState.Active)
 		{
 			return false;
 		}
@@ -128,7 +128,7 @@ public class BillboardBuffBotQuest : QuestScript
 	
 	public override void OnGameEvent(Quest quest, QuestGameEvent evt, object parameter)
 	{
-		if(quest.State != QuestState.Proposed)
+		if(quest.State != QuestState.Active)
 		{
 			return;
 		}

@@ -96,7 +96,7 @@ public class BillboardCollectDataQuest : QuestScript
 	
 	public override void OnGameEvent(Quest quest, QuestGameEvent evt, object parameter)
 	{
-		if(quest.State != QuestState.Proposed)
+		if(quest.State != QuestState.Active)
 		{
 			return;
 		}

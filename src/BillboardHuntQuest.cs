@@ -144,7 +144,7 @@ public class BillboardHuntQuest : QuestScript
 	
 	public override bool OnCheckMarked(Quest quest, IEventMarker marker)
 	{
-		if(quest.State != QuestState.Proposed)
+		if(quest.State != QuestState.Active)
 		{
 			return false;
 		}
@@ -163,7 +163,7 @@ public class BillboardHuntQuest : QuestScript
 	
 	public override void OnGameEvent(Quest quest, QuestGameEvent evt, object parameter)
 	{
-		if(quest.State != QuestState.Proposed)
+		if(quest.State != QuestState.Active)
 		{
 			return;
 		}

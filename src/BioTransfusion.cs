@@ -33,7 +33,7 @@ public class BioTransfusion : ToolComponent
     public override void OnDamageTarget(ToolComponentData data, nProjectile projectile, Entity target)
     {
         // deal damage, add health
-        ((EoSEntity)target).receiveDamage(DamageType.Normal, (int)(data.rank * 1.35f), data.owner, DamageInfo.None, true);
+        ((EoSEntity)target).receiveDamage(DamageType.True, (int)(data.rank * 1.35f), data.owner, DamageInfo.None, true);
         int heal =  target.ResistDamage(DamageType.Toxic, (int)(data.rank * 1.35f));
         data.owner.receiveHeal(heal, data.owner);
     }

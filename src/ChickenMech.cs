@@ -284,7 +284,7 @@ public class ChickenMech : ScriptedEntityBehaviour {
                     continue;
                 }
                 int dam = baseDamage / 2 + vehicle.random.Next(0, baseDamage);
-                ((Creature)hitEnts[i]).receiveDamage(DamageType.Physical, dam, vehicle.mountedPlayer, DamageInfo.None, true);
+                ((Creature)hitEnts[i]).receiveDamage(DamageType.Kinetic, dam, vehicle.mountedPlayer, DamageInfo.None, true);
             }
         }
         end = start + mid * beamLength;

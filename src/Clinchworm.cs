@@ -233,7 +233,7 @@ public class Clinchworm : BaseCreature
         if (!gc.net.IsClient)
         {
             TerrainType foreground = base.scriptedEntity.EOSWorld.GetForeground(Mathf.RoundToInt(base.scriptedEntity.pos.x), Mathf.RoundToInt(base.scriptedEntity.pos.y));
-            if (foreground != TerrainType.BackgroundSolid && foreground != TerrainType.UnoArtificalRustTraining)
+            if (foreground != TerrainType.Unobtainium && foreground != TerrainType.UnoArtificalRustTraining)
             {
                 base.scriptedEntity.EOSWorld.DoDamageTile(true, TileDamageType.Blast, BaseCreature.rand.Next(0, 1) == 1, 999999, Mathf.RoundToInt(base.scriptedEntity.pos.x), Mathf.RoundToInt(base.scriptedEntity.pos.y), true, false);
             }

@@ -61,7 +61,7 @@ public class CollectListQuest: QuestScript
 
 	public override void OnGameEvent(Quest quest, QuestGameEvent evt, object parameter)
 	{
-		if (quest.State != QuestState.InProgress) return;
+		if (quest.State != QuestState.Active) return;
 		switch (evt)
 		{
 			case QuestGameEvent.ReceivedItem:

@@ -23,7 +23,7 @@ public class CommandCenter : PlaceableScript
 		if (gc.net.IsClient)
 		{
 			NetOutgoingMessage msg = gc.net.CreateMessage(0);
-			msg.Write((byte)CommandCenterMessage.RenameChange);
+			msg.Write((byte)CommandCenterMessage.Rename);
 			msg.Write(placeable.NameTag);
 			placeable.SendMessage(msg);
 		}
@@ -117,7 +117,7 @@ public class CommandCenter : PlaceableScript
 			if (gc.net.IsClient)
 			{
 				NetOutgoingMessage msg = gc.net.CreateMessage(0);
-				msg.Write((byte)CommandCenterMessage.RenameChange);
+				msg.Write((byte)CommandCenterMessage.Rename);
 				msg.Write(placeable.NameTag);
 				placeable.SendMessage(msg);
 			}
@@ -158,7 +158,7 @@ public class CommandCenter : PlaceableScript
 		CommandCenterMessage bad = (CommandCenterMessage)msg.ReadByte();
 		switch (bad)
 		{
-			case CommandCenterMessage.RenameChange:
+			case CommandCenterMessage.Rename:
 				placeable.NameTag = msg.ReadString();
 				break;
 		}

@@ -187,7 +187,7 @@ public class ComponentBasedTool : Tool
 		PlayerEntity player = (PlayerEntity)owner;
 		if (player != null)
 		{
-			if (data.ammoType != AmmoType.None)
+			if (data.ammoType != AmmoType.Count)
 			{
 				if (player.Container.ammoCache.GetAmmoCurrent(data.ammoType) == 0)
 					return;
@@ -508,7 +508,7 @@ public class ComponentBasedTool : Tool
 		
 			if(!gc.net.IsServer)
 			{
-				ThreadEvents.AddThreadMessage(Threads.main, (ThreadMessage msg)=>{
+				ThreadEvents.AddThreadMessage(Threads.Main, (ThreadMessage msg)=>{
 					gc.system.StartCoroutine(DoMuzzleFlash()); }
 				);
 			}

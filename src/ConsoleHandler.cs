@@ -110,7 +110,7 @@ public class ConsoleHandler
 	private static void LogCallback(string condition, string stackTrace, LogType type)
 	{
 		//need to dispatch onto the main thring here!
-		ThreadEvents.AddThreadMessage(Threads.MAIN, 
+		ThreadEvents.AddThreadMessage(Threads.Main, 
 		                              (ThreadMessage msg) => 
 		{
 			if(type == LogType.Error)

@@ -168,7 +168,7 @@ public class ConsumableData : ToolData
 				break;
 			case ConsumableType.BUFF:
 				break;
-			case ConsumableType.VEHICLE:
+			case ConsumableType.VEHICLE_MAKER:
 				string vehicleGUID = cd.targetTag;
 				if(!gc.net.IsClient) //on server or in single player
 				{
@@ -180,7 +180,7 @@ public class ConsumableData : ToolData
 					player.Network.ActivateItem(item);
 				}
 				break;
-			case ConsumableType.MOUNT:
+			case ConsumableType.DEPLOYABLE_MAKER:
 				string deployableTag = cd.targetTag;
 				
 				if(!gc.net.IsClient) //on server or in single player

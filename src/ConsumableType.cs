@@ -12,5 +12,8 @@ public enum ConsumableType
 	MAP,
 	CONVERSATION,
 	WHOOPUS,
-	NONE
+	NONE,
+	BUFF,
+	EMOTE,
+	PUPPET_UI
 }

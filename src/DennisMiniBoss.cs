@@ -123,7 +123,7 @@ public class DennisMiniBoss : BaseCreature
             if (hitEntities[i] != null)
             {
                 if (hitEntities[i].entityTypeID == (int)EntityType.Player)
-                    ((PlayerEntity)hitEntities[i]).receiveDamage(DamageType.Heat, 25, scriptedEntity);
+                    ((PlayerEntity)hitEntities[i]).receiveDamage(DamageType.Thermal, 25, scriptedEntity);
             }
             else
                 break;

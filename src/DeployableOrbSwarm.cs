@@ -86,7 +86,7 @@ public class DeployableOrbSwarm : ScriptedEntityBehaviour
 
             Creature humanoid = (Creature)other;
 
-            humanoid.receiveDamage(DamageType.Bullet, random.Next(data.minDamage, data.maxDamage), myDeployable, DamageInfo.None, true);
+            humanoid.receiveDamage(DamageType.Kinetic, random.Next(data.minDamage, data.maxDamage), myDeployable, DamageInfo.None, true);
 
             myDeployable.kill();
         }

@@ -78,7 +78,7 @@ public class Dungeon
 
         if (EGame.i != null)
         {
-            ThreadEvents.AddThreadMessage(Threads.MAIN, new OnEngineMessage((ThreadMessage msg) =>
+            ThreadEvents.AddThreadMessage(Threads.Main, new OnEngineMessage((ThreadMessage msg) =>
             {
                 script.Generate(this, rootRoom, onDungeonReady);
             }));
@@ -246,7 +246,7 @@ public class Dungeon
                 EnterRoom(player, room.roomID, 0, onWarped);
             }
         }
-        else if (doorIndex == 0 && cRoom.roomInfo.roomType == RoomType.Start)//Else leave dungeon
+        else if (doorIndex == 0 && cRoom.roomInfo.roomType == RoomType.Entry)//Else leave dungeon
         {
             LeaveDungeon(player);
         }

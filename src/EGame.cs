@@ -555,7 +555,7 @@ public partial class EGame : Game
 			currentWorld = mainMenuWorld;
 			
 			mainMenuWorld.loadLevel(new WorldSettings(){name="MainMenu"}, (World menuWorld, bool successMenu) => {				
-				ThreadEvents.AddThreadMessage(Threads.MAIN, (ThreadMessage m)=>{
+				ThreadEvents.AddThreadMessage(Threads.Main, (ThreadMessage m)=>{
 					
 					// setup the manager
 					worldManager = new AlternateWorldManager(this);
@@ -895,7 +895,7 @@ public partial class EGame : Game
 	
 	public void CreateEmptyWorld(onCallback complete)
 	{
-		ThreadEvents.AddThreadMessage(Threads.MAIN, (ThreadMessage m)=>{	
+		ThreadEvents.AddThreadMessage(Threads.Main, (ThreadMessage m)=>{	
 			
 			// unload everything!
 			gc.system.UnloadResources();
@@ -989,7 +989,7 @@ public partial class EGame : Game
 				UnityEngine.Debug.Log("Loading finished...");
 				
 				// load the generation
-				ThreadEvents.AddThreadMessage(Threads.MAIN, (ThreadMessage mx)=>{
+				ThreadEvents.AddThreadMessage(Threads.Main, (ThreadMessage mx)=>{
 					
 					overWorld.loadLevel(new EdgeOverworldSettings() {
 						name = "overworld", 

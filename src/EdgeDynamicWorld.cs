@@ -118,7 +118,7 @@ public class EdgeDynamicWorld : EdgeWorld
 
 		if (sky  && EGame.i != null)
 		{
-			ThreadEvents.AddThreadMessage(Threads.Foreground, (ThreadMessage msg) =>
+			ThreadEvents.AddThreadMessage(Threads.Main, (ThreadMessage msg) =>
 			{
 				skyRenderer = new SkyRenderer();
 			});
@@ -163,7 +163,7 @@ public class EdgeDynamicWorld : EdgeWorld
 			{
 				for(int i = 0; i < dynamicSettings.tilesUnaffected.Count; i++)
 				{
-					AddTileInfoFlag(dynamicSettings.tilesUnaffected[i].GetHash(), TileInfo.Updated);
+					AddTileInfoFlag(dynamicSettings.tilesUnaffected[i].GetHash(), TileInfo.WasTileUnaffected);
 				}
 			}
 		}
@@ -173,7 +173,7 @@ public class EdgeDynamicWorld : EdgeWorld
 
 	public bool IsPredefinedEventLocked(int x, int y)
 	{
-		if((GetTileInfo(x,y) & TileInfo.Updated) == TileInfo.Updated)
+		if((GetTileInfo(x,y) & TileInfo.WasTileUnaffected) == TileInfo.WasTileUnaffected)
 			return false;
 
 		PredefinedEvent pe = predefinedEventManager.GetPredefinedEvent(x, y);
@@ -596,7 +596,7 @@ public class EdgeDynamicWorld : EdgeWorld
 
 			if (damageType == TileDamageType.Blast)
 			{
-				if (GetForeground(x, y) >= TerrainType.PlaceableStart)
+				if (GetForeground(x, y) >= TerrainType.PlaceableTrigger)
 				{
 					SetDisabled(x, y, true);
 					return true;
@@ -660,7 +660,7 @@ public class EdgeDynamicWorld : EdgeWorld
 	public bool IsTile(bool foreground, int x, int y)
 	{
 		TerrainType t = GetForeground(x, y);
-		if (t > TerrainType.PlaceableIntangible)
+		if (t > TerrainType.PlaceableTrigger)
 			return false;
 		if(t == TerrainType.Empty)
 			return false;
@@ -668,7 +668,7 @@ public class EdgeDynamicWorld : EdgeWorld
 		if (!foreground)
 		{
 			t = GetBackground(x, y);
-			if (t > TerrainType.PlaceableIntangible)
+			if (t > TerrainType.PlaceableTrigger)
 				return false;
 			if(t == TerrainType.Empty)
 				return false;

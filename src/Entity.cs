@@ -346,7 +346,7 @@ public class Entity {
 		}
 		
 		//вычислим урон
-		if(damageType != DamageType.Normal) {
+		if(damageType != DamageType.True) {
 			amount = ResistDamage(damageType, amount);
 		}
 
@@ -475,7 +475,7 @@ public class Entity {
 			return;
 		}
 		
-		if(a.collides != Collides.None && b.collides != Collides.None && (int)a.collides + (int)b.collides > 4) {
+		if(a.collides != Collides.Never && b.collides != Collides.Never && (int)a.collides + (int)b.collides > 4) {
 			if(a.collideTest(b) && b.collideTest(a)) {
 				solveCollision(world, a, b);
 			}

@@ -495,7 +495,7 @@ public class EoSEntity : Entity, IAggroTarget, IConverser, IEventMarker, INetwor
 		
 		if (dmg != 0)
 		{
-			if (damageType != DamageType.Absolute)
+			if (damageType != DamageType.True)
 			{
 				amount = ShieldDamage(amount);
 			}

@@ -50,7 +50,7 @@ public class EventKillCreatures : PredefinedEventStageScript
 		if (gc.net.IsClient)
 			return;
 
-		if (gameEvt == PredefinedEventGameEvents.CreatureKilled)
+		if (gameEvt == PredefinedEventGameEvents.KilledEntity)
 		{
 			Creature c = parameter as Creature;
 			if (c != null)

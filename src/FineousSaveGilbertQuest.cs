@@ -33,7 +33,7 @@ public class FineousSaveGilbertQuest : QuestScript {
 	//we use this to pre-check/hint for favorable combat targets.
 	public override bool OnCheckMarked (Quest quest, IEventMarker marker)
 	{
-		if (quest.State != QuestState.NotComplete) return false;
+		if (quest.State != QuestState.Active) return false;
 		EoSEntity entity 																= marker as EoSEntity;
 		if (entity != null && entity.entityTypeID == EntityType.Creature){
 			Creature creature															= (Creature) entity;
@@ -49,7 +49,7 @@ public class FineousSaveGilbertQuest : QuestScript {
 	
 	public override void OnGameEvent (Quest quest, QuestGameEvent evt, object parameter)
 	{
-		if (quest.State != QuestState.NotComplete) return;
+		if (quest.State != QuestState.Active) return;
 		
 		switch(evt){
 		case QuestGameEvent.KilledEntity:

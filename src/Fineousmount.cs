@@ -264,7 +264,7 @@ public class Fineousmount : ScriptedEntityBehaviour {
 				if (entities[i].factionID == Faction.Player)continue;
 				
 				int damage										= baseDamage/2 + vehicle.random.Next(0,baseDamage); 
-				((Creature)entities[i]).receiveDamage(DamageType.Energy,damage,vehicle.mountedPlayer,DamageInfo.None,true);
+				((Creature)entities[i]).receiveDamage(DamageType.Thermal,damage,vehicle.mountedPlayer,DamageInfo.None,true);
 			}
 		}
 		

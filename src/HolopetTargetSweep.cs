@@ -66,7 +66,7 @@ public class HolopetTargetSweep : ScriptedEntityBehaviour {
 					if(targetEntities[i].factionID == pet.owner.factionID){
 						continue;
 					}
-					((Creature)targetEntities[i]).receiveDamage(DamageType.Impact, cycleDamage, pet.owner, DamageInfo.None, true);
+					((Creature)targetEntities[i]).receiveDamage(DamageType.Kinetic, cycleDamage, pet.owner, DamageInfo.None, true);
 				}
 			}
 		}

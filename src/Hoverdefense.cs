@@ -321,7 +321,7 @@ public class Hoverdefense : ScriptedEntityBehaviour
                     int damage;
                     // some random variance in damage
                     damage = baseDamage / 2 + vehicle.random.Next(0, baseDamage);
-                    ((Creature)targets[j]).receiveDamage(DamageType.Laser, damage, vehicle.mountedPlayer, DamageInfo.None, true);
+                    ((Creature)targets[j]).receiveDamage(DamageType.Thermal, damage, vehicle.mountedPlayer, DamageInfo.None, true);
                 }
             }
         }

@@ -8,14 +8,14 @@ public class ItemDropRules
         if (sourceSlot == targetSlot) return;
 
         if (!sourceSlot.Item.isEmpty() && sourceSlot.Item.getTangibleData().noDrop &&
-        targetSlot.SlotType != SlotType.Normal && targetSlot.SlotType != SlotType.Gear && targetSlot.SlotType != SlotType.Toolbar && targetSlot.GameSlot != GameSlot.Trash)
+        targetSlot.SlotType != SlotType.Inventory && targetSlot.SlotType != SlotType.Gear && targetSlot.SlotType != SlotType.Toolbar && targetSlot.GameSlot != GameSlot.Trash)
         {
             sourceSlot.RefreshIcon();
             return;
         }
 
         if (!targetSlot.Item.isEmpty() && targetSlot.Item.getTangibleData().noDrop &&
-        sourceSlot.SlotType != SlotType.Normal && sourceSlot.SlotType != SlotType.Gear && sourceSlot.SlotType != SlotType.Toolbar && sourceSlot.GameSlot != GameSlot.Trash)
+        sourceSlot.SlotType != SlotType.Inventory && sourceSlot.SlotType != SlotType.Gear && sourceSlot.SlotType != SlotType.Toolbar && sourceSlot.GameSlot != GameSlot.Trash)
         {
             sourceSlot.RefreshIcon();
             return;
@@ -40,7 +40,7 @@ public class ItemDropRules
                         OnSwapAndMerge(false, sourceSlotList[0], targetSlotList[0]);
                     }
 
-                    if (sourceSlot.SlotType == SlotType.Normal)
+                    if (sourceSlot.SlotType == SlotType.Inventory)
                     {
                         var targetSlotList = ItemSlot.GetSlots(SlotInfo.inventorySlots[tbIndex]);
                         OnSwapAndMerge(false, sourceSlot, targetSlotList[0]);
@@ -66,7 +66,7 @@ public class ItemDropRules
             {
                 if (EGame.i.getSettings().toolbarInInventory)
                 {
-                    if (targetSlot.SlotType == SlotType.Normal)
+                    if (targetSlot.SlotType == SlotType.Inventory)
                     {
                         var sourceSlotIndex = SlotInfo.GetGameSlotIndex(sourceSlot.GameSlot, SlotInfo.toolbarSlots);
                         var sourceSlotList = ItemSlot.GetSlots(SlotInfo.inventorySlots[sourceSlotIndex]);
@@ -115,10 +115,10 @@ public class ItemDropRules
         if (targetSlot.SlotType == SlotType.Toolbar)
         {
             var toolbar = targetSlot.sack as Toolbar;
-            if (sourceSlot.SlotType != SlotType.Normal && sourceSlot.SlotType != SlotType.Toolbar) return false;
+            if (sourceSlot.SlotType != SlotType.Inventory && sourceSlot.SlotType != SlotType.Toolbar) return false;
 
             var index = toolbar.GetToolbarReference(sourceSlot.Item);
-            if (index != -1 && sourceSlot.SlotType == SlotType.Normal)
+            if (index != -1 && sourceSlot.SlotType == SlotType.Inventory)
             {
                 toolbar.ClearToolbarReference(sourceSlot.Item);
             }
@@ -287,7 +287,7 @@ public class ItemDropRules
                 }
         }
 
-        if (sourceSlotType == SlotType.Normal)
+        if (sourceSlotType == SlotType.Inventory)
         {
             if (EGame.i.getSettings().toolbarInInventory)
             {

@@ -161,7 +161,7 @@ public class Leaper : BaseCreature
                     if (entity.entityTypeID == 2)
                     {
                         EoSEntity obj = (EoSEntity)entity;
-                        obj.receiveDamage(DamageType.Combat, this.CreatureData.contactDamage + 5, scriptedEntity, DamageInfo.None, true);
+                        obj.receiveDamage(DamageType.Kinetic, this.CreatureData.contactDamage + 5, scriptedEntity, DamageInfo.None, true);
                     }
                 }
             }

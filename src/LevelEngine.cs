@@ -135,7 +135,7 @@ public class EdgeMap {
     public void setTileState(int x, int y, TileState state) {
         if (x < 0 || x >= width || y < 0 || y >= height)
             return;
-        if (terrain[y, x].foreground == TerrainType.None)
+        if (terrain[y, x].foreground == TerrainType.Empty)
             return;
 
         terrain[y, x].state = state;

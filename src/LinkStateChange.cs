@@ -3,5 +3,6 @@ public enum LinkStateChange
 	Linked,
 	Unlinked,
 	Powered,
-	Unpowered
+	Unpowered,
+	Unchanged
 }

@@ -97,9 +97,9 @@ public class MiniMapRenderer
 								var fg = world.GetForeground(x + startX + neighbours[i].x, y + startY + neighbours[i].y);
 								var bg = world.GetBackground(x + startX + neighbours[i].x, y + startY + neighbours[i].y);
 
-								if (fg == TerrainType.None)
+								if (fg == TerrainType.Empty)
 								{
-									if (bg == TerrainType.None || TileRules.IsGlass(bg))
+									if (bg == TerrainType.Empty || TileRules.IsGlass(bg))
 									{
 										neighbourLight = true;
 										break;
@@ -112,7 +112,7 @@ public class MiniMapRenderer
                                 var tt = world.GetForeground(x + startX, y + startY);
 								col = TileRules.GetColor(tt);
 
-								if (tt == TerrainType.None)
+								if (tt == TerrainType.Empty)
 								{
 									col = Color.Lerp(Color.black, TileRules.GetColor(world.GetBackground(x + startX, y + startY)), 0.5f);
 								}

@@ -482,7 +482,7 @@ public class NPC : ScriptedEntity {
             if (!gc.net.IsClient)
             {
                 NPCData npcData = (NPCData)this.data;
-                target.receiveDamage(DamageType.Energy, (int)(npcData.attackDamage + ((3.0f * (float)npcData.attackDamage * pos.y) / currentWorld.height)), this, DamageInfo.None, true);
+                target.receiveDamage(DamageType.Thermal, (int)(npcData.attackDamage + ((3.0f * (float)npcData.attackDamage * pos.y) / currentWorld.height)), this, DamageInfo.None, true);
             }
     }
 

@@ -208,14 +208,14 @@ public class NPCManager : INetworkSubject
     #region Network Code
     public void CreatePacket(SubjectEvent eventType, NetworkEvent evt)
     {
-		if (eventType == SubjectEvent.Initialize)
+		if (eventType == SubjectEvent.Add)
 		{
 			evt.message.Write(info.uniqueID);
         }
     }
 	public void ReceivePacket(SubjectEvent eventType, NetworkEvent evt)
 	{
-		if (eventType == SubjectEvent.Initialize)
+		if (eventType == SubjectEvent.Add)
 		{
 			info.uniqueID = evt.message.ReadUInt16();
 		}

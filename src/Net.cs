@@ -303,7 +303,7 @@ public class Net
     }
     public void SendEvent(List<NetConnection> receivers,NetworkEvent evt)
     {
-        if(evt.type==NetworkPacketType.None){
+        if(evt.type==NetworkPacketType.Undefined){
             Debug.LogError("Unknown Network Packet");
             return;
         }
@@ -312,7 +312,7 @@ public class Net
     }
     public void SendEvent(NetConnection receiver,NetworkEvent evt)
     {
-        if(evt.type==NetworkPacketType.None){
+        if(evt.type==NetworkPacketType.Undefined){
             Debug.LogError("Unknown Network Packet");
             return;
         }
@@ -321,7 +321,7 @@ public class Net
     }
     public void SendEvent(NetworkEvent evt)
     {
-        if(evt.type==NetworkPacketType.None){
+        if(evt.type==NetworkPacketType.Undefined){
             Debug.LogError("Unknown Network Packet");
             return;
         }

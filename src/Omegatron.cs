@@ -239,7 +239,7 @@ public class Omegatron : BaseCreature
 			if (e == null)
 				break;
 			if (e.entityTypeID == EntityTypeID.PLAYER)
-				(e as EoSEntity).receiveDamage(DamageType.Melee,
+				(e as EoSEntity).receiveDamage(DamageType.Kinetic,
 				                               OMEGA_CONTACT_DAMAGE,
 				                               scriptedEntity);
 		}
@@ -659,7 +659,7 @@ public class OmegatronDoomBoomState : FState<BaseCreature>
 	}
 	
 	public void OnSteeringEvent(FSM<BaseCreature> fsm, Omegatron omega, SteeringEvent evt) {
-		if(evt == SteeringEvent.PathCompleted) {
+		if(evt == SteeringEvent.Arrived) {
 			omega.doomMode = true;
 			fsm.ChangeState(OmegatronDoomFireState.i);
 		}
@@ -851,7 +851,7 @@ public class OmegatronOrbMoveState : FState<BaseCreature>
 	}
 
 	public void OnSteeringEvent(FSM<BaseCreature> fsm, Omegatron omega, SteeringEvent evt) {
-		if(evt == SteeringEvent.PathCompleted) {
+		if(evt == SteeringEvent.Arrived) {
 			omega.scriptedEntity.nav.velocity = Vector2.zero;
 			fsm.ChangeState(OmegatronOrbFireState.i);
 		}

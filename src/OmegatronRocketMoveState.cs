@@ -34,7 +34,7 @@ public class OmegatronRocketMoveState : FState<BaseCreature> {
 
 	public void OnSteeringEvent(FSM<BaseCreature> fsm, Omegatron omega, SteeringEvent evt)
 	{
-		if(evt == SteeringEvent.PathComplete) {
+		if(evt == SteeringEvent.Arrived) {
 			omega.scriptedEntity.nav.velocity = Vector2.zero;
 			fsm.ChangeState(OmegatronRocketAimState.i);
 		}

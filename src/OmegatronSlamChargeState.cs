@@ -35,7 +35,7 @@ public class OmegatronSlamChargeState : FState<BaseCreature>
 
 	public void OnSteeringEvent(FSM<BaseCreature> fsm, Omegatron omega, SteeringEvent evt)
 	{
-		if(evt == SteeringEvent.PathComplete) {
+		if(evt == SteeringEvent.Arrived) {
 			omega.StopLoop(Fabric.EventManager.ROBOT_ROCKET_MISISLE_FLY);
 			omega.scriptedEntity.nav.maxSpeed = omega.OMEGA_SLAM_CHARGE_MOVE_SPEED - 1.0f;
 			omega.SetBunkerHatch(omega.pickedBunker, true);

@@ -35,7 +35,7 @@ public class OmegatronSlamDropState : FState<BaseCreature>
 	
 	public void OnSteeringEvent(FSM<BaseCreature> fsm, Omegatron omega, SteeringEvent evt)
 	{
-		if(evt == SteeringEvent.PathComplete) {
+		if(evt == SteeringEvent.Arrived) {
 			omega.ScreenShake();
 			omega.DoSlamDamage();
 			omega.scriptedEntity.nav.maxSpeed = 5.0f;

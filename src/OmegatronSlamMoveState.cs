@@ -31,7 +31,7 @@ public class OmegatronSlamMoveState : FState<BaseCreature>
 
 	public void OnSteeringEvent(FSM<BaseCreature> fsm, Omegatron omega, SteeringEvent evt)
 	{
-		if(evt == SteeringEvent.PathComplete) {
+		if(evt == SteeringEvent.Arrived) {
 			omega.scriptedEntity.nav.velocity = Vector2.zero;
 			fsm.ChangeState(OmegatronSlamChargeState.i);
 		}

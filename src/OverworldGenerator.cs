@@ -390,7 +390,7 @@ public class OverworldGenerator : WorldGenerator
             	msg.target = new object[] { belt, tables, alu.Next(), latch };
             	msg.callback = callback;
 
-            	ThreadEvents.GetWorker(i++).AddThreadMessage(msg);
+            	ThreadEvents.AddThreadMessage(ThreadEvents.GetWorker(i++), msg);
 			}
 			else
 			{
@@ -448,7 +448,7 @@ public class OverworldGenerator : WorldGenerator
                     int startX = rand.Next(0, (int)bounds.width) + (int)bounds.xMin;
                     int startY = rand.Next(0, (int)bounds.height) + (int)bounds.yMin;
 
-                    while (terrain[startY, startX].foreground == TerrainType.Air)
+                    while (terrain[startY, startX].foreground == TerrainType.Empty)
                     {
                         startX = rand.Next(0, (int)bounds.width) + (int)bounds.xMin;
                         startY = rand.Next(0, (int)bounds.height) + (int)bounds.yMin;
@@ -477,7 +477,7 @@ public class OverworldGenerator : WorldGenerator
                     int endY = rand.Next(0, (int)bounds.height) + (int)bounds.yMin;
 
                     // but only on solids..
-                    while (terrain[endY, endX].foreground == TerrainType.Air)
+                    while (terrain[endY, endX].foreground == TerrainType.Empty)
                     {
                         endX = rand.Next(0, (int)bounds.width) + (int)bounds.xMin;
                         endY = rand.Next(0, (int)bounds.height) + (int)bounds.yMin;

@@ -28,7 +28,7 @@ public class PenguinMorter : ScriptedEntityBehaviour {
         {
             ScriptedEntity entity = ((ScriptedEntity)other);
             BaseCreature script = (BaseCreature)entity.script;
-            if (script.MyCreatureDetail == BaseCreature.CreatureDetail.Normal) {
+            if (script.MyCreatureDetail == BaseCreature.CreatureDetail.NONE) {
                 ApplyDamge();
                 SoundKill();
             }
@@ -59,12 +59,12 @@ public class PenguinMorter : ScriptedEntityBehaviour {
                 if (entity.entityTypeID == 2 || entity.entityTypeID == 5) // Player or Creature
                 {
                     if (entity.entityTypeID == 2) {
-                        ((EoSEntity)entity).receiveDamage(DamageType.Radiation, Damage, scriptedEntity);
+                        ((EoSEntity)entity).receiveDamage(DamageType.Toxic, Damage, scriptedEntity);
                     } else {
                         ScriptedEntity condemned = ((ScriptedEntity)entity);
                         BaseCreature script = (BaseCreature)condemned.script;
-                        if (script.MyCreatureDetail == BaseCreature.CreatureDetail.Normal) {
-                            ((EoSEntity)entity).receiveDamage(DamageType.Radiation, 20, scriptedEntity);
+                        if (script.MyCreatureDetail == BaseCreature.CreatureDetail.NONE) {
+                            ((EoSEntity)entity).receiveDamage(DamageType.Toxic, 20, scriptedEntity);
                         }
                     }
                 }

@@ -68,7 +68,7 @@ public class PlaceListQuest : QuestScript
 
     public override void OnGameEvent(Quest quest, QuestGameEvent evt, object parameter)
     {
-        if (quest.State != QuestState.Idle)
+        if (quest.State != QuestState.Active)
             return;
 
         switch (evt)

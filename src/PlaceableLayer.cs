@@ -113,7 +113,7 @@ public class PlaceableLayer {
                     p.script.init();
                 }
                 AddToSector(p, p.area[0]);
-                p.world.AddTileInfoFlag(p.area[0].x, p.area[0].y, TileInfo.PLACEABLE);
+                p.world.AddTileInfoFlag(p.area[0].x, p.area[0].y, TileInfo.Placeable);
                 if (p.IsUniversalPlaceable())
                     EGame.i.GetUniversalPlaceables().RegisterPlaceable(p);
             }
@@ -138,7 +138,7 @@ public class PlaceableLayer {
         }
         lock (placeableHomes) {
             AddToSector(placeable, placeable.area[0]);
-            placeable.world.AddTileInfoFlag(placeable.area[0].x, placeable.area[0].y, TileInfo.PLACEABLE);
+            placeable.world.AddTileInfoFlag(placeable.area[0].x, placeable.area[0].y, TileInfo.Placeable);
             placeableHomes.Add(placeable.area[0].GetHash(), placeable);
         }
         for (int i = 0; i < placeable.area.Length; i++) {
@@ -181,7 +181,7 @@ public class PlaceableLayer {
         lock (placeableHomes) {
             placeableHomes.Add(placeable.area[0].GetHash(), placeable);
             AddToSector(placeable, placeable.area[0]);
-            placeable.world.AddTileInfoFlag(placeable.area[0].x, placeable.area[0].y, TileInfo.PLACEABLE);
+            placeable.world.AddTileInfoFlag(placeable.area[0].x, placeable.area[0].y, TileInfo.Placeable);
         }
         for (int i = 0; i < placeable.area.Length; i++) {
             placeableAreas.Add(placeable.area[i].GetHash(), placeable);
@@ -280,7 +280,7 @@ public class PlaceableLayer {
 
         placeableHomes.Remove(placeable.area[0].GetHash());
         RemoveFromSector(placeable, placeable.area[0]);
-        placeable.world.RemoveTileInfoFlag(placeable.area[0].x, placeable.area[0].y, TileInfo.PLACEABLE);
+        placeable.world.RemoveTileInfoFlag(placeable.area[0].x, placeable.area[0].y, TileInfo.Placeable);
         for (int i = 0; i < placeable.area.Length; i++) {
             placeableAreas.Remove(placeable.area[i].GetHash());
         }
@@ -315,7 +315,7 @@ public class PlaceableLayer {
         lock (placeableHomes) {
             placeableHomes.Remove(placeable.area[0].GetHash());
             RemoveFromSector(placeable, placeable.area[0]);
-            placeable.world.RemoveTileInfoFlag(placeable.area[0].x, placeable.area[0].y, TileInfo.PLACEABLE);
+            placeable.world.RemoveTileInfoFlag(placeable.area[0].x, placeable.area[0].y, TileInfo.Placeable);
         }
         for (int i = 0; i < placeable.area.Length; i++) {
             placeableAreas.Remove(placeable.area[i].GetHash());

@@ -832,7 +832,7 @@ public class PlayerEntity : Humanoid {
                         {
                             SteamAPI.CSteamAchievements_ProgressStat("ACH_KILLERJOKE");
                         }
-                        receiveDamage(DamageType.Collision, amount, this);
+                        receiveDamage(DamageType.True, amount, this);
                     }
                 }
             }
@@ -852,7 +852,7 @@ public class PlayerEntity : Humanoid {
                             int damageAmount = Mathf.RoundToInt((mounted.previousYVel - 40 * vehicleGravity) / (mounted.maxVel.y - 40 * vehicleGravity) * maxHealth * this.mounted.fallingDamageModifier);
                             damageAmount = (int)(damageAmount * Stats.attributes[PlayerAttribute.FallDamageModifier]);
 
-                            mounted.receiveDamage(DamageType.Collision, damageAmount, this, DamageInfo.None, gc.net.IsConnected);
+                            mounted.receiveDamage(DamageType.True, damageAmount, this, DamageInfo.None, gc.net.IsConnected);
                         }
                     }
                 }
@@ -1105,7 +1105,7 @@ public class PlayerEntity : Humanoid {
                 if (Stats != null)
                 {
                     amount = (int)(amount * Stats.attributes[PlayerAttribute.FallDamageModifier]);
-                    receiveDamage(DamageType.Collision, amount, this);
+                    receiveDamage(DamageType.True, amount, this);
                     vel.y = 0;
                 }
             }
@@ -1344,7 +1344,7 @@ public class PlayerEntity : Humanoid {
 
         base.receiveDamage(damageType, amount, from, info, send);
 
-        if (shield > 0 && damageType != DamageType.Collision)
+        if (shield > 0 && damageType != DamageType.True)
         {
             gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>("911107024"), pos);
         }
@@ -1445,7 +1445,7 @@ public class PlayerEntity : Humanoid {
             else
             {
                 TerrainType terrain = EOSWorld.GetForeground((int)pos.x, (int)pos.y + 3);
-                if (terrain >= TerrainType.Floor)
+                if (terrain >= TerrainType.StructureDirt)
                 {
                     sound = EGame.i.getDatabase().getTangible<SoundData>("911110642");
                 }
@@ -1464,7 +1464,7 @@ public class PlayerEntity : Humanoid {
             else
             {
                 TerrainType terrain = EOSWorld.GetForeground((int)pos.x, (int)pos.y + 3);
-                if (terrain >= TerrainType.Floor)
+                if (terrain >= TerrainType.StructureDirt)
                 {
                     sound = EGame.i.getDatabase().getTangible<SoundData>("911107278");
                 }

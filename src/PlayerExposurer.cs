@@ -99,7 +99,7 @@ public class PlayerExposurer
                 int damage = (int)((depthPercent * 100 * 1.5f) + ((newExposureRank - currentExposureRank) * 0.1f));
                 if (damage >= playerEntity.health)
                     SteamAPI.CSteamAchievements_SetAchievement(jfbsdfgaa.gfdgfdks30);
-                playerEntity.receiveDamage(DamageType.ToxicGas, damage, playerEntity);
+                playerEntity.receiveDamage(DamageType.Toxic, damage, playerEntity);
                 exposureDamageTick.set(1);
             }
         }

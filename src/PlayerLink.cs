@@ -687,7 +687,7 @@ public class PlayerLink : INetworkSubject
                         }
 
                         AvatarSave.NetworkAvatars = avatarSaves.ToArray();
-                        ThreadEvents.AddThreadMessage(Threads.InGame, delegate(ThreadMessage loadedMsg)
+                        ThreadEvents.AddThreadMessage(Threads.Main, delegate(ThreadMessage loadedMsg)
                         {
                             LoadingUI.Close();
                             UIManager.Connected();
@@ -955,7 +955,7 @@ public class PlayerLink : INetworkSubject
                         uint loreUUID = evt.message.ReadUInt32();
                         LoreData loreData = EGame.i.getDatabase().getTangible<LoreData>(loreUUID);
                         byte index = evt.message.ReadByte();
-                        ThreadEvents.AddThreadMessage(Threads.InGame, delegate(ThreadMessage msgz)
+                        ThreadEvents.AddThreadMessage(Threads.Main, delegate(ThreadMessage msgz)
                         {
                             EGame.i.getLocalPlayer().Stats.codex.UnlockLore(loreData, index);
                         });

@@ -258,7 +258,7 @@ public class PlayerStats
         }
 
         //Apply these players upgrades.
-        for (int index = 0; index < (byte)PlayerUpgrade.MAX; index++)
+        for (int index = 0; index < (byte)PlayerUpgrade.Count; index++)
         {
             var upgrade = (PlayerUpgrade)index;
 

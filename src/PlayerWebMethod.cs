@@ -209,7 +209,7 @@ public class PlayerWebMethod : WebController
             string avatarName = "Loading...";
             WebItemInfo[] gear = null;
             WebItemInfo[] inv = null;
-            WebUpgradeInfo[] upgrades = new WebUpgradeInfo[(int)PlayerUpgrade.MAX];
+            WebUpgradeInfo[] upgrades = new WebUpgradeInfo[(int)PlayerUpgrade.Count];
             int location = 2;
             if (playerEntity == null)
             {

@@ -93,7 +93,7 @@ public class Quests
             gc.net.RegisterSubject(quest);
         }
 
-        ThreadEvents.AddThreadMessage(Threads.Engine, (msg) =>
+        ThreadEvents.AddThreadMessage(Threads.Main, (msg) =>
         {
             if (this.onQuestEvent != null)
                 this.onQuestEvent(QuestEventType.Added, quest);
@@ -123,7 +123,7 @@ public class Quests
 
     void onQuestChanged(QuestEventType type, Quest quest)
     {
-        ThreadEvents.AddThreadMessage(Threads.Engine, (msg) =>
+        ThreadEvents.AddThreadMessage(Threads.Main, (msg) =>
         {
             if (this.onQuestEvent != null)
                 this.onQuestEvent(QuestEventType.Update, quest);
@@ -141,7 +141,7 @@ public class Quests
         if (gc.net.IsServer)
             gc.net.UnregisterSubject(quest);
 
-        ThreadEvents.AddThreadMessage(Threads.Engine, (msg) =>
+        ThreadEvents.AddThreadMessage(Threads.Main, (msg) =>
         {
             if (this.onQuestEvent != null)
                 this.onQuestEvent(QuestEventType.Abort, quest);
@@ -235,7 +235,7 @@ public class Quests
             this.AddQuest(quest.data.chainQuestGUID);
         }
 
-        ThreadEvents.AddThreadMessage(Threads.Engine, (msg) =>
+        ThreadEvents.AddThreadMessage(Threads.Main, (msg) =>
         {
             if (quest.data.silent == false)
             {

@@ -132,7 +132,7 @@ public class RejuvenationBeam : ComponentBasedTool
 
                     Vector2 betweenVect = (nearbyEntities[i].pos + nearbyEntities[i].size / 2.0f) - startLaserPos;
                     if (owner.currentWorld.collisionMap.raycastCollision(startLaserPos.x, startLaserPos.y, betweenVect.x, betweenVect.y,
-                                                                         out hDist, out hPoint, CollisionType.Blocking))
+                                                                         out hDist, out hPoint, CollisionType.Both))
                         continue;
 
 

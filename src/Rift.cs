@@ -294,7 +294,7 @@ public class Rift : INetworkSubject
 
 		//use thread events to call OnCreate on script to allow
 		//for cross script communication
-		ThreadEvents.AddThreadMessage(Threads.LogicRunner,
+		ThreadEvents.AddThreadMessage(Threads.Main,
 				(ThreadMessage msg) =>
 				{
 					if (script != null)

@@ -137,7 +137,7 @@ public class RiftGenerator
 				int x2 = x + j;
 				int y2 = y + i;
 				TerrainType foreground = this.overworld.GetForeground(x2, y2);
-				if (!TileRules.IsNatural(foreground) || foreground != TerrainType.empty)
+				if (!TileRules.IsNatural(foreground) || foreground != TerrainType.Empty)
 				{
 					return false;
 				}
@@ -147,7 +147,7 @@ public class RiftGenerator
 		{
 			int x3 = x + k;
 			TerrainType foreground2 = this.overworld.GetForeground(x3, y + 7);
-			if (!TileRules.IsNatural(foreground2) || foreground2 != TerrainType.empty)
+			if (!TileRules.IsNatural(foreground2) || foreground2 != TerrainType.Empty)
 			{
 				return false;
 			}
@@ -265,11 +265,11 @@ public class RiftGenerator
 			{
 				int x = (int)position.x + i;
 				int y = (int)position.y + j;
-				if (world.GetForeground(x, y) != TerrainType.empty)
+				if (world.GetForeground(x, y) != TerrainType.Empty)
 				{
 					return false;
 				}
-				if (world.GetBackground(x, y) >= TerrainType.caveDark)
+				if (world.GetBackground(x, y) >= TerrainType.StructureDirt)
 				{
 					return false;
 				}
@@ -286,7 +286,7 @@ public class RiftGenerator
 			bool flag = true;
 			for (int i = 0; i < size; i++)
 			{
-				if (world.GetForeground((int)position.x + i, (int)position.y + size) == TerrainType.empty)
+				if (world.GetForeground((int)position.x + i, (int)position.y + size) == TerrainType.Empty)
 				{
 					flag = false;
 					break;

@@ -30,7 +30,7 @@ public class RiftQuest : QuestScript
 
 	public override void OnGameEvent(Quest quest, QuestGameEvent evt, object parameter)
 	{
-		if (quest.State != QuestState.Awake)
+		if (quest.State != QuestState.Active)
 		{
 			return;
 		}
@@ -98,7 +98,7 @@ public class RiftQuest : QuestScript
 
 	public override bool OnCheckMarked(Quest quest, IEventMarker marker)
 	{
-		if (quest.State != QuestState.Awake)
+		if (quest.State != QuestState.Active)
 		{
 			return false;
 		}

@@ -254,7 +254,7 @@ public class SkyManager
         sky.AddSkyLayer(skyLayer);
         primal.Add(skyLayer);
 
-        biomeLayers[(int)Biome.Protolife] = protolife;
+        biomeLayers[(int)Biome.ProtoLife] = protolife;
         biomeLayers[(int)Biome.Comet] = comet;
         biomeLayers[(int)Biome.Dirtball] = dirtBall;
         biomeLayers[(int)Biome.Primal] = primal;
@@ -342,14 +342,14 @@ public class SkyManager
             }
         }
 
-        if (currentBiome == Biome.Protolife && protoSpecks == null)
+        if (currentBiome == Biome.ProtoLife && protoSpecks == null)
         {
             protoSpecks = UnityEngine.Object.Instantiate<GameObject>(protoSpecksPrefab);
             protoSpecks.transform.parent = gc.system.transform;
             protoSpecks.transform.localPosition = new Vector3(0, 0, 10f);
         }
 
-        if (currentBiome != Biome.Protolife && protoSpecks != null)
+        if (currentBiome != Biome.ProtoLife && protoSpecks != null)
         {
             UnityEngine.Object.Destroy(protoSpecks);
             protoSpecks = null;

@@ -58,7 +58,7 @@ public class SolidTileLayer : nTileRenderer
 
                 int health = map.tileHealther.GetHealth(X, Y);
                 TerrainType tile2 = world.GetForeground(X, Y);
-                if (tile2 == TerrainType.Air) tile2 = world.GetBackground(X, Y);
+                if (tile2 == TerrainType.Empty) tile2 = world.GetBackground(X, Y);
 
                 float percentage = (float)health / (float)map.tileHealther.GetStartHealth(tile2);
 

@@ -267,7 +267,7 @@ public class SpriteTextManager
         return smallFont;
     }
 
-    public SpriteText CreateText(string text, Vector2 position, Color color, float lifeTime = -1f, SpriteTextType type = SpriteTextType.Generic, SpriteTextFont font = SpriteTextFont.Small, SpriteTextAlignment alignment = SpriteTextAlignment.Left)
+    public SpriteText CreateText(string text, Vector2 position, Color color, float lifeTime = -1f, SpriteTextType type = SpriteTextType.Static, SpriteTextFont font = SpriteTextFont.Small, SpriteTextAlignment alignment = SpriteTextAlignment.Left)
     {
         SpriteText stext = new SpriteText
         {

@@ -17,7 +17,7 @@ public class Teleporter : PlaceableScript {
         if( gc.net.IsClient )
         {
             var msg = gc.net.CreateMessage( (byte)MessageHandling.Placeable );
-            msg.Write( (byte)CommandCenterMessage.GUI_MESSAGE );
+            msg.Write( (byte)CommandCenterMessage.Rename );
             msg.Write( placeable.NameTag );
             placeable.SendMessage( msg, false );
         }
@@ -92,7 +92,7 @@ public class Teleporter : PlaceableScript {
             if( gc.net.IsClient )
             {
                 var msg = gc.net.CreateMessage( (byte)MessageHandling.Placeable );
-                msg.Write( (byte)CommandCenterMessage.GUI_MESSAGE );
+                msg.Write( (byte)CommandCenterMessage.Rename );
                 msg.Write( placeable.NameTag );
                 placeable.SendMessage( msg, false );
             }
@@ -144,7 +144,7 @@ public class Teleporter : PlaceableScript {
         CommandCenterMessage type = (CommandCenterMessage)msg.ReadByte();
         switch( type )
         {
-        case CommandCenterMessage.GUI_MESSAGE:
+        case CommandCenterMessage.Rename:
         {
             placeable.NameTag = msg.ReadString();
             break;

@@ -12,7 +12,7 @@ public class TextLoader {
 	
 	public void Load( onCallback readyCallback ) {
 		
-		ThreadEvents.AddThreadMessage( Threads.MAIN_THREAD , delegate( ThreadMessage msg ) {
+		ThreadEvents.AddThreadMessage( Threads.Main , delegate( ThreadMessage msg ) {
 			try {
 				TextAsset tas = (TextAsset) Resources.Load( textPath , typeof( TextAsset ) );
 				this.text = tas.text;

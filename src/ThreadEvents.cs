@@ -4,17 +4,17 @@ using System.Threading;
 public class ThreadEvents {
 	
 	public const int workerCount = 5;
-	private static Thread[] threads = new Thread[ (byte) Threads.Total];
+	private static Thread[] threads = new Thread[ (byte) Threads.Count];
 	private static LockFreeQueue<ThreadMessage>[] messageQueue;
-	private static EventWaitHandle[] wait = new AutoResetEvent[ (byte) Threads.Total];
+	private static EventWaitHandle[] wait = new AutoResetEvent[ (byte) Threads.Count];
 
-	private static int[] messageCount = new int[ (byte) Threads.Total];
+	private static int[] messageCount = new int[ (byte) Threads.Count];
 	
 	public static void Start() {
 
-		messageQueue = new LockFreeQueue<ThreadMessage>[ (byte) Threads.Total];
+		messageQueue = new LockFreeQueue<ThreadMessage>[ (byte) Threads.Count];
 		
-		for( int i = 0; i < ( byte ) Threads.Total; i++ ) {
+		for( int i = 0; i < ( byte ) Threads.Count; i++ ) {
 			
 			if( i == 0 ) {
 				threads[ i ] = Thread.CurrentThread;
@@ -36,16 +36,16 @@ public class ThreadEvents {
 
 	public static void Reset() {
 
-		messageQueue = new LockFreeQueue<ThreadMessage>[ (byte) Threads.Total];
+		messageQueue = new LockFreeQueue<ThreadMessage>[ (byte) Threads.Count];
 		
-		for( int i = 0; i < ( byte ) Threads.Total; i++ ) {
+		for( int i = 0; i < ( byte ) Threads.Count; i++ ) {
 			threads[i] = null;
 		}
 		
 	}
 	
 	public static void AddThreadMessage( ThreadMessage msg ) {
-		AddThreadMessage(  Threads.MAIN_THREAD , msg ); 
+		AddThreadMessage(  Threads.Main , msg ); 
 	}
 	
 	public static void AddThreadMessage( Threads thread , ThreadMessage msg ) {
@@ -56,7 +56,7 @@ public class ThreadEvents {
 		
 		messageQueue[ (byte) thread ].Enqueue( msg );
 		messageCount[ (byte) thread]++;
-		if( thread != Threads.MAIN_THREAD ) wait[ (byte) thread ].Set();
+		if( thread != Threads.Main ) wait[ (byte) thread ].Set();
 		
 	}
 	
@@ -69,7 +69,7 @@ public class ThreadEvents {
 			target = parameter
 		};
 		
-		AddThreadMessage( Threads.MAIN_THREAD , msg );
+		AddThreadMessage( Threads.Main , msg );
 	}
 
 	public static void PIOS( onCallback callback ) {
@@ -130,7 +130,7 @@ public class ThreadEvents {
 			
 			try{ 
 				
-				if(CURRENT_THREAD != Threads.MAIN_THREAD) wait[ ( byte )CURRENT_THREAD].WaitOne();
+				if(CURRENT_THREAD != Threads.Main) wait[ ( byte )CURRENT_THREAD].WaitOne();
 				
 				ThreadMessage msg;
 				while( messageQueue[ (byte)CURRENT_THREAD] != null && messageQueue[ (byte)CURRENT_THREAD].TryDequeue( out msg ) ) {
@@ -139,7 +139,7 @@ public class ThreadEvents {
 					messageCount[ (byte) CURRENT_THREAD]--;
 					if( msg.endUpdate ) { break; }
 				}
-				if( threads[ (byte)CURRENT_THREAD] == null || CURRENT_THREAD == Threads.MAIN_THREAD ) { break; }
+				if( threads[ (byte)CURRENT_THREAD] == null || CURRENT_THREAD == Threads.Main ) { break; }
 				
 			}catch( Exception ex ) {
 				UnityEngine.Debug.LogError( ex + "\n" + Environment.StackTrace );

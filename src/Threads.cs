@@ -15,7 +15,8 @@ public enum Threads : byte
 	PIOS = 12,
 	PIOSUI = 13,
 	Liquids = 14,
+	GENERATION = 15,
 
 	// --------------------------
-	Count = 15
+	Count = 16
 }

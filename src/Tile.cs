@@ -33,7 +33,7 @@ public struct Tile : CollisionData {
             return 0;
         }
 		
-        return this.foreground != TerrainType.None && this.foreground != TerrainType.PlaceableBlend ? 1 : 0;
+        return this.foreground != TerrainType.Empty && this.foreground != TerrainType.PlaceableBlend ? 1 : 0;
     }
 
     public int GetCollisionData ( CollisionType placeableMask ) {
@@ -61,7 +61,7 @@ public struct Tile : CollisionData {
     }
 
     public bool GetValidFixture () {
-        return this.foreground != TerrainType.None && this.foreground < TerrainType.Formation;
+        return this.foreground != TerrainType.Empty && this.foreground < TerrainType.Formation;
     }
 
     public bool ForegroundBlockLight {
@@ -70,7 +70,7 @@ public struct Tile : CollisionData {
                 return false;
             }
             else {
-                return this.foreground != TerrainType.None && !TileRules.IsGlass( this.foreground ) && !TileRules.IsSystem( this.foreground );
+                return this.foreground != TerrainType.Empty && !TileRules.IsGlass( this.foreground ) && !TileRules.IsSystem( this.foreground );
             }
 
         }
@@ -78,7 +78,7 @@ public struct Tile : CollisionData {
 
     public bool BackgroundBlockLight {
         get {
-            return this.background != TerrainType.None && !TileRules.IsGlass( this.background ) && !TileRules.IsSystem( this.background );
+            return this.background != TerrainType.Empty && !TileRules.IsGlass( this.background ) && !TileRules.IsSystem( this.background );
         }
     }
 }

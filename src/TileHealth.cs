@@ -46,7 +46,7 @@ public class TileHealth {
     public int GetHealth( int x , int y ) {
         int pHash = EdgeWorld.GetPointHash( (ushort)x , (ushort)y );
         TerrainType terrainType = this.world.GetForeground( x , y );
-        if ( terrainType == TerrainType.None ) {
+        if ( terrainType == TerrainType.Empty ) {
             terrainType = this.world.GetBackground( x , y );
         }
         if ( !this.damagedTiles.ContainsKey( pHash ) ) {
@@ -59,7 +59,7 @@ public class TileHealth {
     public TileDamageType GetDamageType( int x , int y ) {
         int pHash = EdgeWorld.GetPointHash( (ushort)x , (ushort)y );
         TerrainType terrainType = this.world.GetForeground( x , y );
-        if ( terrainType == TerrainType.None ) {
+        if ( terrainType == TerrainType.Empty ) {
             terrainType = this.world.GetBackground( x , y );
         }
         if ( !this.damagedTiles.ContainsKey( pHash ) ) {
@@ -80,7 +80,7 @@ public class TileHealth {
     public bool RepairTile( int x , int y , int amount ) {
         int pHash = EdgeWorld.GetPointHash( (ushort)x , (ushort)y );
         TerrainType terrainType = this.world.GetForeground( x , y );
-        if ( terrainType == TerrainType.None ) {
+        if ( terrainType == TerrainType.Empty ) {
             terrainType = this.world.GetBackground( x , y );
         }
         if ( this.damagedTiles.ContainsKey( pHash ) ) {
@@ -110,7 +110,7 @@ public class TileHealth {
     public bool DamageTile ( int x , int y , TileDamageType tileDamageType , int damage ) {
         int pHash = EdgeWorld.GetPointHash( (ushort)x , (ushort)y );
         TerrainType terrainType = this.world.GetForeground( x , y );
-        if ( terrainType == TerrainType.None ) {
+        if ( terrainType == TerrainType.Empty ) {
             terrainType = this.world.GetBackground( x , y );
         }
         if ( this.damagedTiles.ContainsKey( pHash ) ) {
@@ -145,7 +145,7 @@ public class TileHealth {
             EdgeWorld.GetPointHash( key , out x , out y );
             DamagedTile dt = this.damagedTiles[key];
             TerrainType terrainType = this.world.GetForeground( x , y );
-            if ( terrainType == TerrainType.None ) {
+            if ( terrainType == TerrainType.Empty ) {
                 terrainType = this.world.GetBackground( x , y );
             }
             if ( dt.damageType == TileDamageType.Heat && dt.lastTick + 5 < Time.time ) {

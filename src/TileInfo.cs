@@ -8,5 +8,6 @@ public enum TileInfo : byte
 	Background = 0x2,
 	State = 0x4,
 	Placeable = 0x8,
-	WasTileUnaffected = 0x10
+	WasTileUnaffected = 0x10,
+	MascotIconAdjacent = 0x20
 }

@@ -85,7 +85,7 @@ public class TitanCrab : BaseCreature
 			}
 			if (scanResults1[i].entityTypeID == 2)
 			{
-				((PlayerEntity)scanResults1[i]).receiveDamage(DamageType.OnTouch, 50, this.scriptedEntity, DamageInfo.None, true);
+				((PlayerEntity)scanResults1[i]).receiveDamage(DamageType.Kinetic, 50, this.scriptedEntity, DamageInfo.None, true);
 			}
 		}
 
@@ -98,7 +98,7 @@ public class TitanCrab : BaseCreature
 			}
 			if (scanResults1[i].entityTypeID == 2)
 			{
-				((PlayerEntity)scanResults1[i]).receiveDamage(DamageType.OnTouch, 50, this.scriptedEntity, DamageInfo.None, true);
+				((PlayerEntity)scanResults1[i]).receiveDamage(DamageType.Kinetic, 50, this.scriptedEntity, DamageInfo.None, true);
 			}
 		}
 

@@ -76,7 +76,7 @@ public class TitanCrabBeam : FState<BaseCreature>
 			checkPos.x -= 8;
 		}
 		checkPos.y += 5;
-		if (entity.scriptedEntity.EOSWorld.GetForeground((int)checkPos.x, (int)checkPos.y) == TerrainType.Sky)
+		if (entity.scriptedEntity.EOSWorld.GetForeground((int)checkPos.x, (int)checkPos.y) == TerrainType.Empty)
 		{
 			entity.scriptedEntity.accel.x *= -1f;
 

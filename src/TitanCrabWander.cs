@@ -23,7 +23,7 @@ public class TitanCrabWander : FState<BaseCreature>
 			checkPos.x -= 3;
 		}
 		checkPos.y += 5;
-		if (entity.scriptedEntity.EOSWorld.GetForeground((int)checkPos.x, (int)checkPos.y) == TerrainType.Sky)
+		if (entity.scriptedEntity.EOSWorld.GetForeground((int)checkPos.x, (int)checkPos.y) == TerrainType.Empty)
 		{
 			entity.scriptedEntity.accel.x *= -1f;
 

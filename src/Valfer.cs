@@ -60,7 +60,7 @@ public class Valfer : BaseCreature {
     public override void BaseCreature_OnReceiveMessage(NetIncomingMessage msg) {
         ValferEvent type = (ValferEvent)msg.ReadByte();
         switch (type) {
-            case ValferEvent.KillEffect: KillMe();break;
+            case ValferEvent.Murdered: KillMe();break;
         }
     }
 
@@ -71,7 +71,7 @@ public class Valfer : BaseCreature {
 
         if (gc.net.IsServer) {
             NetOutgoingMessage m = gc.net.CreateMessage(0);
-            m.Write((byte)ValferEvent.KillEffect);
+            m.Write((byte)ValferEvent.Murdered);
             SendMessage(m);
         }
 

@@ -1130,7 +1130,7 @@ public class Vehicle : ScriptedEntity
             }
         }
 
-        this.receiveDamage(DamageType.D, ((VehicleData)data).decayRate, this, DamageInfo.None, gc.net.IsConnected);
+        this.receiveDamage(DamageType.True, ((VehicleData)data).decayRate, this, DamageInfo.None, gc.net.IsConnected);
         
     }
     

@@ -443,7 +443,7 @@ public class WorldGenerator
         }
         if (force)
         {
-            if ((data.fixtures & FixtureType.EntranceTop) == FixtureType.EntranceTop)
+            if ((data.fixtures & FixtureType.Floor) == FixtureType.Floor)
             {
                 for (int i = 0; i < data.requiredArea.x; i++)
                 {
@@ -455,7 +455,7 @@ public class WorldGenerator
                     }
                 }
             }
-            else if ((data.fixtures & FixtureType.EntranceBack) == FixtureType.EntranceBack)
+            else if ((data.fixtures & FixtureType.Background) == FixtureType.Background)
             {
                 for (int i = 0; i < data.requiredArea.x; i++)
                 {

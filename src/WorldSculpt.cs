@@ -672,10 +672,10 @@ public class WorldSculpt {
           double d3 = System.Math.Abs(k2 - point.y);
           double d4 = strength * 0.5 * (1 + beltRandom.Next(-10, 11) * .015);
           
-          if(terrain[k2, j2].foreground >= TerrainType.Hexbricks) {
+          if(terrain[k2, j2].foreground >= TerrainType.StructureDirt) {
             continue;
           } 
-          if(terrain[k2, j2].background >= TerrainType.Hexbricks) {
+          if(terrain[k2, j2].background >= TerrainType.StructureDirt) {
             continue; 
           }
 

@@ -759,7 +759,7 @@ public class CraftHopper : Sack
 
         if (data != null)
         {
-            ThreadEvents.AddThreadMessage(Threads.Game, delegate (ThreadMessage msg)
+            ThreadEvents.AddThreadMessage(Threads.Main, delegate (ThreadMessage msg)
             {
                 EGame.i.RecordEvent(f.S.A.jn(-1639524457) + data.guid);
             });

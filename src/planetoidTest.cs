@@ -6,7 +6,7 @@ public class planetoidTest : MonoBehaviour
 
     void Start()
     {
-        planetoid = new Planetoid(0, new System.Random(), Biome.forest, 12, new Rect(0, 0, 1000, 600));
+        planetoid = new Planetoid(0, new System.Random(), Biome.ProtoLife, 12, new Rect(0, 0, 1000, 600));
     }
 
     void OnDrawGizmos()

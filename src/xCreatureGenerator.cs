@@ -228,7 +228,7 @@ public class xCreatureGenerator
                     continue;
 
                 sensor.generating = true;
-                ThreadEvents.AddThreadMessage(Threads.Secondary, delegate (ThreadMessage msg)
+                ThreadEvents.AddThreadMessage(Threads.Spawns, delegate (ThreadMessage msg)
                 {
                     _Generate(world, sensor);
                     sensor.generating = false;
