@@ -26,6 +26,13 @@ namespace UnityEngine
 			}
 		}
 
+		public static bool operator ==(Vector3 a, Vector3 b)
+		{
+			float dx = a.x - b.x, dy = a.y - b.y, dz = a.z - b.z;
+			return dx * dx + dy * dy + dz * dz < 1e-10f;
+		}
+		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
+
 		public override bool Equals(object o) { return o is Vector3 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z); }
 		public override int GetHashCode() { return HashCode.Combine(x, y, z); }
 		public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z); }

@@ -1,0 +1,25 @@
+// Stand-in for Unity's UnityEngine.Material: keeps the values it is given, renders nothing.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Material : Object
+	{
+		public Shader shader;
+		public Color color = Color.white;
+		public Vector2 mainTextureOffset = Vector2.zero;
+		public Vector2 mainTextureScale = Vector2.one;
+		public int passCount = 1;
+
+		public Material(Shader shader) { this.shader = shader; }
+		public Material(Material source)
+		{
+			shader = source.shader; color = source.color; name = source.name;
+			mainTextureOffset = source.mainTextureOffset; mainTextureScale = source.mainTextureScale;
+		}
+		// Unity once took shader source text here; the stand-in keeps only a shader named by it.
+		public Material(string contents) { shader = new Shader { name = contents }; }
+
+		public void SetPass(int pass) { }
+	}
+}
