@@ -7,6 +7,7 @@ namespace UnityEngine
 
 		public EventType type = EventType.Layout;
 		public Vector2 mousePosition;
+		public KeyCode keyCode;
 
 		public EventType GetTypeForControl(int controlID) { return type; }
 	}

@@ -1,0 +1,27 @@
+// Stand-in for Unity's UnityEngine.Application. dataPath is the folder the program runs from, which holds
+// the game's data (Resources/ and the rest); Quit ends FrameLoop's run after OnApplicationQuit is sent.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+	public static class Application
+	{
+		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar); } }
+		public static bool isEditor { get { return false; } }
+		public static int targetFrameRate { get; set; } = -1;
+
+		public static RuntimePlatform platform
+		{
+			get { return OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer; }
+		}
+
+		public static void Quit() { FrameLoop.quitRequested = true; }
+
+		// There are no scenes to load: the one scene stays.
+		public static AsyncOperation LoadLevelAsync(string levelName) { return new AsyncOperation(); }
+
+		// No browser here.
+		public static void OpenURL(string url) { }
+	}
+}
