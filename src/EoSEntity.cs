@@ -729,7 +729,7 @@ public class EoSEntity : Entity, IAggroTarget, IConverser, IEventMarker, INetwor
 				
 				random = new System.Random(seed);
 	
-				OnCreateAdd(evt.message);
+				OnCreateAdd((NetOutgoingMessage)evt.message);
 			}
 			break;
 
@@ -742,7 +742,7 @@ public class EoSEntity : Entity, IAggroTarget, IConverser, IEventMarker, INetwor
 				evt.message.WriteVariableInt32(health);
 				evt.message.WriteVariableInt32(maxHealth);
 			
-				OnCreateUpdate(evt.message);
+				OnCreateUpdate((NetOutgoingMessage)evt.message);
 			}
 			break;
 		}
@@ -840,7 +840,7 @@ public class EoSEntity : Entity, IAggroTarget, IConverser, IEventMarker, INetwor
     						break;
     
     					case EntityMessage.EntityMessage:
-                            OnReceiveMessage(evt.message);
+                            OnReceiveMessage((NetIncomingMessage)evt.message);
     						break;
     				}
     				break;

@@ -254,7 +254,7 @@ public class NPC : ScriptedEntity {
 			evt.message.Write (this.info.worldID);
             evt.message.Write(this.data.uniqueID);
             evt.message.Write((byte)GetStateIndex());
-            this.customData.Send(evt.message);
+            this.customData.Send((NetOutgoingMessage)evt.message);
             break;
 		case SubjectEvent.Update:
             if(this.currentAnim != null)
@@ -283,7 +283,7 @@ public class NPC : ScriptedEntity {
             this.currentWorld = EGame.i.getWorldByID (evt.message.ReadUInt16 ()); //from sector we're in
             NPCData data = EGame.i.getDatabase().getTangible<NPCData>(evt.message.ReadUInt32());
             int stateKeyFrame = (int)evt.message.ReadByte();
-            this.customData.Receive(evt.message);
+            this.customData.Receive((NetIncomingMessage)evt.message);
 
             if (data != null)
             {

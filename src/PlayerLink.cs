@@ -907,7 +907,7 @@ public class PlayerLink : INetworkSubject
                         break;
                     case PlayerLinkMessage.BannerMessage:
                         Item itemMsg = new Item();
-                        itemMsg.Receive(evt.message);
+                        itemMsg.Receive((NetIncomingMessage)evt.message);
                         BannerTextUIAPI.AddItemBannerText(itemMsg);
                         break;
                     case PlayerLinkMessage.LockedMessage:
@@ -974,7 +974,7 @@ public class PlayerLink : INetworkSubject
                                 for (int i = 0; i < dataLength; i++)
                                 {
                                     Item item = new Item();
-                                    item.Receive(evt.message);
+                                    item.Receive((NetIncomingMessage)evt.message);
                                     vehicle.vehicleSack[i] = item;
                                 }
                                 
@@ -1010,7 +1010,7 @@ public class PlayerLink : INetworkSubject
                         for (int i = 0; i < itemCount; i++)
                         {
                             Item item = new Item();
-                            item.Receive(evt.message);
+                            item.Receive((NetIncomingMessage)evt.message);
                             items.Add(item);
                         }
                         playerEntity.Container.rewards.AddItems(items);
@@ -1037,7 +1037,7 @@ public class PlayerLink : INetworkSubject
                         byte slot = evt.message.ReadByte();
                         float cooldown = evt.message.ReadFloat();
                         Item item1 = new Item();
-                        item1.Receive(evt.message);
+                        item1.Receive((NetIncomingMessage)evt.message);
 
                         KitUIAPI.onKitUpdated(evt1, slot, cooldown, item1);
                         break;

@@ -426,7 +426,7 @@ public class Rift : INetworkSubject
 				evt.message.Write(riftData.uniqueID);
 				evt.message.Write(timeLeft);
 				evt.message.Write(phase);
-				customData.Send(evt.message);
+				customData.Send((NetOutgoingMessage)evt.message);
 				break;
 			case SubjectEvent.Remove:
 
@@ -452,7 +452,7 @@ public class Rift : INetworkSubject
 				}
 				timeLeft = evt.message.ReadDouble();
 				phase = evt.message.ReadInt32();
-				customData.Receive(evt.message);
+				customData.Receive((NetIncomingMessage)evt.message);
 				if (script != null)
 				{
 					script.rift = this;

@@ -449,7 +449,7 @@ public class UniversalPlaceables : INetworkSubject
 
                                 if (foundPlaceable != null)
                                 {
-                                    foundPlaceable.ReceiveMessage(evt.message);
+                                    foundPlaceable.ReceiveMessage((NetIncomingMessage)evt.message);
                                 }
 
                                 if (this.registeredPlaceables.ContainsKey(placeableScriptName))
@@ -464,7 +464,7 @@ public class UniversalPlaceables : INetworkSubject
                                                 placeables[i] = foundPlaceable;
                                             } else
                                             {
-                                                placeables[i].ReceiveUniversalMessage(evt.message);
+                                                placeables[i].ReceiveUniversalMessage((NetIncomingMessage)evt.message);
                                             }
                                             break;
                                         }

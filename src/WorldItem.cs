@@ -193,7 +193,7 @@ public class WorldItem : EoSEntity{
 		switch(eventType) {
 		case SubjectEvent.Add:
 			evt.message.Write(info.worldID);
-			item.Send(evt.message);
+			item.Send((Lidgren.Network.NetOutgoingMessage)evt.message);
 			break;
 		}
 		base.CreatePacket(eventType, evt);
@@ -207,7 +207,7 @@ public class WorldItem : EoSEntity{
 			currentWorld = EGame.i.getWorldByID(evt.message.ReadUInt16());
 
 			Item wItem = new Item ();
-			wItem.Receive (evt.message);
+			wItem.Receive ((Lidgren.Network.NetIncomingMessage)evt.message);
 			LoadSettings(new WorldItemSettings { item = wItem });
 			if(currentWorld != null)
 				currentWorld.deferredAdd(this);

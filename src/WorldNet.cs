@@ -174,7 +174,7 @@ public class WorldNet : INetworkSubject{
 		case SubjectEvent.Add:
 			evt.message.Write(worldID);
 
-			world.customData.Send(evt.message);
+			world.customData.Send((NetOutgoingMessage)evt.message);
 
 			if (world == EGame.i.getOverworld()) {
 				evt.message.Write(EGame.i.getOverworld().IsDaytime()); //Daytime
@@ -222,7 +222,7 @@ public class WorldNet : INetworkSubject{
 		switch(eventType) {
 		case SubjectEvent.Add:
 			worldID = evt.message.ReadUInt16();
-			customData.Receive(evt.message);
+			customData.Receive((NetIncomingMessage)evt.message);
 			loadedDaytime = evt.message.ReadBoolean();
 			evt.message.ReadPadBits();
 			worldWidth = evt.message.ReadInt32();

@@ -463,7 +463,7 @@ public class WorldNetChunk : INetworkSubject
                         
                     case WorldChunkMessage.AddPlaceable:
                     {
-                        PlayerEntity placedBy = EoSEntity.Receive<PlayerEntity> (evt.message);
+                        PlayerEntity placedBy = EoSEntity.Receive<PlayerEntity> ((NetIncomingMessage)evt.message);
                         
                         bool loaded = evt.message.ReadBoolean ();
                         evt.message.ReadPadBits ();
@@ -527,7 +527,7 @@ public class WorldNetChunk : INetworkSubject
                     {
                         x = evt.message.ReadByte () + sectorX;
                         y = evt.message.ReadByte () + sectorY;
-                        PlayerEntity remover = EoSEntity.Receive<PlayerEntity> (evt.message);
+                        PlayerEntity remover = EoSEntity.Receive<PlayerEntity> ((NetIncomingMessage)evt.message);
 
                         Placeable toRemove = world.placeableLayer.GetPlaceable (new Point (x, y));
 
@@ -549,7 +549,7 @@ public class WorldNetChunk : INetworkSubject
 
                         Placeable placeableToMessage = world.placeableLayer.GetPlaceable(new Point(x, y));
                         if (placeableToMessage != null) {
-                            placeableToMessage.ReceiveMessage(evt.message);
+                            placeableToMessage.ReceiveMessage((NetIncomingMessage)evt.message);
                         }
                         break;
                     }
