@@ -16,6 +16,11 @@ namespace Lidgren.Network
 			return server;
 		}
 
+		public NetSendResult SendMessage(NetBuffer msg, NetDeliveryMethod method, int sequenceChannel)
+		{
+			return SendMessage(msg, server, method, sequenceChannel);
+		}
+
 		public void Disconnect(string bye)
 		{
 			server?.Disconnect(bye);
