@@ -38,8 +38,8 @@ public class NetworkTests
 			do Assert.True(atServer.TryTake(out evt, 5000)); while (evt.type != NetworkPacketType.Event);
 			var received = new CustomData();
 			received.Receive((NetIncomingMessage)evt.message);
-			Assert.Equal(sent.dump(), received.dump());
-			Assert.Equal(evt.client, server.connectedClients[0]);
+			Assert.Equal(sent._data, received._data);
+			Assert.Same(server.connectedClients[0], evt.client);
 		}
 		finally
 		{
