@@ -78,8 +78,6 @@ namespace LitJson
 
 		public static implicit operator JsonData(string v) => new JsonData(v);
 		public static implicit operator JsonData(int v) => new JsonData(v);
-		public static implicit operator JsonData(long v) => new JsonData(v);
-		public static implicit operator JsonData(double v) => new JsonData(v);
 		public static implicit operator JsonData(bool v) => new JsonData(v);
 
 		public static explicit operator string(JsonData d) => d == null ? null : d.type == JsonType.String ? (string)d.value : throw new InvalidCastException("JsonData is " + d.type + ", not String");
