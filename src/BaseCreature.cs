@@ -151,7 +151,7 @@ public class BaseCreature : ScriptedEntityBehaviour, IAgent<BaseCreature>, IPawn
 
         pawnManager = new PawnManager(this);
 
-        scriptedEntity.entityTypeID = (ushort)EntityTypeID.Beans;
+        scriptedEntity.entityTypeID = (ushort)EntityType.Creature;
 
         // fetch listener component and add local methods
         creatureData = (CreatureData)scriptedEntity.data;
@@ -350,7 +350,7 @@ public class BaseCreature : ScriptedEntityBehaviour, IAgent<BaseCreature>, IPawn
         if (targetEntityTypeID == other.entityTypeID || targetFactionID == other.factionID) {
             if (contactDamageTimer.expired() && !gc.net.IsClient) {
                 if (selectedContactDamage != 0) {
-                    if (eos.entityTypeID == (ushort)EntityTypeID.Player) {
+                    if (eos.entityTypeID == (ushort)EntityType.Player) {
                         ((PlayerEntity)eos).receiveDamage(CreatureData.contactDamageType, selectedContactDamage, scriptedEntity, DamageInfo.None, true);
                     } else {
                         eos.receiveDamage(CreatureData.contactDamageType, selectedContactDamage, scriptedEntity, DamageInfo.None, true);
@@ -834,11 +834,11 @@ public class BaseCreature : ScriptedEntityBehaviour, IAgent<BaseCreature>, IPawn
                                 if (sqrToMe > aggroRange * aggroRange)
                                     continue;
 
-                                if (near.entityTypeID == (ushort)EntityTypeID.Player && sqrToMe > aggroRange * aggroRange * 0.01f * ((PlayerEntity)near).GetStealthModifier()) {
+                                if (near.entityTypeID == (ushort)EntityType.Player && sqrToMe > aggroRange * aggroRange * 0.01f * ((PlayerEntity)near).GetStealthModifier()) {
                                     continue;
                                 }
 
-                                if (targetFactionID != 0 && near.factionID != targetFactionID && near.entityTypeID != targetEntityTypeID && near.entityTypeID != (ushort)EntityTypeID.Pet) {
+                                if (targetFactionID != 0 && near.factionID != targetFactionID && near.entityTypeID != targetEntityTypeID && near.entityTypeID != (ushort)EntityType.Holopet) {
                                     continue;
                                 }
 
@@ -1008,7 +1008,7 @@ public class BaseCreature : ScriptedEntityBehaviour, IAgent<BaseCreature>, IPawn
         if (from == null)
             return;
 
-        if (from.entityTypeID == (ushort)EntityTypeID.Projectile) {
+        if (from.entityTypeID == (ushort)EntityType.Projectile) {
             if (((nProjectile)from).owner == null) {
                 return;
             }
@@ -1106,12 +1106,12 @@ public class BaseCreature : ScriptedEntityBehaviour, IAgent<BaseCreature>, IPawn
 
         // give off exp
         if (murderer != null) {
-            if (murderer.entityTypeID == (ushort)EntityTypeID.Player) {
+            if (murderer.entityTypeID == (ushort)EntityType.Player) {
                 bool payout = true;
                 // pay every player on the hate list
                 for (int i = 0; i < targets.Length; ++i) {
                     if (targets[i].target != null && targets[i].target.GetEoSEntity() != null) {
-                        if (targets[i].target.GetEoSEntity().entityTypeID == (ushort)EntityTypeID.Player) {
+                        if (targets[i].target.GetEoSEntity().entityTypeID == (ushort)EntityType.Player) {
                             ((PlayerEntity)targets[i].target.GetEoSEntity()).Stats.AddScienceXP(CreatureData.scienceXP);
                             if (targets[i].target.GetEoSEntity() == (EoSEntity)murderer) {
                                 payout = false;

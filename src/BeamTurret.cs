@@ -328,7 +328,7 @@ public class BeamTurret : PlaceableScript
             if (ent == null)
                 continue;
 
-            if (ent.entityTypeID == (int)BasicEntityTypes.Creature)
+            if (ent.entityTypeID == (int)EntityType.Creature)
             {
                 MyTarget = ent as Entity;
 

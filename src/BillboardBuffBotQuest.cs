@@ -115,7 +115,7 @@ public class BillboardBuffBotQuest : QuestScript
 		}
 
 		EoSEntity ent = marker as EoSEntity;
-		if(ent != null && ent.entityTypeID == EntityType.CREATURE)
+		if(ent != null && ent.entityTypeID == EntityType.Creature)
 		{
 			Creature c = (Creature)ent;
 			if(c.data.guid == TargetId)
@@ -139,7 +139,7 @@ public class BillboardBuffBotQuest : QuestScript
 		case QuestGameEvent.ActivatedEntity:
 			Entity e = (Entity)parameter;
 			
-			if(e.entityTypeID == EntityType.CREATURE)
+			if(e.entityTypeID == EntityType.Creature)
 			{
 				
 				Creature c = (Creature)e;

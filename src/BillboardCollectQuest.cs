@@ -134,7 +134,7 @@ public class BillboardCollectQuest : QuestScript
 			{
 				break;
 			}
-			if(entities[j].entityTypeID == EntityType.WORLDITEM)
+			if(entities[j].entityTypeID == EntityType.WorldItem)
 			{
 				WorldItem it = (WorldItem)entities[j];
 				if(it.item.TangibleGUID == TargetId)

@@ -150,7 +150,7 @@ public class BillboardHuntQuest : QuestScript
 		}
 		
 		EoSEntity ent = marker as EoSEntity;
-		if(ent != null && ent.entityTypeID == EntityType.CREATURE)
+		if(ent != null && ent.entityTypeID == EntityType.Creature)
 		{
 			Creature c = (Creature)ent;
 			if(c.data.guid == TargetId)
@@ -174,7 +174,7 @@ public class BillboardHuntQuest : QuestScript
 		case QuestGameEvent.KilledEntity:
 			Entity e = (Entity)parameter;
 			
-			if(e.entityTypeID == EntityType.CREATURE)
+			if(e.entityTypeID == EntityType.Creature)
 			{
 				
 				Creature c = (Creature)e;

@@ -9,7 +9,7 @@ public class BoneWing : BaseCreature
     public override void BaseCreature_OnInit()
     {
         scriptedEntity.useNaviator = false;
-        targetEntityTypeID = (int)EntityType.PLAYER;
+        targetEntityTypeID = (int)EntityType.Player;
         targetFactionID = 1;
 
         scriptedEntity.mask = CollisionType.B;

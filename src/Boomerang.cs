@@ -61,7 +61,7 @@ public class Boomerang : ComponentBasedTool
                 projectileConfig.areaHealthDamage = GetDamageRange((int)stats.damage, (int)stats.damageRange);
                 FireSpecial(firingPosition, muzzleForward, Visible, null);
 
-                if (gc.net.IsClient && owner.entityTypeID == (int)EntityType.PLAYER)
+                if (gc.net.IsClient && owner.entityTypeID == (int)EntityType.Player)
                 {
                     ((PlayerEntity)owner).Network.FireSpecialWeapon(firingPosition, muzzleForward, Visible);
                 }
@@ -127,7 +127,7 @@ public class Boomerang : ComponentBasedTool
             {
                 FireSpecial(p, dir, true, (EoSEntity)owner);
 
-                if (gc.net.IsClient && owner.entityTypeID == (int)EntityType.PLAYER)
+                if (gc.net.IsClient && owner.entityTypeID == (int)EntityType.Player)
                 {
                     ((PlayerEntity)owner).Network.FireSpecialWeapon(p, dir, true, owner);
                 }

@@ -8,7 +8,7 @@ public class Buff : StatusEffect
 
     protected override void OnStackAdded()
     {
-        if (owner.entityTypeID == (int)EntityType.PLAYER)
+        if (owner.entityTypeID == (int)EntityType.Player)
         {
             PlayerEntity p = (PlayerEntity)owner;
             p.Stats.attributes.Add(data.addAttributes);
@@ -16,7 +16,7 @@ public class Buff : StatusEffect
     }
     protected override void OnStackRemoved()
     {
-        if (owner.entityTypeID == (int)EntityType.PLAYER)
+        if (owner.entityTypeID == (int)EntityType.Player)
         {
             PlayerEntity p = (PlayerEntity)owner;
             p.Stats.attributes.Subtract(data.addAttributes);
@@ -24,7 +24,7 @@ public class Buff : StatusEffect
     }
     protected override void OnReady()
     {
-        if (owner.entityTypeID == (int)EntityType.PLAYER)
+        if (owner.entityTypeID == (int)EntityType.Player)
         {
             PlayerEntity p = (PlayerEntity)owner;
             p.Stats.attributes.Add(data.addAttributes);
@@ -35,7 +35,7 @@ public class Buff : StatusEffect
     {
         for (int i = 0; i < Stacks; i++)
         {
-            if (owner.entityTypeID == (int)EntityType.PLAYER)
+            if (owner.entityTypeID == (int)EntityType.Player)
             {
                 PlayerEntity p = (PlayerEntity)owner;
                 p.Stats.attributes.Subtract(data.addAttributes);

@@ -11,7 +11,7 @@ public class BuffBot : BaseCreature
     public override void BaseCreature_OnInit()
     {
         scriptedEntity.useNaviator = false;
-        targetEntityTypeID = (int)EntityType.PLAYER;
+        targetEntityTypeID = (int)EntityType.Player;
         targetFactionID = 1;
 
         scriptedEntity.mask = CollisionType.B;

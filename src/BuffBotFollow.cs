@@ -37,7 +37,7 @@ public class BuffBotFollow : FState<BaseCreature>
                 if (ent[i] == null)
                     break;
 
-                if(ent[i].entityTypeID == (int)EntityType.PLAYER)
+                if(ent[i].entityTypeID == (int)EntityType.Player)
                 {
                     ((PlayerEntity)ent[i]).ApplyEffect(_entity.buffId, _entity.scriptedEntity);
                 }

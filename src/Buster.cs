@@ -63,7 +63,7 @@ public class Buster : NPCScript
                     if (npc.nearEntities[i] == null)
                         break;
 
-                    if (npc.nearEntities[i].entityTypeID != (int)EntityType.CREATURE || npc.nearEntities[i].factionID != 2)
+                    if (npc.nearEntities[i].entityTypeID != (int)EntityType.Creature || npc.nearEntities[i].factionID != 2)
                         continue;
 
                     if (!GetLineOfSight(npc.pos, npc.nearEntities[i].pos))

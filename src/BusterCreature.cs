@@ -41,8 +41,8 @@ public class BusterCreature : BaseCreature
     public override void BaseCreature_OnInit()
 	{
 
-        targetFactionID = EoSConstants.playerFactionID;
-        scriptedEntity.factionID = EoSConstants.creatureFactionID;
+        targetFactionID = Faction.Player;
+        scriptedEntity.factionID = Faction.Enemy;
         scriptedEntity.mask = CollisionType.B;
         scriptedEntity.checkAgaints = CollisionType.Both;
         startPosition = scriptedEntity.pos;
@@ -104,7 +104,7 @@ public class BusterCreature : BaseCreature
 
     public override void BaseCreature_OnCheck(Entity other)
     {
-        if (other.factionID == EoSConstants.creatureFactionID)
+        if (other.factionID == Faction.Enemy)
         {
             if (ON_CHECK == "true")
             {
@@ -160,7 +160,7 @@ public class BusterCreature : BaseCreature
 		if(scriptedEntity.currentAnim != null)
 	        scriptedEntity.currentAnim.flipX = scriptedEntity.nav.forward.x > 0;
 
-        scriptedEntity.factionID = EoSConstants.creatureFactionID;
+        scriptedEntity.factionID = Faction.Enemy;
 	}
 
 

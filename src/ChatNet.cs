@@ -24,7 +24,7 @@ public class ChatNet : INetworkSubject
 	
 	public byte SubjectTypeID
 	{
-		get { return (byte)NetworkSubjectType.Chat; }
+		get { return (byte)NetSubjects.Chat; }
 	}
 	
 	public int SubjectChannelID 

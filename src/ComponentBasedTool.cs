@@ -420,7 +420,7 @@ public class ComponentBasedTool : Tool
 		
 		EoSEntity owningEntity = owner;
 		
-		if(owner.entityTypeID == (byte)EntityType.ePlayer)//2
+		if(owner.entityTypeID == (byte)EntityType.Player)//2
 		{
 			PlayerEntity player = (owner as PlayerEntity);
 			if(player.passengerIn != null)
@@ -912,7 +912,7 @@ public class ComponentBasedTool : Tool
 				if (entity == null)
 					break;//assume all subsequed entities are null
 				
-				if (entity.entityTypeID != (byte)EntityType.eCreature && entity.entityTypeID != (byte)EntityType.eCorpse)
+				if (entity.entityTypeID != (byte)EntityType.Creature && entity.entityTypeID != (byte)EntityType.Pawn)
 					continue;
 
 				if (entity.factionID == 1)
@@ -942,10 +942,10 @@ public class ComponentBasedTool : Tool
 		if (entity._killed || entity.health == 0 || entity.factionID == 1 )
 			return true;
 		
-		if (entity.entityTypeID == (byte)EntityType.ePlayer || entity.entityTypeID == (byte)EntityType.eProjectile || entity.entityTypeID == (byte)EntityType.eTile || entity.entityTypeID == (byte)EntityType.ePlaceableObject || entity.entityTypeID == (byte)EntityType.eItem)
+		if (entity.entityTypeID == (byte)EntityType.Player || entity.entityTypeID == (byte)EntityType.Projectile || entity.entityTypeID == (byte)EntityType.Tile || entity.entityTypeID == (byte)EntityType.Placeable || entity.entityTypeID == (byte)EntityType.WorldItem)
 			return true;
 		
-		if (entity.entityTypeID == (byte)EntityType.eCorpse)//12
+		if (entity.entityTypeID == (byte)EntityType.Pawn)//12
 		{
 			entity._receiveDamage(damageType,amount,owner);
 			return true;
@@ -957,7 +957,7 @@ public class ComponentBasedTool : Tool
 		
 		eoSEntity.receiveDamage(damageType,amount,owner, damageInfo, send);
 		
-		if (entity.entityTypeID == (byte)EntityType.eCreature && hitEmitterData != null)
+		if (entity.entityTypeID == (byte)EntityType.Creature && hitEmitterData != null)
 		{
 			Vector2 hitParticlePositionOffset = entity.pos + (entity.size/2);
 			hitParticlePositionOffset += (hitParticlePositionOffset-muzzlePos).normalized*((entity.size.x+entity.size.y)/4);

@@ -16,7 +16,7 @@ public class Conversation : INetworkSubject
     {
         get
         {
-            return (byte)NetworkTypes.Conversation;
+            return (byte)NetSubjects.Conversation;
         }
     }
     public int SubjectChannelID
@@ -179,7 +179,7 @@ public class Conversation : INetworkSubject
 	/// <param name="index">Index.</param>
 	public void SendSelectedResponse(int index)
 	{
-        NetOutgoingMessage m = gc.net.CreateMessage((byte)ServerRPC.Conversation);
+        NetOutgoingMessage m = gc.net.CreateMessage((byte)NetMessageType.ReceiveData);
         m.Write((byte)index);
         info.SendSubjectMessage(this, false, m);
 	}

@@ -125,7 +125,7 @@ public class ConversationGround : BaseCreature
 
     public override void BaseCreature_OnCheck(Entity other)
     {
-        if (other.factionID == 1 && ON_CHECK == f.S.A.jn(-1639519470) && other.entityTypeID == (byte)EntityType.PLAYER
+        if (other.factionID == 1 && ON_CHECK == f.S.A.jn(-1639519470) && other.entityTypeID == (byte)EntityType.Player
             && conversationGUID != string.Empty && !scriptedEntity.customData._data.ContainsKey(f.S.A.jn(-1639524698)))
         {
             StartConversation((PlayerEntity)other);
@@ -162,7 +162,7 @@ public class ConversationGround : BaseCreature
             return;
         }
         
-        if (newTarget.GetEoSEntity().entityTypeID == (byte)EntityType.PLAYER)
+        if (newTarget.GetEoSEntity().entityTypeID == (byte)EntityType.Player)
         {
             Entity playerEntity = newTarget.GetEoSEntity();
 

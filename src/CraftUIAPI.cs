@@ -6,16 +6,16 @@ public class CraftUIAPI
 {
 	public static void Bind()
 	{
-		UIManager.RegisterEvent(fStrings.getString(-1639525002), new Func<SchematicSimpleInfo[]>(GetSchematicList));
-		UIManager.RegisterEvent(fStrings.getString(-1639525020), new Func<string, SchematicDetailedInfo>(GetSchematicInfo));
-		UIManager.RegisterEvent(fStrings.getString(-1639525035), new Func<string, SchematicItemValid[]>(GetItemsByResourceType));
-		UIManager.RegisterEvent(fStrings.getString(-1639525041), new Func<int, int>(GetSchemSlotCount));
-		UIManager.RegisterEvent(fStrings.getString(-1639524954), new Action<string>(SelectSchematic));
-		UIManager.RegisterEvent(fStrings.getString(-1639524971), new Action<string, int>(CraftItem));
-		UIManager.RegisterEvent(fStrings.getString(-1639524990), new Action<int, int, int>(OnSelectSchematicItemBySlot));
-		UIManager.RegisterEvent(fStrings.getString(-1639524889), new Action(ClearHopper));
-		UIManager.RegisterEvent(fStrings.getString(-1639524910), new Action<string>(TrackSchemQuest));
-		UIManager.RegisterEvent(fStrings.getString(-1639524918), new Action<string, int>(AutoFill));
+		UIManager.RegisterEvent(f.S.A.jn(-1639525002), new Func<SchematicSimpleInfo[]>(GetSchematicList));
+		UIManager.RegisterEvent(f.S.A.jn(-1639525020), new Func<string, SchematicDetailedInfo>(GetSchematicInfo));
+		UIManager.RegisterEvent(f.S.A.jn(-1639525035), new Func<string, SchematicItemValid[]>(GetItemsByResourceType));
+		UIManager.RegisterEvent(f.S.A.jn(-1639525041), new Func<int, int>(GetSchemSlotCount));
+		UIManager.RegisterEvent(f.S.A.jn(-1639524954), new Action<string>(SelectSchematic));
+		UIManager.RegisterEvent(f.S.A.jn(-1639524971), new Action<string, int>(CraftItem));
+		UIManager.RegisterEvent(f.S.A.jn(-1639524990), new Action<int, int, int>(OnSelectSchematicItemBySlot));
+		UIManager.RegisterEvent(f.S.A.jn(-1639524889), new Action(ClearHopper));
+		UIManager.RegisterEvent(f.S.A.jn(-1639524910), new Action<string>(TrackSchemQuest));
+		UIManager.RegisterEvent(f.S.A.jn(-1639524918), new Action<string, int>(AutoFill));
 	}
 	
 	private static void OpenCraftResult(Item result, int count)
@@ -24,9 +24,9 @@ public class CraftUIAPI
 			if (UIManager.view == null){
 				return;
 			}
-			gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>(fStrings.getString(-1639525059)), false);
+			gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>(f.S.A.jn(-1639525059)), false);
 			var slotInfo = TangibleData.GetItemSlotInfo(result, true);
-			UIManager.view.TriggerEvent<ElementLayoutInfo, int>(fStrings.getString(-1639525093), slotInfo.tooltip, count);
+			UIManager.view.TriggerEvent<ElementLayoutInfo, int>(f.S.A.jn(-1639525093), slotInfo.tooltip, count);
 		}), null);
 	}
 	
@@ -34,7 +34,7 @@ public class CraftUIAPI
 	{
 		string key = string.Empty;
 		foreach (var type in tangible.resourceTypes){
-			key = key + type + fStrings.getString(-1639521387);
+			key = key + type + f.S.A.jn(-1639521387);
 		}
 		return key;
 	}
@@ -63,7 +63,7 @@ public class CraftUIAPI
 			item = item.Copy();
 			hopper[i].Empty(true);
 			if (!player.insertItem(item, true)){
-				BannerTextUIAPI.AddCenterBannerText(fStrings.getString(-1639523801), fStrings.getString(-1639523715));
+				BannerTextUIAPI.AddCenterBannerText(f.S.A.jn(-1639523801), f.S.A.jn(-1639523715));
 				player.Container.AddReward(item);
 			}
 		}
@@ -79,7 +79,7 @@ public class CraftUIAPI
 		if (sourceSlot == -1){
 			if (!hopperItem.isEmpty()){
 				if (!player.insertItem(hopperItem.Copy(), true)){
-					BannerTextUIAPI.AddCenterBannerText(fStrings.getString(-1639523730), fStrings.getString(-1639523715));
+					BannerTextUIAPI.AddCenterBannerText(f.S.A.jn(-1639523730), f.S.A.jn(-1639523715));
 					player.Container.AddReward(hopperItem.Copy());
 				}
 				hopperItem.Empty(true);
@@ -161,26 +161,26 @@ public class CraftUIAPI
 		var hopper = player.Container.craftHopper;
 		
 		if (schematic.requiredStationGUID != string.Empty && !player.checkStationValid(schematic.requiredStationGUID)){
-			PopupDialogUI.QuickConfirm(fStrings.getString(-1639523674), fStrings.getString(-1639523691), fStrings.getString(-1639523604), null);
+			PopupDialogUI.QuickConfirm(f.S.A.jn(-1639523674), f.S.A.jn(-1639523691), f.S.A.jn(-1639523604), null);
 			return;
 		}
 		
 		if (hopper.selectedSchematic != schematic){
-			UnityEngine.Debug.LogError(fStrings.getString(-1639523632));
-			PopupDialogUI.QuickConfirm(fStrings.getString(-1639523674), fStrings.getString(-1639523541), fStrings.getString(-1639523604), null);
+			UnityEngine.Debug.LogError(f.S.A.jn(-1639523632));
+			PopupDialogUI.QuickConfirm(f.S.A.jn(-1639523674), f.S.A.jn(-1639523541), f.S.A.jn(-1639523604), null);
 			return;
 		}
 		
 		for (int i = 0; i < schematic.requirements.Length; i++){
 			if (schematic.requirements[i].amount * count > hopper[i].Charges){
-				UnityEngine.Debug.Log(fStrings.getString(-1639523463));
-				PopupDialogUI.QuickConfirm(fStrings.getString(-1639523674), fStrings.getString(-1639523492), fStrings.getString(-1639523604), null);
+				UnityEngine.Debug.Log(f.S.A.jn(-1639523463));
+				PopupDialogUI.QuickConfirm(f.S.A.jn(-1639523674), f.S.A.jn(-1639523492), f.S.A.jn(-1639523604), null);
 				return;
 			}
 		}
 		
 		if (!player.Stats.ConsumeScienceXP(count * schematic.scienceXPCost)){
-			PopupDialogUI.QuickConfirm(fStrings.getString(-1639523674), fStrings.getString(-1639523409), fStrings.getString(-1639523604), null);
+			PopupDialogUI.QuickConfirm(f.S.A.jn(-1639523674), f.S.A.jn(-1639523409), f.S.A.jn(-1639523604), null);
 			return;
 		}
 		
@@ -198,9 +198,9 @@ public class CraftUIAPI
 		var crafted = hopper.CraftItem(count, schematic);
 		OpenCraftResult(crafted, count * schematic.count);
 		
-		SteamAPI.CSteamAchievements_ProgressStat(fStrings.getString(-1639523334));
-		if (crafted.getTangibleData().type == fStrings.getString(-1639523370)){
-			SteamAPI.CSteamAchievements_ProgressStat(fStrings.getString(-1639523377));
+		SteamAPI.CSteamAchievements_ProgressStat(f.S.A.jn(-1639523334));
+		if (crafted.getTangibleData().type == f.S.A.jn(-1639523370)){
+			SteamAPI.CSteamAchievements_ProgressStat(f.S.A.jn(-1639523377));
 		}
 		
 		int maxStack = crafted.getTangibleData().maxStack;
@@ -236,7 +236,7 @@ public class CraftUIAPI
 		var requirement = hopper.selectedSchematic.requirements[index];
 		var item = sourceSlot.Item;
 		if (!item.isEmpty() && !FitsRequirement(item, requirement)){
-			UnityEngine.Debug.Log(fStrings.getString(-1639524295));
+			UnityEngine.Debug.Log(f.S.A.jn(-1639524295));
 			sourceSlot.RefreshIcon();
 			return false;
 		}
@@ -254,7 +254,7 @@ public class CraftUIAPI
 		var requirement = hopper.selectedSchematic.requirements[index];
 		var item = sourceSlot.Item;
 		if (!item.isEmpty() && !FitsRequirement(item, requirement)){
-			UnityEngine.Debug.Log(fStrings.getString(-1639524295));
+			UnityEngine.Debug.Log(f.S.A.jn(-1639524295));
 			sourceSlot.RefreshIcon();
 			return;
 		}
@@ -327,7 +327,7 @@ public class CraftUIAPI
 				continue;
 			}
 			if (GetResourceTypeKey(tangible).StartsWith(resourceType)){
-				valid.Add(new SchematicItemValid{info = inventory[i].Name + fStrings.getString(-1639524326) + inventory[i].Charges, slot = i});
+				valid.Add(new SchematicItemValid{info = inventory[i].Name + f.S.A.jn(-1639524326) + inventory[i].Charges, slot = i});
 			}
 		}
 		return valid.ToArray();
@@ -375,17 +375,17 @@ public class CraftUIAPI
 		}
 		var quests = player.Stats.quests;
 		if (schemGUID == string.Empty){
-			var active = quests.GetActiveQuest(fStrings.getString(-1639524349));
+			var active = quests.GetActiveQuest(f.S.A.jn(-1639524349));
 			if (active != null){
 				active.RequestAbortQuest();
 			}
 			return;
 		}
 		
-		if (quests.GetActiveQuest(fStrings.getString(-1639524349)) == null){
-			quests.AddQuest(fStrings.getString(-1639524349), 0);
+		if (quests.GetActiveQuest(f.S.A.jn(-1639524349)) == null){
+			quests.AddQuest(f.S.A.jn(-1639524349), 0);
 		}
-		var quest = quests.GetActiveQuest(fStrings.getString(-1639524349));
+		var quest = quests.GetActiveQuest(f.S.A.jn(-1639524349));
 		if (quest != null){
 			((CraftQuest)quest.script).SchemSetup(quest, schemGUID);
 		}
@@ -445,14 +445,14 @@ public class CraftUIAPI
 	
 	private static void CheckForCodex(string schemGUID)
 	{
-		if (schemGUID == fStrings.getString(-1639524239)){
-			UnlockLorePages(fStrings.getString(-1639524271), 2);
+		if (schemGUID == f.S.A.jn(-1639524239)){
+			UnlockLorePages(f.S.A.jn(-1639524271), 2);
 		}
-		if (schemGUID == fStrings.getString(-1639524279)){
-			UnlockLorePages(fStrings.getString(-1639524182), 4);
+		if (schemGUID == f.S.A.jn(-1639524279)){
+			UnlockLorePages(f.S.A.jn(-1639524182), 4);
 		}
-		if (schemGUID == fStrings.getString(-1639524217)){
-			UnlockLorePages(fStrings.getString(-1639524104), 3);
+		if (schemGUID == f.S.A.jn(-1639524217)){
+			UnlockLorePages(f.S.A.jn(-1639524104), 3);
 		}
 	}
 }

@@ -23,7 +23,7 @@ public class CrashedShipRift : RiftBehaviour
 	{
 		var effectPoint = new UnityEngine.Vector2(rift.Point.x, rift.Point.y) + (random.Direction() * rift.Range);
 	
-		var effect = new AnimationEffect(effectPoint.x, effectPoint.y, fStrings.getString(-1639524142)+random.Next(1,3)+fStrings.getString(-1639524151),256, 256, 0.11f, Animation.ToFrom(0,9), false);
+		var effect = new AnimationEffect(effectPoint.x, effectPoint.y, f.S.A.jn(-1639524142)+random.Next(1,3)+f.S.A.jn(-1639524151),256, 256, 0.11f, Animation.ToFrom(0,9), false);
 		rift.AddEffect(EffectDepth.Last, effect);
 	}
 	

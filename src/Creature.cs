@@ -11,7 +11,7 @@ public class Creature : ScriptedEntity {
 	
 	public Creature(World world, float x, float y, EntitySettings settings):base(world, x, y, settings){
 		info.networkScope = NetworkScope.Sector;
-		factionID = Faction.Creature;
+		factionID = Faction.Enemy;
 		entityTypeID = EntityType.Creature;
 		invokePlaceableTrigger = true;
 	}
@@ -35,7 +35,7 @@ public class Creature : ScriptedEntity {
 	
 	public override byte SubjectTypeID
 	{
-		get{ return NetworkSubjectType.DynamicObject;}
+		get{ return (byte)NetSubjects.Creature;}
 	}
 	
 	public void SetHue(float hue){
@@ -52,7 +52,7 @@ public class Creature : ScriptedEntity {
 		var creatureSettings = settings as ScriptedEntitySettings;
 		var data = creatureSettings.data as CreatureData;
 		
-		animSheet = new AnimationSheet(fStrings.getString(-1639524060)+data.sprite, (int)data.pixelPerFrame.x, (int)data.pixelPerFrame.y, fStrings.getString(-1639520952));
+		animSheet = new AnimationSheet(f.S.A.jn(-1639524060)+data.sprite, (int)data.pixelPerFrame.x, (int)data.pixelPerFrame.y, f.S.A.jn(-1639520952));
 		
 		
 		if (data.animations != null){
@@ -64,14 +64,14 @@ public class Creature : ScriptedEntity {
 				
 				if (anims.ContainsKey(animData.info.name))
 				{
-					 UnityEngine.Debug.LogError(fStrings.getString(-1639524067)+animData.info.name+fStrings.getString(-1639523975)+data.guid);
+					 UnityEngine.Debug.LogError(f.S.A.jn(-1639524067)+animData.info.name+f.S.A.jn(-1639523975)+data.guid);
 				}else{
 					anims.Add(animData.info.name, anim);
 				}
 			}
 						
-			if (anims.ContainsKey(fStrings.getString(-1639517224))){
-				currentAnim = anims[fStrings.getString(-1639517224)];
+			if (anims.ContainsKey(f.S.A.jn(-1639517224))){
+				currentAnim = anims[f.S.A.jn(-1639517224)];
 			}
 		}
 		
@@ -87,7 +87,7 @@ public class Creature : ScriptedEntity {
 		energy = maxEnergy;
 		
 		dodge =data.dodge;
-		spawnEffect = new AnimationEffect(pos.x -offset.x, pos.y-offset.y, fStrings.getString(-1639524011), 128, 128, 0.044f, new int[]{0,1,2,3,4,5}, false);
+		spawnEffect = new AnimationEffect(pos.x -offset.x, pos.y-offset.y, f.S.A.jn(-1639524011), 128, 128, 0.044f, new int[]{0,1,2,3,4,5}, false);
 		
 		if (data.immuneKnockback){
 			allowKnockback = false;

@@ -25,7 +25,7 @@ public class Cryopod : PlaceableScript
                 rods = value;
                 if (gc.net.IsConnected)
                 {
-                    var netMessage = gc.net.CreateMessage((int)MSGTYPE_W.NET_STATE_UPDATE_PLACEABLE);
+                    var netMessage = gc.net.CreateMessage((int)NetMessageType.ReceiveData);
                     netMessage.Write(rods);
                     placeable.SendMessage(netMessage, true);
                 }
@@ -213,7 +213,7 @@ public class Cryopod : PlaceableScript
 
         if (gc.net.IsServer)
         {
-            var netMessage = gc.net.CreateMessage((int)MSGTYPE_W.NET_STATE_UPDATE_PLACEABLE);
+            var netMessage = gc.net.CreateMessage((int)NetMessageType.ReceiveData);
             netMessage.Write(Rods);
             placeable.SendMessage(netMessage);
         }
@@ -229,7 +229,7 @@ public class Cryopod : PlaceableScript
 
             if (gc.net.IsServer)
             {
-                var netMessage = gc.net.CreateMessage((int)MSGTYPE_W.NET_STATE_UPDATE_PLACEABLE);
+                var netMessage = gc.net.CreateMessage((int)NetMessageType.ReceiveData);
                 netMessage.Write(Rods);
                 placeable.SendMessage(netMessage);
             }

@@ -26,12 +26,12 @@ public class Deployable : ScriptedEntity
 	public Deployable( World world, float x, float y, EntitySettings settings ) : base( world, x, y, settings ) 
 	{
 		info.networkScope = NetworkScope.Sector;
-		factionID = (int)FactionID.Player;	
-		entityTypeID = (int)EntityTypeID.Deployable;
+		factionID = (int)Faction.Player;	
+		entityTypeID = (int)EntityType.Deployable;
 	}
 
 	public override byte SubjectTypeID {
-		get { return (byte)SubjectType.Deployable; }
+		get { return (byte)NetSubjects.Deployable; }
 	}
 
 	public override void receiveHeal(int amount, Entity from)
@@ -75,7 +75,7 @@ public class Deployable : ScriptedEntity
 		offset = deployableData.offset;
 
 		if (deployableData.enemyFaction)
-			factionID = (int)FactionID.Enemy;
+			factionID = (int)Faction.Enemy;
 
 		animationsByIndex = new List<Animation>(anims.Values);
 	}
@@ -207,7 +207,7 @@ public class Deployable : ScriptedEntity
 
 	public void SendMessage(NetOutgoingMessage msg, bool replicated)
 	{
-		NetOutgoingMessage announceMsg = ENet.i.CreateMessage((int)ENetStats.MsgSub.ServerUpdate);
+		NetOutgoingMessage announceMsg = ENet.i.CreateMessage((int)NetMessageType.ReceiveData);
 		announceMsg.Write((byte)DeployableMsgType.BehaviourMsg);
 		announceMsg.Write(msg);
 		base.SendMessage(announceMsg,replicated);

@@ -68,7 +68,7 @@ public class DeployableBackgroundBomb : ScriptedEntityBehaviour
 						for (int y = pY-breakRange;y < (pY+breakRange+1);y++)
 						{
 							if ((x == pX && y == pY) || localRandom.Next(0,100) < breakChance)
-								if ((int)deployable.EOSWorld.GetForeground(x,y) == (int)TileID.Air)
+								if ((int)deployable.EOSWorld.GetForeground(x,y) == (int)TerrainType.Empty)
 								{
 									deployable.EOSWorld.BackgroundBomb((localRandom.Next(0,100) < dropChance), x, y, true);
 									updates.Add(new Point(x,y));
@@ -77,7 +77,7 @@ public class DeployableBackgroundBomb : ScriptedEntityBehaviour
 					}
 					if (gc.net.IsServer)
 					{
-						NetOutgoingMessage msg = gc.net.CreateMessage((int)ENetStats.MsgSub.ServerUpdate);
+						NetOutgoingMessage msg = gc.net.CreateMessage((int)NetMessageType.ReceiveData);
 						msg.Write((byte)DeployableMsgType.BreakTileMsg);	// Message Type
 						msg.Write((byte)updates.Count);
 						for (int i=0;i<updates.Count;i++)
@@ -92,11 +92,11 @@ public class DeployableBackgroundBomb : ScriptedEntityBehaviour
 					for (int i=0;i<deployable.nearEntities.Length;i++)
 					{
 						if (deployable.nearEntities[i] == null) break;
-						if (deployable.nearEntities[i].entityTypeID == (int)EntityTypeID.Player)
+						if (deployable.nearEntities[i].entityTypeID == (int)EntityType.Player)
 						{
 							((PlayerEntity)deployable.nearEntities[i]).receiveDamage(DamageType.Kinetic, localRandom.Range(10, deployable.nearEntities[i].maxHealth),deployable,DamageInfo.None);
 						}
-						if (deployable.nearEntities[i].entityTypeID == (int)EntityTypeID.Creature)
+						if (deployable.nearEntities[i].entityTypeID == (int)EntityType.Creature)
 						{
 							((EoSEntity)deployable.nearEntities[i]).receiveDamage(DamageType.Kinetic, localRandom.Range(10, deployable.nearEntities[i].maxHealth),deployable,DamageInfo.None);
 						}

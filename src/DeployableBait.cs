@@ -28,7 +28,7 @@ public class DeployableBait : ScriptedEntityBehaviour
 		myLifeTime.set(data.lifeTime);
 		myDeployable.nearEntityRange = 50;
 
-		scriptedEntity.factionID = (int)FactionID.Player;
+		scriptedEntity.factionID = (int)Faction.Player;
 		scriptedEntity.mask = CollisionType.None;
 		scriptedEntity.collides = Collides.Never;
 		scriptedEntity.checkAgaints = CollisionType.None;
@@ -67,8 +67,8 @@ public class DeployableBait : ScriptedEntityBehaviour
 			for (int i=0;i<myDeployable.nearEntities.Length;i++)
 			{
 				if (myDeployable.nearEntities[i] == null) break;
-				if (myDeployable.nearEntities[i].factionID != (int)FactionID.Enemy) continue;
-				if (myDeployable.nearEntities[i].entityTypeID == (sbyte)EntityTypeID.Creature)
+				if (myDeployable.nearEntities[i].factionID != (int)Faction.Enemy) continue;
+				if (myDeployable.nearEntities[i].entityTypeID == (sbyte)EntityType.Creature)
 				{
 					BaseCreature creature = (BaseCreature)((Creature)myDeployable.nearEntities[i]).script;
 

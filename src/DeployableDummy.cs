@@ -26,7 +26,7 @@ public class DeployableDummy : ScriptedEntityBehaviour
 		myLifeTime.set(data.lifeTime);
 		myDeployable.nearEntityRange = 0;
 		
-		scriptedEntity.factionID = (int)FactionID.Player;
+		scriptedEntity.factionID = (int)Faction.Player;
 		scriptedEntity.mask = CollisionType.None;
 		scriptedEntity.collides = Collides.Never;
 		scriptedEntity.checkAgaints = CollisionType.None;

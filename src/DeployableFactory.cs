@@ -22,7 +22,7 @@ public class DeployableFactory
 			return null;
 		}
 		
-		Deployable deployable = (Deployable)world.spawnEntity((int)EntityTypeID.Deployable,x,y,
+		Deployable deployable = (Deployable)world.spawnEntity((int)EntityType.Deployable,x,y,
 		                                                      new ScriptedEntitySettings {data = data, script = eBehaviour});
 		deployable.info.worldID = world.worldID;
 		if (gc.net.IsServer)

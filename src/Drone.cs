@@ -22,7 +22,7 @@ public class Drone : ScriptedEntity
     {
         this.info.networkScope = NetworkScope.Sector;
         factionID = 1;
-        this.entityTypeID = (byte)EntityTypes.DRONE;
+        this.entityTypeID = (byte)EntityType.Drone;
 
     }
 

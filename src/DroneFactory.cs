@@ -19,7 +19,7 @@ public class DroneFactory
         {
            return null;
         }
-        Drone outEntity = (Drone)world.spawnEntity((byte)EntityTypes.DRONE, x, y, new ScriptedEntitySettings() { data = data, script = behaviour});
+        Drone outEntity = (Drone)world.spawnEntity((byte)EntityType.Drone, x, y, new ScriptedEntitySettings() { data = data, script = behaviour});
         outEntity.info.position = new Vector2(x, y);
         outEntity.info.worldID = world.worldID;
 

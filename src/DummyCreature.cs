@@ -9,7 +9,7 @@ public class DummyCreature : BaseCreature {
     public override void BaseCreature_OnInit()
     {
         CustomTangibleLoad();
-        targetEntityTypeID = (byte)EntityTypes.PLAYER;
+        targetEntityTypeID = (byte)EntityType.Player;
         scriptedEntity.mask = CollisionType.B;
         scriptedEntity.checkAgaints = CollisionType.Both;
         scriptedEntity.gravityFactor = 1;

@@ -107,7 +107,7 @@ public class EnergyBeam : ComponentBasedTool
                     Placeable placeable = owner.EOSWorld.placeableLayer.GetPlaceable(tpoint.GetHash());
                 
                     //HACK: TO AVOID FLYING OBJECTS DAMAGING OTHER FLYING OBJECTS BETTER IMPLEMENT IT THIS WAY
-                    if (placeable != null && placeable.GetFactionID() != FactionID.Player)
+                    if (placeable != null && placeable.GetFactionID() != Faction.Player)
                     {
                         for (int i = 0; i < DamageByType.Length; i++)
                         {

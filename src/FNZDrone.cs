@@ -21,7 +21,7 @@ public class FNZDrone : BaseCreature
 	{
 		scriptedEntity.useNaviator = true;
 		
-		targetFactionID = (int)IOS.Faction.Player;
+		targetFactionID = (int)Faction.Player;
 		
 		//Layer creature, so it interracts with the foreground
 		scriptedEntity.mask = CollisionType.B;
@@ -87,7 +87,7 @@ public class FNZDrone : BaseCreature
 	{
 		if(gc.net.IsServer)
 		{
-			NetOutgoingMessage msg = gc.net.CreateMessage((int)NetChannels.Default);
+			NetOutgoingMessage msg = gc.net.CreateMessage((int)NetChannel.Entities);
 			
 			msg.Write((byte)FNZDroneEvent.Pulse);
 			
@@ -114,7 +114,7 @@ public class FNZDrone : BaseCreature
 				continue;
 			}
 			
-			if(Vector2.Distance(agg.target.GetPosition(), scriptedEntity.GetPosition()) < aoeDistance && agg.target.GetFactionID() == (int)IOS.Faction.Player)
+			if(Vector2.Distance(agg.target.GetPosition(), scriptedEntity.GetPosition()) < aoeDistance && agg.target.GetFactionID() == (int)Faction.Player)
 			{
 				if(agg.target.GetPlaceableUID() != -1)
 				{

@@ -86,7 +86,7 @@ public class Fineous : NPCScript
 				for (int i=0;i<npc.nearEntities.Length;i++){
 					
 					if (npc.nearEntities[i]==null) break;
-					if (npc.nearEntities[i].entityTypeID != EntityType.Creature || npc.nearEntities[i].factionID != Faction.ServerEnemy) continue;
+					if (npc.nearEntities[i].entityTypeID != EntityType.Creature || npc.nearEntities[i].factionID != Faction.Enemy) continue;
 					if (!GetLineOfSight(npc.pos,npc.nearEntities[i].pos)) continue;
 					
 					currentTarget								= (Creature) npc.nearEntities[i];

@@ -38,8 +38,8 @@ public class FireSphere : BaseCreature
 	{
 		scriptedEntity.useNaviator = true;
 		
-		targetEntityTypeID = (int)IOS.EntityType.Player;
-		targetFactionID = (int)IOS.Faction.Player;
+		targetEntityTypeID = (int)EntityType.Player;
+		targetFactionID = (int)Faction.Player;
 		
 		//Layer creature, so it interracts with the foreground
 		scriptedEntity.mask = CollisionType.B;
@@ -105,7 +105,7 @@ public class FireSphere : BaseCreature
 	{
 		if(gc.net.IsServer)
 		{
-			NetOutgoingMessage msg = gc.net.CreateMessage((int)NetChannels.Default);
+			NetOutgoingMessage msg = gc.net.CreateMessage((int)NetChannel.Entities);
 			
 			msg.Write((byte)FireSphereEvent.Detonate);
 			
@@ -123,7 +123,7 @@ public class FireSphere : BaseCreature
 					continue;
 				}
 				
-				if(Vector2.Distance(agg.target.GetPosition(), scriptedEntity.GetPosition()) < damageRange && agg.target.GetFactionID() == (int)IOS.Faction.Player)
+				if(Vector2.Distance(agg.target.GetPosition(), scriptedEntity.GetPosition()) < damageRange && agg.target.GetFactionID() == (int)Faction.Player)
 				{
 					if(agg.target.GetPlaceableUID() != -1)
 					{

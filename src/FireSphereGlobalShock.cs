@@ -22,7 +22,7 @@ public class FireSphereGlobalShock : FState<BaseCreature>
 	{
 		if(fsm.CurrentState != FireSphereDetonate.i)
 		{
-			if(other.factionID == (int)IOS.Faction.Player)
+			if(other.factionID == (int)Faction.Player)
 			{
 				
 				fsm.ChangeState(FireSphereDetonate.i);

@@ -88,7 +88,7 @@ public class FormationHost : PlaceableScript
                         placeable.customData.set("growthStage", (byte)formation.growthStage);
                         if (gc.net.IsServer)
                         {
-                            NetOutgoingMessage msg = gc.net.CreateMessage(LidgrenChannel.Reliable);
+                            NetOutgoingMessage msg = gc.net.CreateMessage(NetChannel.World);
                             msg.Write((byte)FormationPacket.Update);
                             msg.Write(formation.data.uniqueID);
                             msg.Write((byte)formation.growthStage);

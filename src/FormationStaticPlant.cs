@@ -35,7 +35,7 @@ public class FormationStaticPlant : Formation
 			this.host.placeable.world.placeableLayer.RemovePlaceable(this.host.placeable, true);
 
 			this.host.SpawnLoot((int)this.host.placeable.Middle.x, (int)this.host.placeable.Middle.y);
-			if (owner != null && owner.entityTypeID == (int)ServClientNetworkList.eType.Player)
+			if (owner != null && owner.entityTypeID == (int)EntityType.Player)
 				((PlayerEntity)owner).Stats.AddScienceXP(this.data.grantXP);
 		}
 	}

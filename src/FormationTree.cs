@@ -83,7 +83,7 @@ public class FormationTree : Formation
 				CalculateFormationTiles();
 			}
 
-			if(owner != null && owner.entityTypeID == (int)ServClientNetworkList.eType.Player)
+			if(owner != null && owner.entityTypeID == (int)EntityType.Player)
 				((PlayerEntity)owner).Stats.AddScienceXP(this.data.grantXP);
 		}
 	}

@@ -36,7 +36,7 @@ public class GameStateNet : INetworkSubject
     }
     public byte SubjectTypeID
     {
-        get { return (byte)NetType.GameState; }
+        get { return (byte)NetSubjects.GameState; }
     }
     public int SubjectChannelID
     {
@@ -102,7 +102,7 @@ public class GameStateNet : INetworkSubject
 
         if (subject != null)
         {
-            if (subject.SubjectTypeID == (byte)NetType.PlayerLink)
+            if (subject.SubjectTypeID == (byte)NetSubjects.PlayerLink)
             {
                 PlayerLink player = (PlayerLink)subject;
 

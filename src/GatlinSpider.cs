@@ -25,7 +25,7 @@ public class GatlinSpider : BaseCreature
 			
 	public override void BaseCreature_OnInit() 
 	{
-        targetFactionID = (int)FlareEntities.PlayerFaction;
+        targetFactionID = (int)Faction.Player;
 
         scriptedEntity.mask = CollisionType.B;
         scriptedEntity.checkAgaints = CollisionType.Both;
@@ -54,7 +54,7 @@ public class GatlinSpider : BaseCreature
 
     public override void BaseCreature_OnCheck(Entity other)
     {
-        if (other.factionID == (int)FlareEntities.PlayerFaction)
+        if (other.factionID == (int)Faction.Player)
         {
             if (attackSound.expired())
             {

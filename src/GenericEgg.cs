@@ -15,8 +15,8 @@ public class GenericEgg : BaseCreature
 			
 	public override void BaseCreature_OnInit()
 	{ 
-        targetEntityTypeID = (int)FlareEntities.PlayerEntity;
-        targetFactionID = (int)FlareEntities.PlayerFaction;
+        targetEntityTypeID = (int)EntityType.Player;
+        targetFactionID = (int)Faction.Player;
         scriptedEntity.mask = CollisionType.B;
         scriptedEntity.checkAgaints = CollisionType.Both;
         scriptedEntity.gravityFactor = 1f;

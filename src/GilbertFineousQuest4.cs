@@ -30,8 +30,8 @@ public class GilbertFineousQuest4 : BaseCreature
         scriptedEntity.nav.maxSpeed = 1f;
         home = scriptedEntity.pos;
 
-        targetFactionID = (int)FlareEntities.PlayerFaction;
-        targetEntityTypeID = (int)FlareEntities.PlayerEntity;
+        targetFactionID = (int)Faction.Player;
+        targetEntityTypeID = (int)EntityType.Player;
 
         scriptedEntity.gravityFactor = 0f;
         scriptedEntity.mask = CollisionType.B;

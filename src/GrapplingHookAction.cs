@@ -32,7 +32,7 @@ public class GrapplingHookAction : Action
 		Vector2 laserTarget = dir * grappleLength;
 		float a;
 
-		if(owner.grappleState != GrappleState.None)
+		if(owner.grappleState != GrapplingStates.Off)
 		{
 			owner.StopGrapple(false);
 		}

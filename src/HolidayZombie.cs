@@ -146,7 +146,7 @@ public class HolidayZombie : BaseCreature
 			if ( scriptedEntity.nearEntities[ i ] == null )
 				break;
 			
-			if ( scriptedEntity.nearEntities[ i ].entityTypeID == EntityTypes.Player )
+			if ( scriptedEntity.nearEntities[ i ].entityTypeID == EntityType.Player )
 				((PlayerEntity)scriptedEntity.nearEntities[ i ]).receiveDamage( DamageType.Explosive, 200, scriptedEntity );
 		}
 	

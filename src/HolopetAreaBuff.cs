@@ -35,7 +35,7 @@ public class HolopetAreaBuff : ScriptedEntityBehaviour
 			if ( nearPlayers[ i ] == null )
 				break;
 			
-			if ( nearPlayers[ i ].entityTypeID != EntityTypes.Player )
+			if ( nearPlayers[ i ].entityTypeID != EntityType.Player )
 				continue;
 			
 			if ( nearPlayers[ i ]._killed || nearPlayers[ i ].health == 0 )

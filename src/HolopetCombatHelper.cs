@@ -18,7 +18,7 @@ public class HolopetCombatHelper : ScriptedEntityBehaviour
 		if ( pet.EOSWorld == null || ! pet.owner.LeftTriggerDown )
 			return;
 		
-		if ( pet.owner.entityTypeID != EntityTypes.Player )
+		if ( pet.owner.entityTypeID != EntityType.Player )
 			return;
 		
 		var activeTool = ((PlayerEntity)pet.owner).Container.getActiveTool();
@@ -58,7 +58,7 @@ public class HolopetCombatHelper : ScriptedEntityBehaviour
 			if ( nearTarget[ i ].factionID == pet.owner.factionID )
 				continue;
 			
-			if ( nearTarget[ i ].entityTypeID != EntityTypes.Creature )
+			if ( nearTarget[ i ].entityTypeID != EntityType.Creature )
 				continue;
 			
 			targetPos = nearTarget[ i ].pos;
@@ -92,7 +92,7 @@ public class HolopetCombatHelper : ScriptedEntityBehaviour
 				if ( nearTarget[ i ].factionID == pet.owner.factionID )
 					continue;
 				
-				if ( nearTarget[ i ].entityTypeID != EntityTypes.Creature )
+				if ( nearTarget[ i ].entityTypeID != EntityType.Creature )
 					continue;
 				
 				((Creature)nearTarget[ i ]).receiveDamage( DamageType.Kinetic, 10, pet.owner );

@@ -13,7 +13,7 @@ public class HolopetFactory
 		
 		this.factory.Create( data.behaviour, out script );
 		
-		var holopet = (Holopet)world.spawnEntity( EntityTypes.FlexPlayer, x, y, new HolopetSettings{ owner = owner, data = data, script = script } );
+		var holopet = (Holopet)world.spawnEntity( EntityType.Holopet, x, y, new HolopetSettings{ owner = owner, data = data, script = script } );
 		
 		return holopet;
 	}

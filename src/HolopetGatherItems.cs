@@ -40,7 +40,7 @@ public class HolopetGatherItems : ScriptedEntityBehaviour
 					if ( nearItems[ i ] == null )
 						break;
 					
-					if ( nearItems[ i ].entityTypeID == EntityTypes.Item )
+					if ( nearItems[ i ].entityTypeID == EntityType.WorldItem )
 					{
 						pickingUp = (WorldItem)nearItems[ i ];
 						break;

@@ -36,7 +36,7 @@ public class HolopetKnockback : ScriptedEntityBehaviour
 				if ( this.pet.owner.nearEntities[ i ].factionID == this.pet.owner.factionID )
 					continue;
 				
-				if ( this.pet.owner.nearEntities[ i ].entityTypeID != EntityTypes.Creature )
+				if ( this.pet.owner.nearEntities[ i ].entityTypeID != EntityType.Creature )
 					continue;
 				
 				currentTarget = (Creature)this.pet.owner.nearEntities[ i ];

@@ -50,7 +50,7 @@ public class HolopetLightEnemies : ScriptedEntityBehaviour
 					if ( nearTargets[ i ]._killed || nearTargets[ i ].health == 0 )
 						continue;
 					
-					if ( nearTargets[ i ].entityTypeID != EntityTypes.Creature )
+					if ( nearTargets[ i ].entityTypeID != EntityType.Creature )
 						continue;
 					
 					if ( nearTargets[ i ].factionID == this.pet.owner.factionID )

@@ -497,7 +497,7 @@ public class EdgeOverworld : EdgeDynamicWorld {
             if (ent._killed) {
                 continue;
             }
-            if (ent.entityTypeID != (int)EntityType.Pet) {
+            if (ent.entityTypeID != (int)EntityType.Holopet) {
                 continue;
             }
 

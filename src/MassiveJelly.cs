@@ -14,7 +14,7 @@ public class MassiveJelly : BaseCreature
 	public override void BaseCreature_OnInit ()
 	{
 		scriptedEntity.useNaviator = true;
-		targetFactionID = (int) FactionOfSelfOrGod.Lords;
+		targetFactionID = (int) Faction.Player;
 		projectileData = EGame.i.getDatabase().getTangible<ProjectileData>("CreatureMassiveJelly");
 
 		scriptedEntity.mask= CollisionType.B;
@@ -54,10 +54,10 @@ public class MassiveJelly : BaseCreature
 			
 			if (target.target == null)
 				continue;
-			if (Vector2.Distance(target.target.GetPosition(), scriptedEntity.GetPosition()) < this.CreatureData.aggroRange / 2f && target.target.GetFactionID() == (int)FactionOfSelfOrGod.Lords && target.target.GetEoSEntity() != null)
+			if (Vector2.Distance(target.target.GetPosition(), scriptedEntity.GetPosition()) < this.CreatureData.aggroRange / 2f && target.target.GetFactionID() == (int)Faction.Player && target.target.GetEoSEntity() != null)
 			{
 				EoSEntity eoa = (EoSEntity) target.target;
-				if (eoa.entityTypeID == (int) AIEntity.Player)
+				if (eoa.entityTypeID == (int) EntityType.Player)
 					eoa.ApplyEffect(aoeEffect, scriptedEntity);
 			}
 		}

@@ -18,12 +18,12 @@ public class NPC : ScriptedEntity {
 	public NPC( World world, float x, float y, ScriptedEntitySettings settings):base(world,x,y,settings) {
         this.info.networkScope = NetworkScope.Sector;
         this.factionID = 1;
-        this.entityTypeID = EntityTypes.NPC;
+        this.entityTypeID = EntityType.NPC;
 	}
 
 	public override byte SubjectTypeID {
         get {
-			return NetworkSubjectType.NPC;
+			return (byte)NetSubjects.NPC;
 		}
 	}
 
@@ -125,7 +125,7 @@ public class NPC : ScriptedEntity {
     public override void LoadSettings(EntitySettings settings)
     {
         this.info.worldID = currentWorld.worldID;
-        this.entityTypeID = EntityTypes.NPC;
+        this.entityTypeID = EntityType.NPC;
         this.factionID = 1;
         ScriptedEntitySettings npcSettings = (ScriptedEntitySettings)settings;
         NPCData npcData = (NPCData)npcSettings.data;

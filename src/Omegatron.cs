@@ -238,7 +238,7 @@ public class Omegatron : BaseCreature
 			Entity e = entities[i];
 			if (e == null)
 				break;
-			if (e.entityTypeID == EntityTypeID.PLAYER)
+			if (e.entityTypeID == EntityType.Player)
 				(e as EoSEntity).receiveDamage(DamageType.Kinetic,
 				                               OMEGA_CONTACT_DAMAGE,
 				                               scriptedEntity);
@@ -281,7 +281,7 @@ public class Omegatron : BaseCreature
 				if(e.factionID != 1) 
 					continue;
 				
-				if(e.entityTypeID == EntityTypeID.PLAYER) 
+				if(e.entityTypeID == EntityType.Player) 
 					((e as EoSEntity) as PlayerEntity).receiveDamage(DamageType.Explosive,
 					                                          OMEGA_SLAM_DAMAGE,
 					                                          scriptedEntity);

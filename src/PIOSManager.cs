@@ -34,7 +34,7 @@ public class PIOSManager : INetworkSubject
     {
         get
         {
-            return (byte)NetworkSubjects.PIOS;
+            return (byte)NetSubjects.PIOSManager;
         }
     }
 
@@ -42,7 +42,7 @@ public class PIOSManager : INetworkSubject
     {
         get
         {
-            return (int)NetworkChannels.TickBased;
+            return (int)NetChannel.World;
         }
     }
 

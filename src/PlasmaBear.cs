@@ -25,7 +25,7 @@ public class PlasmaBear : BaseCreature
 	
 	public override void BaseCreature_OnInit()
 	{
-		targetFactionID = (int)FactionID.Enemy;
+		targetFactionID = (int)Faction.Enemy;
 		scriptedEntity.mask = CollisionType.B;
 		scriptedEntity.checkAgaints = CollisionType.Both;
 		scriptedEntity.gravityFactor = 1f;

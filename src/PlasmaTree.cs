@@ -15,7 +15,7 @@ public class PlasmaTree : BaseCreature
 
 	public override void BaseCreature_OnInit()
 	{
-		targetFactionID = (int)FactionID.Enemy;
+		targetFactionID = (int)Faction.Enemy;
 
 		scriptedEntity.mask = CollisionType.B;
 		scriptedEntity.checkAgaints = CollisionType.Both;

@@ -13,7 +13,7 @@ public class PlasmaTreeBall : BaseCreature
 	public override void BaseCreature_OnInit()
 	{
 		scriptedEntity.useNaviator = true;
-		targetFactionID = (int)FactionID.Enemy;
+		targetFactionID = (int)Faction.Enemy;
 
 		scriptedEntity.mask = CollisionType.B;
 		scriptedEntity.checkAgaints = CollisionType.Both;

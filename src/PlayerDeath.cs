@@ -150,7 +150,7 @@ public class PlayerDeath
 		player.Control.Lock();
 		bleedTick.reset();
 		resurrectProgress = 0;
-		player.setAnimation(EntityAnim.IDLE_floor_male1);
+		player.setAnimation(PlayerAnimations.Dead);
 		if(player.IsMale)
 			gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>("MALE_DEATH"), player.pos);
 		else

@@ -32,8 +32,8 @@ public class PlayerLink : INetworkSubject
     private NetworkSubjectInfo _info = new NetworkSubjectInfo();
     public NetworkSubjectInfo info { get { return _info; } }
 
-    public byte SubjectTypeID { get { return (byte)NetworkSubjectType.SubjectPlayerLink; } }
-    public int SubjectChannelID { get { return (int)NetworkChannel.ChannelData; } }
+    public byte SubjectTypeID { get { return (byte)NetSubjects.PlayerLink; } }
+    public int SubjectChannelID { get { return (int)NetChannel.State; } }
     
     public void SavePlayer()
     {

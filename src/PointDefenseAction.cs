@@ -51,7 +51,7 @@ public class PointDefenseAction : Action
                     break;
                 }
                 //Is a creature please continue,
-                if (entities[i].entityTypeID == (uint)EntityType.Creature && entities[i].factionID == (byte)FactionID.Hostile)
+                if (entities[i].entityTypeID == (uint)EntityType.Creature && entities[i].factionID == (byte)Faction.Enemy)
                {
 
                     //Do we have line of site?

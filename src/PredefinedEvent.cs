@@ -26,7 +26,7 @@ public class PredefinedEvent : INetworkSubject {
     }
 
     public virtual byte SubjectTypeID {
-        get { return (byte)NetworkSubjects.PredefinedEvent; }
+        get { return (byte)NetSubjects.PredefinedEvent; }
     }
 
     public int SubjectChannelID {

@@ -18,8 +18,8 @@ public class PressureSensor : PlaceableScript {
 			entityType = (int)EntityType.Player;
 		}
 
-		if (sensorTriggerType == "EntityType.Item") {
-			entityType = (int)EntityType.Item;
+		if (sensorTriggerType == "EntityType.WorldItem") {
+			entityType = (int)EntityType.WorldItem;
 		}
 
 		placeable.IsTrigger = true;
@@ -47,13 +47,13 @@ public class PressureSensor : PlaceableScript {
 			if (entityType == (int)EntityType.Player && placeable.occupying.Count > 0) {
 				powerOnTimer.set(5.0);
 				return;
-			} else if (entityType == (int)EntityType.Item) {
+			} else if (entityType == (int)EntityType.WorldItem) {
 				Entity[] entities = new Entity[10];
 				placeable.world.getEntitiesInRange(placeable.Middle, 2, null, ref entities);
 				for (int i=0; i<entities.Length; i++) {
 					if (entities[i] == null)
 						break;
-					if (entities[i].entityTypeID == (int)EntityType.Item) {
+					if (entities[i].entityTypeID == (int)EntityType.WorldItem) {
 						powerOnTimer.set(5.0);
 						return;
 					}

@@ -76,7 +76,7 @@ public class PulseLaser : ComponentBasedTool {
 							break;
 						else if (entityArray[e].factionID == this.owner.factionID)
 							continue;
-						else if (entityArray[e].entityTypeID == (byte) EntityType.Projectile || entityArray[e].entityTypeID == (byte)EntityType.Pickup || 
+						else if (entityArray[e].entityTypeID == (byte) EntityType.Projectile || entityArray[e].entityTypeID == (byte)EntityType.WorldItem || 
 
 						         entityArray[e].entityTypeID == (byte)EntityType.Player || entityArray[e].entityTypeID == (byte)EntityType.Tracker ||
 
@@ -136,7 +136,7 @@ public class PulseLaser : ComponentBasedTool {
 
 						else if (entityArray[index].factionID == this.owner.factionID)
 							continue;
-						else if (entityArray[index].entityTypeID == (byte)EntityType.Projectile || entityArray[index].entityTypeID == (byte)EntityType.Pickup || 
+						else if (entityArray[index].entityTypeID == (byte)EntityType.Projectile || entityArray[index].entityTypeID == (byte)EntityType.WorldItem || 
 						         entityArray[index].entityTypeID == (byte)EntityType.Player || entityArray[index].entityTypeID == (byte)EntityType.Tracker ||
 						         entityArray[index].entityTypeID == (byte)EntityType.Power)
 							continue;

@@ -20,7 +20,7 @@ public class Quest : INetworkSubject
 	
 	public NetworkSubjectInfo info { get { return _info; } }
 	
-	public virtual byte SubjectTypeID { get { return (byte)NetworkSubjectType.Quest; } }
+	public virtual byte SubjectTypeID { get { return (byte)NetSubjects.Quest; } }
 	
 	public int SubjectChannelID { get { return 1; } }
 	#endregion
@@ -75,7 +75,7 @@ public class Quest : INetworkSubject
 
 	public virtual void SendMessage(NetOutgoingMessage msg, bool replicated)
 	{
-		NetOutgoingMessage om = gc.net.CreateMessage(PacketSubject.Subject);
+		NetOutgoingMessage om = gc.net.CreateMessage(NetMessageType.ReceiveData);
 		
 		om.Write((byte)QuestPacketType.ScriptMessage);
 		om.Write(msg);
@@ -105,7 +105,7 @@ public class Quest : INetworkSubject
 	{
 		if (gc.net.IsClient && !data.local)
 		{
-			NetOutgoingMessage om = gc.net.CreateMessage(PacketSubject.SubjectAction);
+			NetOutgoingMessage om = gc.net.CreateMessage(NetMessageType.ReceiveData);
 			
 			om.Write((byte)QuestPacketType.StateAction);
 			info.SendSubjectMessage(this, true, om);
@@ -159,7 +159,7 @@ public class Quest : INetworkSubject
 	
 		if (gc.net.IsServer)
 		{
-			NetOutgoingMessage om = gc.net.CreateMessage(PacketSubject.SubjectAction);
+			NetOutgoingMessage om = gc.net.CreateMessage(NetMessageType.ReceiveData);
 			
 			om.Write((byte)QuestPacketType.ChangeState);
 			om.Write((byte)newState);
@@ -196,7 +196,7 @@ public class Quest : INetworkSubject
 				case QuestGameEvent.EquipItem:
 					
 					//Replicate event
-					NetOutgoingMessage om = gc.net.CreateMessage(PacketSubject.Subject);
+					NetOutgoingMessage om = gc.net.CreateMessage(NetMessageType.ReceiveData);
 					
 					om.Write((byte)QuestPacketType.ReplicatedGameEvent);
 
@@ -235,7 +235,7 @@ public class Quest : INetworkSubject
 		
 		if (gc.net.IsServer)
 		{
-			NetOutgoingMessage om = gc.net.CreateMessage(PacketSubject.Subject);
+			NetOutgoingMessage om = gc.net.CreateMessage(NetMessageType.ReceiveData);
 			om.Write((byte)QuestPacketType.Goal);
 			
 			om.Write((byte)index);

@@ -100,7 +100,7 @@ public class QuestTutorial11 : QuestScript {
                 case 4:
                     quest.PowerPlaceable("QuestUITutorialTarget_Goal3");
                     quest.SetState(QuestState.Complete);
-                    quest.owner.Stats.research.AddXP(Knowledge.KnowledgeCategory.Tutorial, 1, true);
+                    quest.owner.Stats.research.AddXP(KnowledgeCategory.Tutorial, 1, true);
                     break;
             }
         }

@@ -227,7 +227,7 @@ public class QuestTutorial12 : QuestScript {
     }
 
     void ExitTutorial(Quest quest) {
-        quest.owner.Stats.research.AddXP(Knowledge.KnowledgeCategory.Tutorial, 1, true);
+        quest.owner.Stats.research.AddXP(KnowledgeCategory.Tutorial, 1, true);
 		string[] loreUnlock = new string[] {};
 		quest.owner.Stats.codex.UnlockLore(EGame.i.getDatabase().getTangible<LoreData>("Lore_FP_MawHostCore"), 0);
 		quest.owner.Stats.codex.UnlockLore(EGame.i.getDatabase().getTangible<LoreData>("Lore_FP_Gateway"), 0);

@@ -124,7 +124,7 @@ public class RejuvenationBeam : ComponentBasedTool
                     if (nearbyEntities[i]._killed || nearbyEntities[i].health == 0)
                         continue;
 
-                    if (nearbyEntities[i].entityTypeID != EntityType.Bot && nearbyEntities[i].entityTypeID != EntityType.Player && nearbyEntities[i].entityTypeID != EntityType.Companion)
+                    if (nearbyEntities[i].entityTypeID != EntityType.Creature && nearbyEntities[i].entityTypeID != EntityType.Player && nearbyEntities[i].entityTypeID != EntityType.Holopet)
                         continue;
 
                     float hDist;
@@ -187,7 +187,7 @@ public class RejuvenationBeam : ComponentBasedTool
 
                         int tileHealth = owner.EOSWorld.GetTileHealth(hitPoint.x, hitPoint.y);
                         int maxHealth = 100;
-                        if (owner.EOSWorld.GetForeground(hitPoint.x, hitPoint.y) != TileType.Air)
+                        if (owner.EOSWorld.GetForeground(hitPoint.x, hitPoint.y) != TerrainType.Empty)
                             maxHealth = owner.EOSWorld.map.tileHealther.GetStartHealth(owner.EOSWorld.GetForeground(hitPoint.x, hitPoint.y));
 
                         healthBar.setFrame(Mathf.CeilToInt((float)tileHealth / (float)maxHealth * 10.0f));

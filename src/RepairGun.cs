@@ -142,7 +142,7 @@ public class RepairGun : Tool
 
         int tmpHealth = owner.EOSWorld.GetTileHealth(targetTile.x, targetTile.y);
 
-        if (owner.EOSWorld.GetForeground(targetTile.x, targetTile.y) != TileType.Air)
+        if (owner.EOSWorld.GetForeground(targetTile.x, targetTile.y) != TerrainType.Empty)
             maxCurHealth = owner.EOSWorld.map.tileHealther.GetStartHealth(owner.EOSWorld.GetForeground(targetTile.x, targetTile.y));
 
         int realHealth = Mathf.Clamp(tmpHealth, 0, maxCurHealth);

@@ -42,7 +42,7 @@ public class RepulsorAction : Action
             {
                 if (nearEntities[i] == null)
                     break;
-                if (nearEntities[i].entityTypeID == EntityType.Bot && nearEntities[i].factionID == FactionType.StarFarHorde)
+                if (nearEntities[i].entityTypeID == EntityType.Creature && nearEntities[i].factionID == Faction.Enemy)
                     ((Creature)nearEntities[i]).Knockback(repulsorTime, repulsorForce * (nearEntities[i].pos - owner.pos).normalized);
             }
         }

@@ -172,7 +172,7 @@ public class Rift : INetworkSubject
 
 	public virtual byte SubjectTypeID
 	{
-		get { return (byte)SubjectType.Rift; }
+		get { return (byte)NetSubjects.Rift; }
 	}
 
     public int SubjectChannelID
@@ -345,7 +345,7 @@ public class Rift : INetworkSubject
 				{
 					continue;
 				}
-				if (entities[i].entityTypeID != (byte)EntityType.player)
+				if (entities[i].entityTypeID != (byte)EntityType.Player)
 				{
 					continue;
 				}

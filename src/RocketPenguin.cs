@@ -44,7 +44,7 @@ public class RocketPenguin : BaseCreature
 
     public override void BaseCreature_OnInit()
     {
-        targetFactionID = (int)Faction.PLAYER;
+        targetFactionID = (int)Faction.Player;
         scriptedEntity.nearEntityRange = 0.01f;
         scriptedEntity.mask = CollisionType.B;
         scriptedEntity.checkAgaints = CollisionType.Both;
@@ -241,7 +241,7 @@ public class RocketPenguinGlobalAttack : FState<BaseCreature>
                     {
                         break;
                     }
-                    if (e.factionID == (int)Faction.PLAYER)
+                    if (e.factionID == (int)Faction.Player)
                     {
                         entity.AddHate((IAggroTarget)e, .5f);
                         if (entity.fireRate.expired())

@@ -33,7 +33,7 @@ public class SmallKamakaziDrone : BaseCreature
 
     public override void BaseCreature_OnInit()
     {
-        targetFactionID = (int)DefaultFactions.Rebel;
+        targetFactionID = (int)Faction.Player;
 
         
         scriptedEntity.mask = CollisionType.B;
@@ -109,7 +109,7 @@ public class SmallKamakaziDrone : BaseCreature
 
         if (gc.net.IsServer)
         {
-            var msg = gc.net.CreateMessage((int)CMsgType.Message);
+            var msg = gc.net.CreateMessage((int)NetMessageType.ReceiveData);
             msg.Write((byte)KamakaziEvent.BlowUp);
             this.SendMessage(msg, false);
         }
@@ -121,7 +121,7 @@ public class SmallKamakaziDrone : BaseCreature
         {
             if (entity.target == null) continue;
 
-            if (Vector2.Distance(entity.target.GetPosition(), scriptedEntity.GetPosition()) < damageRange && entity.target.GetFactionID() == (int)DefaultFactions.Rebel )
+            if (Vector2.Distance(entity.target.GetPosition(), scriptedEntity.GetPosition()) < damageRange && entity.target.GetFactionID() == (int)Faction.Player )
             {
                 if (entity.target.GetPlaceableUID() != -1)
                 {

@@ -33,7 +33,7 @@ public class Snail : BaseCreature
     
         public override void BaseCreature_OnInit()
     {
-        targetFactionID = (int)DefaultFactions.Rebel;
+        targetFactionID = (int)Faction.Player;
 
         scriptedEntity.collides = Collides.Fixed;
         scriptedEntity.mask = CollisionType.B;
@@ -68,7 +68,7 @@ public class Snail : BaseCreature
 
     public override void BaseCreature_OnCheck(Entity other)
     {
-        if (other.factionID == (int)DefaultFactions.Rebel && attackSound.expired())
+        if (other.factionID == (int)Faction.Player && attackSound.expired())
         {
             attackSound.reset();
         }

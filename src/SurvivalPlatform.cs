@@ -38,7 +38,7 @@ public class SurvivalPlatform : BaseCreature
         (scriptedEntity as Creature).allowKnockback = false;
         (scriptedEntity as Creature).allowAutoCleanup = false;
         scriptedEntity.mask = CollisionType.None;
-        scriptedEntity.factionID = (int)Faction.Players;
+        scriptedEntity.factionID = (int)Faction.Player;
 
         this.creatureData.customData.getFloat("WaveTime", out this.waveTime, 10f);
         this.timeTillWave = this.waveTime;

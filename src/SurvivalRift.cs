@@ -157,7 +157,7 @@ public class SurvivalRift : RiftBehaviour
 			int count = rift.world.getEntitiesInRange(centerV2,rift.Range,null,ref entityResults);
 	        for (int i = 0; i < count; i++)
 	        {
-	            if (entityResults[i].entityTypeID == EntityType.PLAYER)
+	            if (entityResults[i].entityTypeID == EntityType.Player)
 	            {
 	            	PlayerEntity player = (PlayerEntity)entityResults[i];
 	            	bool found = false;

@@ -16,7 +16,7 @@ public class Teleporter : PlaceableScript {
         Debug.Log("PLACED AS: " + placeable.NameTag);
         if( gc.net.IsClient )
         {
-            var msg = gc.net.CreateMessage( (byte)MessageHandling.Placeable );
+            var msg = gc.net.CreateMessage( (byte)NetMessageType.ReceiveData );
             msg.Write( (byte)CommandCenterMessage.Rename );
             msg.Write( placeable.NameTag );
             placeable.SendMessage( msg, false );
@@ -91,7 +91,7 @@ public class Teleporter : PlaceableScript {
             
             if( gc.net.IsClient )
             {
-                var msg = gc.net.CreateMessage( (byte)MessageHandling.Placeable );
+                var msg = gc.net.CreateMessage( (byte)NetMessageType.ReceiveData );
                 msg.Write( (byte)CommandCenterMessage.Rename );
                 msg.Write( placeable.NameTag );
                 placeable.SendMessage( msg, false );

@@ -19,8 +19,8 @@ public class TorpedoPenguin : BaseCreature
     {
         targetFactionID = 1;
         scriptedEntity.nearEntityRange = 0.01f;
-        scriptedEntity.mask = Scripting.CollisionType.B;
-        scriptedEntity.checkAgaints = Scripting.CollisionType.Both;
+        scriptedEntity.mask = CollisionType.B;
+        scriptedEntity.checkAgaints = CollisionType.Both;
         scriptedEntity.gravityFactor = 1f;
         scriptedEntity.maxVel = new Vector2(8, 20);
 

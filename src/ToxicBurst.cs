@@ -46,7 +46,7 @@ public class ToxicBurst : ToolComponent
             if (entity == null)
                 continue;
 
-            if (entity.entityTypeID == (byte)Scripting.Messaging.MessageEntityType.Player || entity.entityTypeID == (byte)Scripting.Messaging.MessageEntityType.Creature)
+            if (entity.entityTypeID == (byte)EntityType.Player || entity.entityTypeID == (byte)EntityType.Creature)
             {
                 ((EoSEntity)entity).receiveDamage(DamageType.Toxic, (int)(Mydata.rank * 1.35f), Mydata.owner,
                     DamageInfo.None, true);

@@ -461,7 +461,7 @@ public class Trap : PlaceableScript
 		}
 
 		if(this.gc.net.IsServer) {
-			NetOutgoingMessage om = this.gc.net.CreateMessage(MessageType.Scripting);
+			NetOutgoingMessage om = this.gc.net.CreateMessage(NetMessageType.ReceiveData);
 			om.Write ((byte)TrapMessageType.Animation);
 			om.Write(newAnim);
 			om.Write(placeable.currentAnimation.flipX);
@@ -520,7 +520,7 @@ public class Trap : PlaceableScript
 		for(int i=0; i<this.nearEntities.Length; i++) {
 			if(this.nearEntities[i] == null) break;
 
-			if(trapData.playerOnly && this.nearEntities[i].entityTypeID != (int)EntityType.PlayerEntity)
+			if(trapData.playerOnly && this.nearEntities[i].entityTypeID != (int)EntityType.Player)
 				continue;
 
 			distance = Vector2.Distance(this.nearEntities[i].pos, newPoint);

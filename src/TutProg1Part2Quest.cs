@@ -241,7 +241,7 @@ public class TutProg1Part2Quest : QuestScript
 		CompletedPhase = newState;
 		if(gc.net.IsServer)
 		{
-			NetOutgoingMessage msg = gc.net.CreateMessage(NetworkMessageType.QuestMessage);
+			NetOutgoingMessage msg = gc.net.CreateMessage(NetMessageType.QuestScriptBase);
 			msg.Write((byte)newState);
 			quest.SendMessage(msg, true);
 		}

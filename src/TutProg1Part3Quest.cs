@@ -550,7 +550,7 @@ public class TutProg1Part3Quest : QuestScript
 		CompletedPhase = newState;
 		if(gc.net.IsServer)
 		{
-			NetOutgoingMessage msg = gc.net.CreateMessage(NetworkMessageType.QuestMessage);
+			NetOutgoingMessage msg = gc.net.CreateMessage(NetMessageType.QuestScriptBase);
 			msg.Write((byte)newState);
 			quest.SendMessage(msg, true);
 		}

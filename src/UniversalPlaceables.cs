@@ -267,7 +267,7 @@ public class UniversalPlaceables : INetworkSubject
     
     public byte SubjectTypeID
     {
-        get { return (byte)NetworkSubjectTypeID.UniversalPlaceables; }
+        get { return (byte)NetSubjects.UPlaceablesNet; }
     }
     
     public int SubjectChannelID

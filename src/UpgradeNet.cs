@@ -19,7 +19,7 @@ public class UpgradeNet : INetworkSubject
 
     public byte SubjectTypeID
     {
-        get { return (byte)NetworkSubjectTypeID.UpgradeNetwork; }
+        get { return (byte)NetSubjects.UpgradeNet; }
     }
 
     public int SubjectChannelID

@@ -27,8 +27,8 @@ public class Valfer : BaseCreature {
 
     public override void BaseCreature_OnInit() {
         scriptedEntity.useNaviator = true;
-        targetEntityTypeID = (int)EntityTypes.Player; 
-        targetFactionID = (int)FactionTypes.Orc;
+        targetEntityTypeID = (int)EntityType.Player; 
+        targetFactionID = (int)Faction.Player;
         scriptedEntity.mask = CollisionType.B;
         scriptedEntity.checkAgaints = CollisionType.Both;
         scriptedEntity.bounciness = 2;

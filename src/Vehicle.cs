@@ -64,7 +64,7 @@ public class Vehicle : ScriptedEntity
         : base(world, x, y, settings)
     {
         info.networkScope = NetworkScope.World;
-        factionID = (int)FactionIDs.Player;
+        factionID = (int)Faction.Player;
         entityTypeID = 7;
         if (world is EdgeDynamicWorld)
             (world as EdgeDynamicWorld).vehicleManager.AddVehicle(this);
@@ -86,7 +86,7 @@ public class Vehicle : ScriptedEntity
     {
         get
         {
-            return (byte)NetworkSubjectTypeID.Vehicle;
+            return (byte)NetSubjects.Vehicle;
         }
     }
 
@@ -172,7 +172,7 @@ public class Vehicle : ScriptedEntity
         if (gc.net.IsServer)
         {
             info.observerIgnoreUpdates = mounter.playerLink.info.targetObserver;
-            NetOutgoingMessage mount = gc.net.CreateMessage((int)SubjectMessage.Base);
+            NetOutgoingMessage mount = gc.net.CreateMessage((int)NetMessageType.ReceiveData);
             mount.Write((byte)VehicleEventType.Mount);
             mount.Write(mounter.info.uniqueID);
             SendMessage(mount, true);
@@ -203,7 +203,7 @@ public class Vehicle : ScriptedEntity
         if (gc.net.IsServer)
         {
             info.observerIgnoreUpdates = null;
-            NetOutgoingMessage unmount = gc.net.CreateMessage((int)SubjectMessage.Base);
+            NetOutgoingMessage unmount = gc.net.CreateMessage((int)NetMessageType.ReceiveData);
             unmount.Write((byte)VehicleEventType.Unmount);
             SendMessage(unmount, true);
         }
@@ -1040,7 +1040,7 @@ public class Vehicle : ScriptedEntity
         
         if (gc.net.IsClient)
         {
-            NetOutgoingMessage healMsg = gc.net.CreateMessage((int)SubjectMessage.Base);
+            NetOutgoingMessage healMsg = gc.net.CreateMessage((int)NetMessageType.ReceiveData);
             healMsg.Write((byte)VehicleEventType.ReceivedHeal);
             SendMessage(healMsg, true);
             healingTimer.reset();
@@ -1062,7 +1062,7 @@ public class Vehicle : ScriptedEntity
         
         if (gc.net.IsClient)
         {
-            NetOutgoingMessage swapPilotMsg = gc.net.CreateMessage((int)SubjectMessage.Base);
+            NetOutgoingMessage swapPilotMsg = gc.net.CreateMessage((int)NetMessageType.ReceiveData);
             swapPilotMsg.Write((byte)VehicleEventType.Swap);
             swapPilotMsg.Write(activator.info.uniqueID);
             SendMessage(swapPilotMsg, true);
@@ -1083,7 +1083,7 @@ public class Vehicle : ScriptedEntity
         
         if (gc.net.IsClient)
         {
-            NetOutgoingMessage swapPilotMsg = gc.net.CreateMessage((int)SubjectMessage.Base);
+            NetOutgoingMessage swapPilotMsg = gc.net.CreateMessage((int)NetMessageType.ReceiveData);
             swapPilotMsg.Write((byte)VehicleEventType.SwapBack);
             swapPilotMsg.Write(activator.info.uniqueID);
             SendMessage(swapPilotMsg, true);
@@ -1114,7 +1114,7 @@ public class Vehicle : ScriptedEntity
         for (int i = 0; i < nearEntities.Length; i++)
 		{
             if (nearEntities[i] == null) break;
-		    if (nearEntities[i].entityTypeID == (byte)EntityTypeID.Player) return;
+		    if (nearEntities[i].entityTypeID == (byte)EntityType.Player) return;
 		}
 
 
@@ -1248,7 +1248,7 @@ public class Vehicle : ScriptedEntity
         player.vel = Vector2.zero;
         if (gc.net.IsServer)
         {
-            NetOutgoingMessage mountPassenger = gc.net.CreateMessage((int)SubjectMessage.Base);
+            NetOutgoingMessage mountPassenger = gc.net.CreateMessage((int)NetMessageType.ReceiveData);
             mountPassenger.Write((byte)VehicleEventType.MountPassenger);
             mountPassenger.Write(player.info.uniqueID);
             mountPassenger.Write(slot);
@@ -1271,7 +1271,7 @@ public class Vehicle : ScriptedEntity
 
         if (gc.net.IsServer)
         {
-            NetOutgoingMessage unmountPassenger = gc.net.CreateMessage((int)SubjectMessage.Base);
+            NetOutgoingMessage unmountPassenger = gc.net.CreateMessage((int)NetMessageType.ReceiveData);
             unmountPassenger.Write((byte)VehicleEventType.UnmountPassenger);
             unmountPassenger.Write(player.info.uniqueID);
             SendMessage(unmountPassenger, true);

@@ -15,7 +15,7 @@ public class VehicleFactory
 		if (data == null)
 			return null;
 		factory.Create(data.behaviour, out scriptBehaviour);
-		Vehicle entity = (Vehicle)world.spawnEntity((int)EntityTypeID.Vehicle, x, y, new ScriptedEntitySettings()
+		Vehicle entity = (Vehicle)world.spawnEntity((int)EntityType.Vehicle, x, y, new ScriptedEntitySettings()
 		{
 			data = data,
 			script = scriptBehaviour

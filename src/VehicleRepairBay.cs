@@ -86,7 +86,7 @@ using Lidgren.Network;
 					if (nearEntities[i] == null)
 						break;
 
-					if (nearEntities[i].entityTypeID == (int)EntityTypeID.Vehicle)
+					if (nearEntities[i].entityTypeID == (int)EntityType.Vehicle)
 					{
 						checkVehicle = (Vehicle)nearEntities[i];
 						if (checkVehicle.health >= checkVehicle.maxHealth)
@@ -163,7 +163,7 @@ using Lidgren.Network;
 
 			if (gc.net.IsServer)
 			{
-				NetOutgoingMessage message = gc.net.CreateMessage((int)MsgChannel.ENTITY_UPDATE);
+				NetOutgoingMessage message = gc.net.CreateMessage((int)NetChannel.Entities);
 				message.Write((byte)ServerPacket.ANIMATION);
 				message.Write(newAnim);
 				placeable.SendMessage(message, true);

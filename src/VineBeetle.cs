@@ -59,7 +59,7 @@ public class VineBeetle : BaseCreature
 			if (nearEntity == null)
 				return false;
 
-			if (nearEntity.entityTypeID == (int)EntityTypeID.Player)
+			if (nearEntity.entityTypeID == (int)EntityType.Player)
 				return true;
 		}
 		return false;

@@ -128,7 +128,7 @@ public class WorldEvent : INetworkSubject
 
     #region INetworkSubject implementation
     public NetworkSubjectInfo info { get { return _info; } }
-    public virtual byte SubjectTypeID { get { return (byte)NetworkedType.WorldEvent; } }
+    public virtual byte SubjectTypeID { get { return (byte)NetSubjects.WorldEventSubject; } }
     public int SubjectChannelID { get { return 1; } }
 
     public void CreatePacket(SubjectEvent eventType, NetworkEvent evt)

@@ -14,7 +14,7 @@ public class WorldItem : EoSEntity{
 	static Stack<int> worldItemPoints = new Stack<int>();
 
 
-	override public byte SubjectTypeID { get { return (byte)NetEntityType.WorldItem; } }
+	override public byte SubjectTypeID { get { return (byte)NetSubjects.WorldItem; } }
 
 
 

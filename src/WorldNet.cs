@@ -29,12 +29,12 @@ public class WorldNet : INetworkSubject{
 		info.networkScope = NetworkScope.World;
 	}
 
-	public byte SubjectTypeID {get {return (byte)NetEntityType.World;}}
-	public int SubjectChannelID {get {return (int)NetEntityChannels.WorldPhysicsStuff;}}
+	public byte SubjectTypeID {get {return (byte)NetSubjects.WorldNet;}}
+	public int SubjectChannelID {get {return (int)NetChannel.World;}}
 
 
 	public void SetCustomSky(string sky){
-		NetOutgoingMessage msg = gc.net.CreateMessage((int)NetEntityChannels.WorldPhysics);
+		NetOutgoingMessage msg = gc.net.CreateMessage((int)NetChannel.World);
 		msg.Write ((byte)WorldNetMessage.SetCustomSky);
 		msg.Write(sky);
 
@@ -42,14 +42,14 @@ public class WorldNet : INetworkSubject{
 	}
 
 	public void SetSkyMove(float x,float y){
-		NetOutgoingMessage msg = gc.net.CreateMessage((int)NetEntityChannels.WorldPhysics);
+		NetOutgoingMessage msg = gc.net.CreateMessage((int)NetChannel.World);
 		msg.Write ((byte)WorldNetMessage.SetSkyMove);
 		msg.Write(x);msg.Write(y);
 		info.SendSubjectMessage(this,false,msg);
 	}
 
 	public void PlaySound (uint soundUUID, float x = 0, float y = 0) {
-		NetOutgoingMessage msg = gc.net.CreateMessage((int)NetEntityChannels.WorldPhysics);
+		NetOutgoingMessage msg = gc.net.CreateMessage((int)NetChannel.World);
 		msg.Write ((byte)WorldNetMessage.PlaySound);
 		msg.Write (soundUUID);
 		msg.Write (x);
@@ -58,18 +58,18 @@ public class WorldNet : INetworkSubject{
 	}
 
 	public void ResetPlaceables(){
-		NetOutgoingMessage msg = gc.net.CreateMessage((int)NetEntityChannels.WorldPhysicsStuff);
+		NetOutgoingMessage msg = gc.net.CreateMessage((int)NetChannel.World);
 		msg.Write ((byte)WorldNetMessage.ResetPlaceables);
 		info.SendSubjectMessage(this,false,msg);
 	}
 
 	public void SendDay(){
-		NetOutgoingMessage msg = gc.net.CreateMessage((int)NetEntityChannels.WorldPhysicsStuff);
+		NetOutgoingMessage msg = gc.net.CreateMessage((int)NetChannel.World);
 		msg.Write ((byte)WorldNetMessage.Day);
 		info.SendSubjectMessage(this,false,msg);
 	}
 	public void SendNight(){
-		NetOutgoingMessage msg = gc.net.CreateMessage((int)NetEntityChannels.WorldPhysicsStuff);
+		NetOutgoingMessage msg = gc.net.CreateMessage((int)NetChannel.World);
 		msg.Write ((byte)WorldNetMessage.Night);
 		info.SendSubjectMessage(this,false,msg);
 

@@ -39,7 +39,7 @@ public class WorldNetChunk : INetworkSubject
     {
         get
         {
-            return (byte)NetSubject.WorldChunk;
+            return (byte)NetSubjects.WorldNetChunk;
         }
     }
     

@@ -23,7 +23,7 @@ public class Zombie : BaseCreature
 
     public override void BaseCreature_OnInit()
     {
-        targetFactionID = (int)StandardFactionTypes.Mechanical;
+        targetFactionID = (int)Faction.Player;
 
         scriptedEntity.mask = CollisionType.B;
         scriptedEntity.checkAgaints = CollisionType.Both;
@@ -55,7 +55,7 @@ public class Zombie : BaseCreature
     public override void BaseCreature_OnCheck(Entity other)
     {
         // Make a sound when we see the player
-        if (other.factionID == (int)StandardFactionTypes.Mechanical)
+        if (other.factionID == (int)Faction.Player)
         {
             if (attackSound.expired())
             {

@@ -34,7 +34,7 @@ namespace Frontiers
 
         public override void BaseCreature_OnInit()
         {
-            targetFactionID = (int)CFaction.Player;
+            targetFactionID = (int)Faction.Player;
             scriptedEntity.mask = CollisionType.B;
             scriptedEntity.checkAgaints = CollisionType.None;
             scriptedEntity.gravityFactor = 1.0f;
@@ -65,7 +65,7 @@ namespace Frontiers
 
         public override void BaseCreature_OnCheck(Entity other)
         {
-            if ((other.factionID == (int)CFaction.Player) && attackSound.expired())
+            if ((other.factionID == (int)Faction.Player) && attackSound.expired())
             {
                 attackSound.reset();
                 PlaySound("CrabAttack", true);

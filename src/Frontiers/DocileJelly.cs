@@ -34,8 +34,8 @@ namespace Frontiers
 		public override void BaseCreature_OnInit()
 		{
 			scriptedEntity.useNaviator = true;
-            targetEntityTypeID = (int)CEntityType.OBJECT;
-            targetFactionID = (int)CFaction.Player;
+            targetEntityTypeID = (int)EntityType.Player;
+            targetFactionID = (int)Faction.Player;
             scriptedEntity.mask = CollisionType.B;
             scriptedEntity.checkAgaints = CollisionType.Both;
             scriptedEntity.bounciness = 2f;

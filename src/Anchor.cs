@@ -1,0 +1,4 @@
+public static class Anchor
+{
+	public const string CENTER = "center";
+}

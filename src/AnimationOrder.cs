@@ -1,0 +1,4 @@
+public enum AnimationOrder : byte
+{
+	LEFT_TO_RIGHT
+}

@@ -1,0 +1,4 @@
+public static class Categories
+{
+	public const string Deployables = "Deployables";
+}

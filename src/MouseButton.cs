@@ -1,0 +1,4 @@
+public enum MouseButton
+{
+	Left
+}

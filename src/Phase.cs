@@ -1,0 +1,7 @@
+// rift phases: a rift starts in phase 1 (Rift.cs)
+public enum Phase
+{
+	Opening = 1,
+	Stable,
+	Removed
+}

@@ -1,0 +1,4 @@
+public static class Pivot
+{
+	public const string SCREEN = "GameUILayer-Desktop";
+}

@@ -1,0 +1,4 @@
+public enum ServerPacket : byte
+{
+	ANIMATION
+}

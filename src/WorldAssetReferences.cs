@@ -1,0 +1,4 @@
+public static class WorldAssetReferences
+{
+	public const string farmerAntHome = "farmerAntHome";
+}
