@@ -1,0 +1,5 @@
+public struct LorePage
+{
+    public string title;
+    public string body;
+}

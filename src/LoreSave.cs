@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// The pages of one codex book a player has unlocked
+/// </summary>
+public class LoreSave
+{
+    public string guid;
+    public List<byte> pages;
+}
