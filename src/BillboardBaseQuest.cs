@@ -264,7 +264,7 @@ public class BillboardBaseQuest : QuestScript
 		{
 			for(int j = st.y; j < lt.y; j++)
 			{
-				if(world.GetForeground(i, j) != default(ForegroundMarker) && !TileRules.IsNatural(world.GetForeground(i, j)))
+				if(world.GetForeground(i, j) != default(TerrainType) && !TileRules.IsNatural(world.GetForeground(i, j)))
 				{
 					return false;
 				}
