@@ -9,10 +9,7 @@ using LitJson;
 using Random = System.Random;
 using Generics;
 
-using PlanetoidData = MagnetosphereData.AlignedPlanetoidData;
 
-using Direction = Polygon.Direction;
-using ContractInstance = ContractNode.ContractInstance;
 
 public class OverworldGenerator : WorldGenerator
 {
