@@ -66,7 +66,7 @@ public class Portal : EoSEntity {
   }
   
   public static Portal CreateNewPortal(EdgeDynamicWorld world, Vector2 position, AlternateWorldType alternateWorldType, string worldInput) {
-    Portal portal = (Portal)(world.spawnEntity((int)EntityFactory.Portal, position.x, position.y, new PortalSettings()));
+    Portal portal = (Portal)(world.spawnEntity((int)EntityType.Portal, position.x, position.y, new PortalSettings()));
     portal.alternateWorldType = alternateWorldType;
     portal.alternateWorldInput = worldInput;
     portal.pos = position;
@@ -124,7 +124,7 @@ public class Portal : EoSEntity {
         alternateWorldID = worldID;
         alternateWorldUUID = world.systemName;
 
-        PlaceableEntity entity = world.placeableLayer.getPlaceableByTag(WormHole.Tag);
+        Placeable entity = world.placeableLayer.getPlaceableByTag(WormHole.Tag);
         WormHole.SetData(entity, AlternateWorldType.System, WormHole.routing, string.Empty, portalID);
 
       }, false);
@@ -138,7 +138,7 @@ public class Portal : EoSEntity {
         alternateWorldID = worldID;
         alternateWorldUUID = world.systemName;
 
-        PlaceableEntity entity = world.placeableLayer.getPlaceableByTag(WormHole.Tag);
+        Placeable entity = world.placeableLayer.getPlaceableByTag(WormHole.Tag);
         WormHole.SetData(entity, AlternateWorldType.System, WormHole.routing, string.Empty, portalID);
 
       }, false);

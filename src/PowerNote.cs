@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.IO;
-using Types = EntityFactory;
-using TileTypes = TileEntityFactory;
 
 [Factory("Placeables", "PowerNote")]
 public class PowerNote : PlaceableScript {

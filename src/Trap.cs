@@ -354,7 +354,7 @@ public class Trap : PlaceableScript
 			}
 
 			if(placeable.world.worldID == 3) {
-				Overworld overworld = EGame.i.getOverworld();
+				EdgeOverworld overworld = EGame.i.getOverworld();
 				PredefinedEvent predefinedEvent = overworld.predefinedEventManager.GetPredefinedEvent(placeable.area[0].x, placeable.area[0].y);
 				if(predefinedEvent != null) {
 					string alcovGUID = predefinedEvent.data.GetCustomString("AlcovTable");

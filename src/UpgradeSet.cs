@@ -195,7 +195,7 @@ public class UpgradeSet
 
                         if (!player.Container.getInventory().Insert(item, true, true))
                         {
-                            EGame.i.getCurrentWorld().spawnEntity(GameMode.Entity.WorldItem.WorldItem, player.pos.x, player.pos.y, new GameMode.Entity.Settings.WorldItemSettings()
+                            EGame.i.getCurrentWorld().spawnEntity((int)EntityType.WorldItem, player.pos.x, player.pos.y, new WorldItemSettings()
                             {
                                 item = item
                             });
