@@ -53,9 +53,9 @@ public class FabricatorData : PlaceableData
 		return false;
 	}
 	
-	protected override FT.GameUI.ElementLayout _GetToolTip (Item item, bool addIcon)
+	protected override ElementLayout _GetToolTip (Item item, bool addIcon)
 	{
-		FT.GameUI.ElementLayout toReturn = base._GetToolTip (item, addIcon);
+		ElementLayout toReturn = base._GetToolTip (item, addIcon);
 		
 		PlayerEntity player = EGame.i.getLocalPlayer();
 		if (player == null) {

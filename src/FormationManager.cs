@@ -313,7 +313,7 @@ public class FormationManager
 
 	private bool GenerateValidateAndPlant(WorldGenerator generator, double timeSeeded, Point point)
 	{
-		NT_TerrainSquare terrain = generator.terrain[point.y, point.x];
+		Tile terrain = generator.terrain[point.y, point.x];
 		if (terrain.foreground != TerrainType.Empty)
 			return false;
 

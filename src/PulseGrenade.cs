@@ -103,7 +103,7 @@ public class PulseGrenade : ComponentBasedTool
 
 				if (gc.net.IsClient && this.owner.entityTypeID == (byte)EntityType.Player)
 				{
-					((PlayerEntity)this.owner).Network.FireSpecialWeapon(muzzle, muzzleForward, flag, (EntityLink) null);
+					((PlayerEntity)this.owner).Network.FireSpecialWeapon(muzzle, muzzleForward, flag, (EoSEntity) null);
 				}
 			}
 		}

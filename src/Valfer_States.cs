@@ -87,7 +87,7 @@ public class ValferWander : FState<BaseCreature> {
         }
     }
 
-    public void check(FSM<BaseCreature> fsm, Valfer entity, EoS.Scripting.Interface.Entity other) {
+    public void check(FSM<BaseCreature> fsm, Valfer entity, Entity other) {
         if (other.entityTypeID == entity.TargetEntityTypeID) fsm.ChangeState(ValferAttack.i);
     }
 
