@@ -109,10 +109,9 @@ namespace UnityEngine
 			}
 		}
 
-		// Empties the scene and restarts the clock and input, as for a fresh run.
+		// Lets go of the scene (its objects stay as they are, unrun) and restarts the clock and input, as for a fresh run.
 		public static void Reset()
 		{
-			foreach (GameObject o in objects) { o.destroyed = true; foreach (Component c in o.components) c.destroyed = true; }
 			objects.Clear(); scripts.Clear(); coroutines.Clear(); doomed.Clear();
 			Time.frameCount = 0; Time.frameTime = Time.frameDelta = Time.fixedTime = 0f;
 			lastFrame = -1; clock.Reset();
