@@ -1,7 +1,8 @@
 // The stand-in's frame loop: what the Unity player does each frame, for the start program (and tests) to run.
 // Step runs one frame: pending Start calls, FixedUpdate (as many fixed steps as the clock owes), Update,
 // coroutines, LateUpdate, OnPostRender for each enabled camera's scripts in depth order, OnGUI, then the
-// destruction of objects whose Destroy time has come (OnDestroy). Awake is sent when a script is added.
+// destruction of objects whose Destroy time has come (OnDestroy). Awake is sent when a script is added to an
+// active GameObject, or when its GameObject is made active (SetActive), so the start can set fields first.
 // Messages are found by name, private methods too; one that throws is logged and the frame goes on.
 // After Application.Quit, the frame ends with OnApplicationQuit sent to every script, and Run returns.
 using System;
@@ -85,7 +86,7 @@ namespace UnityEngine
 			StepCoroutines();
 			SendAll("LateUpdate");
 
-			Camera[] cameras = objects.Where(o => !o.destroyed).SelectMany(o => o.components.OfType<Camera>())
+			Camera[] cameras = objects.Where(o => !o.destroyed && o.activeInHierarchy).SelectMany(o => o.components.OfType<Camera>())
 				.Where(c => c.enabled && !c.destroyed).OrderBy(c => c.depth).ToArray();
 			foreach (Camera cam in cameras)
 				foreach (MonoBehaviour s in cam.gameObject.components.OfType<MonoBehaviour>().ToArray())
@@ -104,7 +105,7 @@ namespace UnityEngine
 
 			if (quitRequested)
 			{
-				foreach (MonoBehaviour s in scripts.ToArray()) if (!s.destroyed) Send(s, "OnApplicationQuit");
+				foreach (MonoBehaviour s in scripts.ToArray()) if (!s.destroyed && s.awoken) Send(s, "OnApplicationQuit");
 				HasQuit = true;
 			}
 		}
@@ -119,7 +120,7 @@ namespace UnityEngine
 			Input.Clear();
 		}
 
-		static bool Live(MonoBehaviour s) { return s.enabled && !s.destroyed && !s.gameObject.destroyed; }
+		static bool Live(MonoBehaviour s) { return s.enabled && s.awoken && !s.destroyed && !s.gameObject.destroyed && s.gameObject.activeInHierarchy; }
 
 		static void SendAll(string message)
 		{
@@ -149,10 +150,16 @@ namespace UnityEngine
 			return messages[(type, message)] = found;
 		}
 
-		// A script was added to a GameObject of the scene: it wakes at once.
-		internal static void Added(MonoBehaviour s)
+		// A script was added to a GameObject of the scene: it wakes at once if the object is active.
+		internal static void Added(MonoBehaviour s, bool active)
 		{
 			scripts.Add(s);
+			if (active) Wake(s);
+		}
+
+		internal static void Wake(MonoBehaviour s)
+		{
+			s.awoken = true;
 			Send(s, "Awake");
 		}
 
@@ -220,7 +227,7 @@ namespace UnityEngine
 
 		static void Gone(Component c)
 		{
-			if (c is MonoBehaviour s && scripts.Remove(s)) Send(s, "OnDestroy");
+			if (c is MonoBehaviour s && scripts.Remove(s) && s.awoken) Send(s, "OnDestroy");
 			c.destroyed = true;
 		}
 	}

@@ -9,6 +9,7 @@ namespace UnityEngine
 	{
 		internal readonly List<Component> components = new List<Component>();
 		internal bool isPrefab;
+		bool active = true;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, false) { }
@@ -26,13 +27,27 @@ namespace UnityEngine
 
 		public Transform transform { get { return (Transform)components[0]; } }
 
+		// An inactive object's scripts are not run, and wake (Awake) only when it is made active, as in Unity.
+		public void SetActive(bool value)
+		{
+			active = value;
+			if (activeInHierarchy) Wake();
+		}
+		internal bool activeInHierarchy { get { return active && !isPrefab && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
+
+		void Wake()
+		{
+			foreach (Component c in components.ToArray()) if (c is MonoBehaviour mb && !mb.awoken) FrameLoop.Wake(mb);
+			foreach (Transform child in transform.children.ToArray()) if (child.gameObject.active) child.gameObject.Wake();
+		}
+
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type componentType)
 		{
 			if (componentType == typeof(Transform)) return transform;
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			Attach(c);
-			if (c is MonoBehaviour mb && !isPrefab) FrameLoop.Added(mb);
+			if (c is MonoBehaviour mb && !isPrefab) FrameLoop.Added(mb, activeInHierarchy);
 			return c;
 		}
 
@@ -63,6 +78,7 @@ namespace UnityEngine
 		internal GameObject Clone(Transform parent)
 		{
 			GameObject copy = new GameObject(parent == null ? name + "(Clone)" : name, false);
+			copy.active = active;
 			Transform t = copy.transform;
 			t.localPosition = transform.localPosition;
 			t.localRotation = transform.localRotation;
@@ -75,7 +91,7 @@ namespace UnityEngine
 				if (c is MonoBehaviour mb) woken.Add(mb);
 			}
 			foreach (Transform child in transform.children.ToArray()) child.gameObject.Clone(t);
-			foreach (MonoBehaviour mb in woken) FrameLoop.Added(mb);
+			foreach (MonoBehaviour mb in woken) FrameLoop.Added(mb, copy.activeInHierarchy);
 			return copy;
 		}
 	}

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	public class MonoBehaviour : Behaviour
 	{
-		internal bool started;
+		internal bool awoken, started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return FrameLoop.StartCoroutine(this, routine); }
 	}

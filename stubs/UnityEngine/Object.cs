@@ -41,7 +41,7 @@ namespace UnityEngine
 		{
 			List<Object> found = new List<Object>();
 			foreach (KeyValuePair<Object, object> entry in all)
-				if (!entry.Key.destroyed && type.IsInstanceOfType(entry.Key) && !(entry.Key is GameObject go && go.isPrefab) && !(entry.Key is Component c && c.gameObject.isPrefab)) found.Add(entry.Key);
+				if (!entry.Key.destroyed && type.IsInstanceOfType(entry.Key) && !(entry.Key is GameObject go && go.isPrefab) && !(entry.Key is Component c && (c.gameObject == null || c.gameObject.isPrefab))) found.Add(entry.Key);
 			return found.ToArray();
 		}
 
