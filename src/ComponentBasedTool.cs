@@ -7,7 +7,6 @@ using UnityEngine;
 using LitJson;
 using JSTools = Jurassic;
 using JSLibrary = Jurassic.Library;
-using JSValue = Jurassic.Library.JSValue;
 
 [FactoryAttribute("Tools", "ComponentBasedTool")]
 public class ComponentBasedTool : Tool

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using System.Runtime.Remoting.Messaging;
 
 public class StatusEffectManager
 {
