@@ -6,11 +6,7 @@ public class BetterList<T>
 	public T[] buffer;
 	public int size;
 
-	public T this[int i]
-	{
-		get { return buffer[i]; }
-		set { buffer[i] = value; }
-	}
+	public T this[int i] { get { return buffer[i]; } }
 
 	public IEnumerator<T> GetEnumerator()
 	{
