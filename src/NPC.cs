@@ -18,12 +18,12 @@ public class NPC : ScriptedEntity {
 	public NPC( World world, float x, float y, ScriptedEntitySettings settings):base(world,x,y,settings) {
         this.info.networkScope = NetworkScope.Sector;
         this.factionID = 1;
-        this.entityTypeID = EntityTypes.NPC;
+        this.entityTypeID = EntityType.NPC;
 	}
 
 	public override byte SubjectTypeID {
         get {
-			return NetworkSubjectType.NPC;
+			return (byte)NetSubjects.NPC;
 		}
 	}
 
@@ -125,7 +125,7 @@ public class NPC : ScriptedEntity {
     public override void LoadSettings(EntitySettings settings)
     {
         this.info.worldID = currentWorld.worldID;
-        this.entityTypeID = EntityTypes.NPC;
+        this.entityTypeID = EntityType.NPC;
         this.factionID = 1;
         ScriptedEntitySettings npcSettings = (ScriptedEntitySettings)settings;
         NPCData npcData = (NPCData)npcSettings.data;
@@ -254,7 +254,7 @@ public class NPC : ScriptedEntity {
 			evt.message.Write (this.info.worldID);
             evt.message.Write(this.data.uniqueID);
             evt.message.Write((byte)GetStateIndex());
-            this.customData.Send(evt.message);
+            this.customData.Send((NetOutgoingMessage)evt.message);
             break;
 		case SubjectEvent.Update:
             if(this.currentAnim != null)
@@ -283,7 +283,7 @@ public class NPC : ScriptedEntity {
             this.currentWorld = EGame.i.getWorldByID (evt.message.ReadUInt16 ()); //from sector we're in
             NPCData data = EGame.i.getDatabase().getTangible<NPCData>(evt.message.ReadUInt32());
             int stateKeyFrame = (int)evt.message.ReadByte();
-            this.customData.Receive(evt.message);
+            this.customData.Receive((NetIncomingMessage)evt.message);
 
             if (data != null)
             {

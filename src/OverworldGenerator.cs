@@ -8,10 +8,7 @@ using LitJson;
 
 using Random = System.Random;
 
-using PlanetoidData = MagnetosphereData.AlignedPlanetoidData;
 
-using Direction = Polygon.Direction;
-using ContractInstance = ContractNode.ContractInstance;
 
 public class OverworldGenerator : WorldGenerator
 {
