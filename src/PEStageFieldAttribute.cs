@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Util to auto set fields for IPredefinedEvent scripts.
 /// </summary>
-[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 public class PEStageFieldAttribute : Attribute {
     public readonly string fieldName;
     public readonly PredefinedEventFieldType type;
