@@ -16,6 +16,7 @@ namespace UnityEngine
 		public static void Box(Rect position, string text, GUIStyle style) { }
 		public static bool Button(Rect position, string text) { return false; }
 		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount, GUIStyle style) { return selected; }
+		public static void DrawTexture(Rect position, Texture image) { }
 		public static void DragWindow(Rect position) { }
 
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)

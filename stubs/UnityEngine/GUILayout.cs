@@ -7,6 +7,7 @@ namespace UnityEngine
 		public static void Label(string text, params GUILayoutOption[] options) { }
 		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
 		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
+		public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) { return false; }
 		public static string TextField(string text, params GUILayoutOption[] options) { return text; }
 		public static string TextArea(string text, params GUILayoutOption[] options) { return text; }
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
