@@ -230,7 +230,7 @@ public class ENet : Net
 
             LoadingUI.Close();
             if (string.IsNullOrEmpty(reason)) reason = "Unknown";
-            PopupDialogUI.QuickConfirm("Lost connection to server!", reason);
+            PopupDialogUI.QuickConfirm("Lost connection to server!", reason, "OK");
         });
     }
 

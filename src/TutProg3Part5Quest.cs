@@ -68,7 +68,7 @@ public class TutProg3Part5Quest : QuestScript
 					quest.SetState(QuestState.Complete);
 					var warpPlace = EGame.i.GetMasterPod().placeable.Middle;
 					EGame.i.WarpEntity(warpPlace,
-						quest.owner, EGame.i.getOverworld(), false, sendSnapshot: true);
+						quest.owner, EGame.i.getOverworld(), false, true);
 				}
 				break;
 			case QuestGameEvent.HeldItem:

@@ -53,14 +53,14 @@ public class WebPanel
         {
             server.is_active = false;
             if (server.activeThread != null)
-                server.activeThread.Abort();
+                server.activeThread.Join(1000);
             if (server.listener != null)
                 server.listener.Stop();
 
         }
         if (thread != null)
         {
-            thread.Abort();
+            thread.Join(1000);
         }
     }
     

@@ -1,0 +1,5 @@
+public static class FastMath {
+	public static float lerpFloat (float from, float to, float t) {
+		return from + (to - from) * t;
+	}
+}

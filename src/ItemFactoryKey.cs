@@ -1,0 +1,3 @@
+// a factory key typed by the item class it creates
+public class ItemFactoryKey<TItem> {
+}
