@@ -49,7 +49,7 @@ public class BillboardBaseQuest : QuestScript
 
 	public override void OnGameEvent(Quest quest, QuestGameEvent evt, object parameter)
 	{
-		if(quest.State != QuestState.Proposed)
+		if(quest.State != QuestState.Active)
 		{
 			return;
 		}
@@ -264,7 +264,7 @@ public class BillboardBaseQuest : QuestScript
 		{
 			for(int j = st.y; j < lt.y; j++)
 			{
-				if(world.GetForeground(i, j) != default(ForegroundMarker) && !TileRules.IsNatural(world.GetForeground(i, j)))
+				if(world.GetForeground(i, j) != default(TerrainType) && !TileRules.IsNatural(world.GetForeground(i, j)))
 				{
 					return false;
 				}

@@ -109,13 +109,13 @@ public class BillboardBuffBotQuest : QuestScript
 	
 	public override bool OnCheckMarked(Quest quest, IEventMarker marker)
 	{
-		if(quest.State != QuestState.Proposed)
+		if(quest.State != QuestState.Active)
 		{
 			return false;
 		}
 
 		EoSEntity ent = marker as EoSEntity;
-		if(ent != null && ent.entityTypeID == EntityType.CREATURE)
+		if(ent != null && ent.entityTypeID == EntityType.Creature)
 		{
 			Creature c = (Creature)ent;
 			if(c.data.guid == TargetId)
@@ -128,7 +128,7 @@ public class BillboardBuffBotQuest : QuestScript
 	
 	public override void OnGameEvent(Quest quest, QuestGameEvent evt, object parameter)
 	{
-		if(quest.State != QuestState.Proposed)
+		if(quest.State != QuestState.Active)
 		{
 			return;
 		}
@@ -139,7 +139,7 @@ public class BillboardBuffBotQuest : QuestScript
 		case QuestGameEvent.ActivatedEntity:
 			Entity e = (Entity)parameter;
 			
-			if(e.entityTypeID == EntityType.CREATURE)
+			if(e.entityTypeID == EntityType.Creature)
 			{
 				
 				Creature c = (Creature)e;

@@ -134,7 +134,7 @@ public class BillboardCollectQuest : QuestScript
 			{
 				break;
 			}
-			if(entities[j].entityTypeID == EntityType.WORLDITEM)
+			if(entities[j].entityTypeID == EntityType.WorldItem)
 			{
 				WorldItem it = (WorldItem)entities[j];
 				if(it.item.TangibleGUID == TargetId)
@@ -162,7 +162,7 @@ public class BillboardCollectQuest : QuestScript
 	
 	public override void OnGameEvent(Quest quest, QuestGameEvent evt, object parameter)
 	{
-		if(quest.State != QuestState.Proposed)
+		if(quest.State != QuestState.Active)
 		{
 			return;
 		}

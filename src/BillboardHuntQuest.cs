@@ -144,13 +144,13 @@ public class BillboardHuntQuest : QuestScript
 	
 	public override bool OnCheckMarked(Quest quest, IEventMarker marker)
 	{
-		if(quest.State != QuestState.Proposed)
+		if(quest.State != QuestState.Active)
 		{
 			return false;
 		}
 		
 		EoSEntity ent = marker as EoSEntity;
-		if(ent != null && ent.entityTypeID == EntityType.CREATURE)
+		if(ent != null && ent.entityTypeID == EntityType.Creature)
 		{
 			Creature c = (Creature)ent;
 			if(c.data.guid == TargetId)
@@ -163,7 +163,7 @@ public class BillboardHuntQuest : QuestScript
 	
 	public override void OnGameEvent(Quest quest, QuestGameEvent evt, object parameter)
 	{
-		if(quest.State != QuestState.Proposed)
+		if(quest.State != QuestState.Active)
 		{
 			return;
 		}
@@ -174,7 +174,7 @@ public class BillboardHuntQuest : QuestScript
 		case QuestGameEvent.KilledEntity:
 			Entity e = (Entity)parameter;
 			
-			if(e.entityTypeID == EntityType.CREATURE)
+			if(e.entityTypeID == EntityType.Creature)
 			{
 				
 				Creature c = (Creature)e;

@@ -7,7 +7,8 @@ public enum GameState
     Initializing = 0,
     Running,
     ServerRestart,
-    Paused
+    Paused,
+    WorldReady
 }
 
 public enum GameStateMessage
@@ -35,7 +36,7 @@ public class GameStateNet : INetworkSubject
     }
     public byte SubjectTypeID
     {
-        get { return (byte)NetType.GameState; }
+        get { return (byte)NetSubjects.GameState; }
     }
     public int SubjectChannelID
     {
@@ -101,7 +102,7 @@ public class GameStateNet : INetworkSubject
 
         if (subject != null)
         {
-            if (subject.SubjectTypeID == (byte)NetType.PlayerLink)
+            if (subject.SubjectTypeID == (byte)NetSubjects.PlayerLink)
             {
                 PlayerLink player = (PlayerLink)subject;
 

@@ -1,3 +1,4 @@
+using UnityEngine;
 [FactoryAttribute( "Creatures", "HolidayZombie" )]
 public class HolidayZombie : BaseCreature
 {
@@ -145,7 +146,7 @@ public class HolidayZombie : BaseCreature
 			if ( scriptedEntity.nearEntities[ i ] == null )
 				break;
 			
-			if ( scriptedEntity.nearEntities[ i ].entityTypeID == EntityTypes.Player )
+			if ( scriptedEntity.nearEntities[ i ].entityTypeID == EntityType.Player )
 				((PlayerEntity)scriptedEntity.nearEntities[ i ]).receiveDamage( DamageType.Explosive, 200, scriptedEntity );
 		}
 	

@@ -1,3 +1,4 @@
+using UnityEngine;
 [FactoryAttribute( "Holopets", "GatherItems" )]
 public class HolopetGatherItems : ScriptedEntityBehaviour
 {
@@ -39,7 +40,7 @@ public class HolopetGatherItems : ScriptedEntityBehaviour
 					if ( nearItems[ i ] == null )
 						break;
 					
-					if ( nearItems[ i ].entityTypeID == EntityTypes.Item )
+					if ( nearItems[ i ].entityTypeID == EntityType.WorldItem )
 					{
 						pickingUp = (WorldItem)nearItems[ i ];
 						break;

@@ -32,8 +32,8 @@ public class PlayerLink : INetworkSubject
     private NetworkSubjectInfo _info = new NetworkSubjectInfo();
     public NetworkSubjectInfo info { get { return _info; } }
 
-    public byte SubjectTypeID { get { return (byte)NetworkSubjectType.SubjectPlayerLink; } }
-    public int SubjectChannelID { get { return (int)NetworkChannel.ChannelData; } }
+    public byte SubjectTypeID { get { return (byte)NetSubjects.PlayerLink; } }
+    public int SubjectChannelID { get { return (int)NetChannel.State; } }
     
     public void SavePlayer()
     {
@@ -687,7 +687,7 @@ public class PlayerLink : INetworkSubject
                         }
 
                         AvatarSave.NetworkAvatars = avatarSaves.ToArray();
-                        ThreadEvents.AddThreadMessage(Threads.InGame, delegate(ThreadMessage loadedMsg)
+                        ThreadEvents.AddThreadMessage(Threads.Main, delegate(ThreadMessage loadedMsg)
                         {
                             LoadingUI.Close();
                             UIManager.Connected();
@@ -907,7 +907,7 @@ public class PlayerLink : INetworkSubject
                         break;
                     case PlayerLinkMessage.BannerMessage:
                         Item itemMsg = new Item();
-                        itemMsg.Receive(evt.message);
+                        itemMsg.Receive((NetIncomingMessage)evt.message);
                         BannerTextUIAPI.AddItemBannerText(itemMsg);
                         break;
                     case PlayerLinkMessage.LockedMessage:
@@ -955,7 +955,7 @@ public class PlayerLink : INetworkSubject
                         uint loreUUID = evt.message.ReadUInt32();
                         LoreData loreData = EGame.i.getDatabase().getTangible<LoreData>(loreUUID);
                         byte index = evt.message.ReadByte();
-                        ThreadEvents.AddThreadMessage(Threads.InGame, delegate(ThreadMessage msgz)
+                        ThreadEvents.AddThreadMessage(Threads.Main, delegate(ThreadMessage msgz)
                         {
                             EGame.i.getLocalPlayer().Stats.codex.UnlockLore(loreData, index);
                         });
@@ -974,7 +974,7 @@ public class PlayerLink : INetworkSubject
                                 for (int i = 0; i < dataLength; i++)
                                 {
                                     Item item = new Item();
-                                    item.Receive(evt.message);
+                                    item.Receive((NetIncomingMessage)evt.message);
                                     vehicle.vehicleSack[i] = item;
                                 }
                                 
@@ -1010,7 +1010,7 @@ public class PlayerLink : INetworkSubject
                         for (int i = 0; i < itemCount; i++)
                         {
                             Item item = new Item();
-                            item.Receive(evt.message);
+                            item.Receive((NetIncomingMessage)evt.message);
                             items.Add(item);
                         }
                         playerEntity.Container.rewards.AddItems(items);
@@ -1037,7 +1037,7 @@ public class PlayerLink : INetworkSubject
                         byte slot = evt.message.ReadByte();
                         float cooldown = evt.message.ReadFloat();
                         Item item1 = new Item();
-                        item1.Receive(evt.message);
+                        item1.Receive((NetIncomingMessage)evt.message);
 
                         KitUIAPI.onKitUpdated(evt1, slot, cooldown, item1);
                         break;

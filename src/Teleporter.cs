@@ -16,8 +16,8 @@ public class Teleporter : PlaceableScript {
         Debug.Log("PLACED AS: " + placeable.NameTag);
         if( gc.net.IsClient )
         {
-            var msg = gc.net.CreateMessage( (byte)MessageHandling.Placeable );
-            msg.Write( (byte)CommandCenterMessage.GUI_MESSAGE );
+            var msg = gc.net.CreateMessage( (byte)NetMessageType.ReceiveData );
+            msg.Write( (byte)CommandCenterMessage.Rename );
             msg.Write( placeable.NameTag );
             placeable.SendMessage( msg, false );
         }
@@ -91,8 +91,8 @@ public class Teleporter : PlaceableScript {
             
             if( gc.net.IsClient )
             {
-                var msg = gc.net.CreateMessage( (byte)MessageHandling.Placeable );
-                msg.Write( (byte)CommandCenterMessage.GUI_MESSAGE );
+                var msg = gc.net.CreateMessage( (byte)NetMessageType.ReceiveData );
+                msg.Write( (byte)CommandCenterMessage.Rename );
                 msg.Write( placeable.NameTag );
                 placeable.SendMessage( msg, false );
             }
@@ -144,7 +144,7 @@ public class Teleporter : PlaceableScript {
         CommandCenterMessage type = (CommandCenterMessage)msg.ReadByte();
         switch( type )
         {
-        case CommandCenterMessage.GUI_MESSAGE:
+        case CommandCenterMessage.Rename:
         {
             placeable.NameTag = msg.ReadString();
             break;

@@ -27,8 +27,8 @@ public class Valfer : BaseCreature {
 
     public override void BaseCreature_OnInit() {
         scriptedEntity.useNaviator = true;
-        targetEntityTypeID = (int)EntityTypes.Player; 
-        targetFactionID = (int)FactionTypes.Orc;
+        targetEntityTypeID = (int)EntityType.Player; 
+        targetFactionID = (int)Faction.Player;
         scriptedEntity.mask = CollisionType.B;
         scriptedEntity.checkAgaints = CollisionType.Both;
         scriptedEntity.bounciness = 2;
@@ -60,7 +60,7 @@ public class Valfer : BaseCreature {
     public override void BaseCreature_OnReceiveMessage(NetIncomingMessage msg) {
         ValferEvent type = (ValferEvent)msg.ReadByte();
         switch (type) {
-            case ValferEvent.KillEffect: KillMe();break;
+            case ValferEvent.Murdered: KillMe();break;
         }
     }
 
@@ -71,7 +71,7 @@ public class Valfer : BaseCreature {
 
         if (gc.net.IsServer) {
             NetOutgoingMessage m = gc.net.CreateMessage(0);
-            m.Write((byte)ValferEvent.KillEffect);
+            m.Write((byte)ValferEvent.Murdered);
             SendMessage(m);
         }
 
