@@ -1,4 +1,5 @@
 using UnityEngine;
+using System;
 [FactoryAttribute("NPCs", "MrBrainly")]
 public class MrBrainly : NPCScript {
     PlayerEntity followTarget;

@@ -14,7 +14,7 @@ public class Settings
 	private static readonly Dictionary<string, KeyCode> defaultKeys = new Dictionary<string, KeyCode>() {
 		{ KeyActions.MOVE_UP, KeyCode.W }, { KeyActions.MOVE_DOWN, KeyCode.S }, { KeyActions.MOVE_LEFT, KeyCode.A }, { KeyActions.MOVE_RIGHT, KeyCode.D },
 		{ KeyActions.JUMP_JETPACK, KeyCode.Space }, { KeyActions.PLATFORM_DROP, KeyCode.S }, { KeyActions.TOOL_RELOAD_MODE, KeyCode.R },
-		{ KeyActions.PLACEABLE_REMOVE, KeyCode.X }, { KeyActions.TRIGGER_PLACEBLE, KeyCode.E }, { KeyActions.ZOOM_OUT, KeyCode.Minus }, { KeyActions.ZOOM_IN, KeyCode.Equals },
+		{ KeyActions.PLACEABLE_REMOVE, KeyCode.Delete }, { KeyActions.TRIGGER_PLACEBLE, KeyCode.E }, { KeyActions.ZOOM_OUT, KeyCode.X }, { KeyActions.ZOOM_IN, KeyCode.Z },
 		{ KeyActions.MAIN_TRIGGER, KeyCode.Mouse0 }, { KeyActions.ALTERNATE_TRIGGER, KeyCode.Mouse1 }, { KeyActions.OPEN_INVENTORY, KeyCode.I },
 		{ KeyActions.OPEN_CHARACTER_PANEL, KeyCode.C }, { KeyActions.OPEN_CODEX, KeyCode.K }, { KeyActions.OPEN_ENHANCEMENTS, KeyCode.N }, { KeyActions.OPEN_CRAFT, KeyCode.B },
 		{ KeyActions.OPEN_OPTIONS, KeyCode.O }, { KeyActions.OPEN_MAP, KeyCode.M }, { KeyActions.OPEN_TASK_LOG, KeyCode.L }, { KeyActions.OPEN_UPGRADES, KeyCode.U },
@@ -22,7 +22,7 @@ public class Settings
 		{ KeyActions.ACTION_1, KeyCode.Q }, { KeyActions.ACTION_2, KeyCode.F }, { KeyActions.ACTION_3, KeyCode.G }, { KeyActions.ACTION_4, KeyCode.H }, { KeyActions.ACTION_PET, KeyCode.P },
 		{ KeyActions.TOOLBAR_1, KeyCode.Alpha1 }, { KeyActions.TOOLBAR_2, KeyCode.Alpha2 }, { KeyActions.TOOLBAR_3, KeyCode.Alpha3 }, { KeyActions.TOOLBAR_4, KeyCode.Alpha4 },
 		{ KeyActions.TOOLBAR_5, KeyCode.Alpha5 }, { KeyActions.TOOLBAR_6, KeyCode.Alpha6 }, { KeyActions.TOOLBAR_7, KeyCode.Alpha7 }, { KeyActions.TOOLBAR_8, KeyCode.Alpha8 },
-		{ KeyActions.TOOLBAR_SHIFT_LEFT, KeyCode.Comma }, { KeyActions.TOOLBAR_SHIFT_RIGHT, KeyCode.Period }, { KeyActions.PIOS_MODE, KeyCode.Tab }, { KeyActions.COMMAND_CENTER_MODE, KeyCode.V }
+		{ KeyActions.TOOLBAR_SHIFT_LEFT, KeyCode.LeftArrow }, { KeyActions.TOOLBAR_SHIFT_RIGHT, KeyCode.RightArrow }, { KeyActions.PIOS_MODE, KeyCode.Tab }, { KeyActions.COMMAND_CENTER_MODE, KeyCode.V }
 	};
 
 	// sound
