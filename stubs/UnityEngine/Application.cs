@@ -18,6 +18,15 @@ namespace UnityEngine
 
 		public static void Quit() { FrameLoop.quitRequested = true; }
 
+		// Every message Debug logs, as it is logged, on the thread that logs it.
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+		public static event LogCallback logMessageReceived;
+		internal static void Logged(string condition, string stackTrace, LogType type)
+		{
+			LogCallback callback = logMessageReceived;
+			if (callback != null) callback(condition, stackTrace, type);
+		}
+
 		// There are no scenes to load: the one scene stays.
 		public static AsyncOperation LoadLevelAsync(string levelName) { return new AsyncOperation(); }
 
