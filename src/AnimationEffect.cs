@@ -24,7 +24,7 @@ public class AnimationEffect : SpriteEffect
 
     public float alpha = 1f;
 
-    public AnimationEffect(float x, float y, string path, int width, int height, float frameTime, int[] frames, bool loop)
+    public AnimationEffect(float x, float y, string path, int width, int height, float frameTime, int[] frames, bool loop = false)
     {
         this.loop = loop;
         this.pos = new Vector2(x, y);

@@ -250,7 +250,7 @@ public class BaseCreature : ScriptedEntityBehaviour, IAgent<BaseCreature>, IPawn
     #endregion
 
     #region Networking
-    public void SendMessage(Lidgren.Network.NetOutgoingMessage msg, bool replicated) {
+    public void SendMessage(Lidgren.Network.NetOutgoingMessage msg, bool replicated = false) {
         var omsg = gc.net.CreateMessage(msg.LengthBytes + 1);
         omsg.Write((byte)0); // custom message
         omsg.Write(msg);
@@ -845,7 +845,7 @@ public class BaseCreature : ScriptedEntityBehaviour, IAgent<BaseCreature>, IPawn
                                 if (near._killed)
                                     continue;
 
-                                AddHate(near, nearHate);
+                                AddHate(near as IAggroTarget, nearHate);
                             }
                         }
                         if (targetFactionID != 0) {
@@ -1017,11 +1017,11 @@ public class BaseCreature : ScriptedEntityBehaviour, IAgent<BaseCreature>, IPawn
 
         if (targetFactionID != 0) {
             if (from.factionID == targetFactionID) {
-                AddHate(from, damagedHate);
+                AddHate(from as IAggroTarget, damagedHate);
             }
         }
         else if (from.entityTypeID == targetEntityTypeID) {
-            AddHate(from, damagedHate);
+            AddHate(from as IAggroTarget, damagedHate);
         }
     }
 
@@ -1036,11 +1036,11 @@ public class BaseCreature : ScriptedEntityBehaviour, IAgent<BaseCreature>, IPawn
 
         if (targetFactionID != 0) {
             if (from.factionID == targetFactionID) {
-                AddHate(from, drainEnergyHate);
+                AddHate(from as IAggroTarget, drainEnergyHate);
             }
         }
         else if (from.entityTypeID == targetEntityTypeID) {
-            AddHate(from, drainEnergyHate);
+            AddHate(from as IAggroTarget, drainEnergyHate);
         }
     }
 

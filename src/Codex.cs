@@ -23,7 +23,7 @@ public class Codex
 
     #region Gameplay
 
-    public bool UnlockLore(LoreData data, byte page)
+    public bool UnlockLore(LoreData data, byte page = 0)
     {
         foreach (LoreSave lore in this.lores)
         {

@@ -13,7 +13,7 @@ public class CraftUIAPI
 		UIManager.RegisterEvent(f.S.A.jn(-1639524954), new Action<string>(SelectSchematic));
 		UIManager.RegisterEvent(f.S.A.jn(-1639524971), new Action<string, int>(CraftItem));
 		UIManager.RegisterEvent(f.S.A.jn(-1639524990), new Action<int, int, int>(OnSelectSchematicItemBySlot));
-		UIManager.RegisterEvent(f.S.A.jn(-1639524889), new Action(ClearHopper));
+		UIManager.RegisterEvent(f.S.A.jn(-1639524889), new System.Action(ClearHopper));
 		UIManager.RegisterEvent(f.S.A.jn(-1639524910), new Action<string>(TrackSchemQuest));
 		UIManager.RegisterEvent(f.S.A.jn(-1639524918), new Action<string, int>(AutoFill));
 	}
@@ -439,7 +439,7 @@ public class CraftUIAPI
 	{
 		var codex = EGame.i.getLocalPlayer().Stats.codex;
 		for (int page = 0; page < pageCount; page++){
-			codex.UnlockLore(EGame.i.getDatabase().getTangible<LoreData>(loreGUID), page);
+			codex.UnlockLore(EGame.i.getDatabase().getTangible<LoreData>(loreGUID), (byte)page);
 		}
 	}
 	

@@ -73,7 +73,7 @@ public class Quest : INetworkSubject
 	
 	public event OnQuestEvent onChanged;
 
-	public virtual void SendMessage(NetOutgoingMessage msg, bool replicated)
+	public virtual void SendMessage(NetOutgoingMessage msg, bool replicated = false)
 	{
 		NetOutgoingMessage om = gc.net.CreateMessage(NetMessageType.ReceiveData);
 		
@@ -219,7 +219,7 @@ public class Quest : INetworkSubject
 		}
 	}
 	
-	public void SetGoalInfo (int index, string text, bool completed)
+	public void SetGoalInfo (int index, string text, bool completed = false)
 	{
 		if (index >= goalText.Length)
 			return;

@@ -154,7 +154,7 @@ public class RiftQuest : QuestScript
 		}
 	}
 
-	public void ForceUpdateGoal(Quest quest, int whichGoal, string newGoal, bool bCompleted)
+	public void ForceUpdateGoal(Quest quest, int whichGoal, string newGoal, bool bCompleted = false)
 	{
 		quest.SetGoalInfo(whichGoal, newGoal, bCompleted);
 	}

@@ -12,7 +12,7 @@ public class SchematicList
 	public event OnLearnSchematic onLearned;
 
 
-	public Boolean Learn(String guid, bool saved)
+	public Boolean Learn(String guid, bool saved = false)
 	{
 
 		var schematic = EGame.i.getDatabase().getTangible<SchematicData>(guid);

@@ -24,7 +24,7 @@ public class TangibleCustom
 	{
 	}
 
-	public bool getString(string tag, out string val,string defaultValue)
+	public bool getString(string tag, out string val,string defaultValue = "")
 	{
 		val = defaultValue;
 		if(fields.ContainsKey(tag) && fields[tag].IsString)

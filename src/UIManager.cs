@@ -101,13 +101,13 @@ public class UIManager : MonoBehaviour
 				}
 			}));
 
-			RegisterEvent("READY",  new Action(()=>{
+			RegisterEvent("READY",  new System.Action(()=>{
 				ThreadEvents.Main(new onCallback (()=>{
 					v.TriggerEvent("UI_BINDINGS_READY");
 				}));
 			}));
 
-			RegisterEvent("UI_BINDINGS_READY",  new Action(()=>{
+			RegisterEvent("UI_BINDINGS_READY",  new System.Action(()=>{
 				EGame.i.OnUIReady();
 
 				if(reloaded)
@@ -118,7 +118,7 @@ public class UIManager : MonoBehaviour
 			}));
 
 
-			RegisterEvent("QUIT_GAME", new Action(()=>{
+			RegisterEvent("QUIT_GAME", new System.Action(()=>{
 				UnityEngine.Debug.Log("Quitting game.");
 				Application.Quit();
 			}));
@@ -167,7 +167,7 @@ public class UIManager : MonoBehaviour
 			}));
 
 
-			RegisterEvent("DISCONNECT",  new Action(()=>{
+			RegisterEvent("DISCONNECT",  new System.Action(()=>{
 				ENet.i.stop();
 			}));
 
@@ -203,13 +203,13 @@ public class UIManager : MonoBehaviour
 				}));
 			}));
 
-			RegisterEvent("EMPTY_TRASH",  new Action(()=>{
+			RegisterEvent("EMPTY_TRASH",  new System.Action(()=>{
 				EGame.i.getLocalPlayer().trashItem.Empty(true);
 
 			}));
 
 
-			RegisterEvent("EXIT_TO_MENU", new Action(()=>{
+			RegisterEvent("EXIT_TO_MENU", new System.Action(()=>{
 				EGame.i.ExitToMainMenu(!ENet.i.IsClient);
 				if(ENet.i.IsClient)
 				{
@@ -221,7 +221,7 @@ public class UIManager : MonoBehaviour
 				return (float)(patchTime - DateTime.Now).TotalSeconds;
 			}));
 
-			RegisterEvent("GET_ALL_STATS", new Action(()=>{
+			RegisterEvent("GET_ALL_STATS", new System.Action(()=>{
 
 
 				if(EGame.i.getLocalPlayer() != null)
@@ -315,7 +315,7 @@ public class UIManager : MonoBehaviour
 			}));
 
 
-			RegisterEvent("TOGGLE_HOVER_HELMET", new Action(()=>{
+			RegisterEvent("TOGGLE_HOVER_HELMET", new System.Action(()=>{
 				if(EGame.i.getLocalPlayer() == null)
 					return;
 
@@ -414,11 +414,11 @@ public class UIManager : MonoBehaviour
 			}));
 
 
-			RegisterEvent("REVEAL_STEAM_BETA_INSTRUCTIONS", new Action(()=>{
+			RegisterEvent("REVEAL_STEAM_BETA_INSTRUCTIONS", new System.Action(()=>{
 				Application.OpenURL("http://www.studio.example");
 			}));
 
-			RegisterEvent("REVEAL_WEBSITE", new Action(()=>{
+			RegisterEvent("REVEAL_WEBSITE", new System.Action(()=>{
 				Application.OpenURL("http://www.studio.example");
 			}));
 
@@ -621,7 +621,7 @@ public class UIManager : MonoBehaviour
 
 
 
-	public static void SendPlaceableMessage(Placeable placeable, object[] message)
+	public static void SendPlaceableMessage(Placeable placeable, params object[] message)
 	{
 		if(v == null)
 		{
