@@ -113,7 +113,7 @@ public class BackgroundLayer : SolidTileLayer {
 
         ushort imgid = (ushort)(EdgeMap.EDGES[edgeindex] + ((28) * (TileRules.visibleIndexs[tid]-1)));
         if (EGame.i != null && EdgeMap.EDGES[edgeindex] == 4) {
-            int variant = (int)Mathf.Repeat(gc.system.Time + x * y, 4);
+            int variant = (int)Mathf.Repeat((float)(gc.system.Time + x * y), 4);
             ushort varOffset = (ushort)(variant * 7);
             imgid += varOffset;
         }

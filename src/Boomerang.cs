@@ -63,7 +63,7 @@ public class Boomerang : ComponentBasedTool
 
                 if (gc.net.IsClient && owner.entityTypeID == (int)EntityType.Player)
                 {
-                    ((PlayerEntity)owner).Network.FireSpecialWeapon(firingPosition, muzzleForward, Visible);
+                    ((PlayerEntity)owner).Network.FireSpecialWeapon(firingPosition, muzzleForward, Visible, null);
                 }
 
 

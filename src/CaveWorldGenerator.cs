@@ -75,7 +75,7 @@ public class CaveWorldGenerator : AlternateWorldGenerator
 			{
 				Sculpt.TileEmpier((int)pos.x , (int)pos.y + 10, 12, 12, 0f, -1f, true);
 				Sculpt.ClearSquare((int)pos.x,(int)pos.y + 10, 5, 5, TerrainType.StructureAluminum, TerrainType.StructureAluminum);//shell position must be accurate
-                AddPlaceable("AlienEgg", new Point((int)pos.x, (int)pos.y+14));
+                AddPlaceable("AlienEgg", new Point((int)pos.x, (int)pos.y+14), false);
 				
 				hull = random.Next(50,80);
 			}
@@ -90,7 +90,7 @@ public class CaveWorldGenerator : AlternateWorldGenerator
                 tick++;
 				if (tick == 30)
 				{
-                    AddPlaceable("VesperPopCan", new Point((int)pos.x, (int)pos.y));
+                    AddPlaceable("VesperPopCan", new Point((int)pos.x, (int)pos.y), false);
 					tick = 0;
 				}
 
@@ -98,7 +98,7 @@ public class CaveWorldGenerator : AlternateWorldGenerator
 			hull--;
 		}
 
-        AddPlaceable("VesperPopCan", new Point(500, 499));
+        AddPlaceable("VesperPopCan", new Point(500, 499), false);
 		
 		for(int x=495;x<506;x++)
         {

@@ -92,7 +92,7 @@ public class Cryopod : PlaceableScript
         }
 
         if (light == null)
-            light = placeable.world.nLighting.CreatePointLight(placeable.Middle, 8f);
+            light = placeable.world.nLighting.CreatePointLight(placeable.Middle, 8f, 1f);
     }
 
     public override bool CanActivate()

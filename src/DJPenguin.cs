@@ -78,7 +78,7 @@ public class DJPenguin : BaseCreature
 	
 	public override void BaseCreature_OnInit ()
 	{
-        scriptedEntity.anims.Add("idle", new Animation(new AnimationSheet("DJ_Penguin_base", 320, 288), 0.1f, new int[]{ 0 }));
+        scriptedEntity.anims.Add("idle", new Animation(new AnimationSheet("DJ_Penguin_base", 320, 288), 0.1f, new int[]{ 0 }, false));
 		scriptedEntity.currentAnim = scriptedEntity.anims["idle"];
 
 		scriptedEntity.size = new UnityEngine.Vector2(5f,7f) - UnityEngine.Vector2.one;

@@ -346,7 +346,7 @@ public class DennisMiniBossRoar : FState<BaseCreature>
             _pos.x += BaseCreature.rand.Next(-20, 20);
             _pos.y -= 2;
 
-            if (entity.scriptedEntity.EOSWorld.GetValidSpawn(ref _pos, entity.spawnedAllies.size))
+            if (entity.scriptedEntity.EOSWorld.GetValidSpawn(ref _pos, entity.spawnedAllies.size, false))
             {
                 var _creaty = EGame.i.getCreatureFactory().Create(entity.spawnedAllies, entity.scriptedEntity.currentWorld, _pos.x, _pos.y);
                 if (_creaty != null)

@@ -100,7 +100,7 @@ public partial class EGame : Game
 	public KeyMapper keyMapper;
 
 	// auto save timer
-	private Timer autoSaveTimer = new Timer(10f, true);
+	private Timer autoSaveTimer = new Timer(10f);
 
 	// camera textures
 	private RenderTexture lightingColorTexture;
@@ -879,7 +879,7 @@ public partial class EGame : Game
 						if (onComplete != null)
 							onComplete();
 					});
-				});
+				}, null);
 			}
 			catch (System.Exception e)
 			{

@@ -245,7 +245,7 @@ public class ENet : Net
             case NetSubjects.GameState:
                 return new GameStateNet();
             case NetSubjects.PlayerEntity:
-                return new PlayerEntity(null);
+                return new PlayerEntity(null, 0f, 0f, null);
             case NetSubjects.Chat:
                 return new ChatNet();
             case NetSubjects.Inventory:
@@ -257,23 +257,23 @@ public class ENet : Net
             case NetSubjects.WorldNet:
                 return new WorldNet();
             case NetSubjects.WorldItem:
-                return new WorldItem(null);
+                return new WorldItem(null, 0f, 0f, null);
             case NetSubjects.Creature:
-                return new Creature(null);
+                return new Creature(null, 0f, 0f, null);
             case NetSubjects.Rift:
                 return new Rift();
             case NetSubjects.Raid:
                 return new Raid();
             case NetSubjects.Drone:
-                return new Drone(null);
+                return new Drone(null, 0f, 0f, null);
             case NetSubjects.WorldEventSubject:
                 return new WorldEvent();
             case NetSubjects.Quest:
                 return new Quest();
             case NetSubjects.Vehicle:
-                return new Vehicle(null);
+                return new Vehicle(null, 0f, 0f, null);
             case NetSubjects.Deployable:
-                return new Deployable(null);
+                return new Deployable(null, 0f, 0f, null);
             case NetSubjects.UPlaceablesNet:
                 return new UniversalPlaceables();
             case NetSubjects.PIOSManager:
@@ -286,7 +286,7 @@ public class ENet : Net
             case NetSubjects.Conversation:
                 return new Conversation();
             case NetSubjects.NPC:
-                return new NPC(null);
+                return new NPC(null, 0f, 0f, null);
             case NetSubjects.Portal:
                 return new Portal((World)null);
             case NetSubjects.NPCManager:
@@ -434,5 +434,5 @@ class WarpEvent
 {
     public ushort worldID;
     public Vector2 position;
-    public onCallback callback;
+    public Net.onCallback callback;
 }

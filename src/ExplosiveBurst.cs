@@ -46,7 +46,7 @@ public class ExplosiveBurst : ToolComponent
 		Entity[] entitiesA = new Entity[64];
 		Myprojectile.currentWorld.getEntitiesInRange(Myprojectile.pos ,6, null, ref entitiesA);
 
-		BlastIndicator.SetIndicator(6,Myprojectile.pos.x,Myprojectile.pos.y,Myprojectile.currentWorld,0,-1);
+		BlastIndicator.SetIndicator(6,Myprojectile.pos.x,Myprojectile.pos.y,(EdgeDynamicWorld)Myprojectile.currentWorld,0,-1);
 
 		foreach (Entity entity in entitiesA) {
 				if (entity == null)

@@ -112,7 +112,7 @@ public class FireSphere : BaseCreature
 			SendMessage(msg);
 		}
 		
-		BlastIndicator.SetIndicator(damageRange, scriptedEntity.pos.x,scriptedEntity.pos.y, scriptedEntity.currentWorld, (int)DamageType.Explosive);
+		BlastIndicator.SetIndicator(damageRange, scriptedEntity.pos.x,scriptedEntity.pos.y, (EdgeDynamicWorld)scriptedEntity.currentWorld, (int)DamageType.Explosive);
 		
 		if(arrayAggroTargets != null)
 		{

@@ -317,7 +317,7 @@ public class FormationManager
 		if (terrain.foreground != TerrainType.Empty)
 			return false;
 
-		Placeable placeable = generator.AddPlaceable(this.formationPlaceableData, point);
+		Placeable placeable = generator.AddPlaceable(this.formationPlaceableData, point, false);
 		if (placeable == null)
 			return false;
 

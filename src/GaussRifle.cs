@@ -38,7 +38,7 @@ public class GaussRifle : ComponentBasedTool
 
             if (IsWeaponAreaClear(muzzlePosition - muzzleForward * (toolRenderer.muzzle.x), muzzlePosition + muzzleForward))
             {
-                CreateProjectile(muzzlePosition, muzzleForward);
+                CreateProjectile(muzzlePosition, muzzleForward, 0f);
             }
             else
             {

@@ -32,7 +32,7 @@ public class KnockbackRifle : ComponentBasedTool
 
 			if (IsWeaponAreaClear(muzzlePosition - muzzleForward * toolRenderer.muzzle.x, muzzlePosition + muzzleForward))
 			{
-				p = CreateProjectile(muzzlePosition, muzzleForward);
+				p = CreateProjectile(muzzlePosition, muzzleForward, 0f);
 			}
 			else
 			{

@@ -88,7 +88,7 @@ public class MatrixProcessorData : PlaceableData
 
         if (miningLaserData.allowedBiomes == null)
         {
-            layout.AddParagraph("Can Be Placed Anywhere!", XKCDColors.Olive);
+            layout.AddParagraph("Can Be Placed Anywhere!", XKCDColors.ColorTranslator.ToHtml(XKCDColors.Olive));
             return layout;
         }
 
@@ -99,7 +99,7 @@ public class MatrixProcessorData : PlaceableData
             paragraph = paragraph + miningLaserData.allowedBiomes[i].ToString() + ", ";
         }
 
-        layout.AddParagraph("Can Only Place in " + paragraph, XKCDColors.Olive);
+        layout.AddParagraph("Can Only Place in " + paragraph, XKCDColors.ColorTranslator.ToHtml(XKCDColors.Olive));
         return layout;
     }
 }

@@ -303,7 +303,7 @@ public class MorterPenguinGlobalAttack : FState<BaseCreature>
 
                     if (entityData.factionID == 1)
                     {
-                        entity.AddHate(entityData, 0.5f);
+                        entity.AddHate(entityData as IAggroTarget, 0.5f);
                         if (entity.fireRate.expired())
                         {
                             entity.fireRate.reset();

@@ -111,19 +111,19 @@ public class MrBrainly : NPCScript {
                 player.Stats.codex.UnlockLore(testLore, 1);
                 break;
             }
-            case "01ios":  player.customData.set<int>("Npc1dialog", 0);  break;
-            case "02ios":  player.customData.set<int>("Npc1dialog", 1);  break;
-            case "03ios":  player.customData.set<int>("Npc1dialog", 2);  break;
-            case "04ios":  player.customData.set<int>("Npc1dialog", 3);  break;
-            case "05ios":  player.customData.set<int>("Npc1dialog", 4);  break;
-            case "06ios":  player.customData.set<int>("Npc1dialog", 5);  break;
-            case "07ios":  player.customData.set<int>("Npc1dialog", 6);  break;
-            case "08ios":  player.customData.set<int>("Npc1dialog", 7);  break;
-            case "09ios":  player.customData.set<int>("Npc1dialog", 8);  break;
-            case "10ios":  player.customData.set<int>("Npc1dialog", 9);  break;
-            case "11ios":  player.customData.set<int>("Npc1dialog", 10);  break;
-            case "12ios":  player.customData.set<int>("Npc1dialog", 11); break;
-            case "13ios":  player.customData.set<int>("Npc1dialog", 12); break;
+            case "01ios":  player.customData.set("Npc1dialog", 0);  break;
+            case "02ios":  player.customData.set("Npc1dialog", 1);  break;
+            case "03ios":  player.customData.set("Npc1dialog", 2);  break;
+            case "04ios":  player.customData.set("Npc1dialog", 3);  break;
+            case "05ios":  player.customData.set("Npc1dialog", 4);  break;
+            case "06ios":  player.customData.set("Npc1dialog", 5);  break;
+            case "07ios":  player.customData.set("Npc1dialog", 6);  break;
+            case "08ios":  player.customData.set("Npc1dialog", 7);  break;
+            case "09ios":  player.customData.set("Npc1dialog", 8);  break;
+            case "10ios":  player.customData.set("Npc1dialog", 9);  break;
+            case "11ios":  player.customData.set("Npc1dialog", 10);  break;
+            case "12ios":  player.customData.set("Npc1dialog", 11); break;
+            case "13ios":  player.customData.set("Npc1dialog", 12); break;
         }
     }
 }

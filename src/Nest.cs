@@ -19,7 +19,7 @@ public class Nest:BaseCreature
         }
         if(cr_data.animFrames==Vector2.zero)
         {
-            scriptedEntity.addAnim("Tall",0.11f,new int[]{0,1,2,3,4,5});
+            scriptedEntity.addAnim("Tall",0.11f,new int[]{0,1,2,3,4,5}, false);
         }
         scriptedEntity.size=new Vector2(5.0f,5.0f);
         scriptedEntity.offset=new Vector2(-2.5f,-2.5f);
@@ -36,7 +36,7 @@ public class Nest:BaseCreature
             {
                 string accepted="";
                 int amount=0;
-                if(cr_data.customData.getString("Wave"+(i+1),out accepted)&&cr_data.customData.getInt("Wave_Amount"+(i+1),out amount))
+                if(cr_data.customData.getString("Wave"+(i+1),out accepted)&&cr_data.customData.getInt("Wave_Amount"+(i+1),out amount, 0))
                 {
                     waves[i]=new CreatureWave();
                     waves[i].creatureData=EGame.i.getDatabase().getTangible<CreatureData>(accepted);

@@ -451,7 +451,7 @@ public class PlaceableLayer {
             foreach (int v in scaffoldingPoint) {
                 ushort x, y;
                 EdgeWorld.GetPointHash(v, out x, out y);
-                scaffoldingImage.drawTile(x, y, 0, 32, 32, 0f, 0f, false);
+                scaffoldingImage.drawTile(x, y, 0, 32, 32, 0f, 0f, false, false, 0f);
             }
             scaffoldingPoint.Clear();
             GL.End();

@@ -80,12 +80,12 @@ public class PlasmaBear : BaseCreature
 
 		if (myAttackState == PolarBearStateMsg.ATTACKING && attackBuffer.expired())
 		{
-			doDamage(mostHated, 1);
+			doDamage(mostHated as Entity, 1);
 			attackBuffer.reset();
 		}
 		if (myAttackState == PolarBearStateMsg.DOUBLEDMG && attackBuffer.expired())
 		{
-			doDamage(mostHated, 2);
+			doDamage(mostHated as Entity, 2);
 			attackBuffer.reset();
 		}
 		}
@@ -112,7 +112,7 @@ public class PlasmaBear : BaseCreature
 			return;
 		}
 
-		if (closeEnough(scriptedEntity, MostHated, 6f) && other != null && !other._killed)
+		if (closeEnough(scriptedEntity, MostHated as Entity, 6f) && other != null && !other._killed)
 		{
 			entity.receiveDamage(this.CreatureData.attackDamageType, this.CreatureData.attackDamage * dmgMod, scriptedEntity, DamageInfo.None, true);
 			PlaySound("BearSwoosh", true);

@@ -42,11 +42,11 @@ public class PlasmaBearAttack : FState<BaseCreature>
 
 	public void doExecute(FSM<BaseCreature> fsm, PlasmaBear entity)
 	{
-		if (entity.closeEnough(entity.scriptedEntity, entity.MostHated, 4f) && entity.scriptedEntity.standing)
+		if (entity.closeEnough(entity.scriptedEntity, entity.MostHated as Entity, 4f) && entity.scriptedEntity.standing)
 		{
 			fsm.ChangeState(PlasmaBearSmack.i);
 		}
-		if (entity.closeEnough(entity.scriptedEntity, entity.MostHated, 20f))
+		if (entity.closeEnough(entity.scriptedEntity, entity.MostHated as Entity, 20f))
 		{
 			if (entity.MostHated.GetPosition().y - entity.scriptedEntity.pos.y < -5 && entity.scriptedEntity.standing && entity.blastCoolDown.expired())
 			{

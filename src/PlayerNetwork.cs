@@ -687,7 +687,7 @@ public class PlayerNetwork
                         
                         if (gc.net.IsClient && player.info.uniqueID != 0)
                         {
-                            SocialUIAPI.AddPlayer(player.name, (uint)player.info.uniqueID);
+                            SocialUIAPI.AddPlayer(player.name, (int)player.info.uniqueID);
                         }
                     }
 

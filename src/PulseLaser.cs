@@ -110,7 +110,7 @@ public class PulseLaser : ComponentBasedTool {
 
 					vector2 *= fRaycastLength;
 					this.lastRay = new Vector3(muzzlePosition.x + vector2.x, muzzlePosition.y + vector2.y, 0.0f);
-					this.owner.currentWorld.raycastEntities(muzzlePosition.x, muzzlePosition.y, vector2.x, vector2.y, (System.Type) null, ref entityArray);
+					this.owner.currentWorld.raycastEntities(muzzlePosition.x, muzzlePosition.y, vector2.x, vector2.y, null, ref entityArray);
 
 					for (int index = 0; index < entityArray.Length; ++index)
 					{

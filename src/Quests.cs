@@ -320,7 +320,7 @@ public class Quests
 
             Quest quest = new Quest(questGUID);
             quest.owner = this.player;
-            quest.Load(reader, verison);
+            quest.Load(reader, verison, CURRENT_VERSION);
 
             if (!gc.net.IsClient)
             {
@@ -348,7 +348,7 @@ public class Quests
                 else
                 {
                     writer.Write(q.data.guid);
-                    q.Flush(writer);
+                    q.Flush(writer, CURRENT_VERSION);
                 }
             }
         }

@@ -98,7 +98,7 @@ public class Research
         knowledgeXP[(int)category] = (uint)Mathf.Clamp(amount + knowledgeXP[(int)category], 0, sortedKnowledgeData[(int)category][sortedKnowledgeData[(int)category].Count - 1].xpRequirement);
 
         if (!gc.net.IsClient && player != null)
-            player.Stats.quests.SendGameEvent(QuestGameEvent.ReceivedResearchXP, category, amount, wasRankUpgrade);
+            player.Stats.quests.SendGameEvent(QuestGameEvent.ReceivedResearchXP, new object[] { category, amount, wasRankUpgrade });
 
         if (wasRankUpgrade)
         {

@@ -195,7 +195,7 @@ public class RiftData : TangibleData
 		}
 
 		int bp = random.Next((int)lootBuyingPower.x, (int)lootBuyingPower.y);
-		List<string> purchases = lootStore.Buy(bp, lootMaxBuys);
+		List<string> purchases = lootStore.Buy(bp, lootMaxBuys, true);
 		List<Item> items = new List<Item>();
 
 		foreach (string purchase in purchases)

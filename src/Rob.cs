@@ -72,7 +72,7 @@ public class Rob : NPCScript
 				}
 				if (npc.EOSWorld.IsTileDamaged(i, j))
 				{
-					npc.EOSWorld.DoRepairTile(i, j, 100, useRepairKit: true);
+					npc.EOSWorld.DoRepairTile(i, j, 100, true);
 				}
 			}
 		}
@@ -80,7 +80,7 @@ public class Rob : NPCScript
 		{
 			if (list[k].IsDamaged())
 			{
-				list[k].receiveRepair(500, npc, useRepairKit: true);
+				list[k].receiveRepair(500, npc, true);
 			}
 		}
 	}

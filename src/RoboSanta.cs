@@ -73,12 +73,12 @@ public class RoboSanta : BaseCreature
 
 	public override void BaseCreature_onKill()
 	{
-		PlaySound("knockback:die004", pain: true);
+		PlaySound("knockback:die004", true);
 	}
 
 	public override void BaseCreature_recieveDamage(DamageType damageType, int amount, Entity from)
 	{
-		PlaySound("knockback:die003", pain: true);
+		PlaySound("knockback:die003", true);
 	}
 
 	public void DropGifts()

@@ -25,7 +25,7 @@ public class SchematicData : ToolData
         TangibleData.getString(json, "tab", out tab);
         TangibleData.getString(json, "category", out category);
         TangibleData.getString(json, "result", out result);
-        TangibleData.getInt(json, "count", out count, defaultValue: 1);
+        TangibleData.getInt(json, "count", out count, 1);
 
         TangibleData.getInt(json, "cost", out scienceXPCost);
         if (!TangibleData.getInt(json, "learn", out scienceXPLearn))

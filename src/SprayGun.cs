@@ -82,7 +82,7 @@ public class SprayGun : ComponentBasedTool
 
 
 
-            localPlayer.Network.FireSpecialWeapon(muzzle, forward, true);
+            localPlayer.Network.FireSpecialWeapon(muzzle, forward, true, null);
 
 
 

@@ -149,7 +149,7 @@ public class StateLayer : nTileRenderer
 					continue;
 				}
 
-				this.effects[index].drawTile((float)x, (float)y, (int)Mathf.Repeat((Time.time + (x * y)) * 6, 6), 32, 32, 0, 0);
+				this.effects[index].drawTile((float)x, (float)y, (int)Mathf.Repeat((Time.time + (x * y)) * 6, 6), 32, 32, false, false);
 			}
 
 			GL.End();

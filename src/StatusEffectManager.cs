@@ -348,7 +348,7 @@ public class StatusEffectManager
                 (this.owner as PlayerEntity).Network.ApplyEffect(effectGUID, applier as EoSEntity);
 
             if (!gc.net.IsClient)
-                (this.owner as PlayerEntity).Stats.quests.SendGameEvent(QuestGameEvent.ReceivedEffect, effectGUID, applier);
+                (this.owner as PlayerEntity).Stats.quests.SendGameEvent(QuestGameEvent.ReceivedEffect, new object[] { effectGUID, applier });
         }
 
         StatusEffectData data = null;

@@ -40,7 +40,7 @@ public class ToolRenderer
     {
         toolParts[(int)part].path = path;
         toolParts[(int)part].loaded = false;
-        toolParts[(int)part].load();
+        toolParts[(int)part].load(null);
 
         partVisible[(int)part] = true;
     }
@@ -49,7 +49,7 @@ public class ToolRenderer
     {
         detail.path = path;
         detail.loaded = false;
-        detail.load();
+        detail.load(null);
 
         showDetail = true;
     }

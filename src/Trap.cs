@@ -340,7 +340,7 @@ public class Trap : PlaceableScript
 			if(placeable.world is EdgeAlternateWorld && ((EdgeAlternateWorld)placeable.world).dungeonID != 0) {
 				int dungeonID = ((EdgeAlternateWorld)placeable.world).dungeonID;
 
-				Dungeon dungeon = EGame.i.getOverworld().dungeonManager.GetDungeon(dungeonID);
+				Dungeon dungeon = EGame.i.getOverworld().dungeonManager.GetDungeon((ushort)dungeonID);
 				if(dungeon != null) {
 					lootTable = EGame.i.getDatabase().getTangible<NestedLootTableData>(dungeon.GetRoomLootTable(((EdgeAlternateWorld)placeable.world).roomID));
 					if(lootTable != null) {

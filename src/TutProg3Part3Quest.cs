@@ -52,14 +52,14 @@ public class TutProg3Part3Quest : QuestScript
 								plc = eaw.placeableLayer.getPlaceableByTag("TutEarth");
 								plc = eaw.placeableLayer.getPlaceableByTag("TutMound2");
 								plc = eaw.placeableLayer.getPlaceableByTag("TutMound3");
-								EGame.i.getCreatureFactory().Create(EGame.i.getDatabase().getTangible<CreatureData>("CreatureCarcassLight6"), quest.owner.currentWorld, (double)plc.Middle.x, (double)plc.Middle.y, false);
-								EGame.i.getCreatureFactory().Create(EGame.i.getDatabase().getTangible<CreatureData>("CreatureCarcassLight6"), quest.owner.currentWorld, (double)plc.Middle.x, (double)plc.Middle.y, false);
-								EGame.i.getCreatureFactory().Create(EGame.i.getDatabase().getTangible<CreatureData>("CreatureCarcassLight6"), quest.owner.currentWorld, (double)plc.Middle.x, (double)plc.Middle.y, false);
+								EGame.i.getCreatureFactory().Create(EGame.i.getDatabase().getTangible<CreatureData>("CreatureCarcassLight6"), quest.owner.currentWorld, (float)plc.Middle.x, (float)plc.Middle.y, false);
+								EGame.i.getCreatureFactory().Create(EGame.i.getDatabase().getTangible<CreatureData>("CreatureCarcassLight6"), quest.owner.currentWorld, (float)plc.Middle.x, (float)plc.Middle.y, false);
+								EGame.i.getCreatureFactory().Create(EGame.i.getDatabase().getTangible<CreatureData>("CreatureCarcassLight6"), quest.owner.currentWorld, (float)plc.Middle.x, (float)plc.Middle.y, false);
 
 								plc = eaw.placeableLayer.getPlaceableByTag("TutMound2");
-								EGame.i.getCreatureFactory().Create(EGame.i.getDatabase().getTangible<CreatureData>("CreatureCarcassLight6"), quest.owner.currentWorld, (double)plc.Middle.x, (double)plc.Middle.y, false);
-								EGame.i.getCreatureFactory().Create(EGame.i.getDatabase().getTangible<CreatureData>("CreatureCarcassLight6"), quest.owner.currentWorld, (double)plc.Middle.x, (double)plc.Middle.y, false);
-								EGame.i.getCreatureFactory().Create(EGame.i.getDatabase().getTangible<CreatureData>("CreatureCarcassLight6"), quest.owner.currentWorld, (double)plc.Middle.x, (double)plc.Middle.y, false);
+								EGame.i.getCreatureFactory().Create(EGame.i.getDatabase().getTangible<CreatureData>("CreatureCarcassLight6"), quest.owner.currentWorld, (float)plc.Middle.x, (float)plc.Middle.y, false);
+								EGame.i.getCreatureFactory().Create(EGame.i.getDatabase().getTangible<CreatureData>("CreatureCarcassLight6"), quest.owner.currentWorld, (float)plc.Middle.x, (float)plc.Middle.y, false);
+								EGame.i.getCreatureFactory().Create(EGame.i.getDatabase().getTangible<CreatureData>("CreatureCarcassLight6"), quest.owner.currentWorld, (float)plc.Middle.x, (float)plc.Middle.y, false);
 							}
 							spawned = true;
 							quest.SetGoalInfo(0, "TutThought_03_B", true);

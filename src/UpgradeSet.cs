@@ -142,7 +142,7 @@ public class UpgradeSet
 
         if (!gc.net.IsClient && player != null)
         {
-            player.Stats.quests.SendGameEvent(QuestGameEvent.ReceivedTechUpgrade, upgradeIndex, upgrade);
+            player.Stats.quests.SendGameEvent(QuestGameEvent.ReceivedTechUpgrade, new object[] { upgradeIndex, upgrade });
         }
 
         receivedUpgrades[upgradeIndex] = true; // Mark the index as active in our bit array.

@@ -75,7 +75,7 @@ public class Valfer : BaseCreature {
             SendMessage(m);
         }
 
-        BlastIndicator.SetIndicator(damageRange, scriptedEntity.GetPosition().x, scriptedEntity.GetPosition().y, scriptedEntity.currentWorld, 0);
+        BlastIndicator.SetIndicator(damageRange, scriptedEntity.GetPosition().x, scriptedEntity.GetPosition().y, (EdgeDynamicWorld)scriptedEntity.currentWorld, 0);
  
         _arrayAggroTargets = v.GetAggroTargets();
 

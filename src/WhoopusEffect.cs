@@ -18,7 +18,7 @@ public class WhoopusEffect : StatusEffect
             CreatureData cData = EGame.i.getDatabase().getTangible<CreatureData>(typeNames[c % 4]);
             Vector2 pos = new Vector2(owner.pos.x - 24f + c * 4, owner.pos.y - 3f);
 
-            if (owner.EOSWorld.GetValidSpawn(ref pos, cData.size))
+            if (owner.EOSWorld.GetValidSpawn(ref pos, cData.size, false))
             {
                 Creature ore = EGame.i.getCreatureFactory().Create(cData, owner.currentWorld, pos.x, pos.y);
             }

@@ -468,7 +468,7 @@ public class nProjectile : Entity
 
         int frameSeries = (int)(configuration.animFrames.x * configuration.animFrames.y);
 
-        currentAnim = new Animation(new AnimationSheet("objects/" + configuration.spriteSheet, 0, 0, true), configuration.fps, Animation.ToFrom(0, frameSeries), false);
+        currentAnim = new Animation(new AnimationSheet("objects/" + configuration.spriteSheet, 0, 0), configuration.fps, Animation.ToFrom(0, frameSeries), false);
 
         pooled = false;
 

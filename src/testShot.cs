@@ -5,7 +5,7 @@ public class TestShot : ScriptedEntityBehaviour
 {
     public override void init()
     {
-        scriptedEntity.animSheet = new AnimationSheet("Projectiles/Star", 32, 32, AnimationOrder.LEFT_TO_RIGHT);
+        scriptedEntity.animSheet = new AnimationSheet("Projectiles/Star", 32, 32);
         scriptedEntity.addAnim("Idle",.05f,new int[]{0,1,2,3},false);
 
         scriptedEntity.size = new Vector2(.5f,.5f);
