@@ -333,7 +333,7 @@ public class NPC : ScriptedEntity {
     public void TeleportIn() {
         if (gc.net.IsServer)
         {
-            var msg = this.gc.net.CreateMessage(0);
+            var msg = gc.net.CreateMessage(0);
             msg.Write((byte)NPCMessage.TeleportIn);
             this.SendMessage(msg, true);
         }
@@ -348,7 +348,7 @@ public class NPC : ScriptedEntity {
     public void TeleportOut() {
         if (gc.net.IsServer)
         {
-            var msg = this.gc.net.CreateMessage(0);
+            var msg = gc.net.CreateMessage(0);
             msg.Write((byte)NPCMessage.TeleportOut);
             this.SendMessage(msg, true);
         }
@@ -367,7 +367,7 @@ public class NPC : ScriptedEntity {
         this.checkAgaints = CollisionType.Both;
         if (gc.net.IsServer)
         {
-            var msg = this.gc.net.CreateMessage(0);
+            var msg = gc.net.CreateMessage(0);
             msg.Write((byte)NPCMessage.Visible);
             this.SendMessage(msg, true);
         }
@@ -380,7 +380,7 @@ public class NPC : ScriptedEntity {
         this.checkAgaints = CollisionType.None;
         if (gc.net.IsServer)
         {
-            var msg = this.gc.net.CreateMessage(0);
+            var msg = gc.net.CreateMessage(0);
             msg.Write((byte)NPCMessage.Invisible);
             this.SendMessage(msg, true);
         }
@@ -544,7 +544,7 @@ public class NPC : ScriptedEntity {
                 if (targetUniqueID == 0)
                     targed = null;
                 else
-                    targed = this.gc.net.GetNetworkSubject(targetUniqueID) as IAggroTarget;
+                    targed = gc.net.GetNetworkSubject(targetUniqueID) as IAggroTarget;
                 Entity ent = null;
                 if (targed != null)
                     ent = (Entity)targed;

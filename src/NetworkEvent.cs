@@ -15,4 +15,7 @@ public struct NetworkEvent
 	public int sequienceID;
 
 	public bool invalidated;
+
+	// the entity message byte that routes a subject message to EoSEntity.OnReceiveMessage
+	public const EntityMessage SubjectMessage = EntityMessage.EntityMessage;
 }

@@ -64,7 +64,7 @@ public class Tilegun : Tool {
         if( EGame.i.getLocalPlayer() == this.owner ) {
             this.foregroundMode = !this.foregroundMode;
         }
-        this.gc.system.sound.Play2D( "menuChange" , 1.0f );
+        gc.system.sound.Play2D( "menuChange" , 1.0f );
         
         if ( this.foregroundMode ) {
             this.toolRenderer.detailColor = Color.white;
@@ -148,7 +148,7 @@ public class Tilegun : Tool {
 
             world.Fill( this.foregroundMode , this.validPoint.x , this.validPoint.y ,this.tileData.tileType, true );
 
-            if( this.gc.net.IsClient ) {
+            if( gc.net.IsClient ) {
 
                 WorldNetChunk chunk = null;
 
@@ -162,7 +162,7 @@ public class Tilegun : Tool {
                     this.placementBurst.reset();
                     
                     world.spriteEffects.addEffect( EffectDepth.Last , new AnimationEffect( this.validPoint.x + 0.5f, this.validPoint.y + 0.5f, "toolFxTilePlace" , 32 , 32 , 0.1f , new int[] { 2 , 1 , 0 } , false ) );
-                    this.gc.system.sound.Play( EGame.i.getDatabase().getTangible<SoundData>( "toolTilePlace" ) , new Vector2( this.validPoint.x + 0.5f, this.validPoint.y + 0.5f ) );
+                    gc.system.sound.Play( EGame.i.getDatabase().getTangible<SoundData>( "toolTilePlace" ) , new Vector2( this.validPoint.x + 0.5f, this.validPoint.y + 0.5f ) );
 
             
         }

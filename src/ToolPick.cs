@@ -132,14 +132,14 @@ public class ToolPick : Tool
             return;
         }
         this.foregroundMode = !this.foregroundMode;
-        if (this.gc.net.IsClient)
+        if (gc.net.IsClient)
         {
-            NetOutgoingMessage netOutgoingMessage = this.gc.net.CreateMessage(0);
+            NetOutgoingMessage netOutgoingMessage = gc.net.CreateMessage(0);
             netOutgoingMessage.Write(this.foregroundMode);
             netOutgoingMessage.WritePadBits();
             this.SendMessage(netOutgoingMessage);
         }
-        this.gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>("toolpick-mode-switch"), this.owner.pos);
+        gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>("toolpick-mode-switch"), this.owner.pos);
     }
 
     public override void OnUpdate()
@@ -164,7 +164,7 @@ public class ToolPick : Tool
             if (this.deepSound == null)
             {
                 this._soundData = EGame.i.getDatabase().getTangible<SoundData>(this.laserPickData.deepSound);
-                this.deepSound = this.gc.system.sound.Play(this._soundData, this.owner.pos);
+                this.deepSound = gc.system.sound.Play(this._soundData, this.owner.pos);
                 this.deepSound.loop = true;
             }
         }
@@ -178,7 +178,7 @@ public class ToolPick : Tool
             if (this.wasLeftDown)
             {
                 this._soundData = EGame.i.getDatabase().getTangible<SoundData>(this.laserPickData.endSound);
-                this.endSound = this.gc.system.sound.Play(this._soundData, this.owner.pos);
+                this.endSound = gc.system.sound.Play(this._soundData, this.owner.pos);
                 this.endSound.loop = false;
             }
         }
@@ -195,10 +195,10 @@ public class ToolPick : Tool
             {
                 Vector2 vector = new Vector2((float)this.targetPoint.x, (float)this.targetPoint.y);
                 this._soundData = EGame.i.getDatabase().getTangible<SoundData>(this.laserPickData.crushSound);
-                this.crushSound = this.gc.system.sound.Play(this._soundData, vector);
+                this.crushSound = gc.system.sound.Play(this._soundData, vector);
                 this.crushSound.loop = true;
                 this._soundData = EGame.i.getDatabase().getTangible<SoundData>(this.laserPickData.steamSound);
-                this.steamSound = this.gc.system.sound.Play(this._soundData, vector);
+                this.steamSound = gc.system.sound.Play(this._soundData, vector);
                 this.steamSound.loop = true;
             }
             float num = 1f;
@@ -206,9 +206,9 @@ public class ToolPick : Tool
             {
                 num = ((PlayerEntity)this.owner).Stats.attributes[PlayerAttribute.DigRateModifier] / 100f;
             }
-            this.damageRemainder += 100.0 * (double)num / (double)this.digSpeed * (this.gc.system.Time - this.lastDigTime);
-            this.radiusRemainder += 100.0 * (double)num * (double)this.laserPickData.patternModifier / (double)this.digSpeed * (this.gc.system.Time - this.lastDigTime);
-            this.lastDigTime = this.gc.system.Time;
+            this.damageRemainder += 100.0 * (double)num / (double)this.digSpeed * (gc.system.Time - this.lastDigTime);
+            this.radiusRemainder += 100.0 * (double)num * (double)this.laserPickData.patternModifier / (double)this.digSpeed * (gc.system.Time - this.lastDigTime);
+            this.lastDigTime = gc.system.Time;
             int num2 = 0;
             int num3 = 0;
             if (this.damageRemainder > 1.0)
@@ -302,7 +302,7 @@ public class ToolPick : Tool
                 this.steamSound = null;
             }
             this.damageRemainder = 0.0;
-            this.lastDigTime = this.gc.system.Time;
+            this.lastDigTime = gc.system.Time;
         }
         if (this.crushSound != null)
         {

@@ -25,7 +25,7 @@ public class TorpedoPenguin : BaseCreature
         scriptedEntity.maxVel = new Vector2(8, 20);
 
         scriptedEntity.accel.x = rand.NextDouble() > 0.5 ? CreatureData.maxSpeed : -CreatureData.maxSpeed;
-        if (!this.gc.net.IsClient)
+        if (!gc.net.IsClient)
         {
             this.FSM.ChangeState(TorpedoPenguinWander.i);
         }
@@ -48,7 +48,7 @@ public class TorpedoPenguin : BaseCreature
             }
         }
 
-        if (this.gc.net.IsClient)
+        if (gc.net.IsClient)
             return;
 
         if (scriptedEntity.standing || (jumpSetting != null && !jumpSetting.IsJumping()))

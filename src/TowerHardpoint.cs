@@ -124,7 +124,7 @@ public class TowerHardpoint : PlaceableScript
             if (valid)
             {
                 this.BuildTower(newTower);
-                if (this.gc.net.IsClient)
+                if (gc.net.IsClient)
                 {
                     NetOutgoingMessage msg = gc.net.CreateMessage();
                     msg.Write((byte)TowerPacket.Build);
@@ -146,7 +146,7 @@ public class TowerHardpoint : PlaceableScript
                     {
                         DestroyTower();
 
-                        if (this.gc.net.IsClient)
+                        if (gc.net.IsClient)
                         {
                             NetOutgoingMessage msg = gc.net.CreateMessage();
                             msg.Write((byte)TowerPacket.Destroy);
@@ -164,7 +164,7 @@ public class TowerHardpoint : PlaceableScript
                         {
                             this.Upgrade(this);
 
-                            if (this.gc.net.IsClient)
+                            if (gc.net.IsClient)
                             {
                                 NetOutgoingMessage msg = gc.net.CreateMessage();
                                 msg.Write((byte)TowerPacket.Upgrade);

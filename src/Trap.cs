@@ -70,7 +70,7 @@ public class Trap : PlaceableScript
 
 	public override void OnPostLoad() {
 		if(EGame.i == null) return;
-		if(this.gc.net.IsClient) return;
+		if(gc.net.IsClient) return;
 
 		base.OnPostLoad();
 
@@ -79,7 +79,7 @@ public class Trap : PlaceableScript
 
 	public override void OnDungeonPlayerEnter(PlayerEntity player) {
 		if(EGame.i == null) return;
-		if(this.gc.net.IsClient) return;
+		if(gc.net.IsClient) return;
 
 		base.OnAllocated();
 		this.dungeon = placeable.getDungeon();
@@ -93,7 +93,7 @@ public class Trap : PlaceableScript
 	}
 		
 	public override void OnUpdate() {
-		if(this.gc.net.IsClient) return;
+		if(gc.net.IsClient) return;
 
 		if(placeable.IsDisabled) {
 			if(placeable.animations.ContainsKey("destroyed")) this.UpdateAnimation("destroyed");
@@ -190,7 +190,7 @@ public class Trap : PlaceableScript
 
 		int syncAverage = (int)(this.activeTime + this.resetTime);
 
-		if(((int)(this.gc.system.Time + this.delayTime)) % (syncAverage) > this.activeTime) {
+		if(((int)(gc.system.Time + this.delayTime)) % (syncAverage) > this.activeTime) {
 			//Reset with anim
 			if(this.state == State.firing) {
 				if(placeable.animations.ContainsKey("reset")) {
@@ -255,11 +255,11 @@ public class Trap : PlaceableScript
 						placeable.occupying[i].Knockback (dir);
 					}
 					if (!placeable.occupying[i].Death.Downed) {
-						if (!this.gc.net.IsConnected) {
-							this.gc.system.ShakeCamera (0.1f, 1f);
+						if (!gc.net.IsConnected) {
+							gc.system.ShakeCamera (0.1f, 1f);
 						} else {
 							placeable.occupying [i].playerLink.SendShake (0.1f, 1f);
-							this.gc.system.ShakeCamera (0.1f, 1f);
+							gc.system.ShakeCamera (0.1f, 1f);
 						}
 					}
 				}
@@ -293,11 +293,11 @@ public class Trap : PlaceableScript
 						continue;
 					placeable.occupying [i].drainEnergy(trapData.trapDamage, null);
 					if (!placeable.occupying[i].Death.Downed) {
-						if (!this.gc.net.IsConnected) {
-							this.gc.system.ShakeCamera (0.1f, 1f);
+						if (!gc.net.IsConnected) {
+							gc.system.ShakeCamera (0.1f, 1f);
 						} else {
 							placeable.occupying [i].playerLink.SendShake (0.1f, 1f);
-							this.gc.system.ShakeCamera (0.1f, 1f);
+							gc.system.ShakeCamera (0.1f, 1f);
 						}
 					}
 				}
@@ -333,7 +333,7 @@ public class Trap : PlaceableScript
 		string tableGUID = string.Empty;
 
 
-		if(this.gc.net.IsClient) return;
+		if(gc.net.IsClient) return;
 		if(this.trapData.lootChance != 0 && (float)random.NextDouble() <= this.trapData.lootChance) {		
 			NestedLootTableData lootTable = null;
 
@@ -460,8 +460,8 @@ public class Trap : PlaceableScript
 			this.PlaySound(-1);
 		}
 
-		if(this.gc.net.IsServer) {
-			NetOutgoingMessage om = this.gc.net.CreateMessage(NetMessageType.ReceiveData);
+		if(gc.net.IsServer) {
+			NetOutgoingMessage om = gc.net.CreateMessage(NetMessageType.ReceiveData);
 			om.Write ((byte)TrapMessageType.Animation);
 			om.Write(newAnim);
 			om.Write(placeable.currentAnimation.flipX);
@@ -472,7 +472,7 @@ public class Trap : PlaceableScript
 	}
 
 	private void PlaySound(int whichSound = -1) {
-		if(whichSound == -1 && this.gc.net.IsClient) return;
+		if(whichSound == -1 && gc.net.IsClient) return;
 		if(whichSound == -1) whichSound = (int)this.state;
 
 		if(EGame.i.currentWorld != placeable.world)
@@ -503,7 +503,7 @@ public class Trap : PlaceableScript
 		if(sound != string.Empty) {
 			SoundData soundData = EGame.i.getDatabase().getTangible<SoundData>(sound);
 			if(soundData != null) {
-				SoundInstance instance = this.gc.system.sound.Play(soundData, placeable.Middle);
+				SoundInstance instance = gc.system.sound.Play(soundData, placeable.Middle);
 				instance.loop = false;
 			}
 		}

@@ -45,7 +45,7 @@ public class TutProg1Part1Quest : QuestScript
 
     public override void OnAdded(Quest quest)
     {
-        if (this.gc.net.IsClient == true)
+        if (gc.net.IsClient == true)
         {
             return;
         }
@@ -57,7 +57,7 @@ public class TutProg1Part1Quest : QuestScript
 
     public override void OnLoaded(Quest quest)
     {
-        if (this.gc.net.IsClient == true)
+        if (gc.net.IsClient == true)
         {
             return;
         }
@@ -91,7 +91,7 @@ public class TutProg1Part1Quest : QuestScript
             }
         }
 
-        if (this.gc.net.IsClient == true)
+        if (gc.net.IsClient == true)
         {
             return;
         }

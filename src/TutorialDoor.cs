@@ -64,7 +64,7 @@ public class TutorialDoor : PlaceableScript
                 {
                     this.placeable.currentAnimation = this.placeable.animations["opening"];
                     this.placeable.currentAnimation.rewind();
-                    this.gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>("esuu.fs.uw.lw.tut.td.tdso"), true);
+                    gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>("esuu.fs.uw.lw.tut.td.tdso"), true);
                 }
             }
         }
@@ -80,7 +80,7 @@ public class TutorialDoor : PlaceableScript
                 {
                     this.placeable.currentAnimation = this.placeable.animations["closing"];
                     this.placeable.currentAnimation.rewind();
-                    this.gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>("esuu.fs.uw.lw.tut.td.tdsc"), true);
+                    gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>("esuu.fs.uw.lw.tut.td.tdsc"), true);
                 }
             }
         }
@@ -97,7 +97,7 @@ public class TutorialDoor : PlaceableScript
             {
                 this.placeable.currentAnimation = this.placeable.animations["closing"];
                 this.placeable.currentAnimation.rewind();
-                this.gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>("esuu.fs.uw.lw.tut.td.tdsc"), true);
+                gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>("esuu.fs.uw.lw.tut.td.tdsc"), true);
             }
         }
     }

@@ -43,7 +43,7 @@ public class TutorialQuest_1 : QuestScript
 
     public override void OnAdded(Quest quest)
     {
-        if (this.gc.net.IsClient == true)
+        if (gc.net.IsClient == true)
         {
             return;
         }
@@ -55,7 +55,7 @@ public class TutorialQuest_1 : QuestScript
     {
         this.reloadTimer.set(5);
 
-        if (this.gc.net.IsClient == true)
+        if (gc.net.IsClient == true)
         {
             return;
         }
@@ -100,7 +100,7 @@ public class TutorialQuest_1 : QuestScript
             popUp = true;
         }
 
-        if (this.gc.net.IsClient == true)
+        if (gc.net.IsClient == true)
         {
             return;
         }
@@ -231,7 +231,7 @@ public class TutorialQuest_1 : QuestScript
 
     private void SetGoals(Quest quest)
     {
-        if (this.gc.net.IsClient == true)
+        if (gc.net.IsClient == true)
         {
             return;
         }
