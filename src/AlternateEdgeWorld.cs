@@ -74,7 +74,7 @@ public class EdgeAlternateWorld : EdgeDynamicWorld
 			{
 				for (int i = 0; i < entities.Count; i++)
 				{
-					if (entities[i].entityTypeID != PlayerEntity.typeID)
+					if (entities[i].entityTypeID != EntityType.Player)
 						continue;
 					PlayerEntity player = (PlayerEntity)entities[i];
 					if (player.Stats.quests.HasQuest(worldData.associatedQuest))
@@ -131,7 +131,7 @@ public class EdgeAlternateWorld : EdgeDynamicWorld
 		{
 			foreach (Entity entity in entities)
 			{
-				if (entity.entityTypeID == PlayerEntity.typeID)
+				if (entity.entityTypeID == EntityType.Player)
 					return true;
 			}
 			return false;

@@ -156,7 +156,7 @@ public class BillboardKillQuest : QuestScript
             return false;
 
         EoSEntity entity = marker as EoSEntity;
-        if (entity != null && entity.entityTypeID == Entity.Creature)
+        if (entity != null && entity.entityTypeID == EntityType.Creature)
         {
             Creature creature = (Creature)entity;
             if (creature.data.guid == this.TargetId)
@@ -175,7 +175,7 @@ public class BillboardKillQuest : QuestScript
             case QuestGameEvent.KilledEntity:
                 {
                     Entity entity = (Entity)parameter;
-                    if (entity.entityTypeID == Entity.Creature)
+                    if (entity.entityTypeID == EntityType.Creature)
                     {
                         Creature creature = (Creature)entity;
                         if (creature.data.guid == this.TargetId)

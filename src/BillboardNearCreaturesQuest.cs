@@ -141,7 +141,7 @@ public class BillboardNearCreaturesQuest : QuestScript
             return false;
 
         EoSEntity entity = marker as EoSEntity;
-        if (entity != null && entity.entityTypeID == Entity.Creature)
+        if (entity != null && entity.entityTypeID == EntityType.Creature)
         {
             Creature creature = (Creature)entity;
             if (creature.data.guid == this.TargetId)

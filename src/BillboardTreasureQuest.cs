@@ -139,7 +139,7 @@ public class BillboardTreasureQuest : QuestScript
         {
             case QuestGameEvent.ActivatedEntity:
                 Entity entity = (Entity)parameter;
-                if (entity.entityTypeID == Entity.Creature)
+                if (entity.entityTypeID == EntityType.Creature)
                 {
                     Creature creature = (Creature)entity;
                     if (creature.data.guid == this.TargetId)

@@ -108,7 +108,7 @@ public class BusterCreature : BaseCreature
         {
             if (ON_CHECK == "true")
             {
-                if (other.entityTypeID == (byte)EoSEntity.EntityTypeID.Avatar)
+                if (other.entityTypeID == (byte)EntityType.Player)
                 {
                     StartConversation((PlayerEntity)other);
                 }
@@ -170,7 +170,7 @@ public class BusterCreature : BaseCreature
             return;
 
         //start conversation
-        if (newTarget.GetEoSEntity().entityTypeID == (byte)EoSEntity.EntityTypeID.Avatar)
+        if (newTarget.GetEoSEntity().entityTypeID == (byte)EntityType.Player)
         {
 			Entity player = newTarget.GetEoSEntity();
 			
@@ -243,7 +243,7 @@ public class BusterCreature : BaseCreature
         if (MostHated.GetEoSEntity() == null)
             return;
 
-        if (MostHated.GetEoSEntity().entityTypeID == (byte)EoSEntity.EntityTypeID.Avatar)
+        if (MostHated.GetEoSEntity().entityTypeID == (byte)EntityType.Player)
             return;
 
         bool found = false;
@@ -252,7 +252,7 @@ public class BusterCreature : BaseCreature
             if (scriptedEntity.nearEntities[i] == null)
                 break;
 
-            if (scriptedEntity.nearEntities[i].entityTypeID == (byte)EoSEntity.EntityTypeID.Avatar)
+            if (scriptedEntity.nearEntities[i].entityTypeID == (byte)EntityType.Player)
             {
                 found = true;
                 break;

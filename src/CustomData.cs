@@ -29,6 +29,9 @@ public class CustomData
 
     public static bool OLD_VERSION = false;
 
+    // keys SkiffPad keeps its dungeon in
+    public const string DungeonID = "DungeonID", DungeonUUID = "DungeonUUID", Lifetime = "Lifetime";
+
     public bool get<T> (string key, out T val)
     {
         val = default (T);

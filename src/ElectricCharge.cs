@@ -128,8 +128,8 @@ public class ElectricCharge : ComponentBasedTool
 			{
 				continue;
 			}
-			if(targetArray[i].entityTypeID == Entity.EntityType.Pickup || targetArray[i].entityTypeID == Entity.EntityType.Pet 
-			   || targetArray[i].entityTypeID == Entity.EntityType.Player || targetArray[i].entityTypeID == Entity.EntityType.NPC)
+			if(targetArray[i].entityTypeID == EntityType.WorldItem || targetArray[i].entityTypeID == EntityType.Holopet 
+			   || targetArray[i].entityTypeID == EntityType.Player || targetArray[i].entityTypeID == EntityType.NPC)
 			{
 				continue;
 			}

@@ -55,7 +55,7 @@ public class GrenadeLauncher : ComponentBasedTool
 				
 				FireSpecial(muzzlePos, muzzleForward, muzzleVisible, null);
 				
-				if(gc.net.IsClient && owner.entityTypeID == (int) entityTypeId.Player)
+				if(gc.net.IsClient && owner.entityTypeID == (int) EntityType.Player)
 				{
 					((PlayerEntity) owner).Network.FireSpecialWeapon(muzzlePos, muzzleForward, muzzleVisible, null);
 				}

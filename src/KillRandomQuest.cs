@@ -15,12 +15,12 @@ public class KillRandomQuest : QuestScript
 		get
 		{
 			int kills = 0;
-			customData.Get("Required_Index", out kills);
+			customData.get("Required_Index", out kills);
 			return kills;
 		}
 		set
 		{
-			customData.Set("Required_Index", value);
+			customData.set("Required_Index", value);
 		}
 	}
 	public int Required
@@ -28,12 +28,12 @@ public class KillRandomQuest : QuestScript
 		get
 		{
 			int count = 0;
-			customData.Get("Kills_Index", out count);
+			customData.get("Kills_Index", out count);
 			return count;
 		}
 		set
 		{
-			customData.Set("Kills_Index", value);
+			customData.set("Kills_Index", value);
 		}
 	}
 	public bool Failed
@@ -41,12 +41,12 @@ public class KillRandomQuest : QuestScript
 		get
 		{
 			bool failed = false;
-			customData.Get("failed_creature_quest", out failed);
+			customData.get("failed_creature_quest", out failed);
 			return failed;
 		}
 		set
 		{
-			customData.Set("failed_creature_quest", value);
+			customData.set("failed_creature_quest", value);
 		}
 	}
 	public string TargetId
@@ -54,12 +54,12 @@ public class KillRandomQuest : QuestScript
 		get
 		{
 			string targetName = string.Empty;
-			customData.Get("target_name_creature_quest", out targetName);
+			customData.get("target_name_creature_quest", out targetName);
 			return targetName;
 		}
 		set
 		{
-			customData.Set("target_name_creature_quest", value);
+			customData.set("target_name_creature_quest", value);
 		}
 	}
 	public string Time

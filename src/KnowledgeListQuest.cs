@@ -9,12 +9,12 @@ public class KnowledgeListQuest : QuestScript
 		get
 		{
 			bool failed = false;
-			customData.Get("failed_creature_quest", out failed);
+			customData.get("failed_creature_quest", out failed);
 			return failed;
 		}
 		set
 		{
-			customData.Set("failed_creature_quest", value);
+			customData.set("failed_creature_quest", value);
 		}
 	}
 	

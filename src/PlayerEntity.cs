@@ -47,6 +47,9 @@ public class PlayerEntity : Humanoid {
     public Planetoid            parentPlanetoid;
     public Action               doubleTapAction;
 
+    // customData key: the knowledge category of the research item consumed last
+    public const string LAST_CONSUMED_RESEARCH_CATEGORY = "LastConsumedResearchCategory";
+
     public override byte SubjectTypeID
     {
         get { return 5; }

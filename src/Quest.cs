@@ -336,7 +336,7 @@ public class Quest : INetworkSubject
 		switch (eventType)
 		{
 		case SubjectEvent.Add: // Send data
-			evt.message.Write(((Entity)owner).info.uniqueID);
+			evt.message.Write(((EoSEntity)owner).info.uniqueID);
 			
 			evt.message.Write(data.guid);
 			evt.message.Write((byte)state);

@@ -4,8 +4,8 @@ using Lidgren.Network;
 [Factory("Quests", "TutorialQuest_11")]
 public class QuestTutorial11 : QuestScript {
     public int lastGoalCompleted {
-        get { int value = 0; customData.Get<int>("lastGoalCompleted", out value); return value; }
-        set { customData.Set("lastGoalCompleted", value); }}
+        get { int value = 0; customData.get<int>("lastGoalCompleted", out value); return value; }
+        set { customData.set("lastGoalCompleted", value); }}
 
     private bool forceGoalUpdate = false;
 

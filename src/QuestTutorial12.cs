@@ -5,8 +5,8 @@ using Lidgren.Network;
 [Factory("Quests", "TutorialQuest_12")]
 public class QuestTutorial12 : QuestScript {
     public int lastGoalCompleted {
-        get { int value = 0; customData.Get<int>("lastGoalCompleted", out value); return value; }
-        set { customData.Set("lastGoalCompleted", value); }}
+        get { int value = 0; customData.get<int>("lastGoalCompleted", out value); return value; }
+        set { customData.set("lastGoalCompleted", value); }}
 
     enum Goals {
         None = 0,

@@ -4,8 +4,8 @@ using Lidgren.Network;
 [Factory("Quests", "TutorialQuest_2")]
 public class QuestTutorial2 : QuestScript {
     public int lastGoalCompleted {
-        get { int value = 0; customData.Get<int>("lastGoalCompleted", out value); return value; }
-        set { customData.Set("lastGoalCompleted", value); }}
+        get { int value = 0; customData.get<int>("lastGoalCompleted", out value); return value; }
+        set { customData.set("lastGoalCompleted", value); }}
 
     enum Goals {
         Walk_Dash_Shield_MouseHelp = 0,

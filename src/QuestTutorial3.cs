@@ -18,12 +18,12 @@ public class QuestTutorial3 : QuestScript
 		get
 		{
 			int val = 0;
-			customData.Get<int>("lastGoalCompleted", out val);
+			customData.get<int>("lastGoalCompleted", out val);
 			return val;
 		}
 		set
 		{
-			customData.Set("lastGoalCompleted", value);
+			customData.set("lastGoalCompleted", value);
 		}
 	}
 

@@ -36,12 +36,12 @@ public class QuestTutorial5 : QuestScript
 		get
 		{
 			int val = 0;
-			customData.Get<int>("lastGoalCompleted", out val);
+			customData.get<int>("lastGoalCompleted", out val);
 			return val;
 		}
 		set
 		{
-			customData.Set("lastGoalCompleted", value);
+			customData.set("lastGoalCompleted", value);
 		}
 	}
 	

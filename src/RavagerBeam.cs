@@ -176,7 +176,7 @@ public class RavagerBeam : ComponentBasedTool {
 		{
 			currentFireCount=0;
 			charges=0;
-			if(owner.entityTypeID == (byte)Entity.EntityType.Player){
+			if(owner.entityTypeID == (byte)EntityType.Player){
 				((PlayerEntity)owner).Reload();
 			}
 			if(loopSound!=null){

@@ -133,7 +133,7 @@ public class SocialUIAPI
         if (EGame.i.getLocalPlayer() == null) return;
 
         //Get all players in the local player's world
-        List<Entity> players = EGame.i.getLocalPlayer().currentWorld.GetAllEntityByID(Creature.EntityPlayerTypeID);
+        List<Entity> players = EGame.i.getLocalPlayer().currentWorld.GetAllEntityByID(EntityType.Player);
 
         //Send new message
         foreach (Entity entity in players)

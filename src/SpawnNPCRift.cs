@@ -116,7 +116,7 @@ public class SpawnNPCRift : RiftBehaviour
             for (int i = 0; i < found; ++i)
             {
                 //Search for any player types
-                if (entities[i].entityTypeID == Creature.EntityPlayerTypeID)
+                if (entities[i].entityTypeID == EntityType.Player)
                 {
                     PlayerEntity user = (PlayerEntity)entities[i];
 

@@ -156,7 +156,7 @@ public class SpawnOperativeZeroRift : RiftBehaviour
 
             for (int i = 0; i < count; i++)
             {
-                if (entities[i].entityTypeID != PlayerEntity.staticEntityTypeID)
+                if (entities[i].entityTypeID != EntityType.Player)
                 {
                     continue;
                 }

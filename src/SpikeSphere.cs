@@ -25,7 +25,7 @@ public class SpikeSphere : BaseCreature
 
         scriptedEntity.useNaviator = true;
 
-        targetEntityTypeID = PlayerEntity.staticEntityTypeID;
+        targetEntityTypeID = EntityType.Player;
         targetFactionID = 1;
         scriptedEntity.mask = CollisionType.B;
         scriptedEntity.checkAgaints = CollisionType.Both;

@@ -74,7 +74,7 @@ public class SprayGun : ComponentBasedTool
         // broadcast fire command
 
 
-        if (gc.net.IsClient && owner.entityTypeID == PlayerEntity.staticEntityTypeID)
+        if (gc.net.IsClient && owner.entityTypeID == EntityType.Player)
         {
 
 

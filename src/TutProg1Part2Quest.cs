@@ -13,12 +13,12 @@ public class TutProg1Part2Quest : QuestScript
 		get
 		{
 			int val = 0;
-			customData.Get<int>("CompletedPhase", out val);
+			customData.get<int>("CompletedPhase", out val);
 			return val;
 		}
 		set
 		{
-			customData.Set("CompletedPhase", value);
+			customData.set("CompletedPhase", value);
 		}
 	}
 
