@@ -73,4 +73,9 @@ public class KeyActions
     public const string COMMAND_CENTER_MODE = "Command_Center_Mode";
 
     public const string HIDE_UI = "Hide_UI";
+
+    // actions no default key is bound to, and the mouse wheel axis that steps the toolbar
+    public const string buildMenu = "Build_Menu";
+    public const string examine = "Examine";
+    public const string toolbarScrollAxis = "Mouse ScrollWheel";
 }

@@ -50,14 +50,14 @@ public class PlayerControl {
 				WorldNetChunk chunk = null;
 
 				if (player.currentWorld.worldID != 1)
-					ENet.instance.getWorldNetChunk(player.pos.x, player.pos.y, player.currentWorld.worldID, out chunk);
+					ENet.i.getWorldNetChunk(player.pos.x, player.pos.y, player.currentWorld.worldID, out chunk);
 
 				chunkLoading = chunk == null || !chunk.chunkReady || EGame.instance.currentWorld.worldID == 1;
 
 				if (!chunkLoading)
 				{
 					if (player.currentWorld.worldID != 1)
-						ENet.instance.getWorldNetChunk(player.pos.x + 32, player.pos.y + 32, player.currentWorld.worldID, out chunk);
+						ENet.i.getWorldNetChunk(player.pos.x + 32, player.pos.y + 32, player.currentWorld.worldID, out chunk);
 
 					chunkLoading = chunk == null || !chunk.chunkReady || EGame.instance.currentWorld.worldID == 1;
 				}
@@ -65,7 +65,7 @@ public class PlayerControl {
 				if (!chunkLoading)
 				{
 					if (player.currentWorld.worldID != 1)
-						ENet.instance.getWorldNetChunk(player.pos.x + 32, player.pos.y, player.currentWorld.worldID, out chunk);
+						ENet.i.getWorldNetChunk(player.pos.x + 32, player.pos.y, player.currentWorld.worldID, out chunk);
 
 					chunkLoading = chunk == null || !chunk.chunkReady || EGame.instance.currentWorld.worldID == 1;
 				}
@@ -73,7 +73,7 @@ public class PlayerControl {
 				if (!chunkLoading)
 				{
 					if (player.currentWorld.worldID != 1)
-						ENet.instance.getWorldNetChunk(player.pos.x, player.pos.y + 32, player.currentWorld.worldID, out chunk);
+						ENet.i.getWorldNetChunk(player.pos.x, player.pos.y + 32, player.currentWorld.worldID, out chunk);
 
 					chunkLoading = chunk == null || !chunk.chunkReady || EGame.instance.currentWorld.worldID == 1;
 				}
@@ -81,7 +81,7 @@ public class PlayerControl {
 				if (!chunkLoading)
 				{
 					if (player.currentWorld.worldID != 1)
-						ENet.instance.getWorldNetChunk(player.pos.x - 32, player.pos.y + 32, player.currentWorld.worldID, out chunk);
+						ENet.i.getWorldNetChunk(player.pos.x - 32, player.pos.y + 32, player.currentWorld.worldID, out chunk);
 
 					chunkLoading = chunk == null || !chunk.chunkReady || EGame.instance.currentWorld.worldID == 1;
 				}
@@ -89,7 +89,7 @@ public class PlayerControl {
 				if (!chunkLoading)
 				{
 					if (player.currentWorld.worldID != 1)
-						ENet.instance.getWorldNetChunk(player.pos.x - 32, player.pos.y, player.currentWorld.worldID, out chunk);
+						ENet.i.getWorldNetChunk(player.pos.x - 32, player.pos.y, player.currentWorld.worldID, out chunk);
 
 					chunkLoading = chunk == null || !chunk.chunkReady || EGame.instance.currentWorld.worldID == 1;
 				}
@@ -97,7 +97,7 @@ public class PlayerControl {
 				if (!chunkLoading)
 				{
 					if (player.currentWorld.worldID != 1)
-						ENet.instance.getWorldNetChunk(player.pos.x, player.pos.y - 32, player.currentWorld.worldID, out chunk);
+						ENet.i.getWorldNetChunk(player.pos.x, player.pos.y - 32, player.currentWorld.worldID, out chunk);
 
 					chunkLoading = chunk == null || !chunk.chunkReady || EGame.instance.currentWorld.worldID == 1;
 				}
@@ -105,7 +105,7 @@ public class PlayerControl {
 				if (!chunkLoading)
 				{
 					if (player.currentWorld.worldID != 1)
-						ENet.instance.getWorldNetChunk(player.pos.x - 32, player.pos.y - 32, player.currentWorld.worldID, out chunk);
+						ENet.i.getWorldNetChunk(player.pos.x - 32, player.pos.y - 32, player.currentWorld.worldID, out chunk);
 
 					chunkLoading = chunk == null || !chunk.chunkReady || EGame.instance.currentWorld.worldID == 1;
 				}
@@ -336,13 +336,13 @@ public class PlayerControl {
         
         }
 
-        if (EGame.i.keyMapper.IsHeld(KeyActions.zoomIn))
+        if (EGame.i.keyMapper.IsHeld(KeyActions.ZOOM_IN))
         {
             gc.system.zoom = Mathf.Clamp( gc.system.zoom + gc.system.tick * 3, 10, 22);
 
             PIOSAPI.ClosePlaceablePIOS();
         }
-        if (EGame.i.keyMapper.IsHeld(KeyActions.zoomOut))
+        if (EGame.i.keyMapper.IsHeld(KeyActions.ZOOM_OUT))
         {
             gc.system.zoom = Mathf.Clamp(gc.system.zoom - gc.system.tick * 3, 10, 22);
             PIOSAPI.ClosePlaceablePIOS();
@@ -387,7 +387,7 @@ public class PlayerControl {
             }
         }
 
-        if (EGame.i.keyMapper.IsReleased(KeyActions.activateNearTrigger) && !UIManager.IsMouseInUI())
+        if (EGame.i.keyMapper.IsReleased(KeyActions.TRIGGER_PLACEBLE) && !UIManager.IsMouseInUI())
         {
             lock (player.occupyingPlaceables)
             {
@@ -420,7 +420,7 @@ public class PlayerControl {
         }
 
         // Scroll through the toolbar
-        if (EGame.i.keyMapper.IsReleased(KeyActions.nextTool) || (Input.GetAxis(KeyActions.toolbarScrollAxis) > 0 && !UIManager.IsMouseInUI()))
+        if (EGame.i.keyMapper.IsReleased(KeyActions.TOOLBAR_SHIFT_RIGHT) || (Input.GetAxis(KeyActions.toolbarScrollAxis) > 0 && !UIManager.IsMouseInUI()))
         {
             if (EGame.i.getSettings().reverseToolbar)
             {
@@ -437,7 +437,7 @@ public class PlayerControl {
             }
         }
 
-        if (EGame.i.keyMapper.IsReleased(KeyActions.prevTool) || (Input.GetAxis(KeyActions.toolbarScrollAxis) < 0 && !UIManager.IsMouseInUI()))
+        if (EGame.i.keyMapper.IsReleased(KeyActions.TOOLBAR_SHIFT_LEFT) || (Input.GetAxis(KeyActions.toolbarScrollAxis) < 0 && !UIManager.IsMouseInUI()))
         {
             if (EGame.i.getSettings().reverseToolbar)
             {
@@ -486,13 +486,13 @@ public class PlayerControl {
         }
 
         // gun reloads
-        if (EGame.i.keyMapper.IsPressed(KeyActions.reload))
+        if (EGame.i.keyMapper.IsPressed(KeyActions.TOOL_RELOAD_MODE))
         {
             player.Reload();
         }
 
         // simple jump
-        if (EGame.i.keyMapper.IsReleased(KeyActions.jump) && player.standing)
+        if (EGame.i.keyMapper.IsReleased(KeyActions.JUMP_JETPACK) && player.standing)
         {
 
             // using current foreground info to avoid hitting
@@ -539,12 +539,12 @@ public class PlayerControl {
         if (player.passengerIn == null && player.grappleState != GrapplingStates.Pulling && 
             !player.ignoreMovementControls && player.knockBackDirection == Vector2.zero) 
         {
-			if (EGame.i.keyMapper.IsHeld(KeyActions.left))
+			if (EGame.i.keyMapper.IsHeld(KeyActions.MOVE_LEFT))
             {
                 player.vel.x = -player.Stats.attributes[PlayerAttribute.Speed];
             }
 
-            else if (EGame.i.keyMapper.IsHeld(KeyActions.right))
+            else if (EGame.i.keyMapper.IsHeld(KeyActions.MOVE_RIGHT))
             {
                 player.vel.x = player.Stats.attributes[PlayerAttribute.Speed];
             }
@@ -568,7 +568,7 @@ public class PlayerControl {
                 }
             }
 
-			if (EGame.i.keyMapper.IsPressed(KeyActions.jump) )
+			if (EGame.i.keyMapper.IsPressed(KeyActions.JUMP_JETPACK) )
 			{
 				if (player.standing || remainingGraceJump > 0)
 				{
@@ -578,15 +578,15 @@ public class PlayerControl {
 				}
     		}
 
-            if (wasJumping && EGame.i.keyMapper.IsReleased(KeyActions.jump) && player.vel.y < 0)
+            if (wasJumping && EGame.i.keyMapper.IsReleased(KeyActions.JUMP_JETPACK) && player.vel.y < 0)
             {
                 player.vel.y *= 0.5f;
                 didJump = false;
             }
 
-            wasJumping = EGame.i.keyMapper.IsHeld(KeyActions.jump);
+            wasJumping = EGame.i.keyMapper.IsHeld(KeyActions.JUMP_JETPACK);
 
-            if (!player.standing && !didJump && EGame.i.keyMapper.IsPressed(KeyActions.jump))
+            if (!player.standing && !didJump && EGame.i.keyMapper.IsPressed(KeyActions.JUMP_JETPACK))
             {
 				if (player.EOSWorld == null || player.EOSWorld.allowJetpacks)
 				{
@@ -598,7 +598,7 @@ public class PlayerControl {
 				}
             }
 
-            if (packActivated && !EGame.i.keyMapper.IsHeld(KeyActions.jump))
+            if (packActivated && !EGame.i.keyMapper.IsHeld(KeyActions.JUMP_JETPACK))
             {
                 player.Stats.DeactivatePack();
                 packActivated = false;
