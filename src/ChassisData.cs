@@ -126,6 +126,18 @@ public class ChassisField
     public const string special = "special";
     public const string damageRange = "damageRange";
 
+    //crafted item keys, as ComponentBasedTool reads them and ComponentBasedToolData writes them
+    public const string cost = components;
+    public const string rate = "DamageTypePierce";
+    public const string pwr = "DamageTypeBuff";
+    public const string compCount = "ComponentCount";
+    public const string componentB = "ComponentGUID";
+    public const string componentR = "ComponentRank";
+    public const string projectileGUID = "ProjectileGUID";
+    public const string componentSeed = "RandomSeed";
+    public const string qualityRatio = "itemRank";
+    public const string qualityValue = "skillFromBaseItem";
+
     //json
     public const string PART_FRAME_ID = "frameID";
     public const string PART_BARREL_ID = "barrelID";

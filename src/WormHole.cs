@@ -6,6 +6,10 @@ public class WormHole : PlaceableScript
 {
     private int portalID;
 
+    // the tag of the wormhole a world is entered by, and the input that routes back to the system
+    public const string Tag = "from_overworld";
+    public const string routing = "shared_worlds/start";
+
     public override void OnInit()
     {
         placeable.currentAnimation = placeable.animations["HoleIdle"];
