@@ -10,6 +10,9 @@ public class AnimationSheet
 
     public Image image;
 
+    // the sheet shader deployables and NPCs draw with: the default one
+    public const string FILE_ONS = "Custom/HueShader", WHOLE_ANIMATION = "Custom/HueShader";
+
     public AnimationSheet(string path, int width, int height, string shader = "Custom/HueShader")
     {
         this.path = path;

@@ -21,12 +21,12 @@ public class CraftUIAPI
 	private static void OpenCraftResult(Item result, int count)
 	{
 		ThreadEvents.Main(new onCallback(() => {
-			if (UIManager.view == null){
+			if (UIManager.v == null){
 				return;
 			}
 			gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>(f.S.A.jn(-1639525059)), false);
 			var slotInfo = TangibleData.GetItemSlotInfo(result, true);
-			UIManager.view.TriggerEvent<ElementLayoutInfo, int>(f.S.A.jn(-1639525093), slotInfo.tooltip, count);
+			UIManager.v.TriggerEvent<ElementLayoutInfo, int>(f.S.A.jn(-1639525093), slotInfo.tooltip, count);
 		}), null);
 	}
 	

@@ -153,9 +153,9 @@ public class EnergyMap
                         Color c;
 
 
-                        if (world.GetForeground(ix, iy) == Material.NONE && world.GetBackground(ix, iy) == Material.NONE)
+                        if (world.GetForeground(ix, iy) == TerrainType.Empty && world.GetBackground(ix, iy) == TerrainType.Empty)
                             c = new Color(dither, 1f, 1f, 0.5f);
-                        else if (world.GetForeground(ix, iy) != Material.NONE)
+                        else if (world.GetForeground(ix, iy) != TerrainType.Empty)
                             c = new Color(dither, 1f, 1f, 0.33f);
                         else
                             c = new Color(dither, 1f, 1f, 0.5f);

@@ -48,7 +48,7 @@ public class TutProg1Part6Quest : QuestScript
 		if(schemData == null)
 		{
 			Debug.LogError("Failed to load schematic: "+schematicGUID);
-			quest.SetState( Quest.QuestState.Failed );
+			quest.SetState( QuestState.Failed );
 			quest.owner.Stats.quests.AbortQuest(quest);
 			return;
 		}
@@ -139,7 +139,7 @@ public class TutProg1Part6Quest : QuestScript
 		if(quest.owner.pos.x > 345 && quest.owner.pos.y < 30)
 		{
 			UpdatePhase(quest,8);
-			quest.SetState(Quest.QuestState.Complete);
+			quest.SetState(QuestState.Complete);
 		}
 		
 		if(CompletedPhase == 0 || lastState != CompletedPhase || stateTimer.expired()) // for long loads, the items may not render correctly, and may reset the door default state. Periodically update.

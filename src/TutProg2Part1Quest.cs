@@ -408,7 +408,7 @@ public class TutProg2Part1Quest : QuestScript
 		}
 		
 		EGame.i.WarpEntity(EGame.i.GetMasterPod().placeable.Middle, quest.owner, EGame.i.getOverworld());
-		quest.SetState( Quest.QuestState.Complete );
+		quest.SetState( QuestState.Complete );
 		quest.markToRemove = true;
 	}
 	

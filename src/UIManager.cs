@@ -14,6 +14,8 @@ public class UIManager : MonoBehaviour
 
 	private static UIManager i;
 	public static Coherent.UI.View v;
+	// the placeable message that closes a placeable's UI (as ItemProcessor sends it)
+	public const string UI_CLOSE = "destroy_ui";
 
 	private Dictionary<string, Action> game_events = new Dictionary<string, Action>();
 	private List<BoundEventHandle> boundHandles = new List<BoundEventHandle>();
