@@ -186,7 +186,7 @@ public class BillboardNearCreaturesQuest : QuestScript
                     Entity entity = list[i];
                     if (entity == null)
                         break;
-                    if (entity.entityTypeID != Entity.Creature)
+                    if (entity.entityTypeID != EntityType.Creature)
                         continue;
 
                     Creature c = (Creature)entity;

@@ -434,5 +434,5 @@ class WarpEvent
 {
     public ushort worldID;
     public Vector2 position;
-    public onCallback callback;
+    public Net.onCallback callback;
 }

@@ -2,6 +2,9 @@ using Lidgren.Network;
 
 public class PredefinedEventStageScript {
 
+	// the goal a stage shows when its objective's data didn't load
+	public const string ErrorBadObjStage = "ERROR: bad objective stage";
+
 	public PredefinedEventStageScript () {
 
 	}

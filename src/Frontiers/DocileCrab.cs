@@ -11,7 +11,7 @@ namespace Frontiers
     [Factory("Creatures", "DocileCrab")]
     public class DocileCrab : BaseCreature
     {
-        public TraceResult lastTrace = null;
+        public TraceResult lastTrace;
         public float wallGrindTime = 0;
         public float speedVariation;
 

@@ -8,7 +8,7 @@ namespace Frontiers
     [Factory("Creatures", "DocileJelly")]
     public class DocileJelly : BaseCreature
     {
-        public TraceResult lastTrace = null;
+        public TraceResult lastTrace;
 
         public bool blinkerOn = false; //is the blinker animation playing
         public bool friendlyBlink = false;
