@@ -230,7 +230,7 @@ public class ENet : Net
 
             LoadingUI.Close();
             if (string.IsNullOrEmpty(reason)) reason = "Unknown";
-            PopupDialogUI.QuickConfirm("Lost connection to server!", reason);
+            PopupDialogUI.QuickConfirm("Lost connection to server!", reason, "OK");
         });
     }
 
@@ -434,5 +434,5 @@ class WarpEvent
 {
     public ushort worldID;
     public Vector2 position;
-    public onCallback callback;
+    public Net.onCallback callback;
 }
