@@ -103,13 +103,13 @@ public class UIManager : MonoBehaviour
 				}
 			}));
 
-			RegisterEvent("READY",  new Action(()=>{
+			RegisterEvent("READY",  new System.Action(()=>{
 				ThreadEvents.Main(new onCallback (()=>{
 					v.TriggerEvent("UI_BINDINGS_READY");
 				}));
 			}));
 
-			RegisterEvent("UI_BINDINGS_READY",  new Action(()=>{
+			RegisterEvent("UI_BINDINGS_READY",  new System.Action(()=>{
 				EGame.i.OnUIReady();
 
 				if(reloaded)
@@ -120,7 +120,7 @@ public class UIManager : MonoBehaviour
 			}));
 
 
-			RegisterEvent("QUIT_GAME", new Action(()=>{
+			RegisterEvent("QUIT_GAME", new System.Action(()=>{
 				UnityEngine.Debug.Log("Quitting game.");
 				Application.Quit();
 			}));
@@ -169,7 +169,7 @@ public class UIManager : MonoBehaviour
 			}));
 
 
-			RegisterEvent("DISCONNECT",  new Action(()=>{
+			RegisterEvent("DISCONNECT",  new System.Action(()=>{
 				ENet.i.stop();
 			}));
 
@@ -205,13 +205,13 @@ public class UIManager : MonoBehaviour
 				}));
 			}));
 
-			RegisterEvent("EMPTY_TRASH",  new Action(()=>{
+			RegisterEvent("EMPTY_TRASH",  new System.Action(()=>{
 				EGame.i.getLocalPlayer().trashItem.Empty(true);
 
 			}));
 
 
-			RegisterEvent("EXIT_TO_MENU", new Action(()=>{
+			RegisterEvent("EXIT_TO_MENU", new System.Action(()=>{
 				EGame.i.ExitToMainMenu(!ENet.i.IsClient);
 				if(ENet.i.IsClient)
 				{
@@ -223,7 +223,7 @@ public class UIManager : MonoBehaviour
 				return (float)(patchTime - DateTime.Now).TotalSeconds;
 			}));
 
-			RegisterEvent("GET_ALL_STATS", new Action(()=>{
+			RegisterEvent("GET_ALL_STATS", new System.Action(()=>{
 
 
 				if(EGame.i.getLocalPlayer() != null)
@@ -317,7 +317,7 @@ public class UIManager : MonoBehaviour
 			}));
 
 
-			RegisterEvent("TOGGLE_HOVER_HELMET", new Action(()=>{
+			RegisterEvent("TOGGLE_HOVER_HELMET", new System.Action(()=>{
 				if(EGame.i.getLocalPlayer() == null)
 					return;
 
@@ -416,11 +416,11 @@ public class UIManager : MonoBehaviour
 			}));
 
 
-			RegisterEvent("REVEAL_STEAM_BETA_INSTRUCTIONS", new Action(()=>{
+			RegisterEvent("REVEAL_STEAM_BETA_INSTRUCTIONS", new System.Action(()=>{
 				Application.OpenURL("http://www.studio.example");
 			}));
 
-			RegisterEvent("REVEAL_WEBSITE", new Action(()=>{
+			RegisterEvent("REVEAL_WEBSITE", new System.Action(()=>{
 				Application.OpenURL("http://www.studio.example");
 			}));
 
@@ -623,7 +623,7 @@ public class UIManager : MonoBehaviour
 
 
 
-	public static void SendPlaceableMessage(Placeable placeable, object[] message)
+	public static void SendPlaceableMessage(Placeable placeable, params object[] message)
 	{
 		if(v == null)
 		{
