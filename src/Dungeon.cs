@@ -22,7 +22,7 @@ public class Dungeon
     public CustomData customData = new CustomData();
     public DungeonData Data { get { return this.data; } }
     private DungeonScript script;
-    private static Factory<string, DungeonScript> dungeonScriptFactory = new Factory<string, DungeonScript>("EtherDrive.Game.Dungeon");
+    private static Factory<string, DungeonScript> dungeonScriptFactory = new Factory<string, DungeonScript>("Dungeons");
     public float lifeTime = 0.0f;
     public List<PlayerEntity> occupyingPlayers = new List<PlayerEntity>();
     public bool expired = false;

@@ -1,6 +1,6 @@
 using Lidgren.Network;
 
-[Factory("Placebles", "DungeonHoldoutGate")]
+[Factory("Placeables", "DungeonHoldoutGate")]
 public class DungeonHoldoutGate : PlaceableScript
 {
 }

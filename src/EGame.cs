@@ -228,7 +228,7 @@ public partial class EGame : Game
 		screenOverlay.intensity = 0.5f;
 
 		// default (main)
-		GameObject mainCamera = ((Component)gc.system.cameraLayers["DefaultCamera"]).gameObject;
+		GameObject mainCamera = ((Component)gc.system.cameraLayers["Default Camera"]).gameObject;
 		defaultTexture = RenderTexture.GetTemporary(Screen.width, Screen.height);
 		mainCamera.GetComponent<Camera>().targetTexture = defaultTexture;
 		mainCamera.GetComponent<Camera>().clearFlags = CameraClearFlags.SolidColor;
@@ -510,9 +510,9 @@ public partial class EGame : Game
 		settings = Settings.Load(keyMapper);
 
 		// setup factories
-		dialogFactory       = new Factory<string, Conversation>(             "Conversation");
-		effectFactory       = new Factory<string, StatusEffect>(             "StatusEffect");
-		worldGeneratorFactory      = new Factory<string, AlternateWorldGenerator> (     "Generators");
+		dialogFactory       = new Factory<string, Conversation>(             "Dialog");
+		effectFactory       = new Factory<string, StatusEffect>(             "StatusEffects");
+		worldGeneratorFactory      = new Factory<string, AlternateWorldGenerator> (     "WorldGenerators");
 		actionFactory       = new Factory<string, Action>(                   "Actions");
 		toolFactory         = new Factory<string, Tool>(                     "Tools");
 		packFactory         = new Factory<string, Pack>(                     "Packs");
@@ -521,7 +521,7 @@ public partial class EGame : Game
 		questScripts        = new Factory<string, QuestScript>(              "Quests");
 		dungeonScripts		= new Factory<string, DungeonScript>(			 "Dungeons");
 		predefinedEventScripts = new Factory<string, PredefinedEventStageScript>   ("PredefinedEvents");
-		predefinedEventConditional = new Factory<string, PredefinedEventStageConditional>   ("PredefinedEventConditional");
+		predefinedEventConditional = new Factory<string, PredefinedEventStageConditional>   ("PredefinedEventConditionals");
 		
 		deployableFactory   = new DeployableFactory();
 		droneFactory        = new DroneFactory();

@@ -11,7 +11,7 @@ public class PlaceableFactory
 
     public PlaceableFactory()
     {
-        this.factory = new Factory<string, PlaceableScript>("scripts");
+        this.factory = new Factory<string, PlaceableScript>("Placeables");
     }
     #endregion
 

@@ -1,5 +1,5 @@
 using UnityEngine;
 
 public class ToolComponentFactory : SingletonSet<string, ToolComponent> {
-    public ToolComponentFactory() : base("ToolComponent") { }
+    public ToolComponentFactory() : base("ToolComponents") { }
 }

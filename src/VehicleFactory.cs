@@ -6,7 +6,7 @@ public class VehicleFactory
 
 	public VehicleFactory()
 	{
-		factory = new Factory<string, ScriptedEntityBehaviour>("VehicleBehaviours");
+		factory = new Factory<string, ScriptedEntityBehaviour>("Vehicle");
 	}
 
 	public Vehicle Create(VehicleData data, World world, float x, float y)

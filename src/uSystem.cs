@@ -122,7 +122,7 @@ public class uSystem : MonoBehaviour {
         foreach (string arg in commandLineArguments) {
             if(arg.Contains("=") == false) continue;
 
-            string[] keyVaue = arg.Split(':');
+            string[] keyVaue = arg.Split('=');
 
             if (commandLineOptions.ContainsKey(keyVaue[0]) == false)
                 commandLineOptions.Add(keyVaue[0], keyVaue[1]);
