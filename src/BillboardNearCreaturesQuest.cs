@@ -141,7 +141,7 @@ public class BillboardNearCreaturesQuest : QuestScript
             return false;
 
         EoSEntity entity = marker as EoSEntity;
-        if (entity != null && entity.entityTypeID == Entity.Creature)
+        if (entity != null && entity.entityTypeID == EntityType.Creature)
         {
             Creature creature = (Creature)entity;
             if (creature.data.guid == this.TargetId)
@@ -186,7 +186,7 @@ public class BillboardNearCreaturesQuest : QuestScript
                     Entity entity = list[i];
                     if (entity == null)
                         break;
-                    if (entity.entityTypeID != Entity.Creature)
+                    if (entity.entityTypeID != EntityType.Creature)
                         continue;
 
                     Creature c = (Creature)entity;

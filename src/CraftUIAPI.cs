@@ -13,7 +13,7 @@ public class CraftUIAPI
 		UIManager.RegisterEvent(f.S.A.jn(-1639524954), new Action<string>(SelectSchematic));
 		UIManager.RegisterEvent(f.S.A.jn(-1639524971), new Action<string, int>(CraftItem));
 		UIManager.RegisterEvent(f.S.A.jn(-1639524990), new Action<int, int, int>(OnSelectSchematicItemBySlot));
-		UIManager.RegisterEvent(f.S.A.jn(-1639524889), new Action(ClearHopper));
+		UIManager.RegisterEvent(f.S.A.jn(-1639524889), new System.Action(ClearHopper));
 		UIManager.RegisterEvent(f.S.A.jn(-1639524910), new Action<string>(TrackSchemQuest));
 		UIManager.RegisterEvent(f.S.A.jn(-1639524918), new Action<string, int>(AutoFill));
 	}
@@ -21,12 +21,12 @@ public class CraftUIAPI
 	private static void OpenCraftResult(Item result, int count)
 	{
 		ThreadEvents.Main(new onCallback(() => {
-			if (UIManager.view == null){
+			if (UIManager.v == null){
 				return;
 			}
 			gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>(f.S.A.jn(-1639525059)), false);
 			var slotInfo = TangibleData.GetItemSlotInfo(result, true);
-			UIManager.view.TriggerEvent<ElementLayoutInfo, int>(f.S.A.jn(-1639525093), slotInfo.tooltip, count);
+			UIManager.v.TriggerEvent<ElementLayoutInfo, int>(f.S.A.jn(-1639525093), slotInfo.tooltip, count);
 		}), null);
 	}
 	
@@ -439,7 +439,7 @@ public class CraftUIAPI
 	{
 		var codex = EGame.i.getLocalPlayer().Stats.codex;
 		for (int page = 0; page < pageCount; page++){
-			codex.UnlockLore(EGame.i.getDatabase().getTangible<LoreData>(loreGUID), page);
+			codex.UnlockLore(EGame.i.getDatabase().getTangible<LoreData>(loreGUID), (byte)page);
 		}
 	}
 	

@@ -74,7 +74,7 @@ public class SprayGun : ComponentBasedTool
         // broadcast fire command
 
 
-        if (gc.net.IsClient && owner.entityTypeID == PlayerEntity.staticEntityTypeID)
+        if (gc.net.IsClient && owner.entityTypeID == EntityType.Player)
         {
 
 
@@ -82,7 +82,7 @@ public class SprayGun : ComponentBasedTool
 
 
 
-            localPlayer.Network.FireSpecialWeapon(muzzle, forward, true);
+            localPlayer.Network.FireSpecialWeapon(muzzle, forward, true, null);
 
 
 
