@@ -10,7 +10,7 @@ using LitJson;
 
 public class TangibleDatabase
 {
-    private Factory<string, TangibleData> tangibleDataFactory = new Factory<string, TangibleData>("type");
+    private Factory<string, TangibleData> tangibleDataFactory = new Factory<string, TangibleData>("Tangibles");
     public List<TangibleData> tangibles = new List<TangibleData> ();
     private Dictionary<string, TangibleData> tangiblesByGUID = new Dictionary<string, TangibleData> ();
     private Dictionary<uint, TangibleData> tangiblesByUniqueID = new Dictionary<uint, TangibleData> ();

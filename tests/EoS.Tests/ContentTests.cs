@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Xunit;
+
+[Collection("gc")]
+public class ContentTests
+{
+	// a game whose database holds these tangibles and whose overworld is ready for PIOS nodes
+	static TangibleDatabase Game(params string[] tangibles)
+	{
+		gc.net = new Net();
+		ThreadEvents.Reset();
+		var db = new TangibleDatabase();
+		db.loadTangibles(tangibles, () => { });
+		EGame.i = null; // the world's images load once a game runs
+		var overworld = new EdgeOverworld("overworld", 1, db);
+		EGame.i = new EGame();
+		typeof(EGame).GetField("tangibleDatabase", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EGame.i, db);
+		typeof(EGame).GetField("overWorld", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EGame.i, overworld);
+		return db;
+	}
+
+	// what an input link's PIOS thread message does when the link it hangs from changes power
+	static void PowerInput(PIOSNode node, string input, bool powered)
+	{
+		Array.Find(node._inputs, link => link.nickName == input)._powered = powered;
+		node.OnInputPowerChanged(input, powered);
+	}
+
+	[Fact]
+	public void AndGatePowersItsOutputOnlyWhileBothInputsArePowered()
+	{
+		var db = Game("{\"guidstring\":\"and\",\"type\":\"structNode\",\"behaviour\":\"AndGate\",\"inputs\":[\"InputA\",\"InputB\"],\"outputs\":[\"Output\"]}");
+		PIOSNode node = PIOSNode.Create("and", db);
+		Assert.Same(node, EGame.i.getOverworld().piosManager.getNode(node.uniqueID));
+
+		PowerInput(node, Strings.Puzzle.input_a, true);
+		Assert.False(node.IsOutputPowered(Strings.Puzzle.output));
+		PowerInput(node, Strings.Puzzle.input_b, true);
+		Assert.True(node.IsOutputPowered(Strings.Puzzle.output) && node.Powered);
+		PowerInput(node, Strings.Puzzle.input_a, false);
+		Assert.False(node.IsOutputPowered(Strings.Puzzle.output) || node.Powered);
+	}
+
+	[Fact]
+	public void RiftLootIsBoughtFromItsLootTableWithinTheBuyingPower()
+	{
+		Game("{\"guidstring\":\"ore\",\"type\":\"item\",\"maxStack\":99}",
+			"{\"guidstring\":\"map\",\"type\":\"item\",\"maxStack\":99}",
+			"{\"guidstring\":\"gem\",\"type\":\"item\",\"maxStack\":99}",
+			"{\"guidstring\":\"finds\",\"type\":\"lootTable\",\"loot\":[{\"lootGUID\":\"ore\",\"cost\":10},{\"lootGUID\":\"gem\",\"cost\":100},{\"lootGUID\":\"map\",\"cost\":4,\"duplicatable\":false}]}",
+			"{\"guidstring\":\"cave\",\"type\":\"rift\",\"lootTables\":[\"finds\"],\"purchaseRange\":{\"x\":35,\"y\":36},\"purchaseCount\":10}");
+
+		List<Item> loot = EGame.i.getDatabase().getTangible<RiftData>("cave").getLoot();
+		var charges = new Dictionary<string, int>();
+		foreach (Item item in loot)
+			charges[item.TangibleGUID] = item.Charges;
+		Assert.Equal(new Dictionary<string, int> { { "ore", 3 }, { "map", 1 } }, charges);
+	}
+}
