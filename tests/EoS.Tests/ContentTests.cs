@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using Xunit;
 
@@ -28,10 +29,12 @@ public class ContentTests
 		node.OnInputPowerChanged(input, powered);
 	}
 
+	const string andGate = "{\"guidstring\":\"and\",\"type\":\"structNode\",\"behaviour\":\"AndGate\",\"inputs\":[\"InputA\",\"InputB\"],\"outputs\":[\"Output\"]}";
+
 	[Fact]
 	public void AndGatePowersItsOutputOnlyWhileBothInputsArePowered()
 	{
-		var db = Game("{\"guidstring\":\"and\",\"type\":\"structNode\",\"behaviour\":\"AndGate\",\"inputs\":[\"InputA\",\"InputB\"],\"outputs\":[\"Output\"]}");
+		var db = Game(andGate);
 		PIOSNode node = PIOSNode.Create("and", db);
 		Assert.Same(node, EGame.i.getOverworld().piosManager.getNode(node.uniqueID));
 
@@ -41,6 +44,25 @@ public class ContentTests
 		Assert.True(node.IsOutputPowered(Strings.Puzzle.output) && node.Powered);
 		PowerInput(node, Strings.Puzzle.input_a, false);
 		Assert.False(node.IsOutputPowered(Strings.Puzzle.output) || node.Powered);
+	}
+
+	[Fact]
+	public void PiosCircuitIsLoadedBackAsItWasSaved()
+	{
+		var db = Game(andGate);
+		PIOSNode node = PIOSNode.Create("and", db);
+		PowerInput(node, Strings.Puzzle.input_a, true);
+		PowerInput(node, Strings.Puzzle.input_b, true);
+
+		var saved = new MemoryStream();
+		EGame.i.getOverworld().piosManager.Save(new BinaryWriter(saved));
+		EGame.i.getOverworld().piosManager = new PIOSManager();
+		saved.Position = 0;
+		EGame.i.getOverworld().piosManager.Load(new BinaryReader(saved));
+
+		PIOSNode loaded = EGame.i.getOverworld().piosManager.getNode(node.uniqueID);
+		Assert.True(loaded.Powered && loaded.IsOutputPowered(Strings.Puzzle.output));
+		Assert.Same(loaded._outputs[0], EGame.i.getOverworld().piosManager.getLink(node._outputs[0].uniqueID));
 	}
 
 	[Fact]
