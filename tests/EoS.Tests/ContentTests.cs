@@ -80,4 +80,20 @@ public class ContentTests
 			charges[item.TangibleGUID] = item.Charges;
 		Assert.Equal(new Dictionary<string, int> { { "ore", 3 }, { "map", 1 } }, charges);
 	}
+
+	[Fact]
+	public void RaptorFromTheCreaturesFactoryWandersUntilItHatesThenAttacks()
+	{
+		var db = Game("{\"guidstring\":\"raptor\",\"type\":\"creature\",\"behaviour\":\"Raptor\"}");
+		gc.game = EGame.i;
+		EGame.i.entityFactory.RegisterClass((int)EntityType.Creature, typeof(Creature));
+		var creatures = new CreatureFactory();
+		Creature raptor = creatures.Create(db.getTangible<CreatureData>("raptor"), EGame.i.getOverworld(), 10, 10, true);
+		Creature prey = creatures.Create(db.getTangible<CreatureData>("raptor"), EGame.i.getOverworld(), 14, 10, true);
+
+		var brain = Assert.IsType<Raptor>(raptor.script);
+		Assert.Same(RaptorWander.i, brain.FSM.CurrentState);
+		brain.SetMostHated(prey);
+		Assert.Same(RaptorAttack.i, brain.FSM.CurrentState);
+	}
 }
