@@ -80,10 +80,10 @@ public class ContentManager
 
     public UnityEngine.Object[] LoadAll(string path)
     {
-        path = path.Replace('/', '_');
+        string bundleName = path.Replace('/', '_');
 
         AssetBundle bundle = null;
-        if (!assetBundles.TryGetValue(path, out bundle))
+        if (!assetBundles.TryGetValue(bundleName, out bundle))
             return Resources.LoadAll(path);
 
         return bundle.LoadAllAssets();
