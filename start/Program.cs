@@ -46,13 +46,21 @@ public static class Program
 	}
 }
 
-// Hands typed lines to the game once a frame, on the main thread.
+// Hands typed lines to the game once a frame, on the main thread. Once the game is up it first sends what the
+// page's script sends when it has loaded: READY, then UI_BINDINGS_READY.
 public class TypedInput : MonoBehaviour
 {
 	public static readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
+	bool pageLoaded;
 
 	void Update()
 	{
+		if (!pageLoaded && EGame.i != null && GetComponent<UIManager>().enabled)
+		{
+			pageLoaded = true;
+			GetComponent<CoherentUIView>().View.Raise("READY");
+			GetComponent<CoherentUIView>().View.Raise("UI_BINDINGS_READY");
+		}
 		string line;
 		while (lines.TryDequeue(out line))
 		{
