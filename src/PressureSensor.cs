@@ -18,7 +18,7 @@ public class PressureSensor : PlaceableScript {
 			entityType = (int)EntityType.Player;
 		}
 
-		if (sensorTriggerType == "EntityType.WorldItem") {
+		if (sensorTriggerType == "EntityType.Item") {
 			entityType = (int)EntityType.WorldItem;
 		}
 
