@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using Lidgren.Network;
 using Xunit;
 
+[Collection("gc")]
 public class NetworkTests
 {
 	[Fact]
