@@ -167,8 +167,8 @@ public partial class EGame : Game
 		keyMapper = new KeyMapper();
 		buildSettings = BuildSettings.settings;
 
-		if(!Directory.Exists(gc.system.appDataPath + "save"))
-			Directory.CreateDirectory(gc.system.appDataPath + "save");
+		if(!Directory.Exists(gc.system.appDataPath + "saves"))
+			Directory.CreateDirectory(gc.system.appDataPath + "saves");
 
 		if(!Directory.Exists(gc.system.appDataPath + "avatars"))
 			Directory.CreateDirectory(gc.system.appDataPath + "avatars");
