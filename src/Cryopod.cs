@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Lidgren.Network;
 
-[FactoryAttribute("Placeables", "Cryopod")]
+[FactoryAttribute("Placeables", "SimpleCryopod")]
 public class Cryopod : PlaceableScript
 {
     public Timer buffTime = new Timer(15);
