@@ -115,7 +115,7 @@ public class uSystem : MonoBehaviour {
 
     void Awake() {
         sound = new Sound(soundChannels);
-        appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + System.IO.Path.DirectorySeparatorChar + appDataName + System.IO.Path.DirectorySeparatorChar;
+        appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create) + System.IO.Path.DirectorySeparatorChar + appDataName + System.IO.Path.DirectorySeparatorChar;
         commandLineArguments = Environment.GetCommandLineArgs();
         foreach (string arg in commandLineArguments)
             commandArgs.Add(arg);
