@@ -90,7 +90,7 @@ public class AvatarSave {
 
     public static AvatarSave[] LoadNetworkAvatars(ulong steamID) {
         try {
-            var dir = gc.system.appDataPath + "/saves/download/" + steamID + "/";
+            var dir = gc.system.appDataPath + "/saves/network/" + steamID + "/";
             if (!Directory.Exists(dir)) {
                 Directory.CreateDirectory(dir);
             }
