@@ -1,8 +1,10 @@
 // The start: plays Unity's part. It builds the scene's root objects (uSystem, the UI manager with its view and
 // camera, the "__Load" panel), runs the frame loop until the game quits, and hands lines typed on standard input
-// to the page stand-in as UI events ("EVENT_NAME json-args...") or to Input as key presses ("key KeyCode").
+// to the page stand-in as UI events ("EVENT_NAME json-args...") or to Input as key presses ("key KeyCode [seconds held]").
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using UnityEngine;
 
@@ -47,10 +49,11 @@ public static class Program
 }
 
 // Hands typed lines to the game once a frame, on the main thread. Once the game is up it first sends what the
-// page's script sends when it has loaded: READY, then UI_BINDINGS_READY.
+// page's script sends when it has loaded: READY, then UI_BINDINGS_READY, then its toolbar's 8 item slots.
 public class TypedInput : MonoBehaviour
 {
 	public static readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
+	readonly Dictionary<KeyCode, float> held = new Dictionary<KeyCode, float>();
 	bool pageLoaded;
 
 	void Update()
@@ -60,7 +63,11 @@ public class TypedInput : MonoBehaviour
 			pageLoaded = true;
 			GetComponent<CoherentUIView>().View.Raise("READY");
 			GetComponent<CoherentUIView>().View.Raise("UI_BINDINGS_READY");
+			for (int i = 0; i < 8; i++)
+				GetComponent<CoherentUIView>().View.Raise("itemsOnRegisterItemSlot", "\"toolbar" + i + "\" \"" + SlotInfo.toolbarSlots[i] + "\"");
 		}
+		foreach (KeyValuePair<KeyCode, float> k in new List<KeyValuePair<KeyCode, float>>(held))
+			if (Time.time >= k.Value) { FrameLoop.SetKey(k.Key, false); held.Remove(k.Key); }
 		string line;
 		while (lines.TryDequeue(out line))
 		{
@@ -71,9 +78,10 @@ public class TypedInput : MonoBehaviour
 			string rest = space < 0 ? string.Empty : line.Substring(space + 1);
 			if (name == "key")
 			{
-				KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), rest, true);
+				string[] k = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+				KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), k[0], true);
 				FrameLoop.SetKey(key, true);
-				FrameLoop.SetKey(key, false);
+				held[key] = Time.time + (k.Length > 1 ? float.Parse(k[1], CultureInfo.InvariantCulture) : 0f);
 				continue;
 			}
 			try { GetComponent<CoherentUIView>().View.Raise(name, rest); }
