@@ -1,6 +1,5 @@
 public enum BodyPart : byte
 {
-	Arm,
 	Back,
 	Head,
 	Hair,
@@ -8,5 +7,6 @@ public enum BodyPart : byte
 	Legs,
 	Helmet,
 	Chest,
+	Arm,
 	Count
 }
