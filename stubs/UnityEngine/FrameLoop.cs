@@ -30,7 +30,7 @@ namespace UnityEngine
 		public static bool HasQuit { get; private set; }
 
 		// Input and screen, set by the start between frames (safe from any thread).
-		public static void SetKey(KeyCode key, bool down) { Input.Set((int)key, down); }
+		public static void SetKey(KeyCode key, bool down) { Input.Set(Input.Code(key), down); }
 		public static void SetMouseButton(int button, bool down) { Input.Set(-1 - button, down); }
 		public static void SetMousePosition(float x, float y) { Input.SetMouse(x, y); }
 		public static void SetAxis(string axisName, float value) { Input.SetAxis(axisName, value); }

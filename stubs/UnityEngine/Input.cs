@@ -15,15 +15,16 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get { lock (gate) return mouse; } }
 
-		public static bool GetKey(KeyCode key) { return frameHeld.Contains((int)key); }
-		public static bool GetKeyDown(KeyCode key) { return frameDown.Contains((int)key); }
-		public static bool GetKeyUp(KeyCode key) { return frameUp.Contains((int)key); }
+		public static bool GetKey(KeyCode key) { return frameHeld.Contains(Code(key)); }
+		public static bool GetKeyDown(KeyCode key) { return frameDown.Contains(Code(key)); }
+		public static bool GetKeyUp(KeyCode key) { return frameUp.Contains(Code(key)); }
 		public static bool GetMouseButton(int button) { return frameHeld.Contains(-1 - button); }
 		public static bool GetMouseButtonDown(int button) { return frameDown.Contains(-1 - button); }
 		public static bool GetMouseButtonUp(int button) { return frameUp.Contains(-1 - button); }
 		public static float GetAxis(string axisName) { lock (gate) return axes.TryGetValue(axisName, out float v) ? v : 0f; }
 
-		// Keys are held as their KeyCode number, mouse buttons as -1 - button.
+		// Keys are held as their KeyCode number, mouse buttons (also KeyCode.Mouse0...) as -1 - button.
+		internal static int Code(KeyCode key) { return key >= KeyCode.Mouse0 && key <= KeyCode.Mouse2 ? KeyCode.Mouse0 - key - 1 : (int)key; }
 		internal static void Set(int code, bool down)
 		{
 			lock (gate)
