@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[FactoryAttribute("Tools", "ConsumeTool")]
+[FactoryAttribute("Tools", "consumable")]
 public class ConsumeableTool : Tool
 {
     private ConsumableType consumeableType = ConsumableType.NONE;
