@@ -51,7 +51,7 @@ public class StartTests
 			page.Raise("OnCreateWorld", "\"Alpha\"");
 			StepUntil(() => EGame.i.getLocalPlayer() != null, 15);
 			Assert.True(Vector2.Distance(EGame.i.GetMasterPod().placeable.Middle, EGame.i.getLocalPlayer().pos) < 2f);
-			Assert.Equal(new[] { "Alpha" }, page.Raise("OnRequestWorldSaves"));
+			Assert.True(File.Exists(Path.Combine(home, ".config", "EdgeOfSpace", "worlds", "Alpha.dat")));
 		}
 		finally
 		{
