@@ -21,8 +21,9 @@ public class StartTests
 		string home = Path.Combine(Path.GetTempPath(), "eos-start-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("HOME", home);
 		FrameLoop.Reset();
+		EGame.i = null; // other tests leave a game and customization parts behind
 		Customizations.maleHeads.Clear(); Customizations.maleHairs.Clear(); Customizations.femaleHeads.Clear();
-		Customizations.femaleHairs.Clear(); Customizations.accessories.Clear(); // other tests fill these lists too
+		Customizations.femaleHairs.Clear(); Customizations.accessories.Clear();
 
 		// the scene start/Program.cs builds
 		var system = new GameObject("uSystem");
