@@ -59,6 +59,7 @@ public class StartTests
 			Application.Quit();
 			FrameLoop.Step();
 			FrameLoop.Reset();
+			Directory.Delete(home, true); // a world file is 80 MB
 		}
 	}
 }
