@@ -21,9 +21,9 @@ public class StartTests
 		string home = Path.Combine(Path.GetTempPath(), "eos-start-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("HOME", home);
 		FrameLoop.Reset();
-		EGame.i = null; // other tests leave their game behind
+		EGame.i = null; // other tests leave a game and customization parts behind
 		Customizations.maleHeads.Clear(); Customizations.maleHairs.Clear(); Customizations.femaleHeads.Clear();
-		Customizations.femaleHairs.Clear(); Customizations.accessories.Clear(); // other tests fill these lists too
+		Customizations.femaleHairs.Clear(); Customizations.accessories.Clear();
 
 		// the scene start/Program.cs builds
 		var system = new GameObject("uSystem");
@@ -52,12 +52,14 @@ public class StartTests
 			page.Raise("OnCreateWorld", "\"Alpha\"");
 			StepUntil(() => EGame.i.getLocalPlayer() != null, 15);
 			Assert.True(Vector2.Distance(EGame.i.GetMasterPod().placeable.Middle, EGame.i.getLocalPlayer().pos) < 2f);
+			Assert.True(File.Exists(Path.Combine(home, ".config", "EdgeOfSpace", "worlds", "Alpha.dat")));
 		}
 		finally
 		{
 			Application.Quit();
 			FrameLoop.Step();
 			FrameLoop.Reset();
+			Directory.Delete(home, true); // a world file is 80 MB
 		}
 	}
 }
