@@ -335,14 +335,14 @@ public class EdgeWorld : World, ITerrain
         lastEnd.x = xrange;
         lastEnd.y = yrange;
 
-        if (camera == "Background Camera")
+        if (camera == "BackCamera")
         {
             placeableLayer.startDraw();
             spriteEffects.draw(EffectDepth.First);
             drawBackground(xstart, ystart, xrange, yrange);
         }
 
-        if (camera == "Main Camera")
+        if (camera == "Default Camera")
         {
             spriteEffects.draw(EffectDepth.Background);
             drawPlatforms(xstart, ystart, xrange, yrange);
@@ -352,7 +352,7 @@ public class EdgeWorld : World, ITerrain
             PostDrawEntities(xstart, ystart, xrange, yrange);
         }
 
-        if (camera == "Lighting Camera")
+        if (camera == "FrontCamera")
         {
             spriteEffects.draw(EffectDepth.Foreground);
             drawForeground(xstart, ystart, xrange, yrange);
@@ -361,14 +361,14 @@ public class EdgeWorld : World, ITerrain
         }
 
         // Don't use lighting on server
-        if (gc.net.IsServer == false && camera == "Additive Camera")
+        if (gc.net.IsServer == false && camera == "Light Override")
             nLighting.Draw(xstart, ystart, xrange, yrange);
 
         // Dont use lighting on server
-        if (gc.net.IsServer == false && camera == "Color Camera")
+        if (gc.net.IsServer == false && camera == "Light Color")
             nLighting.DrawColors();
 
-        if (camera == "No Light Camera")
+        if (camera == "OverlayCamera")
         {
             spriteEffects.draw(EffectDepth.NoLight);
             drawEntitiesOverlay();
