@@ -12,6 +12,25 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
+		BuildScene();
+
+		Thread reader = new Thread(() =>
+		{
+			string line;
+			while ((line = Console.ReadLine()) != null)
+				TypedInput.lines.Enqueue(line);
+		});
+		reader.IsBackground = true;
+		reader.Start();
+
+		FrameLoop.Run();
+		Environment.Exit(0);
+		return 0;
+	}
+
+	// the scene's root objects; returns the UI manager's object
+	public static GameObject BuildScene()
+	{
 		GameObject system = new GameObject("uSystem");
 		system.SetActive(false);
 		uSystem sys = system.AddComponent<uSystem>();
@@ -32,19 +51,7 @@ public static class Program
 		ui.SetActive(true);
 
 		new GameObject("__Load");
-
-		Thread reader = new Thread(() =>
-		{
-			string line;
-			while ((line = Console.ReadLine()) != null)
-				TypedInput.lines.Enqueue(line);
-		});
-		reader.IsBackground = true;
-		reader.Start();
-
-		FrameLoop.Run();
-		Environment.Exit(0);
-		return 0;
+		return ui;
 	}
 }
 

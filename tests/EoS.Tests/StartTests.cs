@@ -25,26 +25,11 @@ public class StartTests
 		Customizations.maleHeads.Clear(); Customizations.maleHairs.Clear(); Customizations.femaleHeads.Clear();
 		Customizations.femaleHairs.Clear(); Customizations.accessories.Clear();
 
-		// the scene start/Program.cs builds
-		var system = new GameObject("uSystem");
-		system.SetActive(false);
-		uSystem sys = system.AddComponent<uSystem>();
-		sys.netClass = "ENet"; sys.gameClass = "EGame"; sys.appDataName = "EdgeOfSpace";
-		sys.scale = 32; sys.zoom = 18; sys.soundChannels = 20;
-		system.SetActive(true);
-		var ui = new GameObject("UIManager");
-		ui.SetActive(false);
-		ui.AddComponent<Camera>(); ui.AddComponent<UIManager>(); ui.AddComponent<CoherentUIView>();
-		ui.SetActive(true);
-		new GameObject("__Load");
+		GameObject ui = Program.BuildScene(); // the scene the start builds; its page stand-in sends READY once the game is up
 		try
 		{
-			StepUntil(() => EGame.i != null, 2);
+			StepUntil(() => GameObject.Find("__Load") == null, 3);
 			View page = ui.GetComponent<CoherentUIView>().View;
-			page.Raise("READY");
-			page.Raise("UI_BINDINGS_READY");
-			for (int i = 0; i < 8; i++) page.Raise("itemsOnRegisterItemSlot", "\"toolbar" + i + "\" \"" + SlotInfo.toolbarSlots[i] + "\"");
-			StepUntil(() => GameObject.Find("__Load") == null, 1);
 			Assert.Null(GameObject.Find("__Load"));
 			Assert.Equal("MainMenu", EGame.i.currentWorld.name);
 
