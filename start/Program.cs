@@ -1,6 +1,6 @@
 // The start: plays Unity's part. It builds the scene's root objects (uSystem, the UI manager with its view and
 // camera, the "__Load" panel), runs the frame loop until the game quits, and hands lines typed on standard input
-// to the page stand-in as UI events ("EVENT_NAME json-args...") or to Input as key presses ("key KeyCode [seconds held]").
+// to the page stand-in as UI events ("EVENT_NAME json-args...") or to Input as key presses ("key KeyCode [seconds held]") and the mouse's screen position ("mouse X Y").
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -89,6 +89,12 @@ public class TypedInput : MonoBehaviour
 				KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), k[0], true);
 				FrameLoop.SetKey(key, true);
 				held[key] = Time.time + (k.Length > 1 ? float.Parse(k[1], CultureInfo.InvariantCulture) : 0f);
+				continue;
+			}
+			if (name == "mouse")
+			{
+				string[] m = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+				FrameLoop.SetMousePosition(float.Parse(m[0], CultureInfo.InvariantCulture), float.Parse(m[1], CultureInfo.InvariantCulture));
 				continue;
 			}
 			try { GetComponent<CoherentUIView>().View.Raise(name, rest); }
