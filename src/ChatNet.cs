@@ -11,6 +11,7 @@ public class ChatEntry
 public class ChatNet : INetworkSubject 
 {
 	private NetworkSubjectInfo _info = new NetworkSubjectInfo();
+	public static event System.Action<string> chatCallback;
 	
 	public ChatNet()
 	{
@@ -97,6 +98,7 @@ public class ChatNet : INetworkSubject
 									realMessage.Write((byte)ChatPacket.Broadcast);
 									realMessage.Write(nameStuff + ": " + message);
 									info.SendSubjectMessage(this, false, realMessage);
+									if(chatCallback != null) chatCallback(nameStuff + ": " + message);
 								}
 							}
 						}
@@ -138,6 +140,7 @@ public class ChatNet : INetworkSubject
 									//message
 									realMessage.Write(message);
 									info.SendSubjectMessage(this, false, realMessage);
+									if(chatCallback != null) chatCallback(who + ": " + message);
 								}//call the CMD Processor if its a command
 								else if(link.playerEntity != null)
 									link.SendPrivateMessage(SlashCommands.ProcessCommand(message, link.playerEntity));

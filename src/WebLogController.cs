@@ -9,10 +9,22 @@ public class WebLogController : WebController
 {
   int lastIndex = 0;
   LinkedList<LogEvent> logs = new LinkedList<LogEvent>();
+  LinkedList<string> chats = new LinkedList<string>();
 
   public WebLogController() : base()
   {
     Logmister.logCallback += LogCallback;
+    ChatNet.chatCallback += ChatCallback;
+  }
+
+  void ChatCallback(string line)
+  {
+    if (chats.Count > 300)
+    {
+      chats.RemoveFirst();
+    }
+
+    chats.AddLast(line);
   }
   
   void LogCallback(string condition, string stackTrace, LogType type)
@@ -57,6 +69,8 @@ public class WebLogController : WebController
   public string chat(Dictionary<string,string> inputData)
   {
     WebResult result = new WebResult();
+    result.successful = true;
+    result.result = new List<string>(chats);
 
     return JsonMapper.ToJson(result);
   }
