@@ -90,6 +90,9 @@ public class ENet : Net
         CreateServer(port);
         ServerReady();
 
+        System.IO.Directory.CreateDirectory(gc.system.appDataPath + "web");
+        foreach (string file in System.IO.Directory.GetFiles(Application.dataPath + SystemConfiguration.dataSlash + "web"))
+            System.IO.File.Copy(file, gc.system.appDataPath + "web" + SystemConfiguration.dataSlash + System.IO.Path.GetFileName(file), true);
         WebPanel.Start();
        
 
