@@ -43,6 +43,8 @@ public class ServerTests
 				catch (HttpRequestException) when (tries < 600) { await Task.Delay(100); }
 			}
 			Assert.StartsWith("{\"successful\":true", status);
+			Assert.Contains("<script src=\"index.js\">", await http.GetStringAsync("http://127.0.0.1:1338/web/main.htm"));
+			Assert.Contains("api(\"log/chat\")", await http.GetStringAsync("http://127.0.0.1:1338/web/index.js"));
 
 			await http.GetStringAsync("http://127.0.0.1:1338/api/world/ShutdownServer");
 			Assert.True(server.WaitForExit(30000));
