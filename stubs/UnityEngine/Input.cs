@@ -24,7 +24,7 @@ namespace UnityEngine
 		public static float GetAxis(string axisName) { lock (gate) return axes.TryGetValue(axisName, out float v) ? v : 0f; }
 
 		// Keys are held as their KeyCode number, mouse buttons (also KeyCode.Mouse0...) as -1 - button.
-		internal static int Code(KeyCode key) { return key >= KeyCode.Mouse0 && key <= KeyCode.Mouse2 ? KeyCode.Mouse0 - key - 1 : (int)key; }
+		internal static int Code(KeyCode key) { return key >= KeyCode.Mouse0 && key <= KeyCode.Mouse6 ? KeyCode.Mouse0 - key - 1 : (int)key; }
 		internal static void Set(int code, bool down)
 		{
 			lock (gate)
