@@ -22,6 +22,7 @@ public class Settings
 		{ KeyActions.ACTION_1, KeyCode.Q }, { KeyActions.ACTION_2, KeyCode.F }, { KeyActions.ACTION_3, KeyCode.G }, { KeyActions.ACTION_4, KeyCode.H }, { KeyActions.ACTION_PET, KeyCode.P },
 		{ KeyActions.TOOLBAR_1, KeyCode.Alpha1 }, { KeyActions.TOOLBAR_2, KeyCode.Alpha2 }, { KeyActions.TOOLBAR_3, KeyCode.Alpha3 }, { KeyActions.TOOLBAR_4, KeyCode.Alpha4 },
 		{ KeyActions.TOOLBAR_5, KeyCode.Alpha5 }, { KeyActions.TOOLBAR_6, KeyCode.Alpha6 }, { KeyActions.TOOLBAR_7, KeyCode.Alpha7 }, { KeyActions.TOOLBAR_8, KeyCode.Alpha8 },
+		{ "social window", KeyCode.J }, { "vehicle_swap", KeyCode.T },
 		{ KeyActions.TOOLBAR_SHIFT_LEFT, KeyCode.LeftArrow }, { KeyActions.TOOLBAR_SHIFT_RIGHT, KeyCode.RightArrow }, { KeyActions.PIOS_MODE, KeyCode.Tab }, { KeyActions.COMMAND_CENTER_MODE, KeyCode.V }
 	};
 

@@ -518,19 +518,19 @@ public class UIManager : MonoBehaviour
 
 		if(EGame.i.getMainMenuWorld() != EGame.i.currentWorld && !IsTextFieldFocused())
 		{
-			if (EGame.i.keyMapper.IsPressed("show tasks") || EGame.i.keyMapper.IsPressed("task log"))
+			if (EGame.i.keyMapper.IsPressed(KeyActions.OPEN_TASK_LOG))
 			{
 				v.TriggerEvent("OPEN_PANEL", "tasks");
 			}
-			if (EGame.i.keyMapper.IsPressed("cancel interactive"))
+			if (EGame.i.keyMapper.IsPressed(KeyActions.CLOSE_ALL_WINDOWS))
 			{
 				v.TriggerEvent("OPEN_PANEL", "menu");
 			}
-			if (EGame.i.keyMapper.IsPressed("show map"))
+			if (EGame.i.keyMapper.IsPressed(KeyActions.OPEN_MAP))
 			{
 				v.TriggerEvent("OPEN_PANEL", "transport");
 			}
-			if (EGame.i.keyMapper.IsPressed("character window"))
+			if (EGame.i.keyMapper.IsPressed(KeyActions.OPEN_CHARACTER_PANEL))
 			{
 				v.TriggerEvent("OPEN_PANEL", "upgrade");
 			}
@@ -538,19 +538,19 @@ public class UIManager : MonoBehaviour
 			{
 				v.TriggerEvent("OPEN_PANEL", "social");
 			}
-			if (EGame.i.keyMapper.IsPressed("research"))
+			if (EGame.i.keyMapper.IsPressed(KeyActions.OPEN_ENHANCEMENTS))
 			{
 				v.TriggerEvent("OPEN_PANEL", "knowledge");
 			}
-			if (EGame.i.keyMapper.IsPressed("upgrade station"))
+			if (EGame.i.keyMapper.IsPressed(KeyActions.OPEN_CRAFT))
 			{
 				v.TriggerEvent("OPEN_PANEL", "craft");
 			}
-			if (EGame.i.keyMapper.IsPressed("inventory"))
+			if (EGame.i.keyMapper.IsPressed(KeyActions.OPEN_INVENTORY))
 			{
 				v.TriggerEvent("OPEN_PANEL", "inventory");
 			}
-			if (EGame.i.keyMapper.IsPressed("kit"))
+			if (EGame.i.keyMapper.IsPressed(KeyActions.PIOS_MODE))
 			{
 				if(EGame.i.getLocalPlayer() == null)
 					return;
@@ -565,7 +565,7 @@ public class UIManager : MonoBehaviour
 					v.TriggerEvent("OPEN_PANEL", "kit");
 				}
 			}
-			if (EGame.i.keyMapper.IsPressed("pause menu"))
+			if (EGame.i.keyMapper.IsPressed(KeyActions.OPEN_OPTIONS))
 			{
 				v.TriggerEvent("OPEN_PANEL", "pause");
 			}
