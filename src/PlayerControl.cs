@@ -136,7 +136,7 @@ public class PlayerControl {
 
 		}
 
-        if (UnityEngine.Input.GetMouseButtonDown(1) || EGame.i.keyMapper.IsPressed("player.altfire"))
+        if (UnityEngine.Input.GetMouseButtonDown(1) || EGame.i.keyMapper.IsPressed(KeyActions.ALTERNATE_TRIGGER))
         {
             if (!UIManager.IsMouseInUI())
             {
@@ -262,10 +262,10 @@ public class PlayerControl {
                 }
                 else
                 {
-					player.LeftTriggerDown = (UnityEngine.Input.GetMouseButton(0) || EGame.i.keyMapper.IsHeld("player.fire"));
-					player.RightTriggerDown = (UnityEngine.Input.GetMouseButton(1) || EGame.i.keyMapper.IsHeld("player.altfire"));
+					player.LeftTriggerDown = (UnityEngine.Input.GetMouseButton(0) || EGame.i.keyMapper.IsHeld(KeyActions.MAIN_TRIGGER));
+					player.RightTriggerDown = (UnityEngine.Input.GetMouseButton(1) || EGame.i.keyMapper.IsHeld(KeyActions.ALTERNATE_TRIGGER));
 
-					if (UnityEngine.Input.GetMouseButtonDown(0) || EGame.i.keyMapper.IsPressed("player.fire") )
+					if (UnityEngine.Input.GetMouseButtonDown(0) || EGame.i.keyMapper.IsPressed(KeyActions.MAIN_TRIGGER) )
 					{
 						tool.OnMouseDown();
 						// Send the networked packet in that handles shooting.
@@ -275,7 +275,7 @@ public class PlayerControl {
 						}
 					}
 
-					if (UnityEngine.Input.GetMouseButtonDown(1) || EGame.i.keyMapper.IsPressed("player.altfire"))
+					if (UnityEngine.Input.GetMouseButtonDown(1) || EGame.i.keyMapper.IsPressed(KeyActions.ALTERNATE_TRIGGER))
 					{
 						if (gc.net.IsClient)
 						{
@@ -283,7 +283,7 @@ public class PlayerControl {
 						}
 					}
             
-					if (UnityEngine.Input.GetMouseButtonUp(0) || EGame.i.keyMapper.IsReleased("player.fire"))
+					if (UnityEngine.Input.GetMouseButtonUp(0) || EGame.i.keyMapper.IsReleased(KeyActions.MAIN_TRIGGER))
 					{
 						tool.OnMouseUp();
 						if (gc.net.IsClient)
@@ -291,7 +291,7 @@ public class PlayerControl {
 							player.Network.SendButtonState(false,true);
 						}
 					}
-					if (UnityEngine.Input.GetMouseButtonUp(1) || EGame.i.keyMapper.IsReleased("player.altfire"))
+					if (UnityEngine.Input.GetMouseButtonUp(1) || EGame.i.keyMapper.IsReleased(KeyActions.ALTERNATE_TRIGGER))
 					{
 						if (gc.net.IsClient)
 						{

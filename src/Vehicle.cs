@@ -323,13 +323,13 @@ public class Vehicle : ScriptedEntity
         }
         if (!UIManager.IsTextFieldFocused())
         {
-            moveLeft = EGame.i.keyMapper.IsHeld("move_left");
-            moveRight = EGame.i.keyMapper.IsHeld("move_right");
-            moveUp = EGame.i.keyMapper.IsHeld("move_up");
-            moveDown = EGame.i.keyMapper.IsHeld("move_down");
-            jumpAction = EGame.i.keyMapper.IsHeld("jump");
-            jumpPressed = EGame.i.keyMapper.IsPressed("jump");
-            fire = Input.GetMouseButton((int)MouseButton.Left) || EGame.i.keyMapper.IsPressed("action");
+            moveLeft = EGame.i.keyMapper.IsHeld(KeyActions.MOVE_LEFT);
+            moveRight = EGame.i.keyMapper.IsHeld(KeyActions.MOVE_RIGHT);
+            moveUp = EGame.i.keyMapper.IsHeld(KeyActions.MOVE_UP);
+            moveDown = EGame.i.keyMapper.IsHeld(KeyActions.MOVE_DOWN);
+            jumpAction = EGame.i.keyMapper.IsHeld(KeyActions.JUMP_JETPACK);
+            jumpPressed = EGame.i.keyMapper.IsPressed(KeyActions.JUMP_JETPACK);
+            fire = Input.GetMouseButton((int)MouseButton.Left) || EGame.i.keyMapper.IsPressed(KeyActions.MAIN_TRIGGER);
             if (EGame.i.keyMapper.IsPressed("vehicle_swap"))
             {
                 foregroundMode = !foregroundMode;
