@@ -1,10 +1,12 @@
 // The start: plays Unity's part. It builds the scene's root objects (uSystem, the UI manager with its view and
-// camera, the "__Load" panel), runs the frame loop until the game quits, and hands lines typed on standard input
-// to the page stand-in as UI events ("EVENT_NAME json-args...") or to Input as key presses ("key KeyCode [seconds held]") and the mouse's screen position ("mouse X Y").
+// camera, the "__Load" panel), or with scene=NAME a scene of its own, runs the frame loop until the game quits, and hands lines typed on standard input
+// to the page stand-in as UI events ("EVENT_NAME json-args...") or to Input as key presses ("key KeyCode [seconds held]") and the mouse's screen position ("mouse X Y"),
+// or to the IMGUI stand-in ("click LABEL", "focus NAME", "clipboard TEXT").
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 
@@ -12,7 +14,8 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
-		BuildScene();
+		string scene = Array.Find(args, a => a.StartsWith("scene="));
+		if (scene == null) BuildScene(); else BuildScene(scene.Substring(6));
 
 		Thread reader = new Thread(() =>
 		{
@@ -53,6 +56,21 @@ public static class Program
 		new GameObject("__Load");
 		return ui;
 	}
+
+	// a scene of its own: one object of that name with an orthographic camera and that script, and what the script's fields name
+	public static GameObject BuildScene(string name)
+	{
+		GameObject scene = new GameObject(name);
+		scene.SetActive(false);
+		scene.AddComponent<Camera>().orthographic = true;
+		Component script = scene.AddComponent(Type.GetType(name + ", EoS"));
+		foreach (FieldInfo field in script.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+			if (typeof(Component).IsAssignableFrom(field.FieldType)) field.SetValue(script, scene.AddComponent(field.FieldType));
+			else if (field.FieldType == typeof(Material)) field.SetValue(script, new Material((Shader)null));
+		scene.AddComponent<TypedInput>();
+		scene.SetActive(true);
+		return scene;
+	}
 }
 
 // Hands typed lines to the game once a frame, on the main thread. Once the game is up it first sends what the
@@ -91,6 +109,9 @@ public class TypedInput : MonoBehaviour
 				held[key] = Time.time + (k.Length > 1 ? float.Parse(k[1], CultureInfo.InvariantCulture) : 0f);
 				continue;
 			}
+			if (name == "click") { FrameLoop.Click(rest); break; } // one click a frame: the lines after it wait for the next
+			if (name == "focus") { GUI.FocusControl(rest); continue; }
+			if (name == "clipboard") { ClipboardHelper.clipBoard = rest; continue; }
 			if (name == "mouse")
 			{
 				string[] m = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);

@@ -35,20 +35,19 @@ namespace UnityEngine
 		public static void SetMousePosition(float x, float y) { Input.SetMouse(x, y); }
 		public static void SetAxis(string axisName, float value) { Input.SetAxis(axisName, value); }
 		public static void SetScreenSize(int width, int height) { Screen.width = width; Screen.height = height; }
+		// A click on the button with that text, in the next OnGUI pass (a MouseUp event).
+		public static void Click(string label) { GUI.clicked = label; }
 
-		// Frames until Application.Quit, paced to Application.targetFrameRate when that is set.
+		// Frames until Application.Quit, paced to Application.targetFrameRate, or when that is not set to 60 a second (a screen's vsync).
 		public static void Run()
 		{
 			while (!HasQuit)
 			{
 				long start = Stopwatch.GetTimestamp();
 				Step();
-				int rate = Application.targetFrameRate;
-				if (rate > 0)
-				{
-					double left = 1.0 / rate - Stopwatch.GetElapsedTime(start).TotalSeconds;
-					if (left > 0) Thread.Sleep(TimeSpan.FromSeconds(left));
-				}
+				int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
+				double left = 1.0 / rate - Stopwatch.GetElapsedTime(start).TotalSeconds;
+				if (left > 0) Thread.Sleep(TimeSpan.FromSeconds(left));
 			}
 		}
 
@@ -96,9 +95,11 @@ namespace UnityEngine
 			Event.current.mousePosition = new Vector2(m.x, Screen.height - m.y);
 			foreach (int code in Input.Pressed.Where(c => c < 0)) Gui(EventType.MouseDown);
 			foreach (int code in Input.Released.Where(c => c < 0)) Gui(EventType.MouseUp);
+			if (GUI.clicked != null) { Gui(EventType.MouseUp); GUI.clicked = null; }
 			foreach (int code in Input.Released.Where(c => c >= 0)) { Event.current.keyCode = (KeyCode)code; Gui(EventType.KeyUp); }
 			Event.current.keyCode = KeyCode.None;
 			Gui(EventType.Layout);
+			GUI.EndFrame();
 
 			for (int i = 0; i < doomed.Count; i++)
 				if (doomed[i].Value <= Time.frameTime) { Object o = doomed[i].Key; doomed.RemoveAt(i--); DestroyNow(o); }

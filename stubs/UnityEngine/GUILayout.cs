@@ -1,13 +1,14 @@
-// Stand-in for Unity's UnityEngine.GUILayout (auto-layout GUI): draws nothing, buttons are never pressed,
-// fields, sliders and toggles give back the values passed in, windows run their contents.
+// Stand-in for Unity's UnityEngine.GUILayout (auto-layout GUI): draws nothing; buttons and labels act as GUI's
+// (an image button by its texture's name, a button in the label style shows as a label), fields, sliders and
+// toggles give back the values passed in, windows run their contents.
 namespace UnityEngine
 {
 	public class GUILayout
 	{
-		public static void Label(string text, params GUILayoutOption[] options) { }
-		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
-		public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) { return false; }
+		public static void Label(string text, params GUILayoutOption[] options) { GUI.Show(text); }
+		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Pressed(text); }
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { if (style.name == "label") GUI.Show(text); return GUI.Pressed(text); }
+		public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed((image != null ? image.name : null) ?? ""); }
 		public static string TextField(string text, params GUILayoutOption[] options) { return text; }
 		public static string TextArea(string text, params GUILayoutOption[] options) { return text; }
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
