@@ -471,6 +471,7 @@ public class WorldGenerator
                 }
             }
         }
+        if (EGame.instance == null) return null;
         Point[] area = new Point[(int)(data.requiredArea.x * data.requiredArea.y)];
         Point[] fixture = null;
         FixtureType fixtures = data.fixtures;
@@ -527,6 +528,7 @@ public class WorldGenerator
     //generate our placables
     public void GeneratePlaceables()
     {
+        if(EGame.instance == null) return;
         double time = NetTime.Now;
 
         var lootTables = new NestedLootTableData[] 

@@ -7,7 +7,9 @@ public class testConnections : MonoBehaviour {
 
     void Start()
     {
-
+        uSystem system = gameObject.AddComponent<uSystem>();
+        system.netClass = "Net";
+        system.gameClass = "Game";
     }
 
     void OnGUI()
@@ -17,7 +19,7 @@ public class testConnections : MonoBehaviour {
         {
             if(GUILayout.Button("Server"))
             {
-                connection = new Server(1337, onNetEvent);
+                connection = new Server(1337, onNetEvent) { readyForClients = true };
             }
             if(GUILayout.Button("Client"))
             {
