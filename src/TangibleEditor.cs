@@ -33,7 +33,7 @@ public class TangibleEditor : MonoBehaviour {
 			}
 
 			if(GUILayout.Button("Tangibles - Manager")){
-				guiView.AddWindow<TangiblesWindow>("tangible_manager","Tangibles",new Rect(2,2,Screen.width-200,Screen.height-200), true, true);
+				guiView.AddWindow<TangiblesWindow>("Tangibles","Tangibles",new Rect(2,2,Screen.width-200,Screen.height-200), true, true);
 			}
 
 			GUILayout.EndVertical();

@@ -7,7 +7,7 @@ public class TangibleGateway : MonoBehaviour {
 
     static WebRequestResult getJson;
 
-    private static string url = "https://tangibles.example/ts/index.php?action=gateway";
+    private static string url = "http://" + (System.Environment.GetEnvironmentVariable("TANGIBLE_SERVICE") ?? "127.0.0.1:1339") + "/ts/index.php?action=gateway";
     public static string username = "TangibleEditor";
     public static string password = "YOUR_PASSWORD";
 
@@ -64,7 +64,7 @@ public class TangibleGateway : MonoBehaviour {
     }
 
     public static void updateTypeViews(onCallback callback){
-        Factory<string,TangibleData> tangibleTypeViews = new Factory<string, TangibleData>("type");
+        Factory<string,TangibleData> tangibleTypeViews = new Factory<string, TangibleData>("Tangibles");
         int count = tangibleTypeViews.activators.Keys.Count;
         foreach (string type in tangibleTypeViews.activators.Keys) {
             WebRequest req = new WebRequest(url + "&username=" + username + "&password=" + password + "&type=resource_get_webpath&augmentation_type=" + type, delegate (string result) {

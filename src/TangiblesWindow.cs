@@ -16,7 +16,7 @@ public class TangiblesWindow : GUIWindowHandler
 		BuildSettings.Load();
 		GUITab desktop = testSet.AddTab<TangbilesSearch>("Search", "tangible_manager", false, false);
 
-		Factory<string,TangibleData> tangibleTypeViews = new Factory<string, TangibleData>("type");
+		Factory<string,TangibleData> tangibleTypeViews = new Factory<string, TangibleData>("Tangibles");
         tangibleTypes = new List<string>(tangibleTypeViews.activators.Keys);
 	}
 	
