@@ -337,24 +337,16 @@ public class UIManager : MonoBehaviour
 					return;
 				}
 
-				string worldStorageFolder = Application.dataPath;
-				if(Application.platform == RuntimePlatform.OSXPlayer)
-				{
-					worldStorageFolder += "/../";
-				}
-				else if(Application.platform == RuntimePlatform.WindowsPlayer)
-				{
-					worldStorageFolder += "/../";
-				}
+				string worldStorageFolder = gc.system.appDataPath;
 
 
 				try
 				{
-					System.Diagnostics.Process.Start(worldStorageFolder + "/worlds/", "/root,/select," + worldName);
+					System.Diagnostics.Process.Start(worldStorageFolder + "worlds/", "/root,/select," + worldName);
 					PopupDialogUI.QuickConfirm("Success", "Opened World Folder in file explorer!", "OK", null);
 				}catch(Exception e)
 				{
-					UnityEngine.Debug.LogError("Unable to open world folder worlds: " +  e + " \nif there are any suggestions on this, please tell us.");
+					UnityEngine.Debug.LogError("Unable to open world folder " + worldStorageFolder + "worlds/: " +  e + " \nif there are any suggestions on this, please tell us.");
 				}
 			}));
 
