@@ -30,7 +30,7 @@ namespace UnityEngine
 		// There are no scenes to load: the one scene stays.
 		public static AsyncOperation LoadLevelAsync(string levelName) { return new AsyncOperation(); }
 
-		// No browser here.
-		public static void OpenURL(string url) { }
+		// No browser here: the address it would open is printed.
+		public static void OpenURL(string url) { Console.Out.WriteLine(url); }
 	}
 }
