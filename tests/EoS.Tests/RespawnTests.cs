@@ -5,7 +5,8 @@ using Xunit;
 public class RespawnTests
 {
 	// Cryopod.Respawn warps the player (a Humanoid, 1.1 x 2.75 tiles from its top left) to the pod's Middle; the player then
-	// falls with the speed its standing gravity gathered while it respawned, and must land on the pod's floor and walk on.
+	// falls with the speed its standing gravity gathered while it respawned (2.5 tiles a fixed step in a run), and must land
+	// on the pod's floor, not a row into it, and walk on.
 	[Fact]
 	public void PlayerWarpedToTheShippedCryopodLandsOnItsFloorAndWalks()
 	{
@@ -14,6 +15,7 @@ public class RespawnTests
 		BuildSettings.Load();
 		var db = new TangibleDatabase();
 		db.loadTangibles(BuildSettings.Tangibles, () => { });
+		EGame.i = null; // the world's images load once a game runs
 		var world = new EdgeDynamicWorld(string.Empty, 32, db);
 		var tiles = new Tile[12, 12];
 		for (int x = 0; x < 12; x++)
