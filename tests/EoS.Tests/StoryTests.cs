@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Text.Json;
+using Xunit;
+
+[Collection("gc")]
+public class StoryTests
+{
+	// a game whose database holds the shipped tangibles, with its quest scripts' factory
+	static TangibleDatabase Game()
+	{
+		var lines = new List<string>();
+		foreach (JsonElement t in JsonDocument.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Resources", "OutputSettings.json"))).RootElement.GetProperty("tangibles").EnumerateArray())
+			lines.Add(t.GetString());
+		gc.net = new ENet();
+		ThreadEvents.Reset();
+		var db = new TangibleDatabase();
+		db.loadTangibles(lines.ToArray(), () => { });
+		EGame.i = null; // the world's images load once a game runs
+		var overworld = new EdgeOverworld("overworld", 1, db);
+		EGame.i = new EGame();
+		gc.game = EGame.i;
+		foreach (var field in new[] { ("tangibleDatabase", (object)db), ("overWorld", overworld), ("questScripts", new Factory<string, QuestScript>("Quests")), ("packFactory", new Factory<string, Pack>("Packs")) })
+			typeof(EGame).GetField(field.Item1, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EGame.i, field.Item2);
+		return db;
+	}
+
+	[Fact]
+	public void FirstQuestsGoalIsMetByCraftingAnIronPlate()
+	{
+		var db = Game();
+		var save = new AvatarSave();
+		save.quests.AddQuest("Q_START01", 0); // as EGame.CreateNewAvatar gives it
+		Quest quest = save.quests.GetActiveQuest("Q_START01");
+		Assert.False(quest.GetGoalComplete(0));
+
+		Assert.True(save.quests.ValidateCraft(db.getTangible<SchematicData>("Schem.IronPlate"), 1)); // as CraftUIAPI asks before crafting
+		Assert.Equal("1 / 1 Iron plate crafted", quest.GetGoalText(0));
+		Assert.True(quest.GetGoalComplete(0));
+	}
+
+	[Fact]
+	public void BossOffersTheIronPlateReplyOnlyOnceTheFirstQuestIsComplete()
+	{
+		var db = Game();
+		var save = new AvatarSave();
+		EGame.i.SetAvatarSave(save);
+		var player = new PlayerEntity(EGame.i.getOverworld(), 0, 0, null);
+		player.Stats.quests = save.quests;
+		GlobalHook.Setup(EGame.i.javaEngine);
+
+		Conversation.Start(db.getTangible<ConversationData>(db.getTangible<NPCData>("BOSSNPC136").conversationGUID), player, null);
+		Assert.Equal(new[] { false, true, false }, player.Container.currentConversation.Open().hideResponse);
+
+		save.quests.completedQuests.Add(db.getTangible<QuestData>("Q_START01"));
+		Assert.Equal(new[] { false, false, false }, player.Container.currentConversation.Open().hideResponse);
+	}
+}
