@@ -38,6 +38,17 @@ public class StartTests
 			StepUntil(() => EGame.i.getLocalPlayer() != null, 15);
 			Assert.True(Vector2.Distance(EGame.i.GetMasterPod().placeable.Middle, EGame.i.getLocalPlayer().pos) < 2f);
 			Assert.True(File.Exists(Path.Combine(home, ".config", "EdgeOfSpace", "worlds", "Alpha.dat")));
+
+			// the story: a new avatar's first quest, the Boss at its post in the start outpost, the billboard, a tracked schematic
+			Quests quests = EGame.i.getLocalPlayer().Stats.quests;
+			Assert.NotNull(quests.GetActiveQuest("Q_START01"));
+			Assert.Equal("BossPost", EGame.i.getOverworld().npcManager.GetRegisteredNPCByGUID("BOSSNPC136").GetAnchor().data.guid);
+			Billboard billboard = EGame.i.getLocalPlayer().Container.billboard;
+			StepUntil(() => billboard.GetQuestListings().Length > 0, 1);
+			page.Raise("BillboardTake", "\"Q_BB_PLATES\" " + billboard.GetQuestListings()[0].seed);
+			Assert.True(quests.HasQuest("Q_BB_PLATES"));
+			page.Raise("craftTrackSchematic", "\"Schem.IronPlate\"");
+			Assert.Equal("Gather Metal: 1/1", quests.GetActiveQuest("Q_TRACK_SCHEMATIC").GetGoalText(0));
 		}
 		finally
 		{
