@@ -60,7 +60,7 @@ public class StatsUIAPI
 
     static UpgradeInfo OnRequestUpgrade(string arg1)
     {
-        return new UpgradeInfo();
+        return GetUpgradeInfo((PlayerUpgrade)Enum.Parse(typeof(PlayerUpgrade), arg1, true));
     }
 
     static KnowledgeInfo OnRequestKnowledge(string knowledgeName)
