@@ -156,6 +156,7 @@ public class ItemDropRules
         {
             case "Clothing":
             case "Clothing_Disabled":
+            case "armor":
                 {
                     ArmorData tangibleArmor = (ArmorData)tangible;
                     GearSlot gearSlot = (tangibleArmor).gearSlot;
@@ -164,6 +165,7 @@ public class ItemDropRules
                     break;
                 }
             case "Pet":
+            case "holopet":
                 {
                     if (dest.GameSlot == GameSlot.Gear_Slot_Pet) return true;
                     break;
