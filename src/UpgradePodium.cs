@@ -25,7 +25,8 @@ public class UpgradePodium : PlaceableScript
 	{
         
 
-        dynamicLight = placeable.world.nLighting.CreatePointLight(placeable.Middle, placeable.data.radiusLight, placeable.data.emitLight);
+        if (placeable.world.nLighting != null)
+            dynamicLight = placeable.world.nLighting.CreatePointLight(placeable.Middle, placeable.data.radiusLight, placeable.data.emitLight);
 
         if (parentPredefinedEvent == null)
         {
