@@ -8,7 +8,7 @@ using Xunit;
 public class ContentTests
 {
 	// a game whose database holds these tangibles and whose overworld is ready for PIOS nodes
-	static TangibleDatabase Game(params string[] tangibles)
+	internal static TangibleDatabase Game(params string[] tangibles)
 	{
 		gc.net = new Net();
 		ThreadEvents.Reset();

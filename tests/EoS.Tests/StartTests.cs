@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Coherent.UI;
 using UnityEngine;
@@ -38,6 +39,41 @@ public class StartTests
 			StepUntil(() => EGame.i.getLocalPlayer() != null, 15);
 			Assert.True(Vector2.Distance(EGame.i.GetMasterPod().placeable.Middle, EGame.i.getLocalPlayer().pos) < 2f);
 			Assert.True(File.Exists(Path.Combine(home, ".config", "EdgeOfSpace", "worlds", "Alpha.dat")));
+
+			// in the first life: the page's stats complete; the outpost's podium raises the rank the page asks for;
+			// the starter kit fires with its Action key; a dug dirt tile drops its item, which crafts a cryorod at the workbench
+			PlayerEntity player = EGame.i.getLocalPlayer();
+			page.Raise("GET_ALL_STATS");
+			Placeable pod = EGame.i.GetMasterPod().placeable;
+			EdgeDynamicWorld world = pod.world;
+			Placeable podium = world.placeableLayer.GetPlaceable(new Point(pod.area[0].x - 3, pod.area[0].y));
+			StepUntil(() => world.predefinedEventManager.GetPredefinedEvent(podium.area[0].x, podium.area[0].y).IsComplete(), 1);
+			Assert.Equal(0, ((UpgradeInfo)page.Raise("onRequestUpgrade", "\"Weapon\"")).current);
+			podium.Activate(player);
+			Assert.Equal(1, ((UpgradeInfo)page.Raise("onRequestUpgrade", "\"Weapon\"")).current);
+
+			global::Action kit = player.Container.actionSet.GetAction(0);
+			StepUntil(kit.IsReady, 1);
+			FrameLoop.SetKey(KeyCode.H, true);
+			FrameLoop.Step();
+			FrameLoop.SetKey(KeyCode.H, false);
+			Assert.False(kit.IsReady());
+
+			Point dirt = new Point();
+			for (int x = pod.area[0].x - 20; x < pod.area[0].x + 20; x++)
+				for (int y = pod.area[0].y - 10; y < pod.area[0].y + 10; y++)
+					if (world.GetForeground(x, y) == TerrainType.Dirt && world.CanDig(true, x, y)) dirt = new Point(x, y);
+			Assert.True(world.Dig(true, true, dirt.x, dirt.y));
+			WorldItem dug = (WorldItem)world.entities.Find(e => e is WorldItem && ((WorldItem)e).item.TangibleGUID == "tile_dirt");
+			player.insertItem(dug.item);
+			Placeable workbench = world.placeableLayer.GetPlaceable(new Point(pod.area[0].x + 4, pod.area[0].y));
+			player.pos.x = workbench.area[0].x;
+			StepUntil(() => player.occupyingPlaceables.Contains(workbench), 0.2);
+			page.Raise("craftSelectSchematic", "\"Schem.Cryorod\"");
+			Inventory inventory = player.Container.inventory;
+			page.Raise("craftSelectItemBySlot", "1 0 " + Enumerable.Range(0, inventory.Count).First(i => inventory[i].TangibleGUID == "tile_dirt"));
+			page.Raise("craftItem", "\"Schem.Cryorod\" 1");
+			Assert.Equal(2, inventory.getTotal("Cryorod"));
 		}
 		finally
 		{
