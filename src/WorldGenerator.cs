@@ -602,6 +602,7 @@ public class WorldGenerator
                 dataFromPointer = null;
                 int x = this.alu.Next(40, width-40);
                 int y = this.alu.Next(baseMinY, baseMaxY);
+                if (y + 1 >= height) continue; // an alternate world is shallower than the overworld's depth bands
                 if (density[x % 100, y % 100] < 150 && magnetosphere != null)
                 {
                     if (this.terrain[y, x].foreground != TerrainType.Empty)
