@@ -96,4 +96,58 @@ public class ContentTests
 		brain.SetMostHated(prey);
 		Assert.Same(RaptorAttack.i, brain.FSM.CurrentState);
 	}
+
+	// a world file shipped in Resources, read as the game reads the start outpost and static worlds
+	static EdgeDynamicWorld Shipped(string path, Func<EdgeDynamicWorld> make)
+	{
+		EGame game = EGame.i;
+		EGame.i = null; // made as the game's worlds are, before the game marks events on them
+		EdgeDynamicWorld world = make();
+		EGame.i = game;
+		WorldSave save;
+		Assert.True(WorldSave.LoadFromStream(new BinaryReader(new MemoryStream(((UnityEngine.TextAsset)UnityEngine.Resources.Load(path)).bytes)), world, out save));
+		return world;
+	}
+
+	[Fact]
+	public void StartOutpostWormholeOpensAGeneratedWorldWhoseWormholeLeadsBack()
+	{
+		BuildSettings.Load();
+		var db = Game(BuildSettings.Tangibles);
+		gc.game = EGame.i; // images load on the game's main thread
+		EdgeDynamicWorld outpost = Shipped("worlds/outposts/StartOutpost", () => new EdgeDynamicWorld(string.Empty, 32, db));
+		Placeable hole = outpost.placeableLayer.GetAllPlaceables().Find(p => p.script is WormHole);
+		AlternateWorldType type; string input, tag; int portal;
+		Assert.True(WormHole.GetData(hole, out type, out input, out tag, out portal));
+
+		typeof(EGame).GetField("worldGeneratorFactory", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EGame.i, new Factory<string, AlternateWorldGenerator>("WorldGenerators"));
+		typeof(EGame).GetField("placeableFactory", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EGame.i, new PlaceableFactory());
+		AlternateWorldGenerator generator;
+		Assert.True(EGame.i.getWorldGenerators().Create(input, out generator));
+		EdgeDynamicWorldSettings generated = null;
+		generator.Generate(db, 1, "alt", "TilesetSprites", new Tile[1000, 1000], 1000, 1000, s => generated = s, new object[] { EGame.i.getOverworld(), tag });
+		Placeable exit = null; // where MoveToWorld puts the player: the placeable tagged as the wormhole says
+		foreach (Placeable p in generated.createdLayer.placeableHomes.Values)
+			if (p.customData.get("tag", out string t) && t == tag) exit = p;
+		WormHole.GetData(exit, out type, out input, out tag, out portal); // as the wormhole reads it when activated
+		Assert.Equal((AlternateWorldType.System, WormHole.routing), (type, input));
+	}
+
+	[Fact]
+	public void StarterDungeonMakesADungeonWhoseEntryRoomIsTheShippedStaticWorld()
+	{
+		BuildSettings.Load();
+		var db = Game(BuildSettings.Tangibles);
+		gc.game = EGame.i; // images load on the game's main thread
+		EdgeDynamicWorld outpost = Shipped("worlds/outposts/StartOutpost", () => new EdgeDynamicWorld(string.Empty, 32, db));
+		Assert.Contains(outpost.placeableLayer.GetAllPlaceables(), p => p.script is SkiffPad);
+
+		var dungeons = new DungeonManager();
+		ushort id = 0;
+		EGame.i = null; // the dungeon's script generates at once, as without a game's main thread
+		dungeons.CreateDungeon(db.getStarter().Find(t => t is DungeonData).guid, d => id = d, db);
+		Dungeon dungeon = dungeons.GetDungeon(id);
+		EdgeDynamicWorld room = Shipped("Worlds/" + dungeon.rootRoom.roomInfo.worldFileName, () => new EdgeAlternateWorld(string.Empty, 32, db));
+		Assert.IsType<DungeonDoor>(room.placeableLayer.getPlaceableByTag("EntryDoor0").script);
+	}
 }
