@@ -49,7 +49,7 @@ public class ItemProcessorData : PlaceableData {
 			}
 		}
 		needUpdate = true;
-		placeableScript = "ItemProcessor";
+		placeableScript = "itemProcessor";
 	}
 
 	public override bool CanPlace(PlayerEntity placer, EdgeDynamicWorld world, int x, int y) {
