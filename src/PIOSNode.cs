@@ -28,6 +28,8 @@ public class PIOSNode
 
     public static PIOSNode Create(string guid, TangibleDatabase database)
     {
+        if (EGame.i.getOverworld() == null)
+            return null;
         PIOSNodeData data = database.getTangible<PIOSNodeData>(guid);
         if (data == null)
         {
