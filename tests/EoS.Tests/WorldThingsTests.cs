@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// the shipped world things (issue 21): the start outpost's chest, door, ore processor and PIOS circuit, the rover kit
+[Collection("gc")]
+public class WorldThingsTests
+{
+	// a game with the shipped tangibles, with or without an overworld
+	static TangibleDatabase Game(bool overworld)
+	{
+		gc.net = new Net();
+		ThreadEvents.Reset();
+		BuildSettings.Load();
+		var db = new TangibleDatabase();
+		db.loadTangibles(BuildSettings.Tangibles, () => { });
+		EGame.i = null;
+		EdgeOverworld world = overworld ? new EdgeOverworld("overworld", 1, db) : null;
+		EGame.i = new EGame();
+		EGame.i.eventMarkerRenderer = (EventMarkerRenderer)RuntimeHelpers.GetUninitializedObject(typeof(EventMarkerRenderer)); // its image loads once a game runs
+		gc.game = EGame.i;
+		Set("tangibleDatabase", db);
+		Set("overWorld", world);
+		return db;
+	}
+
+	static void Set(string field, object value)
+	{
+		typeof(EGame).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EGame.i, value);
+	}
+
+	static void Until(Func<bool> done)
+	{
+		var clock = Stopwatch.StartNew();
+		while (!done() && clock.ElapsedMilliseconds < 5000) Thread.Sleep(10);
+	}
+
+	[Fact]
+	public void StartOutpostLoadsWhole()
+	{
+		Game(false); // a new world's outposts load before its overworld exists
+		var generator = new OverworldGenerator(EGame.i.getDatabase());
+		generator.LoadOutposts();
+
+		List<string> guids = generator.outpostWorlds["StartOutpost"].placeableLayer.GetPlaceableValues().Select(p => p.data.guid).ToList();
+		Assert.Equal(new[] { "AndGate", "Chest", "HackableDoor", "Lamp", "OreProcessor", "PowerGenerator", "PowerSwitch", "PowerSwitch", "SimpleCryopod" }, guids.OrderBy(g => g, StringComparer.Ordinal));
+	}
+
+	[Fact]
+	public void CircuitPowersTheLampOnlyWhileBothSwitchesAreOn()
+	{
+		var db = Game(true);
+		ThreadEvents.Start(); // links pass power on the PIOS thread
+		try
+		{
+			PIOSNode generator = PIOSNode.Create("Node.Generator", db), a = PIOSNode.Create("Node.Switch", db), b = PIOSNode.Create("Node.Switch", db);
+			PIOSNode gate = PIOSNode.Create("Node.AndGate", db), lamp = PIOSNode.Create("Node.Lamp", db);
+			Link(generator, "Push0", a, "In");
+			Link(generator, "Push1", b, "In");
+			Link(a, "OutputTwo", gate, "InputA");
+			Link(b, "OutputTwo", gate, "InputB");
+			Link(gate, "Output", lamp, "In");
+			Until(() => a.IsOutputPowered("OutputOne") && b.IsOutputPowered("OutputOne")); // the switches took the power
+
+			((SwitchNode)a.script).Toggle();
+			Until(() => gate.IsInputPowered("InputA"));
+			Assert.False(lamp.Powered);
+			((SwitchNode)b.script).Toggle();
+			Until(() => lamp.Powered);
+			Assert.True(lamp.Powered);
+			((SwitchNode)a.script).Toggle();
+			Until(() => !lamp.Powered);
+			Assert.False(lamp.Powered);
+		}
+		finally { ThreadEvents.Reset(); }
+	}
+
+	// what UIOnLinkPins does with an output pin and an input pin
+	static void Link(PIOSNode from, string output, PIOSNode to, string input)
+	{
+		Array.Find(from._outputs, l => l.nickName == output).LinkChild(Array.Find(to._inputs, l => l.nickName == input));
+	}
+
+	[Fact]
+	public void ChestKeepsAnItemThroughASaveAndLoad()
+	{
+		var db = Game(true);
+		EdgeOverworld world = EGame.i.getOverworld();
+		Placeable chest = EdgeDynamicWorld.placeableFactory.Create(db.getTangible<PlaceableData>("Chest"), world,
+			new[] { new Point(10, 10), new Point(10, 9), new Point(11, 10), new Point(11, 9) }, new[] { new Point(10, 11), new Point(11, 11) }, FixtureType.Floor);
+		((Chest)chest.script).sack[0].Set(new Item() { TangibleGUID = "IronOre", Charges = 1 }, false);
+
+		var saved = new MemoryStream();
+		chest.Save(world, new BinaryWriter(saved));
+		saved.Position = 0;
+		Placeable loaded = Placeable.Load(world, new BinaryReader(saved), EdgeDynamicWorld.placeableFactory);
+		Assert.Equal("IronOre", ((Chest)loaded.script).sack[0].TangibleGUID);
+	}
+
+	[Fact]
+	public void RoverFromTheKitIsLoadedWhereItWasLeft()
+	{
+		var db = Game(true);
+		EGame.i.entityFactory.RegisterClass((int)EntityType.Vehicle, typeof(Vehicle));
+		Set("vehicleFactory", new VehicleFactory());
+		EdgeOverworld world = EGame.i.getOverworld();
+		Vehicle rover = EGame.i.getVehicleFactory().Create(db.getTangible<VehicleData>(db.getTangible<ConsumableData>("RoverKit").targetTag), world, 10, 20);
+		Assert.IsType<RaptorMount>(rover.script);
+		rover.pos = new Vector2(30, 20);
+
+		var saved = new MemoryStream();
+		world.vehicleManager.Flush(new BinaryWriter(saved));
+		var next = new EdgeOverworld("overworld", 1, db);
+		saved.Position = 0;
+		next.vehicleManager.Load(new BinaryReader(saved));
+		var vehicles = (List<Vehicle>)typeof(VehicleManager).GetField("vehicles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(next.vehicleManager);
+		Assert.Equal(new Vector2(30, 20), Assert.Single(vehicles).pos);
+	}
+
+	[Fact]
+	public void OreProcessorTurnsIronOreIntoAnIronPlate()
+	{
+		var db = Game(true);
+		Placeable processor = EdgeDynamicWorld.placeableFactory.Create(db.getTangible<PlaceableData>("OreProcessor"), EGame.i.getOverworld(),
+			new[] { new Point(10, 10), new Point(10, 9), new Point(10, 8), new Point(11, 10), new Point(11, 9), new Point(11, 8) }, new[] { new Point(10, 11), new Point(11, 11) }, FixtureType.Floor);
+		var player = (PlayerEntity)RuntimeHelpers.GetUninitializedObject(typeof(PlayerEntity)); // a player standing in it
+		player.occupyingPlaceables = new List<Placeable> { processor };
+		((PlayerEntity[])typeof(EGame).GetField("players", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(EGame.i))[0] = player;
+		ItemSlot input = ItemSlot.RegisterSlot("processor-in", GameSlot.Factory_Input_1), output = ItemSlot.RegisterSlot("processor-out", GameSlot.Factory_Output);
+		try
+		{
+			Timer.time += 1;
+			processor.script.OnActivate(player);
+			input.Item.Set(new Item() { TangibleGUID = "IronOre", Charges = 1 }); // the page drops the ore in
+			processor.OnGUIMessage("make_thing");
+			Timer.time += 3;
+			processor.script.OnActivate(player);
+			Assert.Equal(("IronPlate", 1), (output.Item.TangibleGUID, output.Item.Charges));
+			Assert.True(input.Item.isEmpty());
+		}
+		finally { ItemSlot.UnregisterSlot("processor-in"); ItemSlot.UnregisterSlot("processor-out"); }
+	}
+}
