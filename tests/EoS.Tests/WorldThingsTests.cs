@@ -50,7 +50,7 @@ public class WorldThingsTests
 		generator.LoadOutposts();
 
 		List<string> guids = generator.outpostWorlds["StartOutpost"].placeableLayer.GetPlaceableValues().Select(p => p.data.guid).ToList();
-		Assert.Equal(new[] { "AndGate", "Chest", "HackableDoor", "Lamp", "OreProcessor", "PowerGenerator", "PowerSwitch", "PowerSwitch", "SimpleCryopod" }, guids.OrderBy(g => g, StringComparer.Ordinal));
+		Assert.Equal(new[] { "AndGate", "BossPost", "Chest", "ExitWormHole", "HackableDoor", "Lamp", "MachineUpgrade", "OreProcessor", "PowerGenerator", "PowerSwitch", "PowerSwitch", "SimpleCryopod", "SkiffPad", "Workbench" }, guids.OrderBy(g => g, StringComparer.Ordinal));
 	}
 
 	[Fact]
