@@ -149,5 +149,6 @@ public class ContentTests
 		Dungeon dungeon = dungeons.GetDungeon(id);
 		EdgeDynamicWorld room = Shipped("Worlds/" + dungeon.rootRoom.roomInfo.worldFileName, () => new EdgeAlternateWorld(string.Empty, 32, db));
 		Assert.IsType<DungeonDoor>(room.placeableLayer.getPlaceableByTag("EntryDoor0").script);
+		Assert.Contains(room.placeableLayer.GetAllPlaceables(), p => p.script is HackableDoor); // outside any predefined event, so hackable
 	}
 }
