@@ -60,8 +60,8 @@ public class StartTests
 			Assert.False(kit.IsReady());
 
 			Point dirt = new Point();
-			for (int x = pod.area[0].x - 20; x < pod.area[0].x + 20; x++)
-				for (int y = pod.area[0].y - 10; y < pod.area[0].y + 10; y++)
+			for (int x = pod.area[0].x - 100; x < pod.area[0].x + 100; x++)
+				for (int y = pod.area[0].y - 20; y < pod.area[0].y + 60; y++)
 					if (world.GetForeground(x, y) == TerrainType.Dirt && world.CanDig(true, x, y)) dirt = new Point(x, y);
 			Assert.True(world.Dig(true, true, dirt.x, dirt.y));
 			WorldItem dug = (WorldItem)world.entities.Find(e => e is WorldItem && ((WorldItem)e).item.TangibleGUID == "tile_dirt");
