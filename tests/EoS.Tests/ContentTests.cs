@@ -22,6 +22,13 @@ public class ContentTests
 		return db;
 	}
 
+	// a game whose database holds the shipped tangibles (src/Resources/OutputSettings.json)
+	internal static TangibleDatabase ShippedGame()
+	{
+		BuildSettings.Load();
+		return Game(BuildSettings.Tangibles);
+	}
+
 	// what an input link's PIOS thread message does when the link it hangs from changes power
 	static void PowerInput(PIOSNode node, string input, bool powered)
 	{
@@ -112,8 +119,7 @@ public class ContentTests
 	[Fact]
 	public void StartOutpostWormholeOpensAGeneratedWorldWhoseWormholeLeadsBack()
 	{
-		BuildSettings.Load();
-		var db = Game(BuildSettings.Tangibles);
+		var db = ShippedGame();
 		gc.game = EGame.i; // images load on the game's main thread
 		EdgeDynamicWorld outpost = Shipped("worlds/outposts/StartOutpost", () => new EdgeDynamicWorld(string.Empty, 32, db));
 		Placeable hole = outpost.placeableLayer.GetAllPlaceables().Find(p => p.script is WormHole);
@@ -136,8 +142,7 @@ public class ContentTests
 	[Fact]
 	public void StarterDungeonMakesADungeonWhoseEntryRoomIsTheShippedStaticWorld()
 	{
-		BuildSettings.Load();
-		var db = Game(BuildSettings.Tangibles);
+		var db = ShippedGame();
 		gc.game = EGame.i; // images load on the game's main thread
 		EdgeDynamicWorld outpost = Shipped("worlds/outposts/StartOutpost", () => new EdgeDynamicWorld(string.Empty, 32, db));
 		Assert.Contains(outpost.placeableLayer.GetAllPlaceables(), p => p.script is SkiffPad);

@@ -4,16 +4,10 @@ using Xunit;
 [Collection("gc")]
 public class ItemsTests
 {
-	static TangibleDatabase Shipped()
-	{
-		BuildSettings.Load();
-		return ContentTests.Game(BuildSettings.Tangibles);
-	}
-
 	[Fact]
 	public void ResearchRankBoughtWithScienceXPTeachesItsSchematic()
 	{
-		Research.LoadKnowledges(Shipped());
+		Research.LoadKnowledges(ContentTests.ShippedGame());
 		var research = new Research();
 		var schematics = new SchematicList();
 		research.AddXP(KnowledgeCategory.Utilities, (uint)research.GetNextRankXPRequired(KnowledgeCategory.Utilities), true, schematics);
@@ -24,7 +18,7 @@ public class ItemsTests
 	[Fact]
 	public void GearSlotsTakeTheWearablesWhereTheyBelong()
 	{
-		Shipped();
+		ContentTests.ShippedGame();
 		var helmet = new ItemSlot("items-test-helmet", GameSlot.Inventory_Slot_0);
 		helmet.SetItem(new Item { TangibleGUID = "Helmet.Miner", Charges = 1 });
 		var pet = new ItemSlot("items-test-pet", GameSlot.Inventory_Slot_1);
@@ -41,7 +35,7 @@ public class ItemsTests
 	[Fact]
 	public void AvatarsMadeWithDifferentPartIndexesDiffer()
 	{
-		Shipped();
+		ContentTests.ShippedGame();
 		Customizations.init();
 		try
 		{

@@ -1,7 +1,4 @@
-using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
-using System.Text.Json;
 using Xunit;
 
 [Collection("gc")]
@@ -10,18 +7,10 @@ public class StoryTests
 	// a game whose database holds the shipped tangibles, with its quest scripts' factory
 	static TangibleDatabase Game()
 	{
-		var lines = new List<string>();
-		foreach (JsonElement t in JsonDocument.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Resources", "OutputSettings.json"))).RootElement.GetProperty("tangibles").EnumerateArray())
-			lines.Add(t.GetString());
+		var db = ContentTests.ShippedGame();
 		gc.net = new ENet();
-		ThreadEvents.Reset();
-		var db = new TangibleDatabase();
-		db.loadTangibles(lines.ToArray(), () => { });
-		EGame.i = null; // the world's images load once a game runs
-		var overworld = new EdgeOverworld("overworld", 1, db);
-		EGame.i = new EGame();
 		gc.game = EGame.i;
-		foreach (var field in new[] { ("tangibleDatabase", (object)db), ("overWorld", overworld), ("questScripts", new Factory<string, QuestScript>("Quests")), ("packFactory", new Factory<string, Pack>("Packs")) })
+		foreach (var field in new[] { ("questScripts", (object)new Factory<string, QuestScript>("Quests")), ("packFactory", new Factory<string, Pack>("Packs")) })
 			typeof(EGame).GetField(field.Item1, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EGame.i, field.Item2);
 		return db;
 	}

@@ -16,18 +16,10 @@ public class WorldThingsTests
 	// a game with the shipped tangibles, with or without an overworld
 	static TangibleDatabase Game(bool overworld)
 	{
-		gc.net = new Net();
-		ThreadEvents.Reset();
-		BuildSettings.Load();
-		var db = new TangibleDatabase();
-		db.loadTangibles(BuildSettings.Tangibles, () => { });
-		EGame.i = null;
-		EdgeOverworld world = overworld ? new EdgeOverworld("overworld", 1, db) : null;
-		EGame.i = new EGame();
+		var db = ContentTests.ShippedGame();
+		if (!overworld) Set("overWorld", null);
 		EGame.i.eventMarkerRenderer = (EventMarkerRenderer)RuntimeHelpers.GetUninitializedObject(typeof(EventMarkerRenderer)); // its image loads once a game runs
 		gc.game = EGame.i;
-		Set("tangibleDatabase", db);
-		Set("overWorld", world);
 		return db;
 	}
 
