@@ -14,6 +14,7 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
+		FrameLoop.NoGraphics = SettingsInitializer.server; // a dedicated server runs headless, as Unity's -batchmode -nographics
 		string scene = Array.Find(args, a => a.StartsWith("scene="));
 		if (scene == null) BuildScene(); else BuildScene(scene.Substring(6));
 

@@ -1,6 +1,6 @@
 // The stand-in's frame loop: what the Unity player does each frame, for the start program (and tests) to run.
 // Step runs one frame: pending Start calls, FixedUpdate (as many fixed steps as the clock owes), Update,
-// coroutines, LateUpdate, OnPostRender for each enabled camera's scripts in depth order, OnGUI, then the
+// coroutines, LateUpdate, OnPostRender for each enabled camera's scripts in depth order (none with NoGraphics), OnGUI, then the
 // destruction of objects whose Destroy time has come (OnDestroy). Awake is sent when a script is added to an
 // active GameObject, or when its GameObject is made active (SetActive), so the start can set fields first.
 // Messages are found by name, private methods too; one that throws is logged and the frame goes on.
@@ -25,6 +25,9 @@ namespace UnityEngine
 		static readonly Stopwatch clock = new Stopwatch();
 		static double lastFrame = -1;
 		internal static bool quitRequested;
+
+		// No graphics device, as Unity run headless (-batchmode -nographics): no camera renders.
+		public static bool NoGraphics;
 
 		// True once Application.Quit has ended a frame and OnApplicationQuit was sent.
 		public static bool HasQuit { get; private set; }
@@ -86,7 +89,7 @@ namespace UnityEngine
 			SendAll("LateUpdate");
 
 			Camera[] cameras = objects.Where(o => !o.destroyed && o.activeInHierarchy).SelectMany(o => o.components.OfType<Camera>())
-				.Where(c => c.enabled && !c.destroyed).OrderBy(c => c.depth).ToArray();
+				.Where(c => c.enabled && !c.destroyed && !NoGraphics).OrderBy(c => c.depth).ToArray();
 			foreach (Camera cam in cameras)
 				foreach (MonoBehaviour s in cam.gameObject.components.OfType<MonoBehaviour>().ToArray())
 					if (s.started && Live(s)) Send(s, "OnPostRender");
