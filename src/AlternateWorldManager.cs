@@ -136,7 +136,7 @@ public class AlternateWorldManager {
                         return;
                     }
 
-                    if(WorldSave.IsValidWorld(inputName)) {
+                    if(WorldSave.IsValidWorld(inputName, true)) {
 						AllocateLoadWorld(inputName, new OnWorldAllocated((ushort wID) => {
 							if(onWorldAllocated != null)
                             	onWorldAllocated(wID);
@@ -320,7 +320,7 @@ public class AlternateWorldManager {
                 lock(saveWorlds) {
                     if(worldName != null && !saveWorlds.ContainsKey(worldName)) {
                         WorldSave save;
-                        WorldSave.LoadFromFile(worldName, world, out save);
+                        WorldSave.LoadFromFile(worldName, world, out save, true);
 
                         world.systemName = worldName;
                         world.savedWorld = true;
