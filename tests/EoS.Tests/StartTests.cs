@@ -75,6 +75,20 @@ public class StartTests
 			page.Raise("craftItem", "\"Schem.Cryorod\" 1");
 			Assert.Equal(2, inventory.getTotal("Cryorod"));
 
+			// the outpost's wormhole generates a world; once that world is put away (saved), the wormhole takes the player back to it
+			Placeable hole = world.placeableLayer.GetAllPlaceables().Find(p => p.script is WormHole);
+			hole.customData.get("output", out string exit); // the tag of the generated world's wormhole back
+			Func<bool> arrived = () => player.EOSWorld is EdgeAlternateWorld w && w.placeableLayer.getPlaceableByTag(exit) != null;
+			hole.Activate(player);
+			StepUntil(arrived, 1);
+			var generated = (EdgeAlternateWorld)player.EOSWorld;
+			generated.placeableLayer.getPlaceableByTag(exit).Activate(player);
+			StepUntil(() => player.EOSWorld == world, 1);
+			EGame.i.getWorldManager().DeallocateWorld(generated.worldID);
+			hole.Activate(player);
+			StepUntil(arrived, 1); // its wormhole back, read from its file
+			Assert.Equal(generated.systemName, ((EdgeAlternateWorld)player.EOSWorld).systemName);
+
 			// the story: a new avatar's first quest, the Boss at its post in the start outpost, the billboard, a tracked schematic
 			Quests quests = EGame.i.getLocalPlayer().Stats.quests;
 			Assert.NotNull(quests.GetActiveQuest("Q_START01"));
