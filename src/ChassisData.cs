@@ -16,7 +16,7 @@ public class ChassisData : TangibleData
     public float[] valuePerRank;
     public int maxUniqueComponents = -1;
 
-    public ChassisComponentData[] components = null;
+    public ChassisComponentData[] components = new ChassisComponentData[0];
     public ChassisComponentData[] autoComponents = null;
    
     public string[] projectileGUIDs = null;
@@ -117,10 +117,10 @@ public class ChassisField
 {
     //index
     public const string accuracy = "accuracy";
-    public const string clipSize = "clipSize";
+    public const string clipSize = "ClipSize";
     public const string components = "components";
     public const string critRate = "critRate";
-    public const string damage = "damage";
+    public const string damage = "DamageBase";
     public const string fireRate = "fireRate";
     public const string reloadTime = "reloadTime";
     public const string special = "special";

@@ -123,7 +123,7 @@ public class ComponentBasedToolData : ToolData
 		}
 
 		float value = 0;
-		item.customData.get<float>(ChassisField.names[41], out value);
+		item.customData.get<float>(ChassisField.cost, out value);
 
 		int maxRank = int.MaxValue;
 		int ranksUsed = 0;
@@ -299,7 +299,7 @@ public class ComponentBasedToolData : ToolData
 		//set a projectile
 		if(chassi.projectileGUIDs != null)
 		{
-			item.customData.add(ChassisField.names[50], chassi.projectileGUIDs[craftRandom.Next(0, chassi.projectileGUIDs.Length)]);
+			item.customData.add(ChassisField.projectileGUID, chassi.projectileGUIDs[craftRandom.Next(0, chassi.projectileGUIDs.Length)]);
 		}
 
 		//set a seed for how this item will be displayed
