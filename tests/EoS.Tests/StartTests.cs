@@ -75,6 +75,25 @@ public class StartTests
 			page.Raise("craftItem", "\"Schem.Cryorod\" 1");
 			Assert.Equal(2, inventory.getTotal("Cryorod"));
 
+			// fighting: the crafted Gauss rifle, held from the toolbar, shoots a spawned zombie until it dies and drops its loot
+			page.Raise("craftSelectSchematic", "\"Schem.GaussRifle\"");
+			page.Raise("craftItem", "\"Schem.GaussRifle\" 1");
+			int rifle = Enumerable.Range(0, inventory.Count).First(i => inventory[i].TangibleGUID == "GaussRifle");
+			page.Raise("itemsOnRegisterItemSlot", "\"inv\" \"Inventory_Slot_" + rifle + "\"");
+			page.Raise("itemsOnDrop", "\"inv\" \"toolbar3\"");
+			player.Container.toolbar.SetSelectedSlot(3); // what Alpha5 (TOOLBAR_5) does: toolbar3
+			StepUntil(() => player.Container.getActiveTool() is GaussRifle, 0.1);
+			Assert.True(player.Container.getActiveTool() is GaussRifle);
+			Creature zombie = EGame.i.getCreatureFactory().Create(EGame.i.getDatabase().getTangible<CreatureData>("Zombie"), player.EOSWorld, player.pos.x + 2, player.pos.y);
+			int ore = inventory.getTotal("IronOre");
+			System.Action aim = () => FrameLoop.SetMousePosition(512 + (zombie.pos.x - player.pos.x) * 768 / 36f, 384 + (zombie.pos.y - player.pos.y) * 768 / 36f);
+			aim();
+			FrameLoop.SetKey(KeyCode.Mouse0, true);
+			StepUntil(() => { aim(); return zombie.health <= 0; }, 0.2);
+			FrameLoop.SetKey(KeyCode.Mouse0, false);
+			Assert.True(zombie.health <= 0);
+			Assert.True(inventory.getTotal("IronOre") > ore || player.EOSWorld.entities.Exists(e => e is WorldItem && ((WorldItem)e).item.TangibleGUID == "IronOre"));
+
 			// the outpost's wormhole generates a world; once that world is put away (saved), the wormhole takes the player back to it
 			Placeable hole = world.placeableLayer.GetAllPlaceables().Find(p => p.script is WormHole);
 			hole.customData.get("output", out string exit); // the tag of the generated world's wormhole back
