@@ -88,11 +88,14 @@ namespace UnityEngine
 			StepCoroutines();
 			SendAll("LateUpdate");
 
-			Camera[] cameras = objects.Where(o => !o.destroyed && o.activeInHierarchy).SelectMany(o => o.components.OfType<Camera>())
-				.Where(c => c.enabled && !c.destroyed && !NoGraphics).OrderBy(c => c.depth).ToArray();
-			foreach (Camera cam in cameras)
-				foreach (MonoBehaviour s in cam.gameObject.components.OfType<MonoBehaviour>().ToArray())
-					if (s.started && Live(s)) Send(s, "OnPostRender");
+			if (!NoGraphics)
+			{
+				Camera[] cameras = objects.Where(o => !o.destroyed && o.activeInHierarchy).SelectMany(o => o.components.OfType<Camera>())
+					.Where(c => c.enabled && !c.destroyed).OrderBy(c => c.depth).ToArray();
+				foreach (Camera cam in cameras)
+					foreach (MonoBehaviour s in cam.gameObject.components.OfType<MonoBehaviour>().ToArray())
+						if (s.started && Live(s)) Send(s, "OnPostRender");
+			}
 
 			Vector3 m = Input.mousePosition;
 			Event.current.mousePosition = new Vector2(m.x, Screen.height - m.y);
