@@ -95,8 +95,10 @@ public class Action
                 }
                 else if (this.timer == null || this.timer.expired())
                 {
-                    this.Activate();
-                    this.onActionEvent.Invoke(this.index, this, ActionEvent.ActionToggleOn);
+                    if (this.Activate())
+                    {
+                        this.onActionEvent.Invoke(this.index, this, ActionEvent.ActionToggleOn);
+                    }
                 }
                 break;
             case ActionType.Stance:
