@@ -167,7 +167,7 @@ public class ArtillaBear : BaseCreature
 
     public bool OnProjectileEvent(nProjectile projectile, ProjectileEvent evt)
     {
-        if (evt == ProjectileEvent.Created && projectile.customEntity != null)
+        if (evt == ProjectileEvent.update && projectile.customEntity != null)
         {
             Vector2 a = (projectile.customEntity.pos - projectile.pos).normalized * 10f;
             projectile.vel = Vector2.Lerp(projectile.vel, a, (float)(gc.system.Time - projectile.customDouble) * 2f);
