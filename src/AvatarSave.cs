@@ -102,7 +102,7 @@ public class AvatarSave {
 
             for (var i = 0; i < files.Length; i++) {
                 var stream = new BinaryReader(File.OpenRead(files[i]));
-                var version = stream.ReadUInt16();
+                var version = stream.BaseStream.Length < 2 ? CURRENT_VERSION : stream.ReadUInt16();
                 stream.Close();
 
                 if (version < CURRENT_VERSION) {
@@ -136,6 +136,10 @@ public class AvatarSave {
     public static AvatarSave[] LoadAvatars() {
         try {
             var dir = gc.system.appDataPath + "/saves/";
+            if (!Directory.Exists(dir)) {
+                Directory.CreateDirectory(dir);
+            }
+
             var files = Directory.GetFiles(dir);
             var list = new List<AvatarSave>();
 
@@ -143,7 +147,7 @@ public class AvatarSave {
 
             for (var i = 0; i < files.Length; i++) {
                 var stream = new BinaryReader(File.OpenRead(files[i]));
-                var version = stream.ReadUInt16();
+                var version = stream.BaseStream.Length < 2 ? CURRENT_VERSION : stream.ReadUInt16();
                 stream.Close();
 
                 if (version < CURRENT_VERSION) {
