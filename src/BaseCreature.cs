@@ -537,6 +537,7 @@ public class BaseCreature : ScriptedEntityBehaviour, IAgent<BaseCreature>, IPawn
             lock (activeLoops) {
                 if (activeLoops.ContainsKey(soundData.uniqueID)) {
                     Debug.LogError(creatureData.guid + " already contains sound guid + " + soundData.guid);
+                    loop.Stop();
                     return;
                 }
                 activeLoops.Add(soundData.uniqueID, loop);
@@ -1050,7 +1051,13 @@ public class BaseCreature : ScriptedEntityBehaviour, IAgent<BaseCreature>, IPawn
 
         int toOverWrite = -1;
         for (int i = 0; i < targets.Length; i++) {
-            if (targets[i].target == target || targets[i].target == null || targets[i].hate < amount) {
+            if (targets[i].target == target) {
+                toOverWrite = i;
+                break;
+            }
+        }
+        for (int i = 0; toOverWrite == -1 && i < targets.Length; i++) {
+            if (targets[i].target == null || targets[i].hate < amount) {
                 toOverWrite = i;
                 targets[i].hate = 0;
                 break;
