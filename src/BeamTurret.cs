@@ -237,7 +237,7 @@ public class BeamTurret : PlaceableScript
                     return;
                 }
 
-                if (validateTargetSolution())
+                if (validateTargetSolution() && Vector2.Distance(MyTarget.pos + MyTarget.size / 2f, placeable.Middle) <= turrentRange + Mathf.Max(MyTarget.size.x, MyTarget.size.y))
                 {
                     DrawBeam = true;
 
