@@ -148,7 +148,8 @@ public class BillboardTreasureQuest : QuestScript
 
                         if (this.CheckCleared(pos, quest.owner.EOSWorld))
                         {
-                            localState = 1;
+                            if (localState == 0)
+                                localState = 1;
                         }
                         else
                         {
