@@ -46,7 +46,7 @@ public class BrainleyScienceQuest : QuestScript
         Debug.Log("Custom: " + custom + " goal xp: " + xpGuage);
         Console.WriteLine("Custom: " + custom + " goal xp: " + xpGuage);
 
-        if (custom >= xpGuage)
+        if (custom + xpReward >= xpGuage)
         {
 
             Debug.Log("setting Flag " + flagString + " to true by name on NPC :" + riley.data.guid);
