@@ -104,7 +104,7 @@ public class BusterCreature : BaseCreature
 
     public override void BaseCreature_OnCheck(Entity other)
     {
-        if (other.factionID == Faction.Enemy)
+        if (other.factionID == Faction.Player)
         {
             if (ON_CHECK == "true")
             {
