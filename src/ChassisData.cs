@@ -30,7 +30,7 @@ public class ChassisData : TangibleData
 
         for (int i = 0; i < ChassisField.tags.Length; i++)
         {
-            if (!json.Contains(ChassisField.tags[i]))
+            if (!json.Contains(ChassisField.tags[i]) || ChassisField.tags[i] == ChassisField.components)
             {
                 costs[i] = -1;
                 continue;
@@ -56,7 +56,7 @@ public class ChassisData : TangibleData
                 valuePerRank[i] = (float)((double)(dField[2]));
         }
 
-        if (getInt(json, "maxUniqueComponents", out maxUniqueComponents))
+        if (!getInt(json, "maxUniqueComponents", out maxUniqueComponents))
             maxUniqueComponents = 0;
 
         //load the projectile guids
