@@ -270,6 +270,7 @@ public class ChickenMech : ScriptedEntityBehaviour {
         }
 
         if (vehicle.fire && fireTimer.expired() && vehicle.mountedPlayer == EGame.i.getLocalPlayer()) {
+            fireTimer.reset();
             
             Entity[] hitEnts = new Entity[10];
             vehicle.mountedPlayer.EOSWorld.raycastEntities(start.x, start.y, end.x, end.y, vehicle, ref hitEnts);
