@@ -109,6 +109,7 @@ public class Clinchworm : BaseCreature
                 nomedPlayer.RemoveParentController();
                 nomedPlayer.ignorePhysics = false;
                 nomedPlayer.ignoreTerrain = false;
+                nomedPlayer = null;
             }
             return amount;
         }
@@ -125,7 +126,7 @@ public class Clinchworm : BaseCreature
             }
             if (this.entities[i].factionID != 1)
             {
-                break;
+                continue;
             }
             list.Add(this.entities[i]);
         }
