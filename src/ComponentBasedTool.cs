@@ -183,7 +183,7 @@ public class ComponentBasedTool : Tool
 	
 	private void reloadAmmo()
 	{		
-		PlayerEntity player = (PlayerEntity)owner;
+		PlayerEntity player = owner as PlayerEntity;
 		if (player != null)
 		{
 			if (data.ammoType != AmmoType.Count)
@@ -236,7 +236,7 @@ public class ComponentBasedTool : Tool
 	
 	protected int getOwnerAmmoCount()
 	{
-		PlayerEntity player = (PlayerEntity)owner;
+		PlayerEntity player = owner as PlayerEntity;
 		if (player == null)
 		{
 			return (int)stats.clipSize;
