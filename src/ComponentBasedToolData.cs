@@ -181,10 +181,21 @@ public class ComponentBasedToolData : ToolData
 				break;
 			}
 				
+			float totalWeight = 0;
+			foreach(ChassisComponentData entry in table.values)
+			{
+				totalWeight += table.GetEntryWeight(entry);
+			}
+			if(totalWeight <= 0)
+			{
+				break;
+			}
+
 			ChassisComponentData thisPick = table.Get();
 
 			if(thisPick.cost > value)
 			{
+				table.SetEntryWeight(thisPick, 0);
 				continue;
 			}
 
@@ -210,6 +221,7 @@ public class ComponentBasedToolData : ToolData
 				int cost = thisPick.cost * thisPick.baseLineRank;
 				if(cost > value)
 				{
+					table.SetEntryWeight(thisPick, 0);
 					continue;
 				}
 				//change rank
@@ -258,9 +270,10 @@ public class ComponentBasedToolData : ToolData
 
 				//get rank from customData
 				item.customData.get<int>(componentIndex + "_rank", out ranksUsed);
+				ranksUsed++;
 
 				//set rank in customData
-				item.customData.set(componentIndex + "_rank", ranksUsed + 1);
+				item.customData.set(componentIndex + "_rank", ranksUsed);
 			}
 
 			//see if this component has gone beyond any limits
@@ -425,6 +438,10 @@ public class ComponentBasedToolData : ToolData
 				}
 
 				ToolComponent comp = EGame.i.getToolComponentFactory()[behaviour];
+				if(comp == null)
+				{
+					continue;
+				}
 				layout.AddLineBreak();
 				layout.AddParagraph(comp.GetName(rank) + ", Rank: " + comp.GetDescription(rank), "tooltipModifier");
 				
