@@ -91,7 +91,7 @@ public class ConsoleHandler
 		
 		//Setting the STD
 		IntPtr CheckPtr = GetStdHandle(StdOutputHandle);
-		if(CheckPtr != ptr)
+		if(CheckPtr == IntPtr.Zero || CheckPtr == new IntPtr(-1))
 		{
 			SetStdHandle(StdOutputHandle, ptr);
 		}
