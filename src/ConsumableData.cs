@@ -156,7 +156,7 @@ public class ConsumableData : ToolData
 							return;
 						}
 						
-						ActivateStack(item, player, doAll == 0);
+						ActivateStack(item, player, doAll == 1);
 					};
 					PopupDialogUI.Open(dial);
 					shouldRemove = false;
