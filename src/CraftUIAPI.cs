@@ -185,6 +185,7 @@ public class CraftUIAPI
 		}
 		
 		if (!player.Stats.quests.ValidateCraft(schematic, count)){
+			player.Stats.ConsumeScienceXP(-count * schematic.scienceXPCost);
 			return;
 		}
 		
