@@ -61,13 +61,13 @@ public class CreatureSpawnSector
                 Biome biome = world.GetBiome((int)spawnPos.x, (int)spawnPos.y);
 
                 if (biome == Biome.None)
-                    return;
+                    continue;
                 
 
                 SpawnData entry = null;
                 var currentBiomeList = spawners[(int)biome];
                 if (currentBiomeList == null || currentBiomeList.Count == 0)
-                    return;
+                    continue;
                 
 
                 currentBiomeList.Shuffle();
