@@ -92,8 +92,10 @@ public class CustomData
         {
             string key = reader.ReadString();
             CustomDataType type = (CustomDataType)reader.ReadByte();
-            if (_data.ContainsKey(key))
-                continue; // we can't add twice to a dictionary
+            object existing;
+            bool hadKey = _data.TryGetValue(key, out existing);
+            if (hadKey)
+                _data.Remove(key); // we can't add twice to a dictionary; the stored value is put back below
             switch(type)
             {
                 case CustomDataType.Byte: _data.Add(key, reader.ReadByte()); break;
@@ -132,6 +134,8 @@ public class CustomData
                     break;
                 default: break;
             }
+            if (hadKey)
+                _data[key] = existing;
         }
     }
 
@@ -203,8 +207,10 @@ public class CustomData
         {
             string key = reader.ReadString();
             CustomDataType type = (CustomDataType)reader.ReadByte();
-            if (_data.ContainsKey(key))
-                continue;
+            object existing;
+            bool hadKey = _data.TryGetValue(key, out existing);
+            if (hadKey)
+                _data.Remove(key);
             switch(type)
             {
                 case CustomDataType.Byte: _data.Add(key, reader.ReadByte()); break;
@@ -239,6 +245,8 @@ public class CustomData
                     break;
                 default: break;
             }
+            if (hadKey)
+                _data[key] = existing;
         }
     }
 
@@ -282,7 +290,7 @@ public class CustomData
         {
             object value = _data[key];
             writer.Write(key);
-            CustomDataType type = enumFromType(value.GetType());
+            CustomDataType type = value == null ? CustomDataType.Unknown : enumFromType(value.GetType());
             writer.Write((byte)type);
             switch(type)
             {
@@ -333,7 +341,7 @@ public class CustomData
         {
             object value = _data[key];
             writer.Write(key);
-            CustomDataType type = enumFromType(value.GetType());
+            CustomDataType type = value == null ? CustomDataType.Unknown : enumFromType(value.GetType());
             writer.Write((byte)type);
             switch(type)
             {
