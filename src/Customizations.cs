@@ -67,6 +67,8 @@ public class Customizations
                     maleHeads.Add(part);
                 else if (part.bodyPart == BodyPart.Hair)
                     maleHairs.Add(part);
+                else if (part.bodyPart == BodyPart.Accessory)
+                    accessories.Add(part);
             }
             else if (part.genderRequirement == GenderRequirement.Female)
             {
@@ -74,6 +76,8 @@ public class Customizations
                     femaleHeads.Add(part);
                 else if (part.bodyPart == BodyPart.Hair)
                     femaleHairs.Add(part);
+                else if (part.bodyPart == BodyPart.Accessory)
+                    accessories.Add(part);
             }
             else if (part.bodyPart == BodyPart.Accessory)
                 accessories.Add(part);
