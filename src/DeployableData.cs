@@ -22,8 +22,8 @@ public class DeployableData : SpritedData
 		
 		if (!getInt(json,"health",out health)) health = 25;
 		
-		getInt(json,"minDamage",out minDamage);
-		getInt(json,"maxDamage",out maxDamage);
+		if (!getInt(json,"minDamage",out minDamage)) minDamage = 1;
+		if (!getInt(json,"maxDamage",out maxDamage)) maxDamage = 5;
 
 		getString(json,"loopSound",out loopSound);
 		getString(json,"landSound",out landSound);
