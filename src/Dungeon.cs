@@ -314,7 +314,7 @@ public class Dungeon
 
             }
 
-            if (room.worldID == 0)
+            if (room.worldID == 0 && !generatingRooms.Contains(roomID))
             {
 
 
