@@ -28,7 +28,9 @@ public class DynamicConeLight : DynamicLight
 			GL.Vertex3(tr.x, tr.y, 0);
 			GL.TexCoord2(0, 0);
 			GL.Vertex3(tl.x, tl.y, 0);
-			Vector2 iter = rotation * new Vector2(width / 4, 0);
+			Vector2 iter = rotation * new Vector2(Mathf.Max(width, startWidth, endWidth) / 4, 0);
+			if (iter.sqrMagnitude == 0)
+				break;
 			position += iter;
 		}
 	}
