@@ -235,7 +235,7 @@ public class EParticleManager {
 				Particle.drawBatched = true;
 			}
 			// The pooling removes the need for making a object over and over.
-			if(Particle.creationTime + Particle.lifeTime < (float)gc.system.Time) {
+			if(Particle.creationTime + Particle.totalLifeTime < (float)gc.system.Time) {
 				LinkedListNode<EParticle> node = ParticleNode.Next;
 				freeParticles.Enqueue(Particle);
 				usedParticles.Remove(ParticleNode);
