@@ -662,7 +662,7 @@ public class EdgeDynamicWorld : EdgeWorld
 		TerrainType t = GetForeground(x, y);
 		if (t > TerrainType.PlaceableTrigger)
 			return false;
-		if(t == TerrainType.Empty)
+		if(foreground && t == TerrainType.Empty)
 			return false;
 
 		if (!foreground)
