@@ -168,7 +168,7 @@ public class ElectricCharge : ComponentBasedTool
 			owner.EOSWorld.GetPlaceablesInAreaStep((int)(checkPos.x-projectileRange/2),(int) (checkPos.y-projectileRange/2),(int)projectileRange,(int)projectileRange,
 			                                       (Placeable placeable) =>
 			                                       {
-				if(placeable.GetFactionID() == 1)
+				if(beamsLeft <= 0 || altIndex >= altTargets.Length || placeable.GetFactionID() == 1)
 				{
 					return;
 				}
@@ -186,6 +186,7 @@ public class ElectricCharge : ComponentBasedTool
 				                                            out tile))
 				{
 					altTargets[altIndex++] = placeable.Middle;
+					beamsLeft--;
 					for(int j=0;j<DamageByType.Length;j++)
 					{
 						if(DamageByType[j] == 0)
