@@ -70,7 +70,7 @@ public class EndpointBeam : ComponentBasedTool
 		                                     out tempRange,
 		                                     out tile))
 		{
-			endPoint = beamStart + laserVec.normalized*tempRange;
+			endPoint = beamStart + laserVec.normalized*Mathf.Min(tempRange, projectileRange);
 		}
 		else
 		{
