@@ -530,7 +530,7 @@ public class Entity {
 			var res = world.collisionMap.trace(weak.pos.x, weak.pos.y, weak == left ? -nudge : nudge, 0, weak.size.x, weak.size.y, false, CollisionType.None, true);
 			
 			if(res.placeableTile.x != 0 || res.placeableTile.y != 0) {
-				weak.OnPlaceableTriggerEnter((int)weak.pos.x, (int)weak.pos.y);
+				weak.OnPlaceableTriggerEnter((int)res.placeableTile.x, (int)res.placeableTile.y);
 			}
 			
 			weak.pos.x = res.pos.x;
@@ -543,13 +543,13 @@ public class Entity {
 			
 			TraceResult lRes = world.collisionMap.trace(left.pos.x, left.pos.y, -nudge / 2, 0, left.size.x, left.size.y, false, CollisionType.None, true);
 			if(lRes.placeableTile.x != 0 || lRes.placeableTile.y != 0) {
-				left.OnPlaceableTriggerEnter((int)left.pos.x, (int)left.pos.y);
+				left.OnPlaceableTriggerEnter((int)lRes.placeableTile.x, (int)lRes.placeableTile.y);
 			}
 			left.pos.x = lRes.pos.x;
 			
 			TraceResult rRes = world.collisionMap.trace(right.pos.x, right.pos.y, nudge / 2, 0, right.size.x, right.size.y, false,  CollisionType.None, true);
 			if(rRes.placeableTile.x != 0 || rRes.placeableTile.y != 0) {
-				right.OnPlaceableTriggerEnter((int)right.pos.x, (int)right.pos.y);
+				right.OnPlaceableTriggerEnter((int)rRes.placeableTile.x, (int)rRes.placeableTile.y);
 			}
 			right.pos.x = rRes.pos.x;
 		}
@@ -575,7 +575,7 @@ public class Entity {
 			var res = world.collisionMap.trace(weak.pos.x, weak.pos.y, slopeYChange, weak == top ? -nudge : nudge, weak.size.x, weak.size.y, false, CollisionType.None, true);
 			
 			if(res.placeableTile.x != 0 || res.placeableTile.y != 0) {
-				weak.OnPlaceableTriggerEnter((int)weak.pos.x, (int)weak.pos.y);
+				weak.OnPlaceableTriggerEnter((int)res.placeableTile.x, (int)res.placeableTile.y);
 			}
 			
 			weak.pos.y = res.pos.y;
@@ -602,13 +602,13 @@ public class Entity {
 				
 				TraceResult tRes = world.collisionMap.trace(top.pos.x, top.pos.y, slopeYChange, -nudge / 2, top.size.x, top.size.y, false, CollisionType.None, true);
 				if(tRes.placeableTile.x != 0 || tRes.placeableTile.y != 0) {
-					top.OnPlaceableTriggerEnter((int)top.pos.x, (int)top.pos.y);
+					top.OnPlaceableTriggerEnter((int)tRes.placeableTile.x, (int)tRes.placeableTile.y);
 				}
 				top.pos.y = tRes.pos.y;
 				
 				TraceResult bRes = world.collisionMap.trace(bottom.pos.x, bottom.pos.y, 0, nudge / 2, bottom.size.x, bottom.size.y, false, CollisionType.None, true);
 				if(bRes.placeableTile.x != 0 || bRes.placeableTile.y != 0) {
-					bottom.OnPlaceableTriggerEnter((int)bottom.pos.x, (int)bottom.pos.y);
+					bottom.OnPlaceableTriggerEnter((int)bRes.placeableTile.x, (int)bRes.placeableTile.y);
 				}
 				bottom.pos.y = bRes.pos.y;
 			}
