@@ -112,7 +112,7 @@ public class EoSEntity : Entity, IAggroTarget, IConverser, IEventMarker, INetwor
 	
 	public static void Send(Entity entity, NetOutgoingMessage msg)
 	{
-		if (entity == null)
+		if (!(entity is EoSEntity))
 		{
 			msg.Write((ushort)0);
 		}
