@@ -22,7 +22,7 @@ public class EventEnterArea : PredefinedEventStageScript
     {
         targetName = evt.GetCurrentStage().GetStringField("targetName");
         targetGUID = evt.GetCurrentStage().GetStringField("targetGUID");
-        range = evt.GetCurrentStage().GetIntField("range");
+        range = evt.GetCurrentStage().GetFloatField("range");
 
         placeableData = EGame.i.getDatabase().getTangible<PlaceableData>(targetGUID);
     }
