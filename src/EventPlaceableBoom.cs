@@ -20,7 +20,7 @@ public class EventPlaceableBoom : PredefinedEventStageScript
 	
 	public override void OnInit(PredefinedEvent evt)
 	{
-		waitTime = evt.GetCurrentStage().GetIntField("waitTime");
+		waitTime = evt.GetCurrentStage().GetFloatField("waitTime");
 		targetName = evt.GetCurrentStage().GetStringField("targetName");
 		boomTileRange = evt.GetCurrentStage().GetIntField("boomTileRange");
 		
