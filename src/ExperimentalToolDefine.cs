@@ -133,9 +133,21 @@ public class ExperimentalToolDefine : ItemDefine
 				break;
 			}
 		
+			bool anyWeight = false;
+			foreach (ChassisComponentData entry in componentTable.values) {
+				if (componentTable.GetEntryWeight(entry) > 0) {
+					anyWeight = true;
+					break;
+				}
+			}
+			if (!anyWeight) {
+				break;
+			}
+		
 			ChassisComponentData component = componentTable.Get();
 			
 			if (component.cost > cost) {
+				componentTable.SetEntryWeight(component,0);
 				continue;
 			}
 			
@@ -156,6 +168,7 @@ public class ExperimentalToolDefine : ItemDefine
 			if (existingIndex == -1) {
 				int add = component.cost*component.baseLineRank;
 				if (add > cost) {
+					componentTable.SetEntryWeight(component,0);
 					continue;
 				}
 				
