@@ -12,7 +12,7 @@ public class FabricatorData : PlaceableData
 	public float timePerItem;
 	public int maxHopperSize;
 	
-	public Biome[] allowedBiomes;
+	public Biome[] allowedBiomes = new Biome[0];
 	
 	public FabricatorData (JsonData json) : base(json)
 	{
@@ -43,6 +43,9 @@ public class FabricatorData : PlaceableData
 	
 	public override bool CanPlace(PlayerEntity placer, EdgeDynamicWorld world, int x, int y)
 	{
+		if (allowedBiomes.Length == 0) {
+			return true;
+		}
 		Biome biome = world.GetBiome(x,y);
 		
 		foreach (Biome allowed in allowedBiomes) {
