@@ -40,7 +40,7 @@ public class FindNPCQuest : QuestScript {
 		if (updateTimer.expired() && npc != null){
 			updateTimer.reset();
 			
-			if (Vector2.Distance(quest.owner.pos,npc.pos) < distance && Vector2.Distance(quest.owner.pos,destination) < distance){
+			if (Vector2.Distance(quest.owner.pos,npc.pos) < distance && (destination.x == -10000 || Vector2.Distance(quest.owner.pos,destination) < distance)){
 				Debug.Log("Quest Complete"); 
 				npc.ActivateSpecial(F.A,quest.owner);
 				quest.SetState(QuestState.Complete);
@@ -51,9 +51,9 @@ public class FindNPCQuest : QuestScript {
 				if (quest.owner.pos.x > destination.x) txt += " West"; else txt += " East";
 				quest.SetGoalInfo(1,"Direction: "+txt);
 			}else if (gc.system.Time > failTime){
-				Debug.Log("Quest Complete"); 
+				Debug.Log("Quest Failed"); 
 				npc.ActivateSpecial(F.A,quest.owner);
-				quest.SetState(QuestState.Complete);
+				quest.SetState(QuestState.Failed);
 				quest.markToRemove = true;
 			}
 		}
