@@ -25,7 +25,7 @@ public class FineousFollow : FState<BaseCreature> {
 			entity._aggroTargets							= entity.GetAggroTargets();
 			foreach (AggroTarget target in entity._aggroTargets){
 		    	if (target.target == null) continue;
-				PlayerEntity creat = (PlayerEntity) target.target;
+				PlayerEntity creat = target.target as PlayerEntity;
 				if (target.target.GetFactionID()==Faction.Player && creat != null){				
 					entity.playerOwner						= (PlayerEntity) target.target;	
 					entity.hasOwner							= true;
