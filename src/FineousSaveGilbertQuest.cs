@@ -174,7 +174,7 @@ public class FineousSaveGilbertQuest : QuestScript {
 	{
 		int counter													= 0;
 		for (int i=0;i<completed.Length;i++){
-			quest.SetGoalInfo(counter,string.Format("Find {0} more {1}",completed[i],required[i],targetNames[i]),(completed[i] >= required[i]));				
+			quest.SetGoalInfo(counter,string.Format("Find {0} more {1}",required[i] - completed[i],targetNames[i]),(completed[i] >= required[i]));				
 			counter++;
 		}
 	}
