@@ -116,7 +116,10 @@ public class FineousTheSharkQuest1 : QuestScript
 			return;
 		}
 		
-		createCreatures(quest, creatureData);
+		if(!gc.net.IsClient)
+		{
+			createCreatures(quest, creatureData);
+		}
 		
 		targetName = creatureData.name;
 		if(targetName == string.Empty)
