@@ -256,6 +256,7 @@ public class Fineousmount : ScriptedEntityBehaviour {
 		}
 		
 		if (vehicle.fire && fireTimer.expired() && vehicle.mountedPlayer == EGame.i.getLocalPlayer()){
+			fireTimer.reset();
 			Entity[] entities 									= new Entity[10];
 			vehicle.mountedPlayer.EOSWorld.raycastEntities(start.x,start.y,path.x,path.y,vehicle,ref entities);
 			for (int i=0; i<entities.Length; i++){
