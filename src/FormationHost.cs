@@ -329,6 +329,7 @@ public class FormationHost : PlaceableScript
                     if (formation == null)
                     {
                         Debug.Log("What the hell you guys");
+                        break;
                     }
                     formation.ApplyDamage(msg.ReadByte(), msg.ReadByte(), null);
                     Shake(0.04f, 0.2f);
