@@ -50,7 +50,7 @@ public class FormationManager
 
 		for (int biome = 0; biome < 7; biome++)
 			for (int spawnType = 0; spawnType < 4; spawnType++)
-				for (int formationType = 0; formationType < 6; formationType++)
+				for (int formationType = 0; formationType < 8; formationType++)
 					this.formationsByFixture[biome, spawnType, formationType] = new WeightedTable<FormationData>(32);
 
 		List<FormationData> data = EGame.i.getDatabase().getTangibles<FormationData>();
