@@ -11,7 +11,7 @@ public class FormationStaticPlant : Formation
 	protected override void OnInit()
 	{
 		AnimationData anim = null;
-		if (this.data.animations.TryGetValue((this.growthStage + 1).ToString(), out anim))
+		if (this.data.animations != null && this.data.animations.TryGetValue((this.growthStage + 1).ToString(), out anim))
 		{
 			this.currentAnimation = new Animation(anim);
 			this.animSheet = this.currentAnimation.sheet;
