@@ -108,7 +108,7 @@ public class FormationTree : Formation
 			else
 				tileIndex += this.data.logHeight;
 
-			if (tileIndex >= index)
+			if (tileIndex > index)
 				return chunk;
 
 			chunk = chunk.Next;
@@ -166,7 +166,7 @@ public class FormationTree : Formation
 		else
 		{
 			height += this.data.stumpHeight;
-			height += this.data.logHeight * (growth - this.data.stumpHeight);
+			height += this.data.logHeight * (growth - 1);
 			height += this.data.topHeight;
 		}
 
