@@ -146,7 +146,7 @@ public class FormationVine : Formation
             }
             
 
-            if (heightIndex >= index){
+            if (heightIndex > index){
                 return chunk;
             }
 
@@ -204,13 +204,13 @@ public class FormationVine : Formation
     {
         int heightAdjust = 0;
         if(growth == 0) {//just a tip
-            heightAdjust += data.topHeight;
+            heightAdjust += data.tipHeight;
         }else if(growth == 1) {//One root + 1 tip
             heightAdjust += data.rootHeight;
             heightAdjust += data.tipHeight;
         } else { //more than 1 growth root + stuff + tip 
             heightAdjust += data.rootHeight;
-            heightAdjust += data.topHeight;
+            heightAdjust += data.tipHeight;
             heightAdjust += data.middleHeight * (growth - data.rootHeight);
             heightAdjust -= 1;
         }
@@ -259,7 +259,7 @@ public class FormationVine : Formation
 
         } else { //height has changed BAM                        
                  //Zero case, make blob root and tip
-            if (vineParts.Count == 0) {
+            if (vineParts.Count <= 1) {
                 //root
                 FormationChunk vineBlob = new FormationChunk();
                 vineBlob.health = data.boneHealth;
@@ -268,8 +268,10 @@ public class FormationVine : Formation
                 FormationChunk vineTip = new FormationChunk();
                 vineTip.AddImage(new Image("Formations_OLD/" + data.sprite + "_tip_" + RandomExtensions.Range(random, 0, data.tips)));
 
-                vineParts.AddLast(vineBlob);
-                vineParts.AddLast(vineTip);
+                if (vineParts.Count == 0) {
+                    vineParts.AddLast(vineTip);
+                }
+                vineParts.AddFirst(vineBlob);
             }
 
 
