@@ -118,6 +118,8 @@ public class Frog : BaseCreature
 		}
 		//load up the jump settings
 		jumpSetting = jumpSettings[jumpTypeIndex];
+		var baseForwardPower = jumpSetting.forwardPower;
+		var baseJumpPower = jumpSetting.jumpPower;
 		//randomize differently
 		jumpSetting.forwardPower += rand.Next(-2, 3);
 		jumpSetting.jumpPower += rand.Next(-5, 5);
@@ -128,6 +130,8 @@ public class Frog : BaseCreature
 		jumpSetting.direction = direction;
 
 		jumpSettings[jumpTypeIndex].set(scriptedEntity);
+		jumpSetting.forwardPower = baseForwardPower;
+		jumpSetting.jumpPower = baseJumpPower;
 
 		SetAnimation("JumpTONGUE");
 		Vector2 start = scriptedEntity.pos * 1;
@@ -193,8 +197,10 @@ public class Frog : BaseCreature
 
 	public void DeployTongue(Vector2 start, Vector2 end, bool visible)
 	{
-		tongueFX.SetPosition(start.x, start.y, end.x, end.y);
-		tongueFX.SetVisible(visible);
+		if(tongueFX != null) {
+			tongueFX.SetPosition(start.x, start.y, end.x, end.y);
+			tongueFX.SetVisible(visible);
+		}
 
 		if(gc.net.IsServer){
 			NetOutgoingMessage message = gc.net.CreateMessage(NetMessageType.Unreliable);
