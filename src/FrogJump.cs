@@ -48,7 +48,7 @@ public class FrogJump : FState<BaseCreature>
             Point tp;
 			//only kill if can reach AND not target behind
 			if( ((entity.scriptedEntity.vel.x > 0)     == (entity.tongueTarget.pos.x > entity.scriptedEntity.pos.x) && 
-                 (Vector2.Distance(start, target) > 12.0f)) || 
+                 (Vector2.Distance(start, target) <= 12.0f)) && 
                 !entity.scriptedEntity.EOSWorld.collisionMap.raycastCollision
                 (start.x, start.y, (target - start).x, (target - start).y, out to, out tp, CollisionType.None)) {
 
