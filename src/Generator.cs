@@ -83,6 +83,7 @@ public class Generator : PlaceableScript
     {
         if (placeable.world == EGame.i.getOverworld())
         {
+            EnergyCheck = 0f;
             foreach (Point point in placeable.area)
             {
                 float EnergyIn = EGame.i.getOverworld().energyMap.SampleEnergy(point.x, point.y);
