@@ -101,7 +101,8 @@ public class HoldoutDungeon : DungeonScript {
 		if (room.roomID != 0)
 			return;
 
-		Reset(dungeon);
+		if (holdoutStarted == false || holdoutOver == true)
+			Reset(dungeon);
 		lightComeOn.reset();
 
 		dungeon.randomizeDoors = false;
@@ -110,7 +111,8 @@ public class HoldoutDungeon : DungeonScript {
 
 		TogglePower(dungeon, "Box_Sign_01_On", true);
 
-		world.SetCustomSky("HoldoutSky");
+		if (world != null)
+			world.SetCustomSky("HoldoutSky");
 
 		//if the player has not started the holdout or it is over. open the door
 		if (holdoutStarted == false || holdoutOver == true)
@@ -238,7 +240,7 @@ public class HoldoutDungeon : DungeonScript {
 			}
 		}
 
-		if (holdoutStarted == false && holdoutOver == false)
+		if (holdoutStarted == false || holdoutOver == true)
 			return;
 
 		if (waveTick.expired() == true)
