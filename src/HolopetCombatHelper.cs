@@ -95,7 +95,7 @@ public class HolopetCombatHelper : ScriptedEntityBehaviour
 				if ( nearTarget[ i ].entityTypeID != EntityType.Creature )
 					continue;
 				
-				((Creature)nearTarget[ i ]).receiveDamage( DamageType.Kinetic, 10, pet.owner );
+				((Creature)nearTarget[ i ]).receiveDamage( DamageType.Kinetic, damage, pet.owner );
 			}
 		}
 		
