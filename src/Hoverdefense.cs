@@ -309,6 +309,7 @@ public class Hoverdefense : ScriptedEntityBehaviour
 
         if (vehicle.fire && this.fireTimer.expired() && vehicle.mountedPlayer == EGame.i.getLocalPlayer())
         {
+            this.fireTimer.reset();
             Entity[] targets = new Entity[10];
             vehicle.mountedPlayer.EOSWorld.raycastEntities(distanceCheckStart.x, distanceCheckStart.y, distanceCheck.x, distanceCheck.y, vehicle, ref targets);
             for (int j = 0; j < targets.Length; j++)
