@@ -328,6 +328,21 @@ public class Hoverminer : ScriptedEntityBehaviour {
             {
                 this.bgLaserOff.SetVisible(false);
             }
+            if (this.crushSound != null)
+            {
+                this.crushSound.Stop();
+                this.crushSound = null;
+            }
+            if (this.steamSound != null)
+            {
+                this.steamSound.Stop();
+                this.steamSound = null;
+            }
+            if (this.deepSound != null)
+            {
+                this.deepSound.Stop();
+                this.deepSound = null;
+            }
             return;
         }
         if (this.vehicle.mountedPlayer.EOSWorld == null)
