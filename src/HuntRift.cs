@@ -73,7 +73,7 @@ public class HuntRift : RiftBehaviour {
 
 		for (int i = 0; i < activePlayers.Count; i++) {
 			Quest quest = activePlayers[i].Stats.quests.GetActiveQuest(questGUID);
-			if (quest != null) {
+			if (quest != null && !this.murdered) {
 				RiftQuest scriptQuest = (RiftQuest)quest.script;
 				scriptQuest.UpdateRiftState(rift, quest, QuestState.Failed);
 			}
