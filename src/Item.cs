@@ -225,18 +225,25 @@ public class Item {
 		
 		if((flags & ItemFlags.Name) == ItemFlags.Name)
 			name = reader.ReadString();
+		else
+			name = string.Empty;
 		
 		if((flags & ItemFlags.SerialID) == ItemFlags.SerialID)
 			serialID = reader.ReadUInt64();
+		else
+			serialID = 0;
 		
 		uint guid = reader.ReadUInt32();
 		data = EGame.i.getDatabase().getTangible<TangibleData>(guid);
 		if(data != null) tangibleGUID = data.guid;
+		else tangibleGUID = string.Empty;
 		
 		charges = reader.ReadUInt16();
 		
 		if((flags & ItemFlags.Color) == ItemFlags.Color)
 			color = new Color32(reader.ReadByte(), reader.ReadByte(), reader.ReadByte(), 255);
+		else
+			color = Color.white;
 
 		customData.Receive(reader);
 
