@@ -130,6 +130,10 @@ public class ItemDropRules
             {
                 return false;
             }
+            if (targetSlot.SlotType == SlotType.Gear && targetSlot.GameSlot != GameSlot.Gear_Slot_Kit1 && targetSlot.GameSlot != GameSlot.Gear_Slot_Kit2 && targetSlot.GameSlot != GameSlot.Gear_Slot_Kit3 && targetSlot.GameSlot != GameSlot.Gear_Slot_Kit4)
+            {
+                return false;
+            }
         }
         else if (targetSlot.SlotType == SlotType.Gear)
         {
