@@ -112,7 +112,7 @@ public class ItemProcessorUIAPI {
 		case GameSlot.Factory_Input_5: {
 			return ItemProcessorUIAPI.inputItem5;
 		}
-		case GameSlot.Fabricator_Output: {
+		case GameSlot.Factory_Output: {
 			return ItemProcessorUIAPI.outputItem;
 		}
 		}
