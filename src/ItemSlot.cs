@@ -235,6 +235,9 @@ public class ItemSlot {
 	}
 
 	public void SetItem(Item newItem) {
+		if(this.item != null) {
+			this.item.changeEvent -= this.OnItemChange;
+		}
 		if(newItem == null) {
 			this.item = new Item();
 		}
