@@ -181,8 +181,9 @@ public class KeyMapper
         if (mainKeyMapping.TryGetValue(map, out mappedKey)
             && Input.GetKeyDown(mappedKey))
             return true;
-        if (otherKeyMapping.TryGetValue(map, out mappedKey))
-            return Input.GetKeyDown(mappedKey);            
+        if (otherKeyMapping.TryGetValue(map, out mappedKey)
+            && Input.GetKeyDown(mappedKey))
+            return true;
 
         if (IsControllerPressed(map) == true)
             return true;
@@ -200,8 +201,9 @@ public class KeyMapper
         if (mainKeyMapping.TryGetValue(map, out mappedKey)
             && Input.GetKeyUp(mappedKey))
             return true;
-        if (otherKeyMapping.TryGetValue(map, out mappedKey))
-            return Input.GetKeyUp(mappedKey);            
+        if (otherKeyMapping.TryGetValue(map, out mappedKey)
+            && Input.GetKeyUp(mappedKey))
+            return true;
 
         if (IsControllerReleased(map) == true)
             return true;
@@ -219,8 +221,9 @@ public class KeyMapper
         if (mainKeyMapping.TryGetValue(map, out mappedKey)
             && Input.GetKey(mappedKey))
             return true;
-        if (otherKeyMapping.TryGetValue(map, out mappedKey))
-            return Input.GetKey(mappedKey);            
+        if (otherKeyMapping.TryGetValue(map, out mappedKey)
+            && Input.GetKey(mappedKey))
+            return true;
 
         if (IsControllerHeld(map) == true)
             return true;
