@@ -33,7 +33,10 @@ public class LaserManager
 	public Laser AddLaser(LaserData laserData)
 	{
 		Laser laser = Laser.CreateLaser(laserData, this);
-		this.lasers.AddLast(laser);
+		if (!this.lasers.Contains(laser))
+		{
+			this.lasers.AddLast(laser);
+		}
 		return laser;
 	}
 
