@@ -75,6 +75,8 @@ public class LaserRenderer
 		float count = width;
 		float timer = 0;
         float time = Time.time * 0.5f;
+		if (width == 0f)
+			return;
 		while (pos.sqrMagnitude < dir.sqrMagnitude)
 		{
 			float y = 0;
