@@ -587,7 +587,7 @@ public class EdgeOverworld : EdgeDynamicWorld {
         if (biome != Biome.None) {
             string musicPath = biome.ToString();
             string nextTrack = String.Empty;
-            var planetoid = magnetosphere.getPlanetoid(x, y);
+            var planetoid = magnetosphere != null ? magnetosphere.getPlanetoid(x, y) : null;
             if (TileRules.IsNatural(GetBackground(x, y)) && planetoid != null && planetoid.GetPointDepthRatio(new Vector2(x,y)) > 0.2f) { // mine time
                 EGame.i.ambience.AddPressure(biome.ToString().ToLower() + "dungeon", 10);
                 if (musicMiningTrack % 2 == 0) {
