@@ -225,6 +225,11 @@ public class Lighting
 					GL.Color(new Color(0x00 / 255f, lightNode.Value.brightness, 0xFF / 255f, 1f));
 
                     lightNode.Value.Draw();
+
+                    if (lightNode.Value.HasColor())
+                    {
+                        coloredLights.Add(lightNode.Value);
+                    }
 				}
 			}
 
