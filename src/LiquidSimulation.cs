@@ -141,12 +141,12 @@ public class LiquidSimulation {
 	}
 
 	private int GetSectorID(int x, int y) {
-		return EdgeWorld.GetPointHash((ushort) (x/64), (ushort) (y/64));
+		return EdgeWorld.GetPointHash((ushort) (x >> 6), (ushort) (y >> 6));
 	}
 
 	private int ConvertWorldSpaceToSectorIndex(int x, int y) {
-		int localX = x - x/64*64;
-		int localY = y - y/64*64;
+		int localX = x & 63;
+		int localY = y & 63;
 		return localX +  localY * 64;
 	}
 	
@@ -161,7 +161,7 @@ public class LiquidSimulation {
 			for(int y = 0; y < 64; y++) {
 				// tile pos
 				int wx = x + sectorX;
-				int wy = 64 - y + sectorY;
+				int wy = 63 - y + sectorY;
 
 				Liquid liq = GetLiquid(wx,wy);
 				if(liq == null) {
