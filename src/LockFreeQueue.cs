@@ -26,7 +26,7 @@ public class LockFreeQueue<T>
 	{
 		List<T> list = new List<T>();
 
-		Node head = _head;
+		Node head = _head.Next;
 		while(head != null) {
 			list.Add(head.Item);
 			head = head.Next;
