@@ -15,8 +15,8 @@ public class Map {
 	{
 		this.tileSize = tileSize;
 		this.data = data;
-		this.height = width;
-		this.width = height; 
+		this.height = height;
+		this.width = width; 
 	}
 
 	public int getTile (int x, int y)
