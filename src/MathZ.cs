@@ -4,7 +4,11 @@ public class Mathz
 {
     public static float DistanceFromRay(Vector2 orgin, Vector2 direction, Vector2 point)
     {
-        return DistanceFromLine(orgin, orgin + direction, point);
+        var l2 = direction.sqrMagnitude;
+        if (l2 == 0.0) return (point - orgin).magnitude;
+        var t = Vector2.Dot(point - orgin, direction) / l2;
+        if (t < 0.0) return (point - orgin).magnitude;
+        return (point - (orgin + t * direction)).magnitude;
     }
     public static float DistanceFromLine(Vector2 v, Vector2 w, Vector2 p)
     {
