@@ -100,15 +100,16 @@ public class MatrixProcessor : PlaceableScript
 		{
 			sourceType += source.Item.getTangibleData().resourceTypes[i] + "/";
 		}
-		sourceType = sourceType.Substring(0,sourceType.Length-1);
+		if (sourceType.Length > 0)
+			sourceType = sourceType.Substring(0,sourceType.Length-1);
 
 		for(int i = 0; i < matrixProcessorData.matrixRecipes.Length; i++)
 		{
-			if(sourceType.StartsWith(matrixProcessorData.matrixRecipes[i].inputResource1) ||
-				sourceType.StartsWith(matrixProcessorData.matrixRecipes[i].inputResource2) ||
-				sourceType.StartsWith(matrixProcessorData.matrixRecipes[i].inputResource3) ||
-				sourceType.StartsWith(matrixProcessorData.matrixRecipes[i].inputResource4) ||
-				sourceType.StartsWith(matrixProcessorData.matrixRecipes[i].inputResource5))
+			if((matrixProcessorData.matrixRecipes[i].inputResource1 != string.Empty && sourceType.StartsWith(matrixProcessorData.matrixRecipes[i].inputResource1)) ||
+				(matrixProcessorData.matrixRecipes[i].inputResource2 != string.Empty && sourceType.StartsWith(matrixProcessorData.matrixRecipes[i].inputResource2)) ||
+				(matrixProcessorData.matrixRecipes[i].inputResource3 != string.Empty && sourceType.StartsWith(matrixProcessorData.matrixRecipes[i].inputResource3)) ||
+				(matrixProcessorData.matrixRecipes[i].inputResource4 != string.Empty && sourceType.StartsWith(matrixProcessorData.matrixRecipes[i].inputResource4)) ||
+				(matrixProcessorData.matrixRecipes[i].inputResource5 != string.Empty && sourceType.StartsWith(matrixProcessorData.matrixRecipes[i].inputResource5)))
 			{
 				return true;
 			}
@@ -200,7 +201,7 @@ public class MatrixProcessor : PlaceableScript
 			List<string> copy = new List<string>(inputsAsStrings);
 
 			string[] array;
-			array = matrixProcessorData.matrixRecipes[i].inputResource1.Split(new char[] { '/' });
+			array = matrixProcessorData.matrixRecipes[i].inputResource1.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
 			bool foundItems = false;
 			for (int j = 0; j < array.Length; j++)
 			{
@@ -215,7 +216,7 @@ public class MatrixProcessor : PlaceableScript
 			
 			if (foundItems) continue;
 
-			array = matrixProcessorData.matrixRecipes[i].inputResource2.Split(new char[] { '/' });
+			array = matrixProcessorData.matrixRecipes[i].inputResource2.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
 			for (int j = 0; j < array.Length; j++)
 			{
 				if (!copy.Contains(array[j]))
@@ -228,7 +229,7 @@ public class MatrixProcessor : PlaceableScript
 			}
 
 			if (foundItems) continue;
-			array = matrixProcessorData.matrixRecipes[i].inputResource3.Split(new char[] { '/' });
+			array = matrixProcessorData.matrixRecipes[i].inputResource3.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
 			for (int j = 0; j < array.Length; j++)
 			{
 				if (!copy.Contains(array[j]))
@@ -240,7 +241,7 @@ public class MatrixProcessor : PlaceableScript
 				copy.Remove(array[j]);
 			}
 			if (foundItems) continue;
-			array = matrixProcessorData.matrixRecipes[i].inputResource4.Split(new char[] { '/' });
+			array = matrixProcessorData.matrixRecipes[i].inputResource4.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
 			for (int j = 0; j < array.Length; j++)
 			{
 				if (!copy.Contains(array[j]))
@@ -252,7 +253,7 @@ public class MatrixProcessor : PlaceableScript
 				copy.Remove(array[j]);
 			}
 			if (foundItems) continue;
-			array = matrixProcessorData.matrixRecipes[i].inputResource5.Split(new char[] { '/' });
+			array = matrixProcessorData.matrixRecipes[i].inputResource5.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
 			for (int j = 0; j < array.Length; j++)
 			{
 				if (!copy.Contains(array[j]))
