@@ -46,6 +46,8 @@ public class MorterPenguin : BaseCreature
     public Vector2 savedMaxVel = Vector2.zero;
     private AnimationEffect MorterSmoke;
     private AnimationEffect Flare;
+    private int[] forwardOffsets = new int[3];
+    private int[] jumpOffsets = new int[3];
 
     public override void BaseCreature_OnInit()
     {
@@ -119,8 +121,12 @@ public class MorterPenguin : BaseCreature
         }
 
         jumpSetting = jumpSettings[jumpTypeIndex];
-        jumpSetting.forwardPower += BaseCreature.rand.Next(-2, 3);
-        jumpSetting.jumpPower += BaseCreature.rand.Next(-5, 5);
+        int forwardOffset = BaseCreature.rand.Next(-2, 3);
+        int jumpOffset = BaseCreature.rand.Next(-5, 5);
+        jumpSetting.forwardPower += forwardOffset - forwardOffsets[jumpTypeIndex];
+        jumpSetting.jumpPower += jumpOffset - jumpOffsets[jumpTypeIndex];
+        forwardOffsets[jumpTypeIndex] = forwardOffset;
+        jumpOffsets[jumpTypeIndex] = jumpOffset;
         jumpSetting.direction = direction;
         jumpSettings[jumpTypeIndex].set(scriptedEntity);
         SetAnimation("JumpStart".i());
