@@ -62,6 +62,7 @@ public class MovingPlatformController : PlaceableScript
         if (creature != null)
         {
             creature.kill();
+            creature = null;
         }
     }
 
