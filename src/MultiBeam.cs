@@ -70,7 +70,7 @@ public class MultiBeam : ComponentBasedTool
                                 }
                             }
 
-                            Placeable thePlaceable = owner.EOSWorld.GetPlaceable(hitpoint.x, hitpoint.y);
+                            Placeable thePlaceable = owner.currentWorld.collisionMap.raycastTest(startposition.x, startposition.y, endposition.x, endposition.y, true, new CollisionTest(owner.EOSWorld.IsLaserWeaponBlocked), out traceLengthReturn, out hitpoint) ? owner.EOSWorld.GetPlaceable(hitpoint.x, hitpoint.y) : null;
                             if (thePlaceable != null && thePlaceable.GetFactionID() != 1) {
                                 for (int i = 0; i < DamageByType.Length; i++) {
                                     if (DamageByType[i] == 0)
