@@ -15,7 +15,7 @@ public class NPCChatData : TangibleData {
         int dtime = 0;
         string dstring = string.Empty;
         TangibleData.getString(data, "check", out this.check);
-        TangibleData.getInt(data, "repeat", out dtime);
+        TangibleData.getInt(data, "repeat", out this.repeatTime);
         TangibleData.getByte(data, "priority", out this.priority);
         if (data.Contains("entries") && data["entries"].IsArray)
         {
