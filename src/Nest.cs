@@ -13,7 +13,7 @@ public class Nest:BaseCreature
     public override void BaseCreature_OnInit()
     {
         CreatureData cr_data=(CreatureData)scriptedEntity.data;
-        if(cr_data.sprite==string.Empty)
+        if(cr_data.sprite!=string.Empty)
         {
             scriptedEntity.animSheet=new AnimationSheet("Textures/Creatures/"+cr_data.sprite,157,157,"Nest");
         }
