@@ -109,7 +109,7 @@ public class NestedLootTableData:TangibleData
                 }
                 else if((random.NextDouble()*100)-percentMod<=table[t].chance)//else this is an item
                 {
-                    Item item=new Item{TangibleGUID=table[t].lootGUID,Charges=random.Next(1,table[t].quantity)};
+                    Item item=new Item{TangibleGUID=table[t].lootGUID,Charges=random.Next(1,table[t].quantity+1)};
                     if(item==null||item.isEmpty())
                     {
                         Debug.Log("Error mapping loot to database. Bad item "+guid+"->"+table[t].lootGUID+" (1)");
