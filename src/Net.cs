@@ -234,6 +234,7 @@ public class Net
                         netManager.Shutdown();
                         connection=null;
                         onServerDisconnect(evt.message.ReadString());
+                        client=null;
                     }
                     break;
                 case NetworkPacketType.Shutdown:
