@@ -744,6 +744,10 @@ public class NetManager {
 
 		if (gc.net.IsServer) {
 			if (replicated) {
+				NetworkObserver sender = observers.Find( o => o.getConnection() == evt.client.connection );
+				if (sender == null || (!sender.IsObserving( subject ) && sender.hostSubjectID != subject.info.uniqueID))
+					return;
+
 				List<NetworkObserver> observerRePlica = new List<NetworkObserver>();
 				foreach (var iter in observers) {
 					if (evt.client.connection != iter.getConnection() && iter.IsObserving( subject ))
