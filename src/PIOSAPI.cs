@@ -85,16 +85,23 @@ public class PIOSAPI
         ThreadEvents.PIOS(() =>
         {
             if (EGame.i.getLocalPlayer() == null)
+            {
+                updating = false;
                 return;
+            }
             var EOSWorld = EGame.i.getLocalPlayer().EOSWorld;
             if (EOSWorld == null)
+            {
+                updating = false;
                 return;
+            }
             var nodes = GetValidPlaceableNodes(EOSWorld.placeableLayer.visiblePlaceables.buffer, EOSWorld.placeableLayer.visiblePlaceables.size);
 
-            if (nodes == null)
+            if (nodes == null || nodes.Count == 0)
+            {
+                updating = false;
                 return;
-            if (nodes.Count == 0)
-                return;
+            }
 
             ThreadEvents.Main(() =>
             {
