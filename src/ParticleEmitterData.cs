@@ -102,7 +102,8 @@ public class ParticleEmitterData : TangibleData {
         if (!getFloat(json, "minBounceVelocity", out minBounceVelocity))
             minBounceVelocity = 0.5f;
 
-        getFloat(json, "gravity", out this.gravity);
+        if (!getFloat(json, "gravity", out this.gravity))
+            this.gravity = 1f;
 
         getVector2(json, "collider_size", out this.physicsSize);
         
