@@ -180,7 +180,7 @@ public class Party : INetworkSubject {
                 EGame.i.getOverworld().partyManager.ClientAddParty(this);
             } break;
             case SubjectEvent.Remove: {
-                    if (ContainsPlayer(EGame.i.getLocalPlayer().info.uniqueID)) {
+                    if (EGame.i.getLocalPlayer() != null && ContainsPlayer(EGame.i.getLocalPlayer().info.uniqueID)) {
                         PartyUIAPI.ClearMembers();
                         SocialUIAPI.UpdateState(false, false);
                     }
@@ -228,7 +228,7 @@ public class Party : INetworkSubject {
                             } break;
                         case PartyPacket.Leader: {
                                 leaderID = evt.message.ReadUInt16();
-                                if (leaderID == EGame.i.getLocalPlayer().info.uniqueID) {
+                                if (EGame.i.getLocalPlayer() != null && leaderID == EGame.i.getLocalPlayer().info.uniqueID) {
                                     SocialUIAPI.UpdateState(true, true);
                                 }
                                 OnMembersUpdated();
@@ -296,7 +296,7 @@ public class Party : INetworkSubject {
                                 }
                             } else {
                                 EGame.i.getOverworld().partyManager.DestroyParty(this);
-                                if (ContainsPlayer(EGame.i.getLocalPlayer().info.uniqueID)) {
+                                if (EGame.i.getLocalPlayer() != null && ContainsPlayer(EGame.i.getLocalPlayer().info.uniqueID)) {
                                     SocialUIAPI.UpdateState(false, false);
                                     PartyUIAPI.ClearMembers();
                                 }
