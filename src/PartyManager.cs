@@ -73,9 +73,11 @@ public class PartyManager {
     }
 
     private Party GetParty(ushort playerID) {
-        for (int i = 0; i < activeParties.Count; i++) {
-            if (activeParties[i].ContainsPlayer(playerID)) {
-                return activeParties[i];
+        lock (activeParties) {
+            for (int i = 0; i < activeParties.Count; i++) {
+                if (activeParties[i].ContainsPlayer(playerID)) {
+                    return activeParties[i];
+                }
             }
         }
         return null;
