@@ -12,6 +12,7 @@ public class PercentageBuff : StatusEffect {
     }
     main theUpdate;
     private Timer StatChecks = new Timer(2.0); // every 2 seconds
+    private float[] appliedBonus = new float[49];
 
     public PercentageBuff() {
 
@@ -51,6 +52,11 @@ public class PercentageBuff : StatusEffect {
             StatusEffectData statusData = data;
             player.Stats.attributes.Subtract(statusData.addAttributes);
         }
+        for (byte i = 0; i < 49; i++) {
+            if (appliedBonus[i] == 0) continue;
+            ((PlayerEntity)owner).Stats.attributes[(PlayerAttribute)i] -= appliedBonus[i];
+            appliedBonus[i] = 0;
+        }
     }
 
     protected void StatUpdate(PlayerEntity thisPlayer) {
@@ -71,8 +77,9 @@ public class PercentageBuff : StatusEffect {
                         TangibleData.getFloat(thisData.rootJson, PlayerAttributes.attributeTags[i], out StatBufferFill);
                         if (StatBufferFill != 0) {
                             float dataAttribute = thisData.addAttributes[(PlayerAttribute)i];
-                            dataAttribute = dataAttribute * Stacks / 100f * thisPlayer.Stats.attributes[(PlayerAttribute)i];
-                            thisPlayer.Stats.attributes[((PlayerAttribute)i)] += dataAttribute;
+                            dataAttribute = dataAttribute * Stacks / 100f * (thisPlayer.Stats.attributes[(PlayerAttribute)i] - appliedBonus[i]);
+                            thisPlayer.Stats.attributes[((PlayerAttribute)i)] += dataAttribute - appliedBonus[i];
+                            appliedBonus[i] = dataAttribute;
                         } else {
                             continue;
                         }
