@@ -92,6 +92,8 @@ public class PlaceListQuest : QuestScript
 
                             if (completed[i] > required[i])
                                 completed[i] = required[i]; //don't allow higher than necessary
+
+                            quest.customData.set("placed_required_" + i, completed[i]);
                         }
                     }
 
