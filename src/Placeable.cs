@@ -747,7 +747,7 @@ public class Placeable : IAggroTarget, IEventMarker
             {
                 int x = i + area[0].x;
 
-                int y = area[0].y - (int)data.requiredArea.y - 1;
+                int y = area[0].y - (int)data.requiredArea.y;
 
                 Placeable tablePlaceable = world.placeableLayer.GetPlaceable(new Point(x, y));
 
@@ -1064,7 +1064,7 @@ public class Placeable : IAggroTarget, IEventMarker
         for (int tileY = 0; tileY < data.requiredArea.y; tileY++)
         {
             int x = tx - 1;
-            int y = tileY + ty;
+            int y = ty - tileY;
 
             if ((int)world.GetForeground(x, y) == 0 || TileRules.IsSystem(world.GetForeground(x, y)))
                 return false;
@@ -1085,7 +1085,7 @@ public class Placeable : IAggroTarget, IEventMarker
         for (int tileY = 0; tileY < data.requiredArea.y; tileY++)
         {
             int x = tx + (int)data.requiredArea.x;
-            int y = tileY + ty;
+            int y = ty - tileY;
 
             if ((int)world.GetForeground(x, y) == 0 || TileRules.IsSystem(world.GetForeground(x, y)))
                 return false;
