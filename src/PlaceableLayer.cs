@@ -113,7 +113,8 @@ public class PlaceableLayer {
                     p.script.init();
                 }
                 AddToSector(p, p.area[0]);
-                p.world.AddTileInfoFlag(p.area[0].x, p.area[0].y, TileInfo.Placeable);
+                if (p.world != null)
+                    p.world.AddTileInfoFlag(p.area[0].x, p.area[0].y, TileInfo.Placeable);
                 if (p.IsUniversalPlaceable())
                     EGame.i.GetUniversalPlaceables().RegisterPlaceable(p);
             }
@@ -237,7 +238,7 @@ public class PlaceableLayer {
                 }
             }
         }
-        if (index + 1 != placeables.Length)
+        if (index < placeables.Length)
             placeables[index++] = null;
     }
 
@@ -256,7 +257,7 @@ public class PlaceableLayer {
                 }
             }
         }
-        if (index + 1 != placeables.Length)
+        if (index < placeables.Length)
             placeables[index++] = null;
     }
 
@@ -280,6 +281,7 @@ public class PlaceableLayer {
 
         placeableHomes.Remove(placeable.area[0].GetHash());
         RemoveFromSector(placeable, placeable.area[0]);
+        awakePlaceables.Remove(placeable);
         placeable.world.RemoveTileInfoFlag(placeable.area[0].x, placeable.area[0].y, TileInfo.Placeable);
         for (int i = 0; i < placeable.area.Length; i++) {
             placeableAreas.Remove(placeable.area[i].GetHash());
@@ -315,6 +317,7 @@ public class PlaceableLayer {
         lock (placeableHomes) {
             placeableHomes.Remove(placeable.area[0].GetHash());
             RemoveFromSector(placeable, placeable.area[0]);
+            awakePlaceables.Remove(placeable);
             placeable.world.RemoveTileInfoFlag(placeable.area[0].x, placeable.area[0].y, TileInfo.Placeable);
         }
         for (int i = 0; i < placeable.area.Length; i++) {
@@ -322,7 +325,7 @@ public class PlaceableLayer {
         }
 
         if (placeable.data.recoverable && leaveItem == true) {
-            if (!gc.net.IsClient || gc.net.IsServer) {
+            if (gc.net == null || !gc.net.IsClient || gc.net.IsServer) {
                 Item i = new Item();
                 i.TangibleGUID = placeable.data.guid;
                 if (i.getTangibleData().isUnique && placeable.NameTag != null && placeable.SerialID != 0) {
@@ -543,6 +546,7 @@ public class PlaceableLayer {
         }
     }
     public void ForceEndDelay(Placeable placeable) {
+        delaying.Remove(placeable);
         var index = placeableDelaying.IndexOfValue(placeable);
         if (index > -1) {
             placeableDelaying.RemoveAt(index);
