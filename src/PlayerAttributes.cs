@@ -165,7 +165,7 @@ public static string[] attributeName = new string[]
 	{
 		for (int i = 0; i < attributeCount; i++)
 		{
-			this[(PlayerAttribute)i] += attr[(PlayerAttribute)i];
+			this[(PlayerAttribute)i] = attributes[(PlayerAttribute)i] + attr[(PlayerAttribute)i];
 		}
 	}
 
@@ -173,7 +173,7 @@ public static string[] attributeName = new string[]
 	{
 		for (int i = 0; i < attributeCount; i++)
 		{
-			this[(PlayerAttribute)i] -= attr[(PlayerAttribute)i];
+			this[(PlayerAttribute)i] = attributes[(PlayerAttribute)i] - attr[(PlayerAttribute)i];
 		}
 	}
 
@@ -193,8 +193,8 @@ public static string[] attributeName = new string[]
 
 			if (oldOutfitAttributes[key] != newOutfitAttributes[key])
 			{
-				this[key] -= oldOutfitAttributes[key];
-				this[key] += newOutfitAttributes[key];
+				this[key] = attributes[key] - oldOutfitAttributes[key];
+				this[key] = attributes[key] + newOutfitAttributes[key];
 			}
 		}
 	}
