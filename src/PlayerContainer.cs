@@ -74,6 +74,8 @@ public class PlayerContainer
 
 		toolbar.OnEnter();
 
+		statModfiyingItems.Clear();
+
 		for(int i=0; i<gear.Count; ++i)
 		{
 			if (i >= 4 && i <= 8) continue;
@@ -218,7 +220,7 @@ public class PlayerContainer
 				{
 					LoreData lore = EGame.i.getDatabase().getTangible<LoreData>(loreGUID);
 
-					EGame.i.getLocalPlayer().Stats.codex.UnlockLore(lore);
+					player.Stats.codex.UnlockLore(lore);
 				}
 			}
 
@@ -681,7 +683,8 @@ public class PlayerContainer
 						// get the naked suit
 						packData = EGame.i.getDatabase().getTangible<PackData>(naked);
 
-						player.Stats.activePack.OnDeactivate();
+						if (player.Stats.activePack != null)
+							player.Stats.activePack.OnDeactivate();
 					}
 
 					if (player.Stats.activePack != null)
