@@ -575,6 +575,7 @@ public class PlayerControl {
                     player.vel.y = -player.Stats.attributes[PlayerAttribute.Jump];
                     player.OnJump();
                     didJump = true;
+                    remainingGraceJump = 0;
 				}
     		}
 
