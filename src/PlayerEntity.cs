@@ -1079,6 +1079,7 @@ public class PlayerEntity : Humanoid {
         }
 
         grappleState = GrapplingStates.Extending;
+        grappleStartTime = gc.system.Time;
         grappleStartTarget = dest;
         grappleAccel = accel;
         grappleLength = length;
@@ -1555,6 +1556,11 @@ public class PlayerEntity : Humanoid {
 
         Exposurer.ExposureSafeRange = newWorld == EGame.i.getOverworld() ? 0.05f : 1;
 
+        if (currentWorld is EdgeDynamicWorld && Container.getActiveTool() != null)
+        {
+            Container.getActiveTool().OnUnequip();
+        }
+
         base.ChangeWorld(newWorld);
 
         if (currentWorld.worldID != 1)
@@ -1599,13 +1605,6 @@ public class PlayerEntity : Humanoid {
                 }
             }
         }
-
-        if (currentWorld is EdgeDynamicWorld && Container.getActiveTool() != null)
-        {
-            Container.getActiveTool().OnUnequip();
-        }
-
-        base.ChangeWorld(newWorld);
 
         if (currentWorld is EdgeDynamicWorld && Container.getActiveTool() != null)
         {
