@@ -541,6 +541,8 @@ public class PlayerNetwork
                 break;
             case PlayerNetworkMessage.ButtonLeftDown:
                 player.LeftTriggerDown = true;
+                msg.ReadBoolean();
+                msg.ReadPadBits();
                 currentAmmoForTool = msg.ReadByte();
                 UpdateAmmo();
                 break;
@@ -550,16 +552,22 @@ public class PlayerNetwork
                 {
                     player.Container.getActiveTool().OnMouseUp();
                 }
+                msg.ReadBoolean();
+                msg.ReadPadBits();
                 currentAmmoForTool = msg.ReadByte();
                 UpdateAmmo();
                 break;
             case PlayerNetworkMessage.ButtonRightDown:
                 player.RightTriggerDown = true;
+                msg.ReadBoolean();
+                msg.ReadPadBits();
                 currentAmmoForTool = msg.ReadByte();
                 UpdateAmmo();
                 break;
             case PlayerNetworkMessage.ButtonRightUp:
                 player.RightTriggerDown = false;
+                msg.ReadBoolean();
+                msg.ReadPadBits();
                 currentAmmoForTool = msg.ReadByte();
                 UpdateAmmo();
                 break;
