@@ -98,9 +98,11 @@ public class Portal : EoSEntity {
     alternateWorldUUID = reader.ReadString();
     alternateWorldType = (AlternateWorldType)reader.ReadByte();
     alternateWorldInput = reader.ReadString();
+    if (!gc.net.IsClient) EGame.i.getOverworld().portals.Remove(portalID);
     portalID = reader.ReadInt32();
+    if (!gc.net.IsClient) EGame.i.getOverworld().portals[portalID] = this;
 
-    if (portalID > lastPortal) lastPortal = portalID;
+    if (portalID >= lastPortal) lastPortal = portalID + 1;
   }
   
   public override void Flush(BinaryWriter writer) {
