@@ -18,7 +18,7 @@ public class PoweredSelect : PlaceableScript {
     }
     set {
       placeable.customData.set("saveState", value);
-      placeable.currentAnimation = placeable.animations[value.ToString()];
+      SetAnimation();
     }
   }
 
