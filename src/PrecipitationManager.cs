@@ -11,6 +11,11 @@ public class PrecipitationManager {
 
     public void SetWeather(WeatherType weather, float power) {
 
+        if (precipitation != null) {
+            precipitation.Enabled = false;
+            precipitation = null;
+        }
+
         switch (weather) {
 
             case WeatherType.Snow:
