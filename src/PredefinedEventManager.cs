@@ -113,26 +113,19 @@ public class PredefinedEventManager {
 			int sectorHash = EdgeWorld.GetPointHash((ushort)((x / 64) + sectorNeighbourhood[i].x), (ushort) ((y / 64) + sectorNeighbourhood[i].y));
 
 			List<PredefinedEvent> sectorEvents = null;
-			if (awakeEventsBySector.TryGetValue(sectorHash, out sectorEvents)) {
+			if (eventSectors.TryGetValue(sectorHash, out sectorEvents)) {
 				for (int j=0; j<sectorEvents.Count; j++) {
-					sectorEvents[j].lastAwakeTime = Time.time;
+					if (awakeEvents.Contains(sectorEvents[j])) {
+						sectorEvents[j].lastAwakeTime = Time.time;
+					} else {
+						sectorEvents[j].Wake(Time.time);
+						WakeEvent(sectorEvents[j]);
+					}
 					if (intersectingEvents.Length == intersectCount + 1) {
 						Debug.LogError("Predefined event overflow.");
 						break;
 					}
 					intersectingEvents[intersectCount++] = sectorEvents[j];
-				}
-			} else {
-				if (eventSectors.TryGetValue(sectorHash, out sectorEvents)) {
-					for (int j=0; j<sectorEvents.Count; j++) {
-						sectorEvents[j].Wake(Time.time);
-						WakeEvent(sectorEvents[j]);
-						if (intersectingEvents.Length == intersectCount + 1) {
-							Debug.LogError("Predefined event overflow.");
-							break;
-						}
-						intersectingEvents[intersectCount++] = sectorEvents[j];
-					}
 				}
 			}
 		}
