@@ -55,6 +55,7 @@ public class ProxyPowerOnSpawn : PlaceableScript
 					{
                         SpawnCreatures(numberOfCreatures, creatureGUID);
 					}
+					break;
 				}
 
 			}
