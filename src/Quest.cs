@@ -388,7 +388,6 @@ public class Quest : INetworkSubject
 			
 			customData.Receive((NetIncomingMessage)evt.message);
 			
-			if (owner != null)
 			{
 				data = EGame.i.getDatabase().getTangible<QuestData>(questGuid);
 				if(data != null)
@@ -435,6 +434,7 @@ public class Quest : INetworkSubject
 					case QuestGameEvent.EquipItem:
 					case QuestGameEvent.ActivatedItem:
 					case QuestGameEvent.CraftHopperAdded:
+					case QuestGameEvent.CraftHopperRemoved:
 					case QuestGameEvent.ReceivedItem:
 						
 						Item item = new Item();
