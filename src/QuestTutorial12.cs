@@ -42,7 +42,7 @@ public class QuestTutorial12 : QuestScript {
 
 	Timer reloadTimer = new Timer(100000);
     public override void OnUpdate(Quest quest) {
-        if ((lastGoalCompleted < (int)Goals.Use_ReturnToPod && quest.owner.currentWorld == null) || quest.owner.currentWorld.worldID <= 3) return; // do not go past shard
+        if (lastGoalCompleted < (int)Goals.Use_ReturnToPod && (quest.owner.currentWorld == null || quest.owner.currentWorld.worldID <= 3)) return; // do not go past shard
         if (gc.net.IsClient) return;
         if (!spawnedTargets) SpawnTargets(quest);
         GoalSwitch(quest);
