@@ -117,7 +117,7 @@ public class Quests
         QuestData questData = EGame.i.getDatabase().getTangible<QuestData>(guid);
         if (questData == null) return;
 
-        Quest quest = new Quest(questData, 0);
+        Quest quest = new Quest(questData, seed);
         AddQuest(quest, true);
     }
 
