@@ -83,7 +83,7 @@ public class RejuvenationBeam : ComponentBasedTool
                     if (healthBar != null)
                         healthBar.visible = true;
 
-                    owner.EOSWorld.DoRepairTile(hitPoint.x, hitPoint.y, Mathf.Max(healingAmount / 10, 1, 25), true);
+                    owner.EOSWorld.DoRepairTile(hitPoint.x, hitPoint.y, Mathf.Clamp(healingAmount / 10, 1, 25), true);
                 }
                 else
                     if (healthBar != null)
