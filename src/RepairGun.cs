@@ -45,7 +45,8 @@ public class RepairGun : Tool
         if (owner.EOSWorld != null)
             owner.EOSWorld.spriteEffects.addEffect(EffectDepth.Last, healthBar);
 
-        healLaser = owner.EOSWorld.laserManager.AddLaser(EGame.i.getDatabase().getTangible<LaserData>(data.laserFX));
+        if (owner.EOSWorld != null)
+            healLaser = owner.EOSWorld.laserManager.AddLaser(EGame.i.getDatabase().getTangible<LaserData>(data.laserFX));
     }
 
     public override void OnDraw()
@@ -61,7 +62,7 @@ public class RepairGun : Tool
             if (translation.magnitude > repairData.repairMaxDistance)
                 endPosition = translation.normalized * repairData.repairMaxDistance + startLaserPos;
 
-            actuallyHit = HasValidTarget(endPosition);
+            actuallyHit = owner.EOSWorld != null && HasValidTarget(endPosition);
 
             if (healLaser != null)
             {
@@ -129,7 +130,7 @@ public class RepairGun : Tool
 					loopSound = null;
 				}
 				loopSound = gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>("repairGunSoundStop"), owner.pos);
-				loopSound.loop = true;
+				loopSound.loop = false;
 			}
         }
 
@@ -223,6 +224,13 @@ public class RepairGun : Tool
 
         healthBar.done = true;
         healthBar = null;
+
+        if (loopSound != null)
+        {
+            loopSound.Stop();
+            loopSound = null;
+        }
+        wasLeftTriggerDown = false;
 
         toolRenderer.clear();
     }
