@@ -229,7 +229,7 @@ public class Research
 
             for (int i = 0; i < len; i++)
             {
-                AddXP((KnowledgeCategory)i, (uint)reader.ReadInt32(), false, schematicList);
+                knowledgeXP[i] = (uint)Mathf.Clamp((uint)reader.ReadInt32() + knowledgeXP[i], 0, sortedKnowledgeData[i][sortedKnowledgeData[i].Count - 1].xpRequirement);
 
                 int index = GetCurrentIndex((KnowledgeCategory)i);
                 for (int j = 0; j < index; j++)
