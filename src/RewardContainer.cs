@@ -45,6 +45,7 @@ public class RewardContainer
 					{
 						rejectedAmmoRewards.Add(new Item { TangibleGUID = rewards[i].TangibleGUID, Charges = rewards[i].Charges - canHoldCount });
 					}
+					canHoldCount = Math.Min(rewards[i].Charges, canHoldCount);
 					player.insertItem(rewards[i], true);	//ammo container items dont work like this server side so force them
 					if (gc.net.IsClient)
 					{
