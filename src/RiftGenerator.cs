@@ -294,10 +294,10 @@ public class RiftGenerator
 			}
 			if (flag)
 			{
-				break;
+				return true;
 			}
 			position.y += 1f;
 		}
-		return true;
+		return false;
 	}
 }
