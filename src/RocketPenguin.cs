@@ -104,11 +104,14 @@ public class RocketPenguin : BaseCreature
         {
             return;
         }
-        jumpSetting = jumpSettings[jumpTypeIndex];
-        jumpSetting.forwardPower += rand.Next(-2, 3);
-        jumpSetting.jumpPower += rand.Next(-5, 5);
+        JumpSetting baseSetting = jumpSettings[jumpTypeIndex];
+        jumpSetting = new JumpSetting(){
+            maxVel = baseSetting.maxVel,
+            forwardPower = baseSetting.forwardPower + rand.Next(-2, 3),
+            jumpPower = baseSetting.jumpPower + rand.Next(-5, 5)
+        };
         jumpSetting.direction = direction;
-        jumpSettings[jumpTypeIndex].set(scriptedEntity);
+        jumpSetting.set(scriptedEntity);
         SetAnimation("StandTall");
         PlaySound("RocketPackStart", true);
         PlayLoop("RocketPackBoost");
