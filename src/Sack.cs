@@ -121,9 +121,13 @@ public class Sack
 		{
 			Item item = checkItems[i];
 			TangibleData tangibleData = item.getTangibleData();
-			if (this.items[i].Equals(item) && this.items[i].Charges + item.Charges < tangibleData.maxStack)
+			for (int k = 0; k < activeCount; k++)
 			{
-				num--;
+				if (this.items[k].Equals(item) && this.items[k].Charges + item.Charges < tangibleData.maxStack)
+				{
+					num--;
+					break;
+				}
 			}
 		}
 		int num2 = 0;
@@ -284,7 +288,7 @@ public class Sack
 				this.items[i].Empty(true);
 			}
 		}
-		return false;
+		return number <= 0;
 	}
 
 	public void Load(BinaryReader reader)
