@@ -148,7 +148,9 @@ public class SkiffPad : PlaceableScript
             UIManager.SendPlaceableMessage(placeable, "UpdateSkiffInfo", info);
         }
 
-        item.Empty(true);
+        if (item.Charges == 1)
+            item.Empty(true);
+        else item.Charges--;
     }
 
     public override string GetHoverText()
@@ -253,9 +255,6 @@ public class SkiffPad : PlaceableScript
                 if (!skiffFeed.isEmpty() && skiffFeed.getTangibleData() is DungeonData)
                 {
                     this.Apply(skiffFeed);
-                    if (skiffFeed.Charges == 1)
-                        skiffFeed.Empty(true);
-                    else skiffFeed.Charges--;
                 }
                 break;
 
