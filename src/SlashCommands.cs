@@ -236,7 +236,7 @@ public partial class SlashCommands
 
 			return "Global schematic learned (reset): " + guid;
 		}
-		else if(command.StartsWith("/npcreset") && tokens.Length == 2)
+		else if(command.StartsWith("/npcreset ") && tokens.Length == 2)
 		{
 			string custom = tokens[1];
 			NPC npc = EGame.i.getOverworld().npcManager.GetRegisteredNPCByGUID(custom);
@@ -423,7 +423,7 @@ public partial class SlashCommands
 					        " (Invalid Positions: " + (num - spawned)+ ")");
 			}
 		}
-		else if(command.StartsWith("/create") && tokens.Length >= 2)
+		else if(command.StartsWith("/create ") && tokens.Length >= 2)
 		{
 			SchematicData data = EGame.i.getDatabase().getTangible<SchematicData>(tokens[1]);
 			if(data == null)
