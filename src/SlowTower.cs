@@ -25,6 +25,21 @@ public class SlowTower : TowerScript
         sprite = new Animation(new AnimationSheet("r3_175_tower_Radio_metal", 64, 64, "gun"), 0.11f, new int[] { 0, 1, 2, 3, 4, 5 }, false);
     }
 
+    public override void OnDestroy(TowerHardpoint hardpoint)
+    {
+        for (int i = 0; i < nearCreatures.Length; i++)
+        {
+            if (nearCreatures[i] == null)
+                break;
+
+            if (nearCreatures[i].oldMaxVel != Vector2.zero)
+            {
+                nearCreatures[i].maxVel = nearCreatures[i].oldMaxVel;
+                nearCreatures[i].oldMaxVel = Vector2.zero;
+            }
+        }
+    }
+
     public override void OnUpdate(TowerHardpoint hardpoint)
     {
         for (int i = 0; i < nearCreatures.Length; i++)
@@ -35,7 +50,7 @@ public class SlowTower : TowerScript
             if (nearCreatures[i].entityTypeID != (int)EntityType.Creature)
                 continue;
 
-            if ( nearCreatures[i].oldMaxVel != Vector2.zero)
+            if (applyEffectTimer.expired() && nearCreatures[i].oldMaxVel != Vector2.zero)
             {
                 nearCreatures[i].maxVel = nearCreatures[i].oldMaxVel;
                 nearCreatures[i].oldMaxVel = Vector2.zero;
@@ -78,7 +93,7 @@ public class SlowTower : TowerScript
 
                     Creature creature = nearCreatures[i] as Creature;
 
-                    if (creature.oldMaxVel != Vector2.zero)
+                    if (creature.oldMaxVel == Vector2.zero)
                     {
                         creature.oldMaxVel = creature.maxVel;
                         if (hardpoint.UpgradeValue == 1) creature.maxVel *= 0.25f;
