@@ -32,7 +32,7 @@ public class Sound
 
     public SoundInstance Play2D(string path, float volume)
     {
-        SoundInstance sound = new SoundInstance() { path = path, Volume = volume };
+        SoundInstance sound = new SoundInstance() { path = path, Volume = volume, SpatialBlend = 0 };
         if (SettingsInitializer.server) return sound;
 
         newSounds.Enqueue(sound);
