@@ -170,6 +170,7 @@ public class SpikeSphereAttack : FState<BaseCreature>
                 fsm.ChangeState(SpikeSphereDazed.i);
             }
         }
+        entity.lastTrace = default(TraceResult);
     }
 
     public void check(FSM<BaseCreature> fsm, SpikeSphere entity, Entity other)
