@@ -112,7 +112,7 @@ public class SpriteText
 
                         font.image.drawTile(position.x + (i * sX * font.spacingAdjustment),
                                             position.y + adjust,
-                                            SpriteTextManager.charMap[c],
+                                            c < SpriteTextManager.charMap.Length ? SpriteTextManager.charMap[c] : 0,
                                             font.characterWidth,
                                             font.characterHeight,
                                             false,
@@ -141,7 +141,7 @@ public class SpriteText
 
                         font.image.drawTile(position.x + (i * sX * font.spacingAdjustment) - fForRemove,
                                               position.y + adjust,
-                                              SpriteTextManager.charMap[c],
+                                              c < SpriteTextManager.charMap.Length ? SpriteTextManager.charMap[c] : 0,
                                               font.characterWidth,
                                               font.characterHeight,
                                               false,
