@@ -231,8 +231,7 @@ public class StatusEffectManager
 
         if (gearEffect == true)
             this.gearEffects[index] = effect;
-
-        if (data.positiveEffect)
+        else if (data.positiveEffect)
             positiveEffects[index] = effect;
         else
             negitiveEffects[index] = effect;
@@ -267,7 +266,7 @@ public class StatusEffectManager
     private bool HasFromCategory(StatusEffectData data)
     {
         if (data.NoCategory())
-            return true;
+            return false;
 
         if (data.positiveEffect)
         {
@@ -326,6 +325,12 @@ public class StatusEffectManager
         if (index == -1)
             return null;
 
+        if (toOverrides.data.positiveEffect != data.positiveEffect)
+            index = GetEmptyIndex(data.positiveEffect);
+
+        if (index == -1)
+            return null;
+
         if (!RemoveEffect(toOverrides, true))
             return null;
 
@@ -372,7 +377,7 @@ public class StatusEffectManager
                 if (data == null)
                     return false;
 
-                StatusEffect effect = this.CreateEffect((int)armorData.gearSlot,applier,data);
+                StatusEffect effect = this.CreateEffect((int)armorData.gearSlot,applier,data,true);
                 if (effect != null)
                 {
                     effect.Ready(this.owner);
@@ -453,7 +458,7 @@ public class StatusEffectManager
             if (positiveEffects[i] == null) continue;
             if (positiveEffects[i] == effect)
             {
-                if (stomp == true || effect.data.maxStack != 0 && effect.GetStacks() <= 1)
+                if (stomp == true || effect.data.maxStack == 0 || effect.GetStacks() <= 1)
                 {
                     this.positiveEffects[i].Removed();
                     this.InformRemovedEffect(effect);
@@ -475,7 +480,7 @@ public class StatusEffectManager
             if (negitiveEffects[i] == effect)
             {
                 
-                if (stomp == true || effect.data.maxStack != 0 && effect.GetStacks() <= 1)
+                if (stomp == true || effect.data.maxStack == 0 || effect.GetStacks() <= 1)
                 {
                     this.negitiveEffects[i].Removed();
                     this.InformRemovedEffect(effect);
@@ -488,6 +493,7 @@ public class StatusEffectManager
                     this.FireEvent(StatusEffectUpdateEvent.Update, effect);
                 }
 
+                return true;
             }
         }
 
