@@ -106,7 +106,8 @@ public class SteeringBehaviours
 
                 // Normzlize then devide by the length of ToAgent
                 // to force a bigger force away from closer neighbours.
-                SteeringForce += ToAgent.normalized / ToAgent.magnitude;
+                if (ToAgent.sqrMagnitude > 0)
+                    SteeringForce += ToAgent.normalized / ToAgent.magnitude;
             }
         }
 
