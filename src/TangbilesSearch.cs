@@ -162,7 +162,7 @@ public class TangbilesSearch : GUITabHandler
 			}
 			GUI.color = Color.white;
 			GUILayout.EndScrollView();
-			GUILayout.EndHorizontal();
+			GUILayout.EndVertical();
 			GUILayout.FlexibleSpace();
 			if(GUILayout.Button("Search Again"))
 			{
