@@ -40,6 +40,7 @@ public class ThreadEvents {
 		
 		for( int i = 0; i < ( byte ) Threads.Count; i++ ) {
 			threads[i] = null;
+			if( i != 0 && wait[ i ] != null ) wait[ i ].Set();
 		}
 		
 	}
