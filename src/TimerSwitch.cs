@@ -44,6 +44,7 @@ public class TimerSwitch : PlaceableScript {
             ArrayPositionBuffer = 0;
 
         ArrayPosition = ArrayPositionBuffer;
+        TimeForSwitch.set(TimeSignatures[ArrayPosition]);
         ArrayPositionBuffer++;
     }
 }
