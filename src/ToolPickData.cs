@@ -202,6 +202,10 @@ public class ToolPickData : ToolData
             this.foreUranium = this.foreNatural;
         if (!getFloat( rootJson, "foreRadium", out this.foreRadium ))
             this.foreRadium = this.foreNatural;
+        if (!getFloat( rootJson, "foreDarkMatter", out this.foreDarkMatter ))
+            this.foreDarkMatter = this.foreNatural;
+        if (!getFloat( rootJson, "forePromethium", out this.forePromethium ))
+            this.forePromethium = this.foreNatural;
         if (!getFloat( rootJson, "backDirt", out this.backDirt ))
             this.backDirt = this.backNatural;
         if (!getFloat( rootJson, "backRock", out this.backRock ))
@@ -222,6 +226,10 @@ public class ToolPickData : ToolData
             this.backUranium = this.backNatural;
         if (!getFloat( rootJson, "backRadium", out this.backRadium ))
             this.backRadium = this.backNatural;
+        if (!getFloat( rootJson, "backDarkMatter", out this.backDarkMatter ))
+            this.backDarkMatter = this.backNatural;
+        if (!getFloat( rootJson, "backPromethium", out this.backPromethium ))
+            this.backPromethium = this.backNatural;
 
         // structurals
         if (!getFloat( rootJson, "foreStructDirt", out this.foreStructDirt ))
@@ -244,6 +252,8 @@ public class ToolPickData : ToolData
             this.foreStructUranium = this.foreStructural;
         if (!getFloat( rootJson, "foreStructRadium", out this.foreStructRadium ))
             this.foreStructRadium = this.foreStructural;
+        if (!getFloat( rootJson, "foreStructDarkMatter", out this.foreStructDarkMatter ))
+            this.foreStructDarkMatter = this.foreStructural;
         if (!getFloat( rootJson, "foreStructPromethium", out this.foreStructPromethium ))
             this.foreStructPromethium = this.foreStructural;
         if (!getFloat( rootJson, "forStructArtificalAutomation", out this.forStructArtificalAutomation ))
@@ -340,6 +350,8 @@ public class ToolPickData : ToolData
             this.backStructUranium = this.backStructural;
         if (!getFloat( rootJson, "backStructRadium", out this.backStructRadium ))
             this.backStructRadium = this.backStructural;
+        if (!getFloat( rootJson, "backStructDarkMatter", out this.backStructDarkMatter ))
+            this.backStructDarkMatter = this.backStructural;
         if (!getFloat( rootJson, "backStructPromethium", out this.backStructPromethium ))
             this.backStructPromethium = this.backStructural;
         if (!getFloat( rootJson, "backStructArtificalAutomation", out this.backStructArtificalAutomation ))
