@@ -38,7 +38,7 @@ public class TransmutePlatform : BaseCreature
 		TangibleData input = EGame.i.getDatabase().getTangible<TangibleData>(this.inputGUID);
 		TangibleData output = EGame.i.getDatabase().getTangible<TangibleData>(this.outputGUID);
 		Item inputItem = new Item {TangibleGUID = input.guid, Charges = 1};
-		Item outputItem = new Item {TangibleGUID = output.guid, Charges = 1};
+		Item outputItem = new Item {TangibleGUID = output == null ? string.Empty : output.guid, Charges = 1};
 
 		int hasItemTotal = activator.Container.inventory.getTotal(inputItem);
 
@@ -66,7 +66,7 @@ public class TransmutePlatform : BaseCreature
 		Debug.Log("Recalc Has (Capped) " + hasItemTotal);
 
 		outputItem.Charges = proposedUseCount;
-		if(activator.Container.inventory.CanReceive(outputItem)) {
+		if(output == null || activator.Container.inventory.CanReceive(outputItem)) {
 			activator.Container.inventory.RemoveCraftingItems(inputItem, hasItemTotal);
 			activator.Container.inventory.Insert(outputItem, true, true);
 			this.maxUses -= proposedUseCount;
