@@ -122,7 +122,7 @@ public class TransmuteRift : RiftBehaviour
 				Quest quest = this.activePlayers[i].Stats.quests.GetActiveQuest(this.questGUID);
 				if(quest == null) continue;
 
-				if(this.inputGUID == string.Empty) {
+				if(this.maxUses <= 0) {
 					quest.SetState(QuestState.Complete);
 					this.activePlayers[i].Stats.quests.CompleteQuest(quest);
 				} else {
