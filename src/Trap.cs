@@ -188,7 +188,7 @@ public class Trap : PlaceableScript
 			this.UpdateAnimation("cooldown");
 		}
 
-		int syncAverage = (int)(this.activeTime + this.resetTime);
+		int syncAverage = Mathf.Max(1, (int)(this.activeTime + this.resetTime));
 
 		if(((int)(gc.system.Time + this.delayTime)) % (syncAverage) > this.activeTime) {
 			//Reset with anim
