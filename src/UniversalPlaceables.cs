@@ -53,6 +53,11 @@ public class UniversalPlaceables : INetworkSubject
             {
               
                 placeable.uniWorldID = placeable.world.worldID;
+                int flatIndex = this.placeables.IndexOf(placeables[i]);
+                if (flatIndex >= 0)
+                {
+                    this.placeables[flatIndex] = placeable;
+                }
                 placeables[i] = placeable;
                 return true;
             }
