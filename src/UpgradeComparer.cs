@@ -7,6 +7,10 @@ public class UpgradeComparer : IComparer<UpgradeData>
         string[] xGUID = x.guid.Split('_');
         string[] yGUID = y.guid.Split('_');
 
+        if (xGUID[2] == "basic" && yGUID[2] == "basic")
+        {
+            return 0;
+        }
         if (yGUID[2] == "basic")
         {
             return -1;
