@@ -145,7 +145,7 @@ public class UpgradePodium : PlaceableScript
 
     bool Powered()
     {
-        return parentPredefinedEvent.IsComplete();
+        return parentPredefinedEvent != null && parentPredefinedEvent.IsComplete();
     }
 
     public override bool CanRemove(PlayerEntity remover)
@@ -155,7 +155,7 @@ public class UpgradePodium : PlaceableScript
 
     public override bool CanActivate()
     {
-        return parentPredefinedEvent.IsComplete();
+        return parentPredefinedEvent != null && parentPredefinedEvent.IsComplete();
     }
 
     public override void OnActivate(PlayerEntity activator)
