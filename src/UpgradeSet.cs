@@ -140,7 +140,7 @@ public class UpgradeSet
             }
         }
 
-        if (!gc.net.IsClient && player != null)
+        if (!loading && !gc.net.IsClient && player != null)
         {
             player.Stats.quests.SendGameEvent(QuestGameEvent.ReceivedTechUpgrade, new object[] { upgradeIndex, upgrade });
         }
@@ -187,7 +187,7 @@ public class UpgradeSet
                         {
                             schematicList.Learn(data.gifts[i]);
                         }
-                    } else
+                    } else if (!loading)
                     {
                         Item item = new Item();
                         item.TangibleGUID = data.gifts[i];
