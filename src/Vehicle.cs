@@ -393,9 +393,9 @@ public class Vehicle : ScriptedEntity
                         {
                             AddPassenger(player, i);
                         }
+                        passengerUUIDs[i] = 0;
                     }
                 }
-                passengerUUIDs[i] = 0;
             }
         }
 
@@ -1018,7 +1018,7 @@ public class Vehicle : ScriptedEntity
                 newAnim.rewind();
             currentAnimationIndex = animationIndex;
             currentAnim = newAnim;
-            foreach (KeyValuePair<string, Animation> entry in anims) SetAnimation(entry.Key);
+            foreach (KeyValuePair<string, Animation> entry in anims) if (entry.Value == newAnim && backgroundAnims.ContainsKey(entry.Key)) currentBackgroundAnim = backgroundAnims[entry.Key];
         }
     }
     
