@@ -72,7 +72,13 @@ public class WebPanel
 
         if (fullpath.StartsWith("/")) removeStartingSlashLength = 1;
 
-        string path = gc.system.appDataPath + SystemConfiguration.dataSlash + fullpath.Substring(removeStartingSlashLength, fullpath.LastIndexOf("/") - 1);
+        if (fullpath.Contains(".."))
+        {
+            p.writeFailure();
+            return;
+        }
+
+        string path = gc.system.appDataPath + SystemConfiguration.dataSlash + fullpath.Substring(removeStartingSlashLength, System.Math.Max(0, fullpath.LastIndexOf("/") - removeStartingSlashLength));
         string filename = fullpath.Substring(fullpath.LastIndexOf("/") + 1);
 
         if (File.Exists(path + "/" + filename))
