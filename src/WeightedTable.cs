@@ -38,7 +38,7 @@ public class WeightedTable<T>
     {
         for (int i = 0; i < values.Length; i++)
         {
-            if (value.GetHashCode() == values[i].GetHashCode())
+            if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(values[i], value))
             {
                 weights[i] = weight;
                 break;
@@ -52,7 +52,7 @@ public class WeightedTable<T>
     {
         for (int i = 0; i < values.Length; i++)
         {
-            if (value.GetHashCode() == values[i].GetHashCode())
+            if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(values[i], value))
             {
                 return weights[i];
             }
@@ -65,9 +65,10 @@ public class WeightedTable<T>
     {
         for (int i = 0; i < values.Length; i++)
         {
-            if (value.GetHashCode() == values[i].GetHashCode())
+            if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(values[i], value))
             {
                 values[i] = default(T);
+                weights[i] = 0;
                 break;
             }
         }
