@@ -52,6 +52,7 @@ public class WillerWander : FState<BaseCreature>
     {
         if (other.entityTypeID == willerworm.TargetEntityTypeID)
         {
+            willerworm.SetMostHated(other as IAggroTarget);
             fsm.ChangeState(WillerFollow.i);
         }
     }
