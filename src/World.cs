@@ -195,6 +195,8 @@ public class World
                 this._deferredAdd[i].currentWorld = this;
                 this.OnAddedEntity(_deferredAdd[i]);
                 this.entities.Add(this._deferredAdd[i]);
+                if (this._deferredAdd[i].name != null)
+                    this.namedEntities[this._deferredAdd[i].name] = this._deferredAdd[i];
             }
             for (int i = 0; i < this._deferredKill.Count; i++)
             {
@@ -310,7 +312,7 @@ public class World
                     for (int i = 0; i < cellEntities.Count; i++)
                     {
                         // if they touch and we did not process them already
-                        if (entity.touches(cellEntities[i]) && !_checked.Contains(cellEntities[i].id))
+                        if (cellEntities[i] != entity && entity.touches(cellEntities[i]) && !_checked.Contains(cellEntities[i].id))
                         {
                             _checked.Add(cellEntities[i].id);
                             Entity.checkPair(entity, cellEntities[i]);
@@ -365,7 +367,7 @@ public class World
                 {
                     if (entity == exclude) { continue; }
                     if (entity._killed) { continue; }
-                    if (entity.inside(new Vector2(cx, cy), false))
+                    if (entity.inside(new Vector2(cx, cy), false) && Array.IndexOf(list, entity, 0, index) < 0)
                     {
                         list[index++] = entity;
                         if (index == list.Length)
@@ -548,7 +550,7 @@ public class World
                     {
                         if (entity == exclude) { continue; }
                         if (entity._killed) { continue; }
-                        ang = Mathf.Atan2(entity.pos.y - (position.y), entity.pos.x - (position.x)) * Mathf.Rad2Deg + buOff;
+                        ang = Mathf.Repeat(Mathf.Atan2(entity.pos.y - (position.y), entity.pos.x - (position.x)) * Mathf.Rad2Deg + buOff - angleStart, 360f) + angleStart;
 
                         if (!coneChecked.Contains(entity.id))
                         {
@@ -579,7 +581,7 @@ public class World
 
                                     if (!coneChecked.Contains(entity.id))
                                     {
-                                        ang = Mathf.Atan2(target.y - (position.y), target.x - (position.x)) * Mathf.Rad2Deg + buOff;
+                                        ang = Mathf.Repeat(Mathf.Atan2(target.y - (position.y), target.x - (position.x)) * Mathf.Rad2Deg + buOff - angleStart, 360f) + angleStart;
                                         if (ang > angleStart && ang < angleEnd)
                                         {
                                             if (((target - position)).sqrMagnitude <= range * range)
@@ -691,7 +693,7 @@ public class World
 
     private static long HashKey(int x, int y)
     {
-        return x | y;
+        return ((long)x << 32) | (uint)y;
     }
 
     public static void getRandomValidLocations(Rect bounds, int amount, bool top, OnValidatePoint onValidatePoint, int seed = 0)
