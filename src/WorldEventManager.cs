@@ -85,8 +85,11 @@ public class WorldEventManager
     {
         if (reader.ReadBoolean())
         {
-            CreateWorldEvent(reader.ReadString());
-            activeWorldEvent.Load(reader);
+            WorldEvent worldEvent = CreateWorldEvent(reader.ReadString());
+            if (worldEvent != null)
+                worldEvent.Load(reader);
+            else
+                new CustomData().Load(reader);
         }
     }
 }
