@@ -229,14 +229,12 @@ public class WorldGenerator
                         if (!outpostWorlds.ContainsKey(outpostFile))
                         {
                             Debug.LogError("Couldn't find outpost for '" + evt.guid + "' expecting: " + outpostFile);
-                            current = current.Next;
                             continue;
                         }
                         y += evt.outpostDepthOffsets[rand];
                         outpostWorld = outpostWorlds[outpostFile];
                         if (outpostWorld == null)
                         {
-                            current = current.Next;
                             continue;
                         }
                         eventWidth = outpostWorld.width;
@@ -462,7 +460,7 @@ public class WorldGenerator
                     for (int j = 0; j < data.requiredArea.y; j++)
                     {
                         int x = i + point.x;
-                        int y = j + point.y;
+                        int y = 1 + j + point.y - (int)data.requiredArea.y;
                         if (terrain[y, x].background == TerrainType.Empty)
                         {
                             terrain[y, x].background = TerrainType.Rock;
@@ -636,8 +634,7 @@ public class WorldGenerator
                         {
                             continue;
                         }
-                        y += (int)dataFromPointer.requiredArea.y - 1;
-                        placeable = this.AddPlaceable(dataFromPointer.guid, new Point(x, y), false);
+                        placeable = this.AddPlaceable(dataFromPointer.guid, new Point(x, y + (int)dataFromPointer.requiredArea.y - 1), false);
                         if (placeable != null)
                         {
                             placeable.flipped = this.alu.Next(0, 100) > 50;
