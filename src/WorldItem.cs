@@ -244,6 +244,7 @@ public class WorldItem : EoSEntity{
 						worldItemsByPoint[pointHash][a].item.Charges += worldItemsByPoint[pointHash][b].item.Charges;
 						worldItemsByPoint[pointHash][b].item.Charges = 0;
 						worldItemsByPoint[pointHash][b].kill();
+						worldItemsByPoint[pointHash].RemoveAt(b--);
 					}
 				}
 			}
