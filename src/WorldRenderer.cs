@@ -46,10 +46,12 @@ public class WorldRenderer
         uvPosition.y += fudge;
         uvScale.x -= fudge * 2f;
         uvScale.y -= fudge * 2f;
-        uvs.Add(new Vector2(uvPosition.x, 1f - uvPosition.y));
-        uvs.Add(new Vector2(uvPosition.x + uvScale.x, 1f - uvPosition.y));
-        uvs.Add(new Vector2(uvPosition.x + uvScale.x, 1f - (uvPosition.y + uvScale.y)));
-        uvs.Add(new Vector2(uvPosition.x, 1f - (uvPosition.y + uvScale.y)));
+        float uLeft = flipped ? uvPosition.x + uvScale.x : uvPosition.x;
+        float uRight = flipped ? uvPosition.x : uvPosition.x + uvScale.x;
+        uvs.Add(new Vector2(uLeft, 1f - uvPosition.y));
+        uvs.Add(new Vector2(uRight, 1f - uvPosition.y));
+        uvs.Add(new Vector2(uRight, 1f - (uvPosition.y + uvScale.y)));
+        uvs.Add(new Vector2(uLeft, 1f - (uvPosition.y + uvScale.y)));
         verts.Add(new Vector3(bottomLeft.x, bottomLeft.y));
         verts.Add(new Vector3(bottomRight.x, bottomRight.y));
         verts.Add(new Vector3(topRight.x, topRight.y));
