@@ -33,11 +33,13 @@ public class WorldSave {
 
         //peeps sub files
         DirectoryInfo directory = new DirectoryInfo(gc.system.appDataPath + "worlds/" + save.name);
+        if (directory.Exists) {
         FileInfo[] subFiles = directory.GetFiles();
         foreach (FileInfo info in subFiles) {
             info.Delete();
         }
         Directory.Delete(gc.system.appDataPath + "worlds/" + save.name, true);
+        }
         
         return true;
     }
@@ -63,6 +65,10 @@ public class WorldSave {
         bool deletedOld = false;
         for (int i = 0; i < files.Length; i++) {
             BinaryReader reader = new BinaryReader(File.OpenRead(files[i]));
+            if (reader.BaseStream.Length < 2) {
+                reader.Close();
+                continue;
+            }
             ushort v = reader.ReadUInt16();
             reader.Close();
             if (v < 27) {
