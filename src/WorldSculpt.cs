@@ -180,12 +180,16 @@ public class WorldSculpt {
 
   private void DoFeature(bool top, int sideIndex, Planetoid planetoid, Vector2 start) {
     if(top) {
-        planetoidTopFeatures.Add(start);
+        lock(planetoidTopFeatures) {
+          planetoidTopFeatures.Add(start);
+        }
       }
 
 
-    planetoidInsideFeatures.Add(planetoid.getInner().verts[sideIndex]);
-    planetoidInsideFeatures.Add(planetoid.getDeep().verts[sideIndex]);
+    lock(planetoidInsideFeatures) {
+      planetoidInsideFeatures.Add(planetoid.getInner().verts[sideIndex]);
+      planetoidInsideFeatures.Add(planetoid.getDeep().verts[sideIndex]);
+    }
   }
 
 
@@ -380,7 +384,9 @@ public class WorldSculpt {
     for(int i = 0; i < polygon.sides; i++) {
       Planetoid planetoid = magnetosphere.getPlanetoid((int)polygon.verts[i].x, (int)polygon.verts[i].y);
       if(planetoid == null || planetoid.getBelt().GetPointDepth(polygon.verts[i]) < 0) {
-        planetoidFloatFeatures.Add(polygon.verts[i]);
+        lock(planetoidFloatFeatures) {
+          planetoidFloatFeatures.Add(polygon.verts[i]);
+        }
       }
     }
   }
