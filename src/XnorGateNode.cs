@@ -18,14 +18,14 @@ public class XnorGateNode : PIOSBehaviour
         if (linkNickName != "TWO" && linkNickName != "ONE" && linkNickName != "TRUE")
             return;
 
-        if (!node.IsInputPowered("TWO"))
+        if (!node.IsInputPowered("TRUE"))
         {
             node.SetPoweredOutput("OUT", false);
             node.SetPowered(false);
             return;
         }
 
-        if (node.IsInputPowered("ONE") == node.IsInputPowered("TRUE"))
+        if (node.IsInputPowered("ONE") == node.IsInputPowered("TWO"))
         {
             node.SetPoweredOutput("OUT", true);
             node.SetPowered(true);
