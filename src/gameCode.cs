@@ -913,15 +913,16 @@ public class CraftListQuest : QuestScript
         if (itemGUIDs == null)
         {
             GoalSetup(quest);
+            if (itemGUIDs == null) return;
         }
 
         if (gc.net.IsClient) return;
 
+        if (quest.State == QuestState.Complete || quest.State == QuestState.Failed) return;
+
         CheckComplete(quest);
 
         if (timeLeft < 0) return;
-
-        if (quest.State == QuestState.Complete || quest.State == QuestState.Failed) return;
 
         if (updateTimer.expired())
         {
@@ -1169,6 +1170,7 @@ public class CraftQuest : QuestScript
         if (schem == null)
         {
             Debug.Log(f.S.A.jn(-1639525152));
+            return;
         }
         Item item = new Item()
         {
