@@ -159,7 +159,7 @@ public class nProjectile : Entity
 
                 DoDamage(hitEntity);
                 wasDestroyed = configuration.destroyOnEntityHit;
-                return wasDestroyed;
+                return !wasDestroyed;
             });
         }
         if (wasDestroyed)
