@@ -48,4 +48,20 @@ public class ItemsTests
 			Customizations.femaleHairs.Clear(); Customizations.accessories.Clear(); Customizations.hairColors.Clear();
 		}
 	}
+
+	[Fact]
+	public void AvatarListKeepsItsAvatarsBesideAnEmptySaveFile()
+	{
+		ContentTests.ShippedGame();
+		System.Environment.SetEnvironmentVariable("HOME", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "eos-avatars-" + System.Guid.NewGuid().ToString("N")));
+		gc.system = new UnityEngine.GameObject().AddComponent<uSystem>();
+		string saves = gc.system.appDataPath + "saves/";
+		System.IO.Directory.CreateDirectory(saves);
+		System.IO.File.WriteAllBytes(saves + "Broken.save", new byte[0]);
+		var ada = new AvatarSave { name = "Ada", head = "", hair = "", hairColor = "", accessory = "" };
+		Assert.True(AvatarSave.SaveToStream(new System.IO.BinaryWriter(System.IO.File.OpenWrite(saves + "Ada.save")), ada));
+		AvatarSave[] list = AvatarSave.LoadAvatars();
+		Assert.NotNull(list);
+		Assert.Equal("Ada", Assert.Single(list).name);
+	}
 }
