@@ -22,7 +22,7 @@ public class EventWaitTime : PredefinedEventStageScript
 		
 	public override void OnInit(PredefinedEvent evt)
 	{
-		waitTime = evt.GetCurrentStage().GetIntField("waitTime");
+		waitTime = evt.GetCurrentStage().GetFloatField("waitTime");
 		targetName = evt.GetCurrentStage().GetStringField("targetName");
 		
 		timeRemaining = waitTime;
