@@ -139,4 +139,12 @@ public class WorldThingsTests
 		}
 		finally { ItemSlot.UnregisterSlot("processor-in"); ItemSlot.UnregisterSlot("processor-out"); }
 	}
+
+	[Fact]
+	public void FabricatorWithoutAllowedBiomesCanBePlaced()
+	{
+		Game(true);
+		var fabricator = new FabricatorData(LitJson.JsonMapper.ToObject("{\"guidstring\":\"Fab\",\"type\":\"fabricator\",\"name\":\"Fabricator\"}"));
+		Assert.True(fabricator.CanPlace(null, EGame.i.getOverworld(), 10, 10));
+	}
 }
