@@ -4,7 +4,7 @@ using UnityEngine;
 public class LineMath {
 	public static float DistanceFromRay(Vector2 orgin, Vector2 direction, Vector2 point) {
 		// BAD!!! Creates a new vector struct for each point.
-		return DistanceFromLine(orgin, orgin + direction, point);
+		return Mathz.DistanceFromRay(orgin, direction, point);
 	}
 
 	public static float DistanceFromLine(Vector2 v, Vector2 w, Vector2 p) {
