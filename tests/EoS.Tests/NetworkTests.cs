@@ -48,4 +48,40 @@ public class NetworkTests
 			server.stop();
 		}
 	}
+
+	[Fact]
+	public void AnItemEmptiedOnOneSideArrivesEmpty()
+	{
+		ContentTests.ShippedGame();
+		gc.system = new UnityEngine.GameObject().AddComponent<uSystem>();
+		gc.system.gameClass = "EGame";
+		var probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+
+		var atServer = new BlockingCollection<NetworkEvent>();
+		var atClient = new BlockingCollection<NetworkEvent>();
+		var server = new Server(port, atServer.Add) { readyForClients = true };
+		var client = new Client("127.0.0.1", port, atClient.Add);
+		try
+		{
+			Assert.True(atClient.TryTake(out NetworkEvent connected, 5000));
+			NetOutgoingMessage msg = client.client.CreateMessage(0);
+			msg.Write((byte)NetworkPacketType.Event);
+			Item.ItemEmpty.Send(msg);
+			client.client.SendMessage(msg, NetDeliveryMethod.ReliableOrdered, 0);
+
+			NetworkEvent evt;
+			do Assert.True(atServer.TryTake(out evt, 5000)); while (evt.type != NetworkPacketType.Event);
+			var held = new Item { TangibleGUID = "Helmet.Miner", Charges = 1 };
+			held.Receive((NetIncomingMessage)evt.message);
+			Assert.True(held.isEmpty());
+		}
+		finally
+		{
+			client.stop();
+			server.stop();
+		}
+	}
 }
