@@ -22,7 +22,8 @@ public class RejuvenationBeam : ComponentBasedTool
         if (data.KnockBack != 0f)
             this.KnockBack = data.KnockBack;
 
-        pulseLaser = owner.EOSWorld.laserManager.AddLaser( EGame.i.getDatabase().getTangible<LaserData>( data.laserFX ) );
+        if (owner.EOSWorld != null)
+            pulseLaser = owner.EOSWorld.laserManager.AddLaser( EGame.i.getDatabase().getTangible<LaserData>( data.laserFX ) );
 
         endPointRange = data.GetCustomFloat("endPointRange");
         if (endPointRange == 0f) endPointRange = 1.0f;
