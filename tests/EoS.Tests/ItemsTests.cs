@@ -64,4 +64,18 @@ public class ItemsTests
 		Assert.NotNull(list);
 		Assert.Equal("Ada", Assert.Single(list).name);
 	}
+
+	[Fact]
+	public void GearTakenOffWhileTheEnergyShieldIsUpLeavesTheStatAsItWas()
+	{
+		var stats = new PlayerAttributes();
+		var gear = new PlayerAttributes();
+		stats[PlayerAttribute.EnergyRegeneration] = 10;
+		gear[PlayerAttribute.EnergyRegeneration] = 4;
+		stats.AddModifier(PlayerAttribute.EnergyRegeneration, -0.5f); // the energy shield halves it while up
+		stats.Add(gear);
+		stats.Subtract(gear);
+		stats.AddModifier(PlayerAttribute.EnergyRegeneration, 0.5f);
+		Assert.Equal(10f, stats[PlayerAttribute.EnergyRegeneration]);
+	}
 }
