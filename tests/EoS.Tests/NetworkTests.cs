@@ -84,4 +84,18 @@ public class NetworkTests
 			server.stop();
 		}
 	}
+
+	[Fact]
+	public void RemotePlayersMouseButtonCarriesItsAmmoCount()
+	{
+		gc.net = new Net();
+		var player = (PlayerEntity)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(PlayerEntity));
+		var network = new PlayerNetwork(player);
+		// as SendButtonState writes it: the button, has-ammo true and its pad bits, then 3 rounds
+		byte[] bytes = { (byte)PlayerNetworkMessage.ButtonRightDown, 1, 3 };
+		var msg = (NetIncomingMessage)System.Activator.CreateInstance(typeof(NetIncomingMessage), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new object[] { NetIncomingMessageType.Data, null, bytes, 24 }, null);
+		network.ReceiveMessage(msg);
+		Assert.True(player.RightTriggerDown);
+		Assert.Equal(3, network.currentAmmoForTool);
+	}
 }
