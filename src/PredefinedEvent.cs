@@ -549,7 +549,7 @@ public class PredefinedEvent : INetworkSubject {
                     }
 
                     if (stage.playSound != string.Empty) {
-                        gc.system.sound.Play(EGame.instance.getDatabase().getTangible<SoundData>(stage.playSound));
+                        gc.system.sound.Play(EGame.instance.getDatabase().getTangible<SoundData>(stage.playSound), false);
                     }
 
                     return false;
