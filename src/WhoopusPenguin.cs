@@ -94,11 +94,16 @@ public class WhoopusPenguin : BaseCreature
             if (jumpSetting.IsBlocked()) return;
         }
 
-        jumpSetting = jumpSettings[jumpTypeIndex];
+        jumpSetting = new JumpSetting
+        {
+            maxVel = jumpSettings[jumpTypeIndex].maxVel,
+            forwardPower = jumpSettings[jumpTypeIndex].forwardPower,
+            jumpPower = jumpSettings[jumpTypeIndex].jumpPower
+        };
         jumpSetting.forwardPower += rand.Next(-2, 3);
         jumpSetting.jumpPower += rand.Next(-5, 5);
         jumpSetting.direction = direction;
-        jumpSettings[jumpTypeIndex].set(scriptedEntity);
+        jumpSetting.set(scriptedEntity);
         SetAnimation("rocket");
         PlaySound("Sounds/NinjaPeng/Jump", true);
     }
