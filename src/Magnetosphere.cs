@@ -42,7 +42,7 @@ public class Magnetosphere {
 
 	static long HashKey(int x, int y)
 	{
-		return x | y ;
+		return ((long)x << 32) | (uint)y;
 	}
 
 	public static Magnetosphere Load(EdgeOverworld world, BinaryReader reader)
