@@ -147,4 +147,23 @@ public class WorldThingsTests
 		var fabricator = new FabricatorData(LitJson.JsonMapper.ToObject("{\"guidstring\":\"Fab\",\"type\":\"fabricator\",\"name\":\"Fabricator\"}"));
 		Assert.True(fabricator.CanPlace(null, EGame.i.getOverworld(), 10, 10));
 	}
+
+	[Fact]
+	public void WorldLoadSkipsASavedWorldEventThatNoLongerExists()
+	{
+		Game(true);
+		var saved = new MemoryStream();
+		var writer = new BinaryWriter(saved);
+		writer.Write(true); // what WorldEventManager.Save writes for a running event
+		writer.Write("NoSuchWorldEvent");
+		var data = new CustomData();
+		data.set("lifeTime", 60f);
+		data.Flush(writer);
+		writer.Write(1234); // what the save holds next
+		saved.Position = 0;
+		var reader = new BinaryReader(saved);
+		CustomData.OLD_VERSION = false; // a current save
+		EGame.i.getOverworld().worldEventManager.Load(reader);
+		Assert.Equal(1234, reader.ReadInt32());
+	}
 }
