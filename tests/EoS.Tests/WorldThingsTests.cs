@@ -166,4 +166,25 @@ public class WorldThingsTests
 		EGame.i.getOverworld().worldEventManager.Load(reader);
 		Assert.Equal(1234, reader.ReadInt32());
 	}
+
+	// rock at (-1,9) and (-1,10) only: the wall beside a two-tall thing's rows
+	class WallTerrain : ITerrain
+	{
+		public TerrainType GetForeground(int x, int y) { return x == -1 && (y == 9 || y == 10) ? TerrainType.Rock : TerrainType.Empty; }
+		public TerrainType GetBackground(int x, int y) { return TerrainType.Empty; }
+		public void SetForeground(int x, int y, TerrainType terrainType, bool batched = false) { }
+		public void SetBackground(int x, int y, TerrainType terrainType, bool batched = false) { }
+		public Placeable GetPlaceable(int x, int y) { return null; }
+	}
+
+	[Fact]
+	public void TwoTallThingMountsOnTheWallBesideItsRows()
+	{
+		var data = (PlaceableData)RuntimeHelpers.GetUninitializedObject(typeof(PlaceableData));
+		data.requiredArea = new Vector2(1, 2);
+		Point[] area = new Point[2], fixture = null;
+		Assert.True(Placeable.GetValidFixtureArea(new WallTerrain(), data, FixtureType.Left, 0, 10, ref area, ref fixture));
+		Assert.Equal(new[] { new Point(0, 10), new Point(0, 9) }, area);
+		Assert.Equal(new[] { new Point(-1, 10), new Point(-1, 9) }, fixture);
+	}
 }
