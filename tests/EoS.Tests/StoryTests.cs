@@ -45,4 +45,23 @@ public class StoryTests
 		save.quests.completedQuests.Add(db.getTangible<QuestData>("Q_START01"));
 		Assert.Equal(new[] { false, false, false }, player.Container.currentConversation.Open().hideResponse);
 	}
+
+	[Fact]
+	public void PlaceListQuestKeepsItsPlacedCountThroughASaveAndLoad()
+	{
+		var db = Game();
+		db.loadTangibles(new System.Collections.Generic.List<string>(db.getTangiblesDatabase()) { "{\"guidstring\":\"Q_PLACE\",\"type\":\"quest\",\"name\":\"Place\",\"behaviour\":\"PlaceListQuest\",\"goals\":[{\"GUID\":\"Chest\",\"count\":2}]}" }.ToArray(), () => { });
+		var quests = new Quests();
+		quests.AddQuest("Q_PLACE");
+		var chest = (Placeable)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Placeable));
+		chest.data = db.getTangible<PlaceableData>("Chest");
+		quests.SendGameEvent(QuestGameEvent.PlacedPlaceable, chest);
+
+		var file = new System.IO.MemoryStream();
+		quests.Flush(new System.IO.BinaryWriter(file));
+		var loaded = new Quests();
+		loaded.Load(new System.IO.BinaryReader(new System.IO.MemoryStream(file.ToArray())));
+		loaded.activeQuests[0]._Reloaded(); // as Quests.Setup does when the avatar comes in
+		Assert.Equal("1 / 2 Chest has been placed.", loaded.activeQuests[0].GetGoalText(0));
+	}
 }
