@@ -191,7 +191,7 @@ public class RiftGenerator
 					continue;
 				}
 				SpawnRule spawnRule = SpawnRule.None;
-				Planetoid planetoid = this.overworld.magnetosphere.getPlanetoid((int)zero.x, (int)zero.y);
+				Planetoid planetoid = this.overworld.magnetosphere != null ? this.overworld.magnetosphere.getPlanetoid((int)zero.x, (int)zero.y) : null;
 				if (planetoid == null)
 				{
 					continue;
