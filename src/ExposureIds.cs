@@ -1,5 +1,5 @@
-public static class jfbsdfgaa
+public static class ExposureIds
 {
-	public const string gfdgfdkssddss31 = "Lore Exposure";
-	public const string gfdgfdks30      = "ACH_EXPOSED";
+	public const string LoreExposure = "Lore Exposure";
+	public const string AchievementExposed = "ACH_EXPOSED";
 }

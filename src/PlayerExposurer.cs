@@ -64,7 +64,7 @@ public class PlayerExposurer
 
         // If we increased exposure do codex unlock
         if (newExposureRank > currentExposureRank - 1)
-            playerEntity.Stats.codex.UnlockLore(EGame.i.getDatabase().getTangible<LoreData>(jfbsdfgaa.gfdgfdkssddss31), 0);
+            playerEntity.Stats.codex.UnlockLore(EGame.i.getDatabase().getTangible<LoreData>(ExposureIds.LoreExposure), 0);
 
         becomingExposed = newExposureRank > currentExposureRank;
 
@@ -98,7 +98,7 @@ public class PlayerExposurer
             {
                 int damage = (int)((depthPercent * 100 * 1.5f) + ((newExposureRank - currentExposureRank) * 0.1f));
                 if (damage >= playerEntity.health)
-                    SteamAPI.CSteamAchievements_SetAchievement(jfbsdfgaa.gfdgfdks30);
+                    SteamAPI.CSteamAchievements_SetAchievement(ExposureIds.AchievementExposed);
                 playerEntity.receiveDamage(DamageType.Toxic, damage, playerEntity);
                 exposureDamageTick.set(1);
             }
