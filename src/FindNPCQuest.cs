@@ -29,7 +29,7 @@ public class FindNPCQuest : QuestScript {
 	
 	public override void OnAbort (Quest quest)
 	{
-		if (npc != null) npc.ActivateSpecial(F.A,quest.owner);
+		if (npc != null) npc.ActivateSpecial(FineousNames.Return,quest.owner);
 	}
 	
 	public override void OnUpdate (Quest quest)
@@ -42,7 +42,7 @@ public class FindNPCQuest : QuestScript {
 			
 			if (Vector2.Distance(quest.owner.pos,npc.pos) < distance && (destination.x == -10000 || Vector2.Distance(quest.owner.pos,destination) < distance)){
 				Debug.Log("Quest Complete"); 
-				npc.ActivateSpecial(F.A,quest.owner);
+				npc.ActivateSpecial(FineousNames.Return,quest.owner);
 				quest.SetState(QuestState.Complete);
 				quest.markToRemove = true;
 			}else if (destination.x != 0 && destination.x != -10000){
@@ -52,7 +52,7 @@ public class FindNPCQuest : QuestScript {
 				quest.SetGoalInfo(1,"Direction: "+txt);
 			}else if (gc.system.Time > failTime){
 				Debug.Log("Quest Failed"); 
-				npc.ActivateSpecial(F.A,quest.owner);
+				npc.ActivateSpecial(FineousNames.Return,quest.owner);
 				quest.SetState(QuestState.Failed);
 				quest.markToRemove = true;
 			}
@@ -98,12 +98,12 @@ public class FindNPCQuest : QuestScript {
 		quest.data.customData.getInt("Time", out time, 0);
 		
 		if (minX+minY > 0){
-			npc.ActivateSpecial(F.D,quest.owner);
+			npc.ActivateSpecial(FineousNames.Depart,quest.owner);
 			destination = new Vector2(random.Next(minX,maxX),random.Next(minY,maxY));
 			if (destination.x == 0) destination.x= 1; //clever hack for detecting in update();
 			quest.SetGoalInfo(0,"Return to : "+npc.data.name);
 		}else if (time > 0){
-			npc.ActivateSpecial(F.D,quest.owner);
+			npc.ActivateSpecial(FineousNames.Depart,quest.owner);
 			failTime = gc.system.Time + time;
 			destination.x = -10000;
 			destination.y = -10000;

@@ -7,7 +7,7 @@ public class Fineous : NPCScript
 	Vector2						muzzlePoint				= Vector2.zero;
 	Creature					currentTarget;
 	bool						lastFlip;
-	string						projectileGUID			= F.as221;
+	string						projectileGUID			= FineousNames.FineousShot;
 	int							damage;
 	float						projectileSpeed			= 50;
 	Timer						fireTimer				= new Timer(0.33f);
@@ -57,7 +57,7 @@ public class Fineous : NPCScript
 		
 		Vector2 final								= (npc.GetAnchor().Middle + new Vector2(0,-1.5f)); 
 		
-		if (npc.GetAnchor().data.guid == F.as222) final.y -= 3f;
+		if (npc.GetAnchor().data.guid == FineousNames.FineousHome) final.y -= 3f;
 		
 		if ((final-npc.pos).sqrMagnitude > 4){
 			npc.nav.steering.wanderTarget 			= (final-npc.pos).normalized;
@@ -75,8 +75,8 @@ public class Fineous : NPCScript
 		
 		if (gc.net.IsClient) return;
 		
-		string				animation					= F.q1;
-		if (!talkTimer.expired()) animation				= F.q2; 
+		string				animation					= FineousNames.IdleAnim;
+		if (!talkTimer.expired()) animation				= FineousNames.TalkAnim; 
 		
 		if (fireTimer.expired() && npc.GetStateIndex() != 0){
 			
@@ -111,7 +111,7 @@ public class Fineous : NPCScript
 			
 			fireTimer.reset();
 		}
-		if (!animTimer.expired()) 									animation					= F.as223;
+		if (!animTimer.expired()) 									animation					= FineousNames.AttackAnim;
 		
 		if(npc.currentAnim != npc.anims[animation]){
 			npc.currentAnim = npc.anims[animation];

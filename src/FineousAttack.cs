@@ -6,7 +6,7 @@ public class FineousAttack : FState<BaseCreature> {
 	public void doEnter(FSM<BaseCreature> fsm, FineousQuest4 entity)
 	{		
 		entity.willerFollow							= false;
-		entity.SetAnimation (F.as224);								
+		entity.SetAnimation (FineousNames.Quest4IdleAnim);								
 		fsm.agent.scriptedEntity.nav.SetConfiguration(new SteeringConfiguration{wanderRadius = 15, wanderDistance = 0.5f, wanderJitter = 0.15f, wanderPower = 1.5f});
 		fsm.agent.scriptedEntity.nav.maxSpeed		= 2;
 	}

@@ -31,7 +31,7 @@ public class FineousQuest4 : BaseCreature {
 		scriptedEntity.ignoreDamage 								= true;
 		if(!gc.net.IsClient)
 		FSM.ChangeState 											(FineousFollow.i);
-		SetAnimation (F.as224);
+		SetAnimation (FineousNames.Quest4IdleAnim);
 	}
 	
 	public override void BaseCreature_Update ()
@@ -46,26 +46,26 @@ public class FineousQuest4 : BaseCreature {
 	public void ChitChat(int thingToSay){
 		switch(thingToSay){
 			case 1:
-			scriptedEntity.Chat.Speak(F.df);
+			scriptedEntity.Chat.Speak(FineousNames.StayClose);
 			break;
 			case 2:
-			scriptedEntity.Chat.Speak(F.bi);
+			scriptedEntity.Chat.Speak(FineousNames.ThisWay);
 			break;
 			case 3:
-			scriptedEntity.Chat.Speak(F.as225);
+			scriptedEntity.Chat.Speak(FineousNames.NotFarNow);
 			break;
 			case 4:
-			scriptedEntity.Chat.Speak(F.as226);
+			scriptedEntity.Chat.Speak(FineousNames.WatchOutForCreatures);
 			break;
 			case 5:
-			scriptedEntity.Chat.Speak(F.as227);
+			scriptedEntity.Chat.Speak(FineousNames.AlmostThere);
 			break;
 			case 20:
-			scriptedEntity.Chat.Speak(F.as228);
+			scriptedEntity.Chat.Speak(FineousNames.KeepUp);
 			break;
 			
 			case 21:
-			scriptedEntity.Chat.Speak(F.as229);
+			scriptedEntity.Chat.Speak(FineousNames.AreYouStillThere);
 			break;
 			
 		}

@@ -61,7 +61,7 @@ public class FineousSaveGilbertQuest : QuestScript {
 				for (int i=0;i<targetGUIDs.Length;i++){
 					if (creature.data.guid == targetGUIDs[i] && completed[i] < required[i]){
 						completed[i]++;
-						quest.customData.set(F.v + i,completed[i]);
+						quest.customData.set(FineousNames.TargetKey + i,completed[i]);
 						
 						UpdateGoals(quest);
 						break;					
@@ -140,7 +140,7 @@ public class FineousSaveGilbertQuest : QuestScript {
 		
 		
 		int time													= 0;
-		if (quest.data.customData.getInt(F.cs200,out time,-1)){
+		if (quest.data.customData.getInt(FineousNames.TimeKey,out time,-1)){
 			timeLeft												= time;
 		}else{
 			timeLeft												= -1;
@@ -159,7 +159,7 @@ public class FineousSaveGilbertQuest : QuestScript {
 			
 			required[i]												= quest.data.goals[i].count;
 			
-			if (!quest.customData.get<int>(F.v + i, out completed[i])){
+			if (!quest.customData.get<int>(FineousNames.TargetKey + i, out completed[i])){
 				completed[i]										= 0;
 			}
 
@@ -188,7 +188,7 @@ public class FineousSaveGilbertQuest : QuestScript {
 			}
 		}		
 		if (complete){
-			ConversationData convo									= EGame.i.getDatabase().getTangible<ConversationData>(F.dv);
+			ConversationData convo									= EGame.i.getDatabase().getTangible<ConversationData>(FineousNames.SaveGilbertDone);
 			Conversation.Start(convo,quest.owner,quest.owner);
 			quest.SetState(QuestState.Complete);			
 		}

@@ -65,20 +65,20 @@ public class Fineousmount : ScriptedEntityBehaviour {
 		vehicle.data.customData.getString ("RepairEffect", out effectGUID, string.Empty);
 		effectTimer								= new Timer(5);
 		
-		string turretGUID						= vData.GetCustomString(F.as248);
+		string turretGUID						= vData.GetCustomString(FineousNames.TurretAnim);
 		if(turretGUID != string.Empty){
 			miningTurret						= new AnimationEffect (1, 2.5f, turretGUID, 64 ,32	,0	,new int[] {0},true);
-			pivotX								= vData.GetCustomFloat(F.as246);
+			pivotX								= vData.GetCustomFloat(FineousNames.PivotX);
 			miningTurret.pivot					= new Vector2 (pivotX,0);
 			scriptedEntity.effects.addEffect	(EffectDepth.Last, miningTurret);
-			turretPos							= vData.GetCustomVector2(F.as244);
-			turretPosFlipped					= vData.GetCustomVector2(F.as245);
+			turretPos							= vData.GetCustomVector2(FineousNames.TurretPos);
+			turretPosFlipped					= vData.GetCustomVector2(FineousNames.TurretPosFlipped);
 			
-			beamLength							= vData.GetCustomFloat(F.as249);
+			beamLength							= vData.GetCustomFloat(FineousNames.BeamLength);
 			if (beamLength == 0) beamLength = 12;
 			
-			string pickGUID						= vData.GetCustomString(F.as247);
-			if(pickGUID == string.Empty) pickGUID	= F.as250;	
+			string pickGUID						= vData.GetCustomString(FineousNames.PickData);
+			if(pickGUID == string.Empty) pickGUID	= FineousNames.DefaultPick;	
 			laserPickData						= EGame.i.getDatabase().getTangible<ToolPickData>(pickGUID);
 		
 			
@@ -98,9 +98,9 @@ public class Fineousmount : ScriptedEntityBehaviour {
 		//Laser on Fire
 				
 		if (vehicle.fire){
-			vehicle.SetAnimation(F.as251);
+			vehicle.SetAnimation(FineousNames.VehicleFiring);
 			if (laserSound == null){
-				laserSound						= gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>(F.as252), vehicle.pos);
+				laserSound						= gc.system.sound.Play(EGame.i.getDatabase().getTangible<SoundData>(FineousNames.LaserLoop), vehicle.pos);
 				laserSound.loop					= true;
 			}else{
 				laserSound.Position				= vehicle.pos;
@@ -112,10 +112,10 @@ public class Fineousmount : ScriptedEntityBehaviour {
 		
 		
 			if (vehicle.mountedPlayer == null){
-				vehicle.SetAnimation(F.as253);
+				vehicle.SetAnimation(FineousNames.VehicleUnmounted);
 
 			}else{
-				vehicle.SetAnimation(F.as254);            			
+				vehicle.SetAnimation(FineousNames.VehicleMounted);            			
 								
 			}
 			
@@ -272,7 +272,7 @@ public class Fineousmount : ScriptedEntityBehaviour {
 		path												= start + dir * beamLength;
 		if (vehicle.mountedPlayer != null){
 			if (laser == null){
-				laser									= vehicle.mountedPlayer.EOSWorld.laserManager.AddLaser(EGame.i.getDatabase().getTangible<LaserData>(F.as255));
+				laser									= vehicle.mountedPlayer.EOSWorld.laserManager.AddLaser(EGame.i.getDatabase().getTangible<LaserData>(FineousNames.LaserPink));
 			}						
 			if (laser != null){
 				laser.SetPosition(start.x,start.y,path.x,path.y);
