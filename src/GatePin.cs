@@ -1,5 +1,5 @@
 // link names of the logic gates' pins
-public static class LKK
+public static class GatePin
 {
 	public const string Input_1  = "Input1";
 	public const string Input_2  = "Input2";

@@ -17,22 +17,22 @@ public class NorGateNode : PIOSBehaviour {
 	}
 
 	public override void OnInputPowerChanged(PIOSNode node, string linkNickName, bool powered) {
-		if (linkNickName != LKK.Input_1 &&
-		    linkNickName != LKK.Input_2 &&
-		    linkNickName != LKK.Input_3)
+		if (linkNickName != GatePin.Input_1 &&
+		    linkNickName != GatePin.Input_2 &&
+		    linkNickName != GatePin.Input_3)
 			return;
 
-		if (!node.IsInputPowered (LKK.Input_1)) {
+		if (!node.IsInputPowered (GatePin.Input_1)) {
 			//turn off forced
-			node.SetPoweredOutput (LKK.Output_1, false);
+			node.SetPoweredOutput (GatePin.Output_1, false);
 			node.SetPowered (false);
 		} else {
 			//if either of 2&3 is active - set off
-			if(node.IsInputPowered(LKK.Input_2) || node.IsInputPowered(LKK.Input_3)) {
-				node.SetPoweredOutput (LKK.Output_1, false);
+			if(node.IsInputPowered(GatePin.Input_2) || node.IsInputPowered(GatePin.Input_3)) {
+				node.SetPoweredOutput (GatePin.Output_1, false);
 				node.SetPowered (false);
 			} else {
-				node.SetPoweredOutput (LKK.Output_1, true);
+				node.SetPoweredOutput (GatePin.Output_1, true);
 				node.SetPowered (true);
 			}
 		}

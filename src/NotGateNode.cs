@@ -18,17 +18,17 @@ public class NotGateNode : PIOSBehaviour {
 	}
 
 	public override void OnInputPowerChanged(PIOSNode node, string linkNickName, bool powered) {
-		if ( linkNickName != LKK.Input_1 &&
-		    linkNickName != LKK.Input_2)
+		if ( linkNickName != GatePin.Input_1 &&
+		    linkNickName != GatePin.Input_2)
 			return;
 
-		if (!node.IsInputPowered (LKK.Input_1)) {
+		if (!node.IsInputPowered (GatePin.Input_1)) {
 			//turn off forced
-			node.SetPoweredOutput (LKK.Output_1, false);
+			node.SetPoweredOutput (GatePin.Output_1, false);
 			node.SetPowered (false);
 		} else {
-			bool active = !node.IsInputPowered (LKK.Input_2);
-			node.SetPoweredOutput (LKK.Output_1, active);
+			bool active = !node.IsInputPowered (GatePin.Input_2);
+			node.SetPoweredOutput (GatePin.Output_1, active);
 			node.SetPowered (active);
 		}
 	}
