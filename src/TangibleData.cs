@@ -52,43 +52,43 @@ public class TangibleData
 
         rootJson = json;
 
-        getBoolean(rootJson, S.isUnique, out isUnique);
-        getString(rootJson, S.guid, out guid);
-        getString(rootJson, S.type, out type);
-        getString(rootJson, S.random_names, out randomNameSet);
-        getString(rootJson, S.name, out name);
-        getString(rootJson, S.desc, out desc);
-        getString(rootJson, S.icon, out icon);
-        getString(rootJson, S.asset, out asset);
-        getString(rootJson, S.behaviour, out behaviour);
-        getString(rootJson, S.product, out product);
-        getInt(rootJson, S.maxStack, out maxStack);
-        getInt(rootJson, S.rank, out rank);
-        if (!getInt(rootJson, S.tier, out tier))
+        getBoolean(rootJson, TangibleStrings.isUnique, out isUnique);
+        getString(rootJson, TangibleStrings.guid, out guid);
+        getString(rootJson, TangibleStrings.type, out type);
+        getString(rootJson, TangibleStrings.random_names, out randomNameSet);
+        getString(rootJson, TangibleStrings.name, out name);
+        getString(rootJson, TangibleStrings.desc, out desc);
+        getString(rootJson, TangibleStrings.icon, out icon);
+        getString(rootJson, TangibleStrings.asset, out asset);
+        getString(rootJson, TangibleStrings.behaviour, out behaviour);
+        getString(rootJson, TangibleStrings.product, out product);
+        getInt(rootJson, TangibleStrings.maxStack, out maxStack);
+        getInt(rootJson, TangibleStrings.rank, out rank);
+        if (!getInt(rootJson, TangibleStrings.tier, out tier))
             tier = 1;
-        getInt(rootJson, S.salvageQuality, out salvageQuality);
-        getBoolean(rootJson, S.starter, out starter);
-        getString(rootJson, S.itemDefine, out itemDefine);
-        getString(rootJson, S.refinedGUID, out refined);
-        getBoolean(rootJson, S.deathProof, out deathProof);
+        getInt(rootJson, TangibleStrings.salvageQuality, out salvageQuality);
+        getBoolean(rootJson, TangibleStrings.starter, out starter);
+        getString(rootJson, TangibleStrings.itemDefine, out itemDefine);
+        getString(rootJson, TangibleStrings.refinedGUID, out refined);
+        getBoolean(rootJson, TangibleStrings.deathProof, out deathProof);
 
-        if (rootJson.Contains(S.custom))
-            customData = new TangibleCustom(rootJson[S.custom]);
+        if (rootJson.Contains(TangibleStrings.custom))
+            customData = new TangibleCustom(rootJson[TangibleStrings.custom]);
         else
             customData = new TangibleCustom();
 
-        if (rootJson.Contains(S.coreFields) && rootJson[S.coreFields].IsArray)
+        if (rootJson.Contains(TangibleStrings.coreFields) && rootJson[TangibleStrings.coreFields].IsArray)
         {
-            coreFields = new WeightedTable<string>(rootJson[S.coreFields].Count);
-            for (int i = 0; i < rootJson[S.coreFields].Count; i++)
+            coreFields = new WeightedTable<string>(rootJson[TangibleStrings.coreFields].Count);
+            for (int i = 0; i < rootJson[TangibleStrings.coreFields].Count; i++)
             {
-                coreFields.AddEntry((string)rootJson[S.coreFields][i][S.tag], (int)rootJson[S.coreFields][i][S.weight]);
+                coreFields.AddEntry((string)rootJson[TangibleStrings.coreFields][i][TangibleStrings.tag], (int)rootJson[TangibleStrings.coreFields][i][TangibleStrings.weight]);
             }
         }
 
-        if (rootJson.Contains(S.resources) && rootJson[S.resources].IsArray)
+        if (rootJson.Contains(TangibleStrings.resources) && rootJson[TangibleStrings.resources].IsArray)
         {
-            JsonData obj = rootJson[S.resources];
+            JsonData obj = rootJson[TangibleStrings.resources];
             resourceTypes = new string[obj.Count];
             for (int i = 0; i < obj.Count; i++)
             {
@@ -98,23 +98,23 @@ public class TangibleData
 
         for (int i = 0; i < 6; i++)
         {
-            getInt(rootJson, S.requirePrefix + (PlayerUpgrade)i + S.upgradePostfix, out upgradeRequirements[i]);
+            getInt(rootJson, TangibleStrings.requirePrefix + (PlayerUpgrade)i + TangibleStrings.upgradePostfix, out upgradeRequirements[i]);
         }
 
-        getString(json, S.outfitGUID, out outfit);
+        getString(json, TangibleStrings.outfitGUID, out outfit);
 
-        if (rootJson.Contains(S.metaStats) && rootJson[S.metaStats].IsArray)
+        if (rootJson.Contains(TangibleStrings.metaStats) && rootJson[TangibleStrings.metaStats].IsArray)
         {
-            metaStats = new string[rootJson[S.metaStats].Count];
+            metaStats = new string[rootJson[TangibleStrings.metaStats].Count];
             for (int i = 0; i < metaStats.Length; i++)
             {
-                getString(rootJson[S.metaStats], i, out metaStats[i]);
+                getString(rootJson[TangibleStrings.metaStats], i, out metaStats[i]);
             }
         }
         else
             metaStats = new string[0];
 
-        getBoolean(rootJson, S.noDrop, out noDrop);
+        getBoolean(rootJson, TangibleStrings.noDrop, out noDrop);
     }
 
     public string GetCustomString(string name)
@@ -180,7 +180,7 @@ public class TangibleData
         catch
         {
             if (s != string.Empty)
-                Debug.LogError(S.misconfigured + (string)json[S.guid] + S.inColon + tag + S.typeColon + s + S.cantBeConverted + val.GetType());
+                Debug.LogError(TangibleStrings.misconfigured + (string)json[TangibleStrings.guid] + TangibleStrings.inColon + tag + TangibleStrings.typeColon + s + TangibleStrings.cantBeConverted + val.GetType());
             return false;
         }
     }
@@ -356,10 +356,10 @@ public class TangibleData
         vec = new Vector2();
         if (!json.Contains(tag))
             return false;
-        if (json[tag].IsObject && json[tag].Contains(S.x) && json[tag].Contains(S.y) )
+        if (json[tag].IsObject && json[tag].Contains(TangibleStrings.x) && json[tag].Contains(TangibleStrings.y) )
         {
-            getFloat(json[tag], S.x, out vec.x);
-            getFloat(json[tag], S.y, out vec.y);
+            getFloat(json[tag], TangibleStrings.x, out vec.x);
+            getFloat(json[tag], TangibleStrings.y, out vec.y);
             return true;
         }
         return false;
@@ -371,10 +371,10 @@ public class TangibleData
             return false;
         if (json.Count <= index)
             return false;
-        if (json[index].IsObject && json[index].Contains(S.x) && json[index].Contains(S.y))
+        if (json[index].IsObject && json[index].Contains(TangibleStrings.x) && json[index].Contains(TangibleStrings.y))
         {
-            getFloat(json[index], S.x, out vec.x);
-            getFloat(json[index], S.y, out vec.y);
+            getFloat(json[index], TangibleStrings.x, out vec.x);
+            getFloat(json[index], TangibleStrings.y, out vec.y);
             return true;
         }
         return false;
@@ -400,15 +400,15 @@ public class TangibleData
         if (json.Count <= index)
             return false;
         info = new AnimationInfo();
-        getString(json[index], S.name, out info.name);
-        getFloat(json[index], S.fps, out info.fps);
-        JsonData fra = json[index][S.frames];
+        getString(json[index], TangibleStrings.name, out info.name);
+        getFloat(json[index], TangibleStrings.fps, out info.fps);
+        JsonData fra = json[index][TangibleStrings.frames];
         info.frames = new int[fra.Count];
         for (int i = 0; i < fra.Count; i++)
             getInt(fra, i, out info.frames[i]);
         string loopVal = "";
-        getString(json[index], S.type, out loopVal);
-        info.loop = loopVal == S.loop;
+        getString(json[index], TangibleStrings.type, out loopVal);
+        info.loop = loopVal == TangibleStrings.loop;
         return true;
     }
     public static bool getAnimation(JsonData json, string name, out AnimationInfo info)
@@ -417,15 +417,15 @@ public class TangibleData
         if (!json.Contains(name))
             return false;
         info = new AnimationInfo();
-        getString(json[name], S.name, out info.name);
-        getFloat(json[name], S.fps, out info.fps);
-        JsonData fra = json[name][S.frames];
+        getString(json[name], TangibleStrings.name, out info.name);
+        getFloat(json[name], TangibleStrings.fps, out info.fps);
+        JsonData fra = json[name][TangibleStrings.frames];
         info.frames = new int[fra.Count];
         for (int i = 0; i < fra.Count; i++)
             getInt(fra, i, out info.frames[i]);
         string loopVal = "";
-        getString(json[name], S.type, out loopVal);
-        info.loop = loopVal == S.loop;
+        getString(json[name], TangibleStrings.type, out loopVal);
+        info.loop = loopVal == TangibleStrings.loop;
         return true;
     }
     public static bool getPlayerAttributes(JsonData json, string tag, out PlayerAttributes attrs )
@@ -451,13 +451,13 @@ public class TangibleData
         color = new Color32();
         if (!json.Contains(tag))
             return false;
-        if (json[tag].IsObject && json[tag].Contains(S.r) && json[tag].Contains(S.g) && json[tag].Contains(S.b))
+        if (json[tag].IsObject && json[tag].Contains(TangibleStrings.r) && json[tag].Contains(TangibleStrings.g) && json[tag].Contains(TangibleStrings.b))
         {
-            getByte(json[tag], S.r, out color.r);
-            getByte(json[tag], S.g, out color.g);
-            getByte(json[tag], S.b, out color.b);
-            if (json[tag].Contains(S.a))
-                getByte(json[tag], S.a, out color.a);
+            getByte(json[tag], TangibleStrings.r, out color.r);
+            getByte(json[tag], TangibleStrings.g, out color.g);
+            getByte(json[tag], TangibleStrings.b, out color.b);
+            if (json[tag].Contains(TangibleStrings.a))
+                getByte(json[tag], TangibleStrings.a, out color.a);
             else
                 color.a = 255;
             return true;
@@ -489,28 +489,28 @@ public class TangibleData
         ElementLayout toolTip = new ElementLayout();
         AddItemTitle(toolTip, item, addIcon);
         if (item.getTangibleData() != null && item.getTangibleData().maxStack > 1 && item.Charges > 1)
-            toolTip.AddParagraph(S.charges, S.count);
+            toolTip.AddParagraph(TangibleStrings.charges, TangibleStrings.count);
         toolTip.AddParagraph(item.getTangibleData().desc, null);
         string list = string.Empty;
         if( resourceTypes != null )
         {
-            list += S.breakLine;
-            string prefix = S.textRed;
+            list += TangibleStrings.breakLine;
+            string prefix = TangibleStrings.textRed;
             for (int i = 0; i < resourceTypes.Length; ++i)
             {
                 if (i % 2 == 0)
-                    prefix = S.textBlue;
+                    prefix = TangibleStrings.textBlue;
                 else
-                    prefix = S.textRed;
+                    prefix = TangibleStrings.textRed;
                 list += prefix + resourceTypes[i];
-                if (resourceTypes.Length - 1 != i) list += S.commaSpace;
-                list += S.endColor;
+                if (resourceTypes.Length - 1 != i) list += TangibleStrings.commaSpace;
+                list += TangibleStrings.endColor;
             }
-            toolTip.AddParagraph( list , S.resources );
+            toolTip.AddParagraph( list , TangibleStrings.resources );
         }
 
         if (noDrop)
-            toolTip.AddParagraph(S.noDropCap, S.noDrop);
+            toolTip.AddParagraph(TangibleStrings.noDropCap, TangibleStrings.noDrop);
 
         TangibleData data = item.getTangibleData();
         foreach (string guid in data.metaStats)
@@ -558,7 +558,7 @@ public class TangibleData
             count = string.Empty;
         string icon = item.getTangibleData().icon;
         if (icon == string.Empty)
-            icon = S.noIcon;
+            icon = TangibleStrings.noIcon;
 
         return new ItemIconInfo()
         {

@@ -1,5 +1,5 @@
 // the JSON field names TangibleData reads, and the words of its tooltips
-public static class S
+public static class TangibleStrings
 {
 	public const string guid            = "guidstring";
 	public const string type            = "type";
