@@ -201,23 +201,23 @@ public class ToolPick : Tool
                 this.steamSound = gc.system.sound.Play(this._soundData, vector);
                 this.steamSound.loop = true;
             }
-            float num = 1f;
+            float digRateModifier = 1f;
             if (this.owner.entityTypeID == 2)
             {
-                num = ((PlayerEntity)this.owner).Stats.attributes[PlayerAttribute.DigRateModifier] / 100f;
+                digRateModifier = ((PlayerEntity)this.owner).Stats.attributes[PlayerAttribute.DigRateModifier] / 100f;
             }
-            this.damageRemainder += 100.0 * (double)num / (double)this.digSpeed * (gc.system.Time - this.lastDigTime);
-            this.radiusRemainder += 100.0 * (double)num * (double)this.laserPickData.patternModifier / (double)this.digSpeed * (gc.system.Time - this.lastDigTime);
+            this.damageRemainder += 100.0 * (double)digRateModifier / (double)this.digSpeed * (gc.system.Time - this.lastDigTime);
+            this.radiusRemainder += 100.0 * (double)digRateModifier * (double)this.laserPickData.patternModifier / (double)this.digSpeed * (gc.system.Time - this.lastDigTime);
             this.lastDigTime = gc.system.Time;
-            int num2 = 0;
-            int num3 = 0;
+            int totalScienceXP = 0;
+            int tileScienceXP = 0;
             if (this.damageRemainder > 1.0)
             {
-                num3 = this.GetScienceXP(this.foregroundMode, this.targetPoint.x, this.targetPoint.y);
+                tileScienceXP = this.GetScienceXP(this.foregroundMode, this.targetPoint.x, this.targetPoint.y);
                 if (this.owner.EOSWorld.DoDamageTile(this.foregroundMode, TileDamageType.Heat, true, (int)Math.Floor(this.damageRemainder), this.targetPoint.x, this.targetPoint.y, true, true))
                 {
                     SteamAPI.CSteamAchievements_ProgressStat("ACH_DIG_TILE");
-                    num2 += num3;
+                    totalScienceXP += tileScienceXP;
                 }
                 this.damageRemainder -= Math.Floor(this.damageRemainder);
             }
@@ -236,11 +236,11 @@ public class ToolPick : Tool
                                     {
                                         if (!this.owner.EOSWorld.IsPredefinedEventLocked(this.targetPoint.x + i, this.targetPoint.y + j))
                                         {
-                                            num3 = this.GetScienceXP(this.foregroundMode, this.targetPoint.x + i, this.targetPoint.y + j);
+                                            tileScienceXP = this.GetScienceXP(this.foregroundMode, this.targetPoint.x + i, this.targetPoint.y + j);
                                             if (this.owner.EOSWorld.DoDamageTile(this.foregroundMode, TileDamageType.Heat, true, (int)Math.Floor(this.radiusRemainder), this.targetPoint.x + i, this.targetPoint.y + j, true, false))
                                             {
                                                 SteamAPI.CSteamAchievements_ProgressStat("ACH_DIG_TILE");
-                                                num2 += num3;
+                                                totalScienceXP += tileScienceXP;
                                             }
                                         }
                                     }
@@ -257,11 +257,11 @@ public class ToolPick : Tool
                                 {
                                     if (!this.owner.EOSWorld.IsPredefinedEventLocked(this.targetPoint.x + k, this.targetPoint.y + l))
                                     {
-                                        num3 = this.GetScienceXP(this.foregroundMode, this.targetPoint.x + k, this.targetPoint.y + l);
+                                        tileScienceXP = this.GetScienceXP(this.foregroundMode, this.targetPoint.x + k, this.targetPoint.y + l);
                                         if (this.owner.EOSWorld.DoDamageTile(this.foregroundMode, TileDamageType.Heat, true, (int)Math.Floor(this.radiusRemainder), this.targetPoint.x + k, this.targetPoint.y + l, true, false))
                                         {
                                             SteamAPI.CSteamAchievements_ProgressStat("ACH_DIG_TILE");
-                                            num2 += num3;
+                                            totalScienceXP += tileScienceXP;
                                         }
                                     }
                                 }
@@ -271,9 +271,9 @@ public class ToolPick : Tool
                 }
                 this.radiusRemainder -= Math.Floor(this.radiusRemainder);
             }
-            if (num2 > 0 && this.owner.entityTypeID == 2)
+            if (totalScienceXP > 0 && this.owner.entityTypeID == 2)
             {
-                ((PlayerEntity)this.owner).Stats.AddScienceXP(num2);
+                ((PlayerEntity)this.owner).Stats.AddScienceXP(totalScienceXP);
             }
             this.DigEmitter(new Vector2((float)this.targetPoint.x, (float)this.targetPoint.y));
             TerrainType type;
@@ -359,18 +359,18 @@ public class ToolPick : Tool
         this.vec = muzzleForward * this.laserPickData.beamLength;
         this.castPosition = this.start - muzzleForward;
         this.hit = false;
-        float num = this.laserPickData.beamLength;
+        float beamDistance = this.laserPickData.beamLength;
         if (this.foregroundMode)
         {
             if (this.owner.EOSWorld.collisionMap.raycastTest((weaponPivot + muzzleForward).x, (weaponPivot + muzzleForward).y, (this.start - (weaponPivot + muzzleForward)).x, (this.start - (weaponPivot + muzzleForward)).y, this.foregroundMode, new CollisionTest(this.owner.EOSWorld.IsLaserPickBlocked), out this.distance, out this.tile))
             {
-                num = 0f;
+                beamDistance = 0f;
                 this.hit = true;
             }
         }
         else if (this.owner.EOSWorld.collisionMap.raycastTest((weaponPivot + muzzleForward).x, (weaponPivot + muzzleForward).y, (this.start - (weaponPivot + muzzleForward)).x, (this.start - (weaponPivot + muzzleForward)).y, this.foregroundMode, new CollisionTest(this.owner.EOSWorld.CanDig), out this.distance, out this.tile))
         {
-            num = 0f;
+            beamDistance = 0f;
             this.hit = true;
         }
         if (!this.hit)
@@ -379,32 +379,32 @@ public class ToolPick : Tool
             {
                 if (this.owner.EOSWorld.collisionMap.raycastTest(this.castPosition.x, this.castPosition.y, this.vec.x, this.vec.y, true, new CollisionTest(this.owner.EOSWorld.IsLaserPickBlocked), out this.distance, out this.tile))
                 {
-                    num = this.distance;
+                    beamDistance = this.distance;
                     this.hit = true;
                 }
             }
             else
             {
-                float num2 = 0f;
-                float num3 = 0f;
-                bool flag = false;
-                bool flag2 = false;
-                flag = this.owner.EOSWorld.collisionMap.raycastTest(this.castPosition.x, this.castPosition.y, this.vec.x, this.vec.y, true, new CollisionTest(this.owner.EOSWorld.IsLaserPickBlocked), out num2, out this.tile);
-                flag2 = this.owner.EOSWorld.collisionMap.raycastTest(this.castPosition.x, this.castPosition.y, this.vec.x, this.vec.y, false, new CollisionTest(this.owner.EOSWorld.CanDig), out num3, out this.tile);
-                if (flag2 && num2 > num3 && num3 != 0f)
+                float blockedDistance = 0f;
+                float digDistance = 0f;
+                bool blockedHit = false;
+                bool digHit = false;
+                blockedHit = this.owner.EOSWorld.collisionMap.raycastTest(this.castPosition.x, this.castPosition.y, this.vec.x, this.vec.y, true, new CollisionTest(this.owner.EOSWorld.IsLaserPickBlocked), out blockedDistance, out this.tile);
+                digHit = this.owner.EOSWorld.collisionMap.raycastTest(this.castPosition.x, this.castPosition.y, this.vec.x, this.vec.y, false, new CollisionTest(this.owner.EOSWorld.CanDig), out digDistance, out this.tile);
+                if (digHit && blockedDistance > digDistance && digDistance != 0f)
                 {
-                    num = num3;
+                    beamDistance = digDistance;
                     this.hit = true;
                 }
-                else if (flag)
+                else if (blockedHit)
                 {
-                    num = num2;
+                    beamDistance = blockedDistance;
                 }
             }
         }
-        Vector2 b = this.start + this.owner.GetMuzzleForward() * num;
-        this.visualEnd = b;
-        if (num > 1f)
+        Vector2 beamEnd = this.start + this.owner.GetMuzzleForward() * beamDistance;
+        this.visualEnd = beamEnd;
+        if (beamDistance > 1f)
         {
             this.visualEnd -= this.owner.GetMuzzleForward();
         }
