@@ -55,15 +55,15 @@ public class Rob : NPCScript
 
 	private void DoRepair()
 	{
-		int num = 50;
-		int num2 = Mathf.Clamp((int)npc.pos.x - num, 1, npc.currentWorld.width - 1);
-		int num3 = Mathf.Clamp((int)npc.pos.y - num, 1, npc.currentWorld.height - 1);
-		int num4 = Mathf.Clamp((int)npc.pos.x + num, 1, npc.currentWorld.width - 1);
-		int num5 = Mathf.Clamp((int)npc.pos.y + num, 1, npc.currentWorld.height - 1);
+		int repairRange = 50;
+		int minX = Mathf.Clamp((int)npc.pos.x - repairRange, 1, npc.currentWorld.width - 1);
+		int minY = Mathf.Clamp((int)npc.pos.y - repairRange, 1, npc.currentWorld.height - 1);
+		int maxX = Mathf.Clamp((int)npc.pos.x + repairRange, 1, npc.currentWorld.width - 1);
+		int maxY = Mathf.Clamp((int)npc.pos.y + repairRange, 1, npc.currentWorld.height - 1);
 		List<Placeable> list = new List<Placeable>();
-		for (int i = num2; i < num4; i++)
+		for (int i = minX; i < maxX; i++)
 		{
-			for (int j = num3; j < num5; j++)
+			for (int j = minY; j < maxY; j++)
 			{
 				Placeable placeable = npc.EOSWorld.GetPlaceable(i, j);
 				if (placeable != null && !list.Contains(placeable))
