@@ -88,22 +88,22 @@ public class PulseGrenade : ComponentBasedTool
 			if (this.owner != null && EGame.i.getLocalPlayer() == this.owner)
 			{
 				Vector2 muzzle = muzzlePosition;
-				bool flag = true;
+				bool visible = true;
 
 				if (!this.IsWeaponAreaClear(muzzlePosition - muzzleForward * this.toolRenderer.muzzle.x, muzzlePosition + muzzleForward))
 				{
 					muzzle = muzzlePosition - muzzleForward * this.toolRenderer.muzzle.x;
-					flag = false;
+					visible = false;
 
 				}
 
 				projectileConfig.healthDamageAmount = 0;
 				projectileConfig.areaHealthDamage = this.GetDamageRange((int) this.stats.damage, (int) this.stats.damageRange, true);
-				this.FireSpecial(muzzle, muzzleForward, flag, (EoSEntity)null);
+				this.FireSpecial(muzzle, muzzleForward, visible, (EoSEntity)null);
 
 				if (gc.net.IsClient && this.owner.entityTypeID == (byte)EntityType.Player)
 				{
-					((PlayerEntity)this.owner).Network.FireSpecialWeapon(muzzle, muzzleForward, flag, (EoSEntity) null);
+					((PlayerEntity)this.owner).Network.FireSpecialWeapon(muzzle, muzzleForward, visible, (EoSEntity) null);
 				}
 			}
 		}
@@ -113,19 +113,19 @@ public class PulseGrenade : ComponentBasedTool
 	{
 		Vector2 position1 = muzzlePosition;
 		Vector2 forward1 = muzzleForward;
-		float num1;
+		float visTime;
 
 		if (visible)
 		{
-			num1 = 0.0f;
+			visTime = 0.0f;
 		}
 
 		else
 		{
-			num1 = 0.5f;
+			visTime = 0.5f;
 		}
 
-		nProjectile proj = base.CreateProjectile(position1, forward1, num1);
+		nProjectile proj = base.CreateProjectile(position1, forward1, visTime);
 
 	}
 
