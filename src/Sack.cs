@@ -116,7 +116,7 @@ public class Sack
 
 	public bool CanReceive(List<Item> checkItems)
 	{
-		int num = checkItems.Count;
+		int slotsNeeded = checkItems.Count;
 		for (int i = 0; i < checkItems.Count; i++)
 		{
 			Item item = checkItems[i];
@@ -125,20 +125,20 @@ public class Sack
 			{
 				if (this.items[k].Equals(item) && this.items[k].Charges + item.Charges < tangibleData.maxStack)
 				{
-					num--;
+					slotsNeeded--;
 					break;
 				}
 			}
 		}
-		int num2 = 0;
+		int emptySlots = 0;
 		for (int j = 0; j < activeCount; j++)
 		{
 			if (this.items[j].isEmpty())
 			{
-				num2++;
+				emptySlots++;
 			}
 		}
-		return num <= num2;
+		return slotsNeeded <= emptySlots;
 	}
 
 	public bool Insert(Item item, bool doMerge = true, bool doEvent = true)
@@ -158,9 +158,9 @@ public class Sack
 					{
 						if (item.Charges + this.items[i].Charges > tangibleData.maxStack)
 						{
-							int num = tangibleData.maxStack - this.items[i].Charges;
-							this.items[i].Charges += num;
-							item.Charges -= num;
+							int room = tangibleData.maxStack - this.items[i].Charges;
+							this.items[i].Charges += room;
+							item.Charges -= room;
 						}
 						else
 						{
@@ -192,23 +192,23 @@ public class Sack
 
 	public int getTotal(string itemGUID)
 	{
-		int num = 0;
+		int total = 0;
 		for (int i = 0; i < activeCount; i++)
 		{
 			if (!this.items[i].isEmpty())
 			{
 				if (this.items[i].TangibleGUID == itemGUID)
 				{
-					num += this.items[i].Charges;
+					total += this.items[i].Charges;
 				}
 			}
 		}
-		return num;
+		return total;
 	}
 
 	public int getTotal(Item item)
 	{
-		int num = 0;
+		int total = 0;
 		for (int i = 0; i < activeCount; i++)
 		{
 			if (this.items[i].isEmpty() && !item.isEmpty())
@@ -217,14 +217,14 @@ public class Sack
 			}
 			if (this.items[i].isEmpty() && item.isEmpty())
 			{
-				num++;
+				total++;
 			}
 			else if (item.Equals(this.items[i]))
 			{
-				num += this.items[i].Charges;
+				total += this.items[i].Charges;
 			}
 		}
-		return num;
+		return total;
 	}
 
 	public virtual bool ReduceCharges(int index)
@@ -295,8 +295,8 @@ public class Sack
 	{
 		for (int i = 0; i < itemCount; i++)
 		{
-			bool flag = reader.ReadBoolean();
-			if (!flag)
+			bool empty = reader.ReadBoolean();
+			if (!empty)
 			{
 				this.items[i].Load(reader);
 				if (this.items[i].getTangibleData() == null)
@@ -336,7 +336,7 @@ public class Sack
 				}
 				else
 				{
-					string text = string.Empty;
+					string typeList = string.Empty;
 					string[] resourceTypes = items[i].getTangibleData().resourceTypes;
 					if (resourceTypes == null)
 					{
@@ -344,9 +344,9 @@ public class Sack
 					}
 					for (int j = 0; j < resourceTypes.Length; j++)
 					{
-						text = text + resourceTypes[j] + ",";
+						typeList = typeList + resourceTypes[j] + ",";
 					}
-					if (text.StartsWith(resource))
+					if (typeList.StartsWith(resource))
 					{
 						result += items[i].Charges;
 					}
@@ -369,7 +369,7 @@ public class Sack
 				}
 				else
 				{
-					string text = string.Empty;
+					string typeList = string.Empty;
 					string[] resourceTypes = items[i].getTangibleData().resourceTypes;
 					if (resourceTypes == null)
 					{
@@ -377,30 +377,30 @@ public class Sack
 					}
 					for (int j = 0; j < resourceTypes.Length; j++)
 					{
-						text = text + resourceTypes[j] + ",";
+						typeList = typeList + resourceTypes[j] + ",";
 					}
-					if (text.StartsWith(resource))
+					if (typeList.StartsWith(resource))
 					{
-						if (!dictionary.ContainsKey(text))
+						if (!dictionary.ContainsKey(typeList))
 						{
-							dictionary.Add(text, items[i].Charges);
+							dictionary.Add(typeList, items[i].Charges);
 						}
 						else
 						{
-							dictionary[text] += items[i].Charges;
+							dictionary[typeList] += items[i].Charges;
 						}
 					}
 				}
 			}
 		}
-		int num = 0;
+		int highest = 0;
 		foreach (int current in dictionary.Values)
 		{
-			if (current > num)
+			if (current > highest)
 			{
-				num = current;
+				highest = current;
 			}
 		}
-		return num;
+		return highest;
 	}
 }
