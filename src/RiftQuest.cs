@@ -119,15 +119,15 @@ public class RiftQuest : QuestScript
 
 	public override void OnReceiveMessage(Quest quest, NetIncomingMessage msg)
 	{
-        int num = msg.ReadByte();
-		if (num == 1)
+        int messageType = msg.ReadByte();
+		if (messageType == 1)
 		{
 			markedGUID = msg.ReadString();
 		}
-		if (num == 0)
+		if (messageType == 0)
 		{
-			int num2 = msg.ReadByte();
-			quest.SetState((QuestState)num2);
+			int state = msg.ReadByte();
+			quest.SetState((QuestState)state);
 		}
 	}
 
