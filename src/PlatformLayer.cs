@@ -101,8 +101,8 @@ public class PlatformLayer : nTileRenderer
 			}
 		}
 
-		int num2 = (byte)world.GetForeground(x, y);
-		if (num2 != (byte)TerrainType.Empty)
+		int foreground = (byte)world.GetForeground(x, y);
+		if (foreground != (byte)TerrainType.Empty)
 		{
 			updateEdge(x, y);
 		}
@@ -120,7 +120,7 @@ public class PlatformLayer : nTileRenderer
 				return;
 			}
 
-		int num = (byte)world.GetForeground(x, y);
+		int foreground = (byte)world.GetForeground(x, y);
 
 		eNeigh[0].x = x - 1; eNeigh[0].y = y - 1;
 		eNeigh[1].x = x - 1; eNeigh[1].y = y;
@@ -146,7 +146,7 @@ public class PlatformLayer : nTileRenderer
 			bSide[i] = !(edge == (byte)TerrainType.Empty);
 		}
 
-		if (num != (byte)TerrainType.Empty)
+		if (foreground != (byte)TerrainType.Empty)
 		{
 			int i = 0;
 
@@ -167,7 +167,7 @@ public class PlatformLayer : nTileRenderer
 			else
 				i = 4;
 
-			ushort v = (ushort)(i + 28 * (TileRules.visiblePlatformsIndexs[num] - 1));
+			ushort v = (ushort)(i + 28 * (TileRules.visiblePlatformsIndexs[foreground] - 1));
 
 			data[y, x] = v;
 		}
