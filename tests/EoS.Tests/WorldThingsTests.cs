@@ -9,7 +9,7 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// the shipped world things (issue 21): the start outpost's chest, door, ore processor and PIOS circuit, the rover kit
+// the shipped world things: the start outpost's chest, door, ore processor and PIOS circuit, the rover kit
 [Collection("gc")]
 public class WorldThingsTests
 {
