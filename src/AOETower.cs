@@ -67,7 +67,7 @@ public class AOETower : TowerScript
                 {
                     break;
                 }
-                if (this.nearCreatures[i].entityTypeID == 5)
+                if (this.nearCreatures[i].entityTypeID == EntityType.Creature)
                 {
                     flag = true;
                     break;
@@ -90,7 +90,7 @@ public class AOETower : TowerScript
                     {
                         break;
                     }
-                    if (this.nearCreatures[j].entityTypeID == 5)
+                    if (this.nearCreatures[j].entityTypeID == EntityType.Creature)
                     {
                         Creature creature = this.nearCreatures[j] as Creature;
                         int Damage = AOETower.DamageAmount * (1 + hardpoint.UpgradeValue);

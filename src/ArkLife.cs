@@ -70,7 +70,7 @@ public class ArkLife : ComponentBasedTool
         }
         this.projectileConfig.areaHealthDamage = this.aoeDamage;
         this.FireSpecial(muzzlePosition2, muzzleForward, flag, null);
-        if (gc.net.IsClient && this.owner.entityTypeID == 2)
+        if (gc.net.IsClient && this.owner.entityTypeID == EntityType.Player)
         {
             ((PlayerEntity)this.owner).Network.FireSpecialWeapon(muzzlePosition, muzzleForward, flag, null);
         }
@@ -113,7 +113,7 @@ public class ArkLife : ComponentBasedTool
             {
                 break;
             }
-            if (array[i].entityTypeID == 2)
+            if (array[i].entityTypeID == EntityType.Player)
             {
                 ((PlayerEntity)array[i]).ApplyEffect("GarbageCan", this.owner);
             }

@@ -53,7 +53,7 @@ public class ArkLight : ComponentBasedTool
             flag = false;
         }
         this.FireSpecial(muzzlePosition2, muzzleForward, flag, null);
-        if (gc.net.IsClient && this.owner.entityTypeID == 2)
+        if (gc.net.IsClient && this.owner.entityTypeID == EntityType.Player)
         {
             ((PlayerEntity)this.owner).Network.FireSpecialWeapon(muzzlePosition, muzzleForward, flag, null);
         }

@@ -68,7 +68,7 @@ public class BeamTower : TowerScript
                 if (nearCreatures[i] == null)
                     break;
 
-                if (nearCreatures[i].entityTypeID != 5)
+                if (nearCreatures[i].entityTypeID != EntityType.Creature)
                     continue;
 
                 var dist = (nearCreatures[i].pos - hardpoint.placeable.GetPosition()).sqrMagnitude;

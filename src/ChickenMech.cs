@@ -278,7 +278,7 @@ public class ChickenMech : ScriptedEntityBehaviour {
                 if (hitEnts[i] == null) {
                     break;
                 }
-                if (hitEnts[i].entityTypeID != 5) {
+                if (hitEnts[i].entityTypeID != EntityType.Creature) {
                     continue;
                 }
                 if (hitEnts[i].factionID == 1) {

@@ -267,7 +267,7 @@ public class Clinchworm : BaseCreature
                 {
                     break;
                 }
-                if (base.scriptedEntity.nearEntities[i].entityTypeID == 2)
+                if (base.scriptedEntity.nearEntities[i].entityTypeID == EntityType.Player)
                 {
                     Vector2 headDir = new Vector2(Mathf.Cos(this.pawns[0].rotation * 0.0174532924f), Mathf.Sin(this.pawns[0].rotation * 0.0174532924f));
                     Vector2 target = this.pawns[0].pos - base.scriptedEntity.nearEntities[i].pos;

@@ -82,7 +82,7 @@ public class DeployableOrbSwarm : ScriptedEntityBehaviour
     {
         base.check(other);
 
-        if (other.entityTypeID == 5 && other.factionID == 2) {
+        if (other.entityTypeID == EntityType.Creature && other.factionID == 2) {
 
             Creature humanoid = (Creature)other;
 

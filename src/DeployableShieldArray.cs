@@ -84,7 +84,7 @@ public class DeployableShieldArray : ScriptedEntityBehaviour
                             break;
                         }
                         else {
-                            if (myDeployable.nearEntities[i].entityTypeID == 2) {
+                            if (myDeployable.nearEntities[i].entityTypeID == EntityType.Player) {
                                 ((PlayerEntity)myDeployable.nearEntities[i]).ShieldHeal(random.Next(data.minDamage, data.maxDamage));
                             }
                         }

@@ -198,7 +198,7 @@ public class DeployableTurret : ScriptedEntityBehaviour
                 if (deployable.nearEntities[i] == null) {
                     break;
                 }
-                else if (deployable.nearEntities[i].entityTypeID == 5 && GetLineOfSight(scriptedEntity.pos + muzzlePoint, deployable.nearEntities[i].pos)) {
+                else if (deployable.nearEntities[i].entityTypeID == EntityType.Creature && GetLineOfSight(scriptedEntity.pos + muzzlePoint, deployable.nearEntities[i].pos)) {
                         myTarget = deployable.nearEntities[i];
                         deployable.mostHated = myTarget;
 

@@ -78,7 +78,7 @@ public class DetonationCharge : ComponentBasedTool
 
 
             FireSpecial(newMuzzlePosition, muzzleForward, visible, null);
-            if (gc.net.IsClient && owner.entityTypeID == 2)
+            if (gc.net.IsClient && owner.entityTypeID == EntityType.Player)
             {
                 (owner as PlayerEntity).Network.FireSpecialWeapon(newMuzzlePosition, muzzleForward, visible, null);
             }

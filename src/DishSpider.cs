@@ -100,7 +100,7 @@ public class DishSpider : BaseCreature
             {
                 break;
             }
-            if(entities[i].entityTypeID != 2)
+            if(entities[i].entityTypeID != EntityType.Player)
             {
                 continue;
             }

@@ -46,7 +46,7 @@ public class DungeonSpawner : PlaceableScript
             if(placeable.world.entities[i] == null) {
                 continue;
             }
-            if(placeable.world.entities[i].entityTypeID == 2) {
+            if(placeable.world.entities[i].entityTypeID == EntityType.Player) {
                 return;
             }
         }
@@ -110,7 +110,7 @@ public class DungeonSpawner : PlaceableScript
             {
                 continue;
             }
-            if (placeable.world.entities[i].entityTypeID == 2)
+            if (placeable.world.entities[i].entityTypeID == EntityType.Player)
             {
                 return;
             }

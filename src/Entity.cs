@@ -199,7 +199,7 @@ public class Entity {
 			last.x = pos.x;
 			last.y = pos.y;
 			
-			if(!ignoreGravity && entityTypeID != 2) {
+			if(!ignoreGravity && entityTypeID != EntityType.Player) {
 				vel.y += currentWorld.gravity * Time.fixedDeltaTime * gravityFactor;
 			}
 			vel.x = getNewVelocity(vel.x, accel.x, friction.x, maxVel.x);

@@ -40,12 +40,12 @@ public class EventClearCreatures : PredefinedEventStageScript {
 		bool livingTarget = false;
 		evt.world.getEntitiesInAreaStep(x, y, width, height, (Entity entity)=>{
 			// Ensure the player is still within the area to avoid them running away from the creatures.
-			if(entity.entityTypeID == 2) { // Player.
+			if(entity.entityTypeID == EntityType.Player) { // Player.
 				foundPlayer = true;
 			}
 
 			// Only want to check creatures.
-			if(entity.entityTypeID != 5) {
+			if(entity.entityTypeID != EntityType.Creature) {
 				return true;
 			}
 			

@@ -92,7 +92,7 @@ public class EventEnterArea : PredefinedEventStageScript
 
         evt.world.getEntitiesInAreaStep(worldX, worldY, areaWidth, areaHeight, delegate(Entity entity)
         {
-            if (entity.entityTypeID == 2)
+            if (entity.entityTypeID == EntityType.Player)
             {
                 Placeable closestPlaceable = null;
                 float closestDist = float.MaxValue;

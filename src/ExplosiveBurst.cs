@@ -54,7 +54,7 @@ public class ExplosiveBurst : ToolComponent
 					continue;
 				}
 
-				if (entity.entityTypeID == 2 || entity.entityTypeID == 5) {
+				if (entity.entityTypeID == EntityType.Player || entity.entityTypeID == EntityType.Creature) {
 				((EoSEntity)entity).receiveDamage(DamageType.Explosive, (int)(Mydata.rank*1.35f), (Entity)Mydata.owner, DamageInfo.None, true);
 			} else {
 				continue;

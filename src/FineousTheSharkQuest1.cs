@@ -153,7 +153,7 @@ public class FineousTheSharkQuest1 : QuestScript
 		
 		if(entity != null)
 		{
-			if(entity.entityTypeID == 5)
+			if(entity.entityTypeID == EntityType.Creature)
 			{
 				Creature creature = ((Creature)entity);
 				
@@ -184,7 +184,7 @@ public class FineousTheSharkQuest1 : QuestScript
 			
 			Entity entity = (Entity)parameter;
 			
-			if(entity.entityTypeID == 5)
+			if(entity.entityTypeID == EntityType.Creature)
 			{
 				Creature creature = (Creature)entity;
 				

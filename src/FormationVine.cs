@@ -102,7 +102,7 @@ public class FormationVine : Formation
             }
 
             if (owner != null) {
-                if (owner.entityTypeID == 2) {
+                if (owner.entityTypeID == EntityType.Player) {
                     PlayerEntity player = (PlayerEntity)owner;
                     player.Stats.AddScienceXP(data.grantXP);
                 }

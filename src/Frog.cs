@@ -150,7 +150,7 @@ public class Frog : BaseCreature
 		for(int i = 0; i < hits.Length; i++){
 			if(hits[i] == null)break;
 
-			if(hits[i].entityTypeID != 5)continue;//type creature
+			if(hits[i].entityTypeID != EntityType.Creature)continue;//type creature
 
 			Creature hit = (Creature)hits[i];
 			if(hit == null)continue;

@@ -111,7 +111,7 @@ public class HolopetLightSource : ScriptedEntityBehaviour {
 					if(entities[i] == null){
 						break;
 					}
-					if (entities[i].entityTypeID != 5) {
+					if (entities[i].entityTypeID != EntityType.Creature) {
 						continue;
 					}
 					Creature creature = (Creature)entities[i];

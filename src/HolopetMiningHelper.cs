@@ -30,7 +30,7 @@ public class HolopetMiningHelper : ScriptedEntityBehaviour {
 			return;
 		}
 		
-		if(pet.owner.entityTypeID != 2){
+		if(pet.owner.entityTypeID != EntityType.Player){
 			return;
 		}
 		

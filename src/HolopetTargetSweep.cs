@@ -25,7 +25,7 @@ public class HolopetTargetSweep : ScriptedEntityBehaviour {
 			return;
 		}
 
-		if(pet.owner.entityTypeID != 2){
+		if(pet.owner.entityTypeID != EntityType.Player){
 			return;
 		}
 		
@@ -60,7 +60,7 @@ public class HolopetTargetSweep : ScriptedEntityBehaviour {
 					if(targetEntities[i] == null){
 						break;
 					}
-					if(targetEntities[i].entityTypeID != 5){
+					if(targetEntities[i].entityTypeID != EntityType.Creature){
 						continue;
 					}
 					if(targetEntities[i].factionID == pet.owner.factionID){

@@ -181,7 +181,7 @@ public class Hoverdefense : ScriptedEntityBehaviour
 			int numEnts = vehicle.currentWorld.getEntitiesInRange(vehicle.pos, 15f, null, ref tmpEnts);
 			for(int i = 0; i < numEnts; i++)
 			{
-                if (tmpEnts[i].entityTypeID == 2)
+                if (tmpEnts[i].entityTypeID == EntityType.Player)
                     ((PlayerEntity)tmpEnts[i]).statusEffects.ApplyEffect(effectGUID, vehicle);
 			}
         }
@@ -316,7 +316,7 @@ public class Hoverdefense : ScriptedEntityBehaviour
             {
                 if (targets[j] == null)
                     break;
-                if (targets[j].entityTypeID == 5) //creature hit BUT check factions
+                if (targets[j].entityTypeID == EntityType.Creature) //creature hit BUT check factions
                 {
                     if (targets[j].factionID == 1) { continue; }
                     int damage;

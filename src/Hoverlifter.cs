@@ -129,7 +129,7 @@ public class Hoverlifter : ScriptedEntityBehaviour
             int numEnts = veh.currentWorld.getEntitiesInRange(veh.pos, 15f, null, ref tmpEnts);
             for (int i = 0; i < numEnts; i++)
             {
-                if (tmpEnts[i].entityTypeID == 2)
+                if (tmpEnts[i].entityTypeID == EntityType.Player)
                     ((PlayerEntity)tmpEnts[i]).statusEffects.ApplyEffect(this.effectGUID, veh);
             }
         }

@@ -205,7 +205,7 @@ public class Hoverminer : ScriptedEntityBehaviour {
             int entitiesInRange = this.vehicle.currentWorld.getEntitiesInRange(this.vehicle.pos, 15f, null, ref entities);
             for (int j = 0; j < entitiesInRange; j++)
             {
-                if (entities[j].entityTypeID == 2)
+                if (entities[j].entityTypeID == EntityType.Player)
                 {
                     ((PlayerEntity)entities[j]).statusEffects.ApplyEffect(this.effectGUID, this.vehicle, null);
                 }
@@ -1001,7 +1001,7 @@ public class Hoverminer : ScriptedEntityBehaviour {
 			{
 				return;
 			}
-			if (entity.entityTypeID == 4)
+			if (entity.entityTypeID == EntityType.WorldItem)
 			{
 				WorldItem worldItem = (WorldItem)entity;
 				if (this.vehicle.mountedPlayer.Container.CanReceive(worldItem.item))

@@ -120,7 +120,7 @@ public class JellyVehicle : ScriptedEntityBehaviour
             var count = vehicle.currentWorld.getEntitiesInRange(vehicle.pos, 15, null, ref list);
             for (var i = 0; i < count; i++)
             {
-                if (list[i].entityTypeID == 2)
+                if (list[i].entityTypeID == EntityType.Player)
                     ((PlayerEntity) list[i]).statusEffects.ApplyEffect(effectGUID, vehicle, null);
             }
         }

@@ -240,7 +240,7 @@ public class Joey : NPCScript
                 break;
             }
 
-            if (npc.nearEntities[i].entityTypeID == 5)
+            if (npc.nearEntities[i].entityTypeID == EntityType.Creature)
             {
                 if (((Creature) npc.nearEntities[i]).data.guid.Contains("EquationCoin"))
                 {

@@ -41,7 +41,7 @@ public class JoeyCoffeeQuest : QuestScript
                             break;
                         }
 
-                        if (entities[i].entityTypeID != 9)
+                        if (entities[i].entityTypeID != EntityType.NPC)
                         {
                             continue;
                         }

@@ -64,7 +64,7 @@ public class KillListQuest : QuestScript
     public override bool OnCheckMarked(Quest quest, IEventMarker marker)
     {
         EoSEntity eoSEntity = marker as EoSEntity;
-        if(eoSEntity!=null && eoSEntity.entityTypeID==5)
+        if(eoSEntity!=null && eoSEntity.entityTypeID==EntityType.Creature)
         {
             Creature creature = (Creature)eoSEntity;
             if (creature == null)
@@ -88,7 +88,7 @@ public class KillListQuest : QuestScript
         {
             case QuestGameEvent.KilledEntity:
                 Entity entity = (Entity)parameter;
-                if(entity.entityTypeID == 5)
+                if(entity.entityTypeID == EntityType.Creature)
                 {
                     Creature creature = (Creature)entity;
                     for(int i=0; i < targetGUIDs.Length; i++)
@@ -169,7 +169,7 @@ public class KillListQuest : QuestScript
                 {
                     if (nearby[n] != null)
                     {
-                        if (nearby[n].entityTypeID == 5)
+                        if (nearby[n].entityTypeID == EntityType.Creature)
                         {
                             Creature creature = (Creature)nearby[n];
                             if (creature != null && creature.data.guid == targetGUIDs[i])

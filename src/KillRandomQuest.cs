@@ -250,7 +250,7 @@ public class KillRandomQuest : QuestScript
 
 		EoSEntity entity = marker as EoSEntity;
 
-		if( entity != null && entity.entityTypeID == 5 )
+		if( entity != null && entity.entityTypeID == EntityType.Creature )
 		{
 			Creature creature = (Creature)entity;
 
@@ -273,7 +273,7 @@ public class KillRandomQuest : QuestScript
 				// Creature only
 				Entity entity = (Entity)parameter;
 
-				if( entity.entityTypeID == 5 )
+				if( entity.entityTypeID == EntityType.Creature )
 				{
 					// Add some Time
 					timeLeft += 60;

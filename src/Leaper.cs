@@ -163,7 +163,7 @@ public class Leaper : BaseCreature
 
                 if (Vector2.Distance(entity.pos, centerLeaper) <= 5 && Mathf.Abs(entity.pos.y - centerLeaper.y) <= 3)
                 {
-                    if (entity.entityTypeID == 2)
+                    if (entity.entityTypeID == EntityType.Player)
                     {
                         EoSEntity obj = (EoSEntity)entity;
                         obj.receiveDamage(DamageType.Kinetic, this.CreatureData.contactDamage + 5, scriptedEntity, DamageInfo.None, true);

@@ -27,7 +27,7 @@ public class MedKitAction : Action
 		for (int i = 0; i < entities.Length; i++)
 		{
             if (entities[i] == null) { break; }
-            if (entities[i].entityTypeID == 2)
+            if (entities[i].entityTypeID == EntityType.Player)
             {
                 if (gc.net.IsServer)
                 {

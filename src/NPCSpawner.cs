@@ -116,7 +116,7 @@ public class NPCSpawner : PlaceableScript
             if (placeable.world.entities[i] == null)
                 continue;
 
-            if (placeable.world.entities[i].entityTypeID == 2)
+            if (placeable.world.entities[i].entityTypeID == EntityType.Player)
                 return;
         }
         Spawn();

@@ -60,7 +60,7 @@ public class Nest:BaseCreature
                 SpawnWave(CreatureWaveTime.Half);
             }
 
-            if(from.entityTypeID==2)
+            if(from.entityTypeID==EntityType.Player)
             {
                 ((NestRift)rift.Script).NestDamaged((PlayerEntity)from);
             }

@@ -18,13 +18,13 @@ public class PenguinMorter : ScriptedEntityBehaviour {
     }
 
         public override void check(Entity other) {
-        if (other.entityTypeID == 2) // Player
+        if (other.entityTypeID == EntityType.Player) // Player
         {
             ApplyDamge();
             SoundKill();
         }
 
-        if (other.entityTypeID == 5) // Creature
+        if (other.entityTypeID == EntityType.Creature) // Creature
         {
             ScriptedEntity entity = ((ScriptedEntity)other);
             BaseCreature script = (BaseCreature)entity.script;
@@ -56,9 +56,9 @@ public class PenguinMorter : ScriptedEntityBehaviour {
         foreach (Entity entity in scriptedEntity.nearEntities) {
             if (entity == null) break;
             if (Vector2.Distance(entity.pos, scriptedEntity.pos) <= DamageRange) {
-                if (entity.entityTypeID == 2 || entity.entityTypeID == 5) // Player or Creature
+                if (entity.entityTypeID == EntityType.Player || entity.entityTypeID == EntityType.Creature) // Player or Creature
                 {
-                    if (entity.entityTypeID == 2) {
+                    if (entity.entityTypeID == EntityType.Player) {
                         ((EoSEntity)entity).receiveDamage(DamageType.Toxic, Damage, scriptedEntity);
                     } else {
                         ScriptedEntity condemned = ((ScriptedEntity)entity);

@@ -12,7 +12,7 @@ public class PlasmaBallOnHitGlobal : FState<BaseCreature>
 
     public void check(FSM<BaseCreature> fsm, PlasmaTreeBall entity, Entity other)
     {
-        if (other.entityTypeID == 2)
+        if (other.entityTypeID == EntityType.Player)
         {
             entity.KillMe();
         }

@@ -950,7 +950,7 @@ public class PlayerEntity : Humanoid {
             if (e == null)
                 return;
             
-            if (e.entityTypeID == 4 /*worlditem*/) {
+            if (e.entityTypeID == EntityType.WorldItem /*worlditem*/) {
                     WorldItem w = (WorldItem)e;
                     
                     if (Container.CanReceive(w.item))
@@ -1649,7 +1649,7 @@ public class PlayerEntity : Humanoid {
 
     public override bool collideTest(Entity other)
     {
-        return !(other.entityTypeID == 2);
+        return !(other.entityTypeID == EntityType.Player);
     }
 
     public bool checkStationValid(String stationGUID)

@@ -72,7 +72,7 @@ public class ProjectileTower : TowerScript
                 if (nearCreatures[i] == null)
                     break;
 
-                if (nearCreatures[i].entityTypeID != 5)
+                if (nearCreatures[i].entityTypeID != EntityType.Creature)
                     continue;
 
                 float distance = (nearCreatures[i].pos - hardpoint.placeable.GetPosition()).sqrMagnitude;

@@ -103,7 +103,7 @@ public class ProximityDialog : PlaceableScript
                         continue;
                     }
 
-                    if (entity.entityTypeID == 2)
+                    if (entity.entityTypeID == EntityType.Player)
                     {
                         activated = true;
                         TargetForDialog = entity;

@@ -63,7 +63,7 @@ public class QuestTutorial9 : QuestScript {
         EoSEntity e = marker as EoSEntity;
         if(e == null)
             return false;
-        if(e.entityTypeID != 5)
+        if(e.entityTypeID != EntityType.Creature)
             return false;
 
         Creature c = (Creature)e;

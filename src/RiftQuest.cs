@@ -105,7 +105,7 @@ public class RiftQuest : QuestScript
 		if (marker as EoSEntity != null)
 		{
 			EoSEntity eoSEntity = marker as EoSEntity;
-			if (eoSEntity.entityTypeID == 5)
+			if (eoSEntity.entityTypeID == EntityType.Creature)
 			{
 				Creature creature = (Creature)eoSEntity;
 				if (creature.data.guid == markedGUID)

@@ -52,7 +52,7 @@ public class RollingGrenade : ComponentBasedTool {
                 this.projectileConfig.healthDamageAmount = 0;
                 this.projectileConfig.areaHealthDamage = this.GetDamageRange((int)this.stats.damage, (int)this.stats.damageRange, true);
                 this.FireSpecial(muzzlePosition2, muzzleForward, isWeaponVisible, null);
-                if (gc.net.IsClient && this.owner.entityTypeID == 2)
+                if (gc.net.IsClient && this.owner.entityTypeID == EntityType.Player)
                 {
                     ((PlayerEntity)this.owner).Network.FireSpecialWeapon(muzzlePosition2, muzzleForward, isWeaponVisible, null);
                 }

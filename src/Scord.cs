@@ -93,7 +93,7 @@ public class Scord : BaseCreature
         {
             scriptedEntity.EOSWorld.getEntitiesInAreaStep(proj.pos.x, proj.pos.y, proj.size.x, proj.size.y, entity =>
             {
-                if (entity.entityTypeID == 2) //Kinda hacky, it's player
+                if (entity.entityTypeID == EntityType.Player) //Kinda hacky, it's player
                 {
                     ((PlayerEntity)entity).ApplyEffect(effectOnSting, scriptedEntity);
                 }

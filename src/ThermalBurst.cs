@@ -43,7 +43,7 @@ public class ThermalBurst : ToolComponent {
 		foreach( Entity entity in entities ) {
 			if( entity == null ) continue;
 			
-			if( entity.entityTypeID == 2 || entity.entityTypeID == 5 ) {
+			if( entity.entityTypeID == EntityType.Player || entity.entityTypeID == EntityType.Creature ) {
 				( (EoSEntity) entity ).receiveDamage( DamageType.Thermal , (int)(Mydata.rank*1.35f) , Mydata.owner , DamageInfo.None , true );
 			}
 		}

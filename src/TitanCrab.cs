@@ -83,7 +83,7 @@ public class TitanCrab : BaseCreature
 			{
 				break;
 			}
-			if (scanResults1[i].entityTypeID == 2)
+			if (scanResults1[i].entityTypeID == EntityType.Player)
 			{
 				((PlayerEntity)scanResults1[i]).receiveDamage(DamageType.Kinetic, 50, this.scriptedEntity, DamageInfo.None, true);
 			}
@@ -96,7 +96,7 @@ public class TitanCrab : BaseCreature
 			{
 				break;
 			}
-			if (scanResults1[i].entityTypeID == 2)
+			if (scanResults1[i].entityTypeID == EntityType.Player)
 			{
 				((PlayerEntity)scanResults1[i]).receiveDamage(DamageType.Kinetic, 50, this.scriptedEntity, DamageInfo.None, true);
 			}

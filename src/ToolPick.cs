@@ -202,7 +202,7 @@ public class ToolPick : Tool
                 this.steamSound.loop = true;
             }
             float digRateModifier = 1f;
-            if (this.owner.entityTypeID == 2)
+            if (this.owner.entityTypeID == EntityType.Player)
             {
                 digRateModifier = ((PlayerEntity)this.owner).Stats.attributes[PlayerAttribute.DigRateModifier] / 100f;
             }
@@ -271,7 +271,7 @@ public class ToolPick : Tool
                 }
                 this.radiusRemainder -= Math.Floor(this.radiusRemainder);
             }
-            if (totalScienceXP > 0 && this.owner.entityTypeID == 2)
+            if (totalScienceXP > 0 && this.owner.entityTypeID == EntityType.Player)
             {
                 ((PlayerEntity)this.owner).Stats.AddScienceXP(totalScienceXP);
             }

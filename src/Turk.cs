@@ -76,7 +76,7 @@ public class Turk : NPCScript
                         break;
                     }
 
-                    if (this.npc.nearEntities[i].entityTypeID != 5)
+                    if (this.npc.nearEntities[i].entityTypeID != EntityType.Creature)
                     {
                         continue;
                     }

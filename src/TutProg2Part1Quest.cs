@@ -282,7 +282,7 @@ public class TutProg2Part1Quest : QuestScript
 		quest.owner.EOSWorld.getEntitiesInRange(firstSpawnLocs[0], 100.0f, null, ref loadedTargets);
 		for(int i = 0; i < loadedTargets.Length; i++)
 		{
-			if(loadedTargets[i] != null && loadedTargets[i].entityTypeID == 5)
+			if(loadedTargets[i] != null && loadedTargets[i].entityTypeID == EntityType.Creature)
 			{
 				creature = (Creature)loadedTargets[i];
 				if(creature.data.guid == firstCreatureGUID)
@@ -305,7 +305,7 @@ public class TutProg2Part1Quest : QuestScript
 		quest.owner.EOSWorld.getEntitiesInRange(secondSpawnLocs[0], 100.0f, null, ref loadedTargets);
 		for(int i = 0; i < loadedTargets.Length; i++)
 		{
-			if(loadedTargets[i] != null && loadedTargets[i].entityTypeID == 5)
+			if(loadedTargets[i] != null && loadedTargets[i].entityTypeID == EntityType.Creature)
 			{
 				creature = (Creature)loadedTargets[i];
 				if(creature.data.guid == secondCreatureGUID)
@@ -325,7 +325,7 @@ public class TutProg2Part1Quest : QuestScript
 		quest.owner.EOSWorld.getEntitiesInRange(thirdSpawnLocs[0], 100.0f, null, ref loadedTargets);
 		for(int i = 0; i < loadedTargets.Length; i++)
 		{
-			if(loadedTargets[i] != null && loadedTargets[i].entityTypeID == 5)
+			if(loadedTargets[i] != null && loadedTargets[i].entityTypeID == EntityType.Creature)
 			{
 				creature = (Creature)loadedTargets[i];
 				if(creature.data.guid == thirdCreatureGUID)
@@ -345,7 +345,7 @@ public class TutProg2Part1Quest : QuestScript
 		quest.owner.EOSWorld.getEntitiesInRange(fourthSpawnLocs[0], 100.0f, null, ref loadedTargets);
 		for(int i = 0; i < loadedTargets.Length; i++)
 		{
-			if(loadedTargets[i] != null && loadedTargets[i].entityTypeID == 5)
+			if(loadedTargets[i] != null && loadedTargets[i].entityTypeID == EntityType.Creature)
 			{
 				creature = (Creature)loadedTargets[i];
 				if(creature.data.guid == fourthCreatureGUID)

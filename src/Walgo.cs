@@ -77,7 +77,7 @@ public class Walgo : BaseCreature {
 								if (Vector2.Distance(aggroTarget.target.GetPosition(), this.scriptedEntity.GetPosition()) < CreatureData.aggroRange / 2 && aggroTarget.target.GetFactionID() == 1 && aggroTarget.target.GetEoSEntity() != null)
 								{
 										EoSEntity et = (EoSEntity)aggroTarget.target;
-										if (et.entityTypeID == 2)
+										if (et.entityTypeID == EntityType.Player)
 										{
 												et.ApplyEffect(aoeEffect, this.scriptedEntity);
 										}

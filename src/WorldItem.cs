@@ -121,9 +121,9 @@ public class WorldItem : EoSEntity{
 	{
 		if(lockedPicker == null || other == null)
 			return;
-		if(lockedPicker == other as PlayerEntity && lockedPicker.entityTypeID == 2){
+		if(lockedPicker == other as PlayerEntity && lockedPicker.entityTypeID == EntityType.Player){
 			Pickup(lockedPicker as PlayerEntity);
-		}else if(lockedPicker.entityTypeID == 2 && other.entityTypeID == 7){
+		}else if(lockedPicker.entityTypeID == EntityType.Player && other.entityTypeID == EntityType.Vehicle){
 			if(lockedPicker.mounted == other as Vehicle || lockedPicker.passengerIn == other as Vehicle){
 				Pickup(lockedPicker);
 			}else{

@@ -84,7 +84,7 @@ public class CoreMissile : ComponentBasedTool
 
                 if (gc.net.IsClient == true)
                 {
-                    if (this.owner.entityTypeID == 2)
+                    if (this.owner.entityTypeID == EntityType.Player)
                     {
                         ((PlayerEntity)this.owner).Network.FireSpecialWeapon(muzzlePosition, muzzleForward, flag, this.aggroTarget);
                     }

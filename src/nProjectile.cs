@@ -138,7 +138,7 @@ public class nProjectile : Entity
             {
                 if (pooled)
                     return false;
-                if (entity.entityTypeID == 3 || entity.entityTypeID == 4)
+                if (entity.entityTypeID == EntityType.Projectile || entity.entityTypeID == EntityType.WorldItem)
                     return true;
    
                 if (entity.factionID == factionID || entity == owner)
@@ -146,7 +146,7 @@ public class nProjectile : Entity
                     return true;
                 }
 
-                if (entity.entityTypeID == 12)
+                if (entity.entityTypeID == EntityType.Pawn)
                 {
                     ((Pawn)entity)._receiveDamage(configuration.damageType, configuration.healthDamageAmount, owner);
                     return true;
@@ -249,7 +249,7 @@ public class nProjectile : Entity
         if (configuration.energyDamageAmount != 0)
             hitEntity.drainEnergy(configuration.energyDamageAmount, tempOwner);
 
-        if (hitEntity.entityTypeID == 5 && hitEmitterData != null)
+        if (hitEntity.entityTypeID == EntityType.Creature && hitEmitterData != null)
         {
             Creature creature = hitEntity as Creature;
             if (((CreatureData)creature.data).gibSheet != string.Empty)
@@ -277,7 +277,7 @@ public class nProjectile : Entity
         if (configuration.areaEnergyDamage != 0)
             hitEntity.drainEnergy(configuration.areaEnergyDamage, tempOwner);
 
-        if (hitEntity.entityTypeID == 5)
+        if (hitEntity.entityTypeID == EntityType.Creature)
         {
             Creature creature = hitEntity as Creature;
             currentWorld.overParticleManager.SpawnParticals(3,1.0f, ((CreatureData)creature.data).gibSheet, this.pos, new Vector2(3, 2), hitEmitterData);
@@ -335,7 +335,7 @@ public class nProjectile : Entity
                 TileData data = EGame.i.getDatabase().getTangible<TileData>(GetTerrainDebris(currTerrain));
                 currentWorld.overParticleManager.SpawnParticals(2, 1.0f, data.tileParticle, this.pos, new Vector2(2, 2), hitTileEmitterData);
             }
-            if (owner == EGame.i.getLocalPlayer() || (owner!=null && owner.entityTypeID != 2 && !gc.net.IsClient))
+            if (owner == EGame.i.getLocalPlayer() || (owner!=null && owner.entityTypeID != EntityType.Player && !gc.net.IsClient))
             {
                 if (configuration.tileDamage > 0 && TileRules.IsEditable(currTerrain))
                     eWorld.DoDamageTile(true, TileDamageType.Blast, configuration.tileLoot, configuration.tileDamage, trace.tile.x, trace.tile.y, true, true);
@@ -361,7 +361,7 @@ public class nProjectile : Entity
         {
             if (pooled)
                 return false;
-            if (entity.entityTypeID == 3 || entity.entityTypeID == 4)
+            if (entity.entityTypeID == EntityType.Projectile || entity.entityTypeID == EntityType.WorldItem)
                 return true;
 
             if (entity.factionID == factionID || entity == owner)
@@ -383,7 +383,7 @@ public class nProjectile : Entity
                 return true;          
             }
 
-            if (entity.entityTypeID == 12)
+            if (entity.entityTypeID == EntityType.Pawn)
             {
                 ((Pawn)entity)._receiveDamage(configuration.damageType, configuration.healthDamageAmount, owner);
                 return true;

@@ -29,7 +29,7 @@ namespace Factories {
 	                    break;
 	                
 	                // Its a scripted creature
-	                if(entities[i].entityTypeID == 5 && entities[i].factionID == 2 && ((Creature)entities[i]).script != null) {
+	                if(entities[i].entityTypeID == EntityType.Creature && entities[i].factionID == 2 && ((Creature)entities[i]).script != null) {
 	                    ((BaseCreature)((Creature)entities[i]).script).ClearHate(reduce);
 	                }
 	            }
