@@ -111,8 +111,6 @@ public class PulseGrenade : ComponentBasedTool
 
 	public override void FireSpecial(Vector2 muzzlePosition, Vector2 muzzleForward, bool visible, EoSEntity target)
 	{
-		Vector2 position1 = muzzlePosition;
-		Vector2 forward1 = muzzleForward;
 		float visTime;
 
 		if (visible)
@@ -125,7 +123,7 @@ public class PulseGrenade : ComponentBasedTool
 			visTime = 0.5f;
 		}
 
-		nProjectile proj = base.CreateProjectile(position1, forward1, visTime);
+		nProjectile proj = base.CreateProjectile(muzzlePosition, muzzleForward, visTime);
 
 	}
 
