@@ -101,20 +101,20 @@ public class RavagerBeam : ComponentBasedTool {
 			lastShotTime = gc.system.Time;
 			if (owner != null)
 			{
-				Entity[] array1 = new Entity[1];
+				Entity[] hitEntity = new Entity[1];
 				Vector2 vector = Vector2.zero;
 				Vector2 end = Vector2.zero;
 				Point p = new Point();
 				vector = muzzleForward;
-				float num = projectileRange;
+				float beamLength = projectileRange;
 				end = vector * maxProjectileRange;
 				if(!beamLengthTimer.expired()){
-					num = projectileRange+(maxProjectileRange-projectileRange)*beamLengthTimer.ratio();						
-					end = vector * num;
+					beamLength = projectileRange+(maxProjectileRange-projectileRange)*beamLengthTimer.ratio();						
+					end = vector * beamLength;
 				}
-				if (!IsWeaponAreaClear(muzzlePosition-(muzzleForward*toolRenderer.muzzle.x),muzzlePosition+muzzleForward, ref array1))
+				if (!IsWeaponAreaClear(muzzlePosition-(muzzleForward*toolRenderer.muzzle.x),muzzlePosition+muzzleForward, ref hitEntity))
 				{
-					if (array1[0] != null && !array1[0]._killed && array1[0].health > 0)
+					if (hitEntity[0] != null && !hitEntity[0]._killed && hitEntity[0].health > 0)
 					{
 						for (int i = 0; i < DamageByType.Length; i++ )
 						{
@@ -122,7 +122,7 @@ public class RavagerBeam : ComponentBasedTool {
 							{
 								continue;
 							}
-							DamageEntity(muzzlePosition-(muzzleForward*toolRenderer.muzzle.x), array1[0], (DamageType)i, (int)(GetDamageRange(this.DamageByType[i], (int)this.stats.damageRange, false)+charges*damagePerCharge), DamageInfo.None, true);
+							DamageEntity(muzzlePosition-(muzzleForward*toolRenderer.muzzle.x), hitEntity[0], (DamageType)i, (int)(GetDamageRange(this.DamageByType[i], (int)this.stats.damageRange, false)+charges*damagePerCharge), DamageInfo.None, true);
 						}
 					}
 				}
@@ -130,17 +130,17 @@ public class RavagerBeam : ComponentBasedTool {
 				{
 					if (owner.currentWorld.collisionMap.raycastTest(muzzlePosition.x,muzzlePosition.y, end.x, end.y,
 						true,
-						new CollisionTest(owner.EOSWorld.IsLaserWeaponBlocked), out num, out p))
+						new CollisionTest(owner.EOSWorld.IsLaserWeaponBlocked), out beamLength, out p))
 					{
 						this.HitTile(muzzlePosition, p);
 					}
-					vector = vector * num;
-					owner.currentWorld.raycastEntities(muzzlePosition.x,muzzlePosition.y, vector.x, vector.y,null, ref array1);
+					vector = vector * beamLength;
+					owner.currentWorld.raycastEntities(muzzlePosition.x,muzzlePosition.y, vector.x, vector.y,null, ref hitEntity);
 
-					if (array1[0] != null)
+					if (hitEntity[0] != null)
 					{
-						end = end * (Vector2.Distance(muzzlePosition,array1[0].pos) / num);
-						if (array1[0].health > 0)
+						end = end * (Vector2.Distance(muzzlePosition,hitEntity[0].pos) / beamLength);
+						if (hitEntity[0].health > 0)
 						{
 							for (int i = 0; i < DamageByType.Length; i++)
 							{
@@ -148,7 +148,7 @@ public class RavagerBeam : ComponentBasedTool {
 								{
 									continue;
 								}
-								DamageEntity(muzzlePosition, array1[0], (DamageType)i, (int)(GetDamageRange(DamageByType[i], (int)this.stats.damageRange, false)+charges*damagePerCharge), DamageInfo.None, true);
+								DamageEntity(muzzlePosition, hitEntity[0], (DamageType)i, (int)(GetDamageRange(DamageByType[i], (int)this.stats.damageRange, false)+charges*damagePerCharge), DamageInfo.None, true);
 							}
 						}
 					}
@@ -219,16 +219,16 @@ public class RavagerBeam : ComponentBasedTool {
 			Vector2 end = Vector2.zero;
 			Point p = new Point();
 			vector = GetMuzzleForward();
-			float num = maxProjectileRange;	
+			float beamLength = maxProjectileRange;	
 			if(!beamLengthTimer.expired())
-				num = projectileRange+(maxProjectileRange-projectileRange)*beamLengthTimer.ratio();						
-			end = vector * num;
+				beamLength = projectileRange+(maxProjectileRange-projectileRange)*beamLengthTimer.ratio();						
+			end = vector * beamLength;
             if (owner.currentWorld.collisionMap.raycastTest(muzzle.x, muzzle.y, end.x, end.y, 
 				true,
-				new CollisionTest(owner.EOSWorld.IsLaserWeaponBlocked), out num, out p))
+				new CollisionTest(owner.EOSWorld.IsLaserWeaponBlocked), out beamLength, out p))
             {
                 //columnTest returns a hit position which may be a fraction off the line origin+(line direction*resultLength), we will use the result length to calculate the correct end value so we don't see an offset on the laser beam
-				end = vector *  num;
+				end = vector *  beamLength;
             }
 			
 			if(laserSteps[c]!=null){
