@@ -116,9 +116,9 @@ public class Clinchworm : BaseCreature
     }
     private List<Entity> GetNearPlayers()
     {
-        int num = this.scriptedEntity.EOSWorld.getEntitiesInRange(this.scriptedEntity.pos, Clinchworm.MAX_TRACK_FIRE_DISTANCE, this.scriptedEntity, ref this.entities);
+        int entityCount = this.scriptedEntity.EOSWorld.getEntitiesInRange(this.scriptedEntity.pos, Clinchworm.MAX_TRACK_FIRE_DISTANCE, this.scriptedEntity, ref this.entities);
         List<Entity> list = new List<Entity>();
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < entityCount; i++)
         {
             if (this.entities[i] == null)
             {
@@ -292,21 +292,21 @@ public class Clinchworm : BaseCreature
         {
             this.pawnPositions.RemoveLast();
         }
-        int num = 0;
+        int crumbIndex = 0;
         LinkedListNode<Vector2> linkedListNode = this.pawnPositions.First;
         while (linkedListNode != null)
         {
-            if (num % this.crumLength == 0)
+            if (crumbIndex % this.crumLength == 0)
             {
-                Vector2 vel = linkedListNode.Value - this.pawns[num / this.crumLength].pos;
-                this.pawns[num / this.crumLength].vel = vel;
+                Vector2 vel = linkedListNode.Value - this.pawns[crumbIndex / this.crumLength].pos;
+                this.pawns[crumbIndex / this.crumLength].vel = vel;
                 vel.Normalize();
-                this.pawns[num / this.crumLength].rotation = Mathf.LerpAngle(this.pawns[num / this.crumLength].rotation, Mathf.Atan2(vel.y, vel.x) * 57.29578f, Time.fixedDeltaTime * 4f);
-                this.pawns[num / this.crumLength].pos = Vector2.Lerp(this.pawns[num / this.crumLength].pos, linkedListNode.Value, Time.fixedDeltaTime * 5f);
-                this.pawns[num / this.crumLength].vel = Vector2.zero;
+                this.pawns[crumbIndex / this.crumLength].rotation = Mathf.LerpAngle(this.pawns[crumbIndex / this.crumLength].rotation, Mathf.Atan2(vel.y, vel.x) * 57.29578f, Time.fixedDeltaTime * 4f);
+                this.pawns[crumbIndex / this.crumLength].pos = Vector2.Lerp(this.pawns[crumbIndex / this.crumLength].pos, linkedListNode.Value, Time.fixedDeltaTime * 5f);
+                this.pawns[crumbIndex / this.crumLength].vel = Vector2.zero;
             }
-            num++;
-            if (num >= this.pawns.Length * this.crumLength)
+            crumbIndex++;
+            if (crumbIndex >= this.pawns.Length * this.crumLength)
             {
                 break;
             }
