@@ -78,9 +78,9 @@ public class ArkLife : ComponentBasedTool
 
     public override void FireSpecial(Vector2 muzzlePosition, Vector2 muzzleForward, bool visible, EoSEntity target)
     {
-        float num = (float)(visible ? 0 : 1);
-        num *= 0.5f;
-        nProjectile nProjectile = this.CreateProjectile(muzzlePosition, muzzleForward, num);
+        float visTime = (float)(visible ? 0 : 1);
+        visTime *= 0.5f;
+        nProjectile nProjectile = this.CreateProjectile(muzzlePosition, muzzleForward, visTime);
     }
 
     protected override void OnProjectileCollideTerrain(nProjectile projectile)
@@ -105,17 +105,17 @@ public class ArkLife : ComponentBasedTool
         }
         projectile.customTimer.reset();
         projectile.DoAreaEffect();
-        Entity[] array = new Entity[25];
-        projectile.currentWorld.getEntitiesInRange(projectile.pos, (float)this.pulseRange, null, ref array);
-        for (int i = 0; i < array.Length; i++)
+        Entity[] entitiesInRange = new Entity[25];
+        projectile.currentWorld.getEntitiesInRange(projectile.pos, (float)this.pulseRange, null, ref entitiesInRange);
+        for (int i = 0; i < entitiesInRange.Length; i++)
         {
-            if (array[i] == null)
+            if (entitiesInRange[i] == null)
             {
                 break;
             }
-            if (array[i].entityTypeID == EntityType.Player)
+            if (entitiesInRange[i].entityTypeID == EntityType.Player)
             {
-                ((PlayerEntity)array[i]).ApplyEffect("GarbageCan", this.owner);
+                ((PlayerEntity)entitiesInRange[i]).ApplyEffect("GarbageCan", this.owner);
             }
         }
     }
