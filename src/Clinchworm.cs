@@ -168,7 +168,7 @@ public class Clinchworm : BaseCreature
                     for (int i = 1; i < this.pawns.Length - 1; i++)
                     {
                         Pawn pawn = this.pawns[i];
-                        Vector2 muzzleForward = new Vector2(Mathf.Cos(pawn.rotation * 0.0174532924f), Mathf.Sin(pawn.rotation * 0.0174532924f));
+                        Vector2 muzzleForward = new Vector2(Mathf.Cos(pawn.rotation * Mathf.Deg2Rad), Mathf.Sin(pawn.rotation * Mathf.Deg2Rad));
                         Entity customEntity = nearPlayers[(i - 1) % nearPlayers.Count];
                         nProjectile proj = base.FireProjectile(this.circleData, new ProjectileConfig(){position = pawn.pos - pawn.offset, muzzleForward = muzzleForward, fireSpeed = 20f, maxLifeTime = 5f});
                         proj.customEntity = customEntity;
@@ -184,10 +184,10 @@ public class Clinchworm : BaseCreature
                 base.selectedAttackDamage = 150;
                 Pawn pawn2 = this.pawns[0];
                 Pawn pawn3 = this.pawns[this.pawns.Length - 1];
-                Vector2 muzzleForward2 = new Vector2(Mathf.Cos(pawn2.rotation * 0.0174532924f), Mathf.Sin(pawn2.rotation * 0.0174532924f));
-                Vector2 muzzleForward3 = new Vector2(Mathf.Cos((pawn2.rotation + 45f) * 0.0174532924f), Mathf.Sin((pawn2.rotation + 45f) * 0.0174532924f));
-                Vector2 muzzleForward4 = new Vector2(Mathf.Cos((pawn2.rotation - 45f) * 0.0174532924f), Mathf.Sin((pawn2.rotation - 45f) * 0.0174532924f));
-                Vector2 muzzleForward5 = new Vector2(Mathf.Cos((pawn3.rotation - 180f) * 0.0174532924f), Mathf.Sin((pawn3.rotation - 180f) * 0.0174532924f));
+                Vector2 muzzleForward2 = new Vector2(Mathf.Cos(pawn2.rotation * Mathf.Deg2Rad), Mathf.Sin(pawn2.rotation * Mathf.Deg2Rad));
+                Vector2 muzzleForward3 = new Vector2(Mathf.Cos((pawn2.rotation + 45f) * Mathf.Deg2Rad), Mathf.Sin((pawn2.rotation + 45f) * Mathf.Deg2Rad));
+                Vector2 muzzleForward4 = new Vector2(Mathf.Cos((pawn2.rotation - 45f) * Mathf.Deg2Rad), Mathf.Sin((pawn2.rotation - 45f) * Mathf.Deg2Rad));
+                Vector2 muzzleForward5 = new Vector2(Mathf.Cos((pawn3.rotation - 180f) * Mathf.Deg2Rad), Mathf.Sin((pawn3.rotation - 180f) * Mathf.Deg2Rad));
                 base.FireProjectile(this.shotData, new ProjectileConfig(){position = pawn2.pos - pawn2.offset, muzzleForward = muzzleForward2, fireSpeed = 20f, maxLifeTime = 5f});
                 base.FireProjectile(this.shotData, new ProjectileConfig(){position = pawn2.pos - pawn2.offset, muzzleForward = muzzleForward3, fireSpeed = 20f, maxLifeTime = 5f});
                 base.FireProjectile(this.shotData, new ProjectileConfig(){position = pawn2.pos - pawn2.offset, muzzleForward = muzzleForward4, fireSpeed = 20f, maxLifeTime = 5f});
@@ -269,7 +269,7 @@ public class Clinchworm : BaseCreature
                 }
                 if (base.scriptedEntity.nearEntities[i].entityTypeID == EntityType.Player)
                 {
-                    Vector2 headDir = new Vector2(Mathf.Cos(this.pawns[0].rotation * 0.0174532924f), Mathf.Sin(this.pawns[0].rotation * 0.0174532924f));
+                    Vector2 headDir = new Vector2(Mathf.Cos(this.pawns[0].rotation * Mathf.Deg2Rad), Mathf.Sin(this.pawns[0].rotation * Mathf.Deg2Rad));
                     Vector2 target = this.pawns[0].pos - base.scriptedEntity.nearEntities[i].pos;
                     if (target.sqrMagnitude <= 9)
                     {
@@ -301,7 +301,7 @@ public class Clinchworm : BaseCreature
                 Vector2 vel = linkedListNode.Value - this.pawns[crumbIndex / this.crumLength].pos;
                 this.pawns[crumbIndex / this.crumLength].vel = vel;
                 vel.Normalize();
-                this.pawns[crumbIndex / this.crumLength].rotation = Mathf.LerpAngle(this.pawns[crumbIndex / this.crumLength].rotation, Mathf.Atan2(vel.y, vel.x) * 57.29578f, Time.fixedDeltaTime * 4f);
+                this.pawns[crumbIndex / this.crumLength].rotation = Mathf.LerpAngle(this.pawns[crumbIndex / this.crumLength].rotation, Mathf.Atan2(vel.y, vel.x) * Mathf.Rad2Deg, Time.fixedDeltaTime * 4f);
                 this.pawns[crumbIndex / this.crumLength].pos = Vector2.Lerp(this.pawns[crumbIndex / this.crumLength].pos, linkedListNode.Value, Time.fixedDeltaTime * 5f);
                 this.pawns[crumbIndex / this.crumLength].vel = Vector2.zero;
             }

@@ -13,7 +13,7 @@ public class Genaricshot : ScriptedEntityBehaviour
 		scriptedEntity.size = new Vector2(.5f,.5f);
 		scriptedEntity.offset = new Vector2(-.25f,-.25f);
 		
-		scriptedEntity.rotation = Mathf.Atan2(scriptedEntity.vel.y, scriptedEntity.vel.x) * 57.29578f;
+		scriptedEntity.rotation = Mathf.Atan2(scriptedEntity.vel.y, scriptedEntity.vel.x) * Mathf.Rad2Deg;
 	}
 
     public override void collideTerrain(TraceResult trace)

@@ -354,7 +354,7 @@ public class Hoverminer : ScriptedEntityBehaviour {
             return;
         }
         Vector2 direction = (this.vehicle.mountedPlayer.GetTargetPosition() - (this.scriptedEntity.pos + this.miningTurret.pos)).normalized;
-        this.miningTurret.angle = Mathf.Atan2(direction.y, direction.x) * 57.29578f;
+        this.miningTurret.angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
         this.beamLength = 12f;
         Vector2 beamStart = this.vehicle.pos + this.miningTurret.pos + direction * Mathf.Abs(this.pivotX * 2f);
         Vector2 beamEnd = direction * this.beamLength;

@@ -148,7 +148,7 @@ public class PlasmaBear : BaseCreature
 
 	public void Fire(float _rotation)
 	{
-		float num = _rotation * 0.0174532924f;
+		float num = _rotation * Mathf.Deg2Rad;
 		Vector2 vector = new Vector2(Mathf.Cos(num), Mathf.Sin(num));
 
 		Vector2 position = Vector2.zero;

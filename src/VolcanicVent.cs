@@ -56,7 +56,7 @@ public class VolcanicVent : BaseCreature {
 			float radians = 0.0f;
 
 			ProjectileData DroneProjectile = EGame.i.getDatabase().getTangible<ProjectileData>("Act5VolcanicVentProjectile");
-			radians = 0.017453292f * rand.Range((int)angleMin, (int)angleMax);
+			radians = Mathf.Deg2Rad * rand.Range((int)angleMin, (int)angleMax);
 			angle = new Vector2(Mathf.Cos(radians), Mathf.Sin(radians));
 
 			fireDir = angle.normalized;
