@@ -267,21 +267,7 @@ public class Hoverminer : ScriptedEntityBehaviour {
             this.runSound.Stop();
             this.runSound = null;
         }
-        if (this.crushSound != null)
-        {
-            this.crushSound.Stop();
-            this.crushSound = null;
-        }
-        if (this.steamSound != null)
-        {
-            this.steamSound.Stop();
-            this.steamSound = null;
-        }
-        if (this.deepSound != null)
-        {
-            this.deepSound.Stop();
-            this.deepSound = null;
-        }
+        this.StopMiningSounds();
         if (this.fgLaserOn != null)
         {
             Laser.Remove(this.fgLaserOn);
@@ -297,6 +283,25 @@ public class Hoverminer : ScriptedEntityBehaviour {
         if (this.bgLaserOff != null)
         {
             Laser.Remove(this.bgLaserOff);
+        }
+    }
+
+    private void StopMiningSounds()
+    {
+        if (this.crushSound != null)
+        {
+            this.crushSound.Stop();
+            this.crushSound = null;
+        }
+        if (this.steamSound != null)
+        {
+            this.steamSound.Stop();
+            this.steamSound = null;
+        }
+        if (this.deepSound != null)
+        {
+            this.deepSound.Stop();
+            this.deepSound = null;
         }
     }
 
@@ -328,21 +333,7 @@ public class Hoverminer : ScriptedEntityBehaviour {
             {
                 this.bgLaserOff.SetVisible(false);
             }
-            if (this.crushSound != null)
-            {
-                this.crushSound.Stop();
-                this.crushSound = null;
-            }
-            if (this.steamSound != null)
-            {
-                this.steamSound.Stop();
-                this.steamSound = null;
-            }
-            if (this.deepSound != null)
-            {
-                this.deepSound.Stop();
-                this.deepSound = null;
-            }
+            this.StopMiningSounds();
             return;
         }
         if (this.vehicle.mountedPlayer.EOSWorld == null)
@@ -557,21 +548,7 @@ public class Hoverminer : ScriptedEntityBehaviour {
         {
             target.x = 0;
             target.y = 0;
-            if (this.crushSound != null)
-            {
-                this.crushSound.Stop();
-                this.crushSound = null;
-            }
-            if (this.steamSound != null)
-            {
-                this.steamSound.Stop();
-                this.steamSound = null;
-            }
-            if (this.deepSound != null)
-            {
-                this.deepSound.Stop();
-                this.deepSound = null;
-            }
+            this.StopMiningSounds();
         }
         if (this.vehicle.mountedPlayer != null)
         {
