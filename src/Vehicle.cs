@@ -531,7 +531,11 @@ public class Vehicle : ScriptedEntity
             if (Opener != null && Opener != EGame.i.getLocalPlayer())
             {
                 if (lockFX == null)
+                {
+                    lockFX = new AnimationEffect(0f, 0f, "animations_placeables/chest_lock", 32, 32, .11f, new int[] {0,1,2,3}, true);
                     EOSWorld.spriteEffects.addEffect(EffectDepth.NoLight, lockFX);
+                }
+                lockFX.pos = pos + this.size/2;
             } else
             {
                 if (lockFX != null)

@@ -117,6 +117,23 @@ public class WorldThingsTests
 	}
 
 	[Fact]
+	public void RoverWhoseChestAnotherPlayerHasOpenShowsTheLock()
+	{
+		var db = Game(true);
+		EGame.i.entityFactory.RegisterClass((int)EntityType.Vehicle, typeof(Vehicle));
+		Set("vehicleFactory", new VehicleFactory());
+		Set("packFactory", new Factory<string, Pack>("Packs"));
+		gc.system ??= new GameObject().AddComponent<uSystem>(); // the client's effects are sized by its scale
+		EdgeOverworld world = EGame.i.getOverworld();
+		Vehicle rover = EGame.i.getVehicleFactory().Create(db.getTangible<VehicleData>(db.getTangible<ConsumableData>("RoverKit").targetTag), world, 10, 20);
+		rover.Opener = new PlayerEntity(world, 12, 20, null); // not the local player
+		world.entities.Add(rover.Opener);
+		rover.update();
+		rover.update();
+		Assert.NotNull(typeof(Vehicle).GetField("lockFX", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(rover));
+	}
+
+	[Fact]
 	public void OreProcessorTurnsIronOreIntoAnIronPlate()
 	{
 		var db = Game(true);
