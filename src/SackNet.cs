@@ -57,16 +57,19 @@ public class SackNet : INetworkSubject
                 switch (stackType)
                 {
                     case SackType.InventoryItem:
-                        playerEntity.Container.inventory[slot].Set(item, gc.net.IsServer);
+                        if (slot < playerEntity.Container.inventory.Count)
+                            playerEntity.Container.inventory[slot].Set(item, gc.net.IsServer);
                         break;
                     case SackType.GearItem:
-                        playerEntity.Container.gear[slot].Set(item, gc.net.IsServer);
+                        if (slot < playerEntity.Container.gear.Count)
+                            playerEntity.Container.gear[slot].Set(item, gc.net.IsServer);
                         break;
                     case SackType.ToolbarItem:
-                        playerEntity.Container.toolbar[slot].Set(item, gc.net.IsServer);
+                        if (slot < playerEntity.Container.toolbar.Count)
+                            playerEntity.Container.toolbar[slot].Set(item, gc.net.IsServer);
                         break;
                     case SackType.ChestItem:
-                        if (playerEntity.Container.openChestSack != null)
+                        if (playerEntity.Container.openChestSack != null && slot < playerEntity.Container.openChestSack.Count)
                         {
                             playerEntity.Container.openChestSack[slot].Set(item, gc.net.IsServer);
                         }
