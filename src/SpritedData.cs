@@ -20,6 +20,7 @@ public class SpritedData : TangibleData
             animFrames = Vector2.one;
         }
 
+        getString(rootJson, "sprite", out this.sprite);
         getAnimations(rootJson, "animations", out animInfo);
 
         if (animInfo != null)
@@ -32,7 +33,6 @@ public class SpritedData : TangibleData
             }
         }
 
-        getString(rootJson, "sprite", out this.sprite);
         getString(rootJson, "background_sprite", out this.backgroundSprite);
     }
 }
