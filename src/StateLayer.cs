@@ -111,7 +111,7 @@ public class StateLayer : nTileRenderer
 				fore = (byte)world.GetForeground(eNeigh[i].x, eNeigh[i].y);
 			}
 
-			if(fore != 0 || (neigh == self && fore != 0))
+			if(neigh == self && fore != 0)
 			{
 				side |= EdgeMap.SIDES[i];
 			}
