@@ -106,8 +106,8 @@ public class StatusEffect
     {
         writer.Write(this.lifeTimeRemaining);
         writer.Write((byte)this.stacks);
-        OnPreSave(writer);
         customData.Flush(writer);
+        OnPreSave(writer);
     }
     /// <summary>
     /// Only needs to be reinitialize if owner is your self since it needs to be deleted on next
