@@ -186,8 +186,8 @@ public class TestDungeon :DungeonScript {
         
         if(message == "COMPLETE")
         {
-            if(r.customData.contains("LOCK_RECEIVED"))
-                return false;
+            if(r.customData.contains("LOCK_RECEIVED") && !r.customData.contains("GATE_REQUIRES"))
+                return true;
             r.customData.add("LOCK_RECEIVED", true);
             return CheckGateUnlocks( r, true );
         }
