@@ -465,6 +465,8 @@ public class WorldSave {
                 EdgeOverworld overworld = (EdgeOverworld)world;
                 if (overworld.magnetosphere != null) {
                     overworld.magnetosphere.Flush(overworld, writer);
+                } else {
+                    writer.Write(0);
                 }
             }
             world.predefinedEventManager.Writer(writer);
