@@ -17,6 +17,7 @@ public class EventCollectItems : PredefinedEventStageScript
         itemGUID = evt.GetCurrentStage().GetStringField("itemGUID");
         itemCount = evt.GetCurrentStage().GetIntField("itemCount");
         itemsNeeded = itemCount;
+        itemData = EGame.i.getDatabase().getTangible<TangibleData>(itemGUID);
     }
 
     public override void OnSendStatePacket(PredefinedEvent evt, NetOutgoingMessage msg)
