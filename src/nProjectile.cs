@@ -450,6 +450,10 @@ public class nProjectile : Entity
         {
             factionID = owner.factionID;
         }
+        else
+        {
+            factionID = 0;
+        }
 
         nearEntityRange = 0f;
 
