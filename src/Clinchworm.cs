@@ -274,7 +274,7 @@ public class Clinchworm : BaseCreature
                     if (target.sqrMagnitude <= 9)
                     {
                         float dot = Vector2.Dot(headDir, target.normalized);
-                        if (Mathf.Abs(dot) < 0.1f)
+                        if (dot < -0.9f)
                         {
                             nomedPlayer = base.scriptedEntity.nearEntities[i] as PlayerEntity;
                             nomedPlayer.SetParentController(base.scriptedEntity);
