@@ -294,6 +294,9 @@ public class StatusEffectManager
 
     private StatusEffect TryOverrideLesserEffect(Entity applier, StatusEffectData data)
     {
+        if (data.NoCategory())
+            return null;
+
         StatusEffect toOverrides = null;
         int index = -1;
 
