@@ -184,7 +184,7 @@ public class TestDungeon :DungeonScript {
     {
         DungeonRoom r = dungeon.getRoom(roomID);
         
-        if(message == "COMPLETE")
+        if(message == "OpenGates")
         {
             if(r.customData.contains("LOCK_RECEIVED") && !r.customData.contains("GATE_REQUIRES"))
                 return true;
