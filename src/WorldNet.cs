@@ -204,7 +204,10 @@ public class WorldNet : INetworkSubject{
 			if (world == EGame.i.getOverworld()) {
 				System.IO.MemoryStream m = new System.IO.MemoryStream ();
 				System.IO.BinaryWriter writer = new System.IO.BinaryWriter (m);
-				EGame.i.getOverworld ().magnetosphere.Flush (EGame.i.getOverworld (), writer);
+				if (EGame.i.getOverworld ().magnetosphere != null)
+					EGame.i.getOverworld ().magnetosphere.Flush (EGame.i.getOverworld (), writer);
+				else
+					writer.Write (0);
 				byte[] data = m.ToArray ();
 				data = QuickLZ.compress (data, 1);
 				evt.message.Write (data.Length);
