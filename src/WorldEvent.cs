@@ -106,13 +106,13 @@ public class WorldEvent : INetworkSubject
 
     public void Save(BinaryWriter writer)
     {
+        customData.set("lifeTime", lifeTime);
+        customData.Flush(writer);
+
         if (script != null)
         {
             script.OnPreSave(writer);
         }
-
-        customData.set("lifeTime", lifeTime);
-        customData.Flush(writer);
     }
 
     public void Load(BinaryReader reader)
