@@ -129,7 +129,6 @@ public class WorldThingsTests
 		rover.Opener = new PlayerEntity(world, 12, 20, null); // not the local player
 		world.entities.Add(rover.Opener);
 		rover.update();
-		rover.update();
 		Assert.NotNull(typeof(Vehicle).GetField("lockFX", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(rover));
 	}
 
